@@ -92,7 +92,8 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
                                 {
                                     RequestId = extraction.Id.GetValueOrDefault(),
                                     FileName = extraction.Name,
-                                    ParentDirectoryId = ParentId.GetValueOrDefault()
+                                    ParentDirectoryId = ParentId.GetValueOrDefault(),
+                                    SourceFileReference = Id
                                 };
 
                                 // A failing subscriber must not stop the request from being

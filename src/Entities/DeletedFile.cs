@@ -69,16 +69,16 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 
 		public int FileTypeAsInt
 		{
-			// A missing file type is stored as Other, so a null value read back from the database
-			// comes back as Other, not null.
-			get { return (int) (TypeOfFile ?? FileType.Other); }
+			// A missing file type is stored as Unknown, so a null value read back from the database
+			// comes back as Unknown, not null.
+			get { return (int) (TypeOfFile ?? FileType.Unknown); }
 			set { TypeOfFile = (FileType) value; }
 		}
 
 		public int FolderTypeAsInt
 		{
-			// Likewise a missing folder type is stored and read back as Normal.
-			get { return (int) (TypeOfFolder ?? FolderType.Normal); }
+			// Likewise a missing folder type is stored and read back as Regular.
+			get { return (int) (TypeOfFolder ?? FolderType.Regular); }
 			set { TypeOfFolder = (FolderType) value; }
 		}
 

@@ -12,7 +12,7 @@ using Put.Io.Client.Android.Code.Classes.Utilities.Caches;
 
 namespace Put.Io.Client.Android.Code.Classes.Entities
 {
-    [Android.Runtime.Register("putio.client.android.code.classes.entities.Directory")]
+    [global::Android.Runtime.Register("putio.client.android.code.classes.entities.Directory")]
     public class Directory : File
     {
         public bool? HasLoadedChildren { get; set; }

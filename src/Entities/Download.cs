@@ -8,7 +8,7 @@ using System;
 
 namespace Put.Io.Client.Android.Code.Classes.Entities
 {
-    [Preserve]
+    [global::Android.Runtime.Preserve]
     public class Download : Java.Lang.Object
     {
         public enum Status

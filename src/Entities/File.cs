@@ -11,7 +11,6 @@ using Newtonsoft.Json.Linq;
 using Org.Json;
 using Put.Io.Client.Android.Code.Classes.Entities.Helpers;
 using Put.Io.Client.Android.Code.Classes.UI.Dialogs;
-using Put.Io.Client.Android.Code.Classes.UI.DialogsFragments;
 using Put.Io.Client.Android.Code.Classes.Utilities;
 using Put.Io.Client.Android.Code.Classes.Utilities.Caches;
 using SQLite;

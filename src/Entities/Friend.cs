@@ -1,6 +1,6 @@
 namespace Put.Io.Client.Android.Code.Classes.Entities
 {
-    using Android.Graphics;
+    using global::Android.Graphics;
     using Helpers;
     using Newtonsoft.Json.Linq;
     using SQLite;

@@ -1,6 +1,6 @@
 namespace Put.Io.Client.Android.Code.Classes.Utilities
 {
-    using Android.OS;
+    using global::Android.OS;
 
     /// <summary>
     /// Holds an optional request id that can survive state save and restore.

@@ -25,7 +25,7 @@ using Java.Net;
 using Newtonsoft.Json.Linq;
 using Org.Json;
 using Put.Io.Client.Android.Code.Classes.Entities;
-using Put.Io.Client.Android.Code.Classes.Entities.Upload;
+using static Put.Io.Client.Android.Code.Classes.Entities.Upload;
 using Put.Io.Client.Android.Code.Classes.UI.Activities;
 using Put.Io.Client.Android.Code.Classes.UI.Dialogs;
 using Put.Io.Client.Android.Code.Classes.Utilities.Caches;
@@ -48,7 +48,7 @@ using Exception = System.Exception;
 
 namespace Put.Io.Client.Android.Code.Classes.Utilities
 {
-    internal class Utilities
+    internal static class Utilities
     {
         #region Attributes
 
@@ -154,7 +154,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
             SetTypeface(container, GetDefaultTypeface());
         }
 
-        public static void SetDefaultFont(View view)
+        public static void SetDefaultFont(this View view)
         {
             SetTypeface(view, GetDefaultTypeface());
         }
@@ -209,7 +209,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
             return _mainActivity;
         }
 
-        public static void SetTypeface(ViewGroup container, Typeface fontToSet)
+        public static void SetTypeface(this ViewGroup container, Typeface fontToSet)
         {
             if (container == null)
                 return;
@@ -276,7 +276,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
             }
         }
 
-        public static RemoteActionStatus GetActionStatus(HttpURLConnection connection, bool status)
+        public static RemoteActionStatus GetActionStatus(this HttpURLConnection connection, bool status = false)
         {
             try
             {
@@ -302,9 +302,9 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
                     return RemoteActionStatus.PermissionDenied;
 
                 // Ok and Accepted leave the outcome to the caller's flag, so a 200 can still be
-                // reported as Unsuccessful.
+                // reported as Failed.
                 if (responseCode == HttpStatus.Ok || responseCode == HttpStatus.Accepted)
-                    return status ? RemoteActionStatus.Successful : RemoteActionStatus.Unsuccessful;
+                    return status ? RemoteActionStatus.Success : RemoteActionStatus.Failed;
 
                 if (responseCode == HttpStatus.BadRequest)
                     return RemoteActionStatus.BadRequest;
@@ -315,7 +315,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
             return RemoteActionStatus.Failed;
         }
 
-        public static UploadStatus GetUploadStatus(HttpStatusCode statusCode, UploadStatus uploadStatus = UploadStatus.Success)
+        public static UploadStatus GetUploadStatus(this HttpStatusCode statusCode, UploadStatus uploadStatus = UploadStatus.Success)
         {
             if (statusCode == HttpStatusCode.Unauthorized)
                 return UploadStatus.PermissionDenied;
@@ -554,7 +554,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
             return null;
         }
 
-        public static string ToDateString(DateTime date)
+        public static string ToDateString(this DateTime date)
         {
             // Month names come from the invariant culture, so the text is English whatever the
             // device locale. Example: 2 March 2020 gives "2nd of March, 2020".
@@ -620,7 +620,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
             return returnArray.ToArray();
         }
 
-        public static string ToHumanReadableSize(long size, bool showDecimal = true)
+        public static string ToHumanReadableSize(this long size, bool showDecimal = true)
         {
             string[] sizes = { "B", "KB", "MB", "GB", "TB" };
             int order = 0;
@@ -664,7 +664,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
             return str;
         }
 
-        public static string ToHumanReadableDuration(DateTime startTime, DateTime endTime)
+        public static string ToHumanReadableDuration(this DateTime startTime, DateTime endTime)
         {
             // An end time equal to or before the start returns an empty string instead of "now" or
             // a negative count.
@@ -770,7 +770,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
             return connection;
         }
 
-        public static HttpActionResult DoGet(string url, string dataToSend = null)
+        public static HttpActionResult DoGet(this string url, string dataToSend = null)
         {
             var connection = OpenUrlConnection(url, method: "GET");
             HttpActionResult resultInformation = null;
@@ -924,7 +924,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
             }
         }
 
-        public static HttpActionResult DoPost(string url, string dataToSend, PostType type = PostType.Json, bool escapeData = true, bool includeAuthorizationHeader = false)
+        public static HttpActionResult DoPost(this string url, string dataToSend, PostType type = PostType.Json, bool escapeData = true, bool includeAuthorizationHeader = false)
         {
             var connection = OpenUrlConnection(url, method: "POST");
             try
@@ -1200,7 +1200,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
         public static string GetAbsolutePath(global::Android.Net.Uri uri)
         {
             string[] projection = { MediaStore.MediaColumns.DisplayName };
-            ContentResolver cr = GetContext().ApplicationContext.ContentResolver;
+            var cr = GetContext().ApplicationContext.ContentResolver;
             var metaCursor = cr.Query(uri, projection, null, null, null);
             string name = "";
             // Returns the display name column, not a file path. It is empty when the query gives

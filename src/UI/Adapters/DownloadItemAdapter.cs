@@ -5,7 +5,6 @@ using Android.App;
 using Android.Views;
 using Android.Support.V7.Util;
 using Android.Support.V7.Widget;
-using Put.Io.Client.Android.Code.Classes.UI.UIEvents;
 using Android.Support.V7.App;
 
 namespace Put.Io.Client.Android.Code.Classes.UI.Adapters

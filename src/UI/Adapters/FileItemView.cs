@@ -112,7 +112,6 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 					FileTypeIcon.Visibility = ViewStates.Visible;
 					Thumbnail.Visibility = ViewStates.Gone;
 					break;
-				case FileType.Xml:
 				case FileType.Text:
 					Utilities.Utilities.SetTypeface(FileTypeIcon, Utilities.Utilities.GetIconFontTypeface2());
 					FileTypeIcon.Text = Utilities.Utilities.GetContext().GetString(Resource.String.Xml);

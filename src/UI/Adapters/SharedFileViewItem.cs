@@ -73,7 +73,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
                 IconText.Visibility = ViewStates.Visible;
                 IconImage.Visibility = ViewStates.Gone;
             }
-            else if (fileType == FileType.Ebook || fileType == FileType.Text)
+            else if (fileType == FileType.Text)
             {
                 Utilities.Utilities.SetTypeface(IconText, Utilities.Utilities.GetIconFontTypeface2());
                 IconText.Text       = Utilities.Utilities.GetContext().GetString(Resource.String.common_icon_ebook);

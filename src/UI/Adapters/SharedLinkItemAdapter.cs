@@ -202,7 +202,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         /// Rows whose screenshot path matches the downloaded image are redrawn; a null bitmap
         /// triggers nothing.
         /// </summary>
-        private void FileItemAdapter_OnImageDownloaded(string imageLocation, Android.Graphics.Bitmap imageObj, object context)
+        private void FileItemAdapter_OnImageDownloaded(string imageLocation, global::Android.Graphics.Bitmap imageObj, object context)
         {
             if (imageObj == null)
             {

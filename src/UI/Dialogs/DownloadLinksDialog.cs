@@ -358,7 +358,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
         {
             // Aggregate needs at least one element. The button is enabled only when some link is
             // non-blank, and that includes "FAILED". Links are joined one per line.
-            string allDownloadLinks = _downloadDetailsPerRequestId.Select((i) => i.Value.DownloadLink).Where((i) => !string.IsNullOrWhiteSpace(i)).Aggregate((a, b) => a + Environment.NewLine + b);
+            string allDownloadLinks = _downloadDetailsPerRequestId.Select((i) => i.Value.DownloadLink).Where((i) => !string.IsNullOrWhiteSpace(i)).Aggregate((a, b) => a + System.Environment.NewLine + b);
 
             ClipboardManager clipboard = (ClipboardManager)Context.GetSystemService(Context.ClipboardService);
             ClipData clip = ClipData.NewPlainText("Put.io Download Links", allDownloadLinks);

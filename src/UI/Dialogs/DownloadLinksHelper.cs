@@ -8,7 +8,6 @@ using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
 using Put.Io.Client.Android.Code.Classes.Utilities;
-using Put.Io.Client.Android.Code.Model.Factories;
 using Console = System.Console;
 
 namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs

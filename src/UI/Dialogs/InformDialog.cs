@@ -81,8 +81,8 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
 
 			this._layoutLoadingDialog = rootView.FindViewById<LinearLayout>(Resource.Id.dialogInformDialog_linearLayoutLoadingDialog);
 
-			Utilities.Utilities.SetTypeface(this._lblMessage, Utilities.Utilities.GetDefaultTypeface());
-			Utilities.Utilities.SetTypeface(this._btnOk, Utilities.Utilities.GetDefaultTypeface());
+			Utilities.SetTypeface(this._lblMessage, Utilities.GetDefaultTypeface());
+			Utilities.SetTypeface(this._btnOk, Utilities.GetDefaultTypeface());
 
 			this._lblMessage.Text = this._strMessage ?? "";
 			this._btnOk.Text = this._strBtnOkText ?? "OKAY";

@@ -89,8 +89,8 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
 
 			this._layoutItemInformationDialog = this._mainView.FindViewById<LinearLayout>(Resource.Id.dialogItemInformation_linearLayoutItemInformation);
 
-			Utilities.Utilities.SetTypeface(this._lblDialogTitle, Utilities.Utilities.GetDefaultTypeface());
-			Utilities.Utilities.SetTypeface(this._btnClose, Utilities.Utilities.GetDefaultTypeface());
+			Utilities.SetTypeface(this._lblDialogTitle, Utilities.GetDefaultTypeface());
+			Utilities.SetTypeface(this._btnClose, Utilities.GetDefaultTypeface());
 
 			// Values passed to SetMessage or SetButtonOkText before the view existed are applied
 			// here, with fixed defaults when none were given.
@@ -188,7 +188,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
 				this._tblItemDetails.AddView(view);
 			}
 
-			Utilities.Utilities.SetDefaultFont(this._tblItemDetails);
+			Utilities.SetDefaultFont(this._tblItemDetails);
 		}
 
 		/// <summary>
@@ -338,7 +338,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
 
 					// The cast needs a boxed long; a property of any other numeric type throws and
 					// the row is left blank.
-					lblParamValue.Text = Utilities.Utilities.ToHumanReadableSize((long) value, true);
+					lblParamValue.Text = Utilities.ToHumanReadableSize((long) value, true);
 				}
 
 				//seconds in seeding
@@ -377,7 +377,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
 						var clip = ClipData.NewPlainText("Torrent Link", (string) imageView.Tag);
 						clipboard.PrimaryClip = clip;
 
-						Utilities.Utilities.ShowToast(btnAction.Context, "The value was copied to the clipboard successfully.", ToastLength.Long);
+						Utilities.ShowToast(btnAction.Context, "The value was copied to the clipboard successfully.", ToastLength.Long);
 					};
 				}
 				else
@@ -395,7 +395,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
 						value = 0L;
 					}
 
-					lblParamValue.Text = Utilities.Utilities.ToHumanReadableSize((long) value, true);
+					lblParamValue.Text = Utilities.ToHumanReadableSize((long) value, true);
 				}
 				else
 				{
@@ -488,7 +488,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
 						value = 0L;
 					}
 
-					lblParamValue.Text = Utilities.Utilities.ToHumanReadableSize((long) value, true);
+					lblParamValue.Text = Utilities.ToHumanReadableSize((long) value, true);
 				}
 				else
 				{

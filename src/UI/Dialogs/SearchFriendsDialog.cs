@@ -240,7 +240,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
                     _adapter?.NotifyDataSetChanged();
                 }
                 else
-                    Utilities.Utilities.ShowToast(Context, "For some reason we couldn't the " + (replyType == InvitationReplyType.Accept ? "accept" : "reject") + " the friend request.", ToastLength.Long);
+                    Utilities.Utilities.ShowToast(Context, "For some reason we couldn't the " + (replyType == InvitationReplyType.Accepted ? "accept" : "reject") + " the friend request.", ToastLength.Long);
             });
         }
 

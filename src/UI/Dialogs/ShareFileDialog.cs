@@ -126,7 +126,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
             {
                 // Opens the keypad on the name field only when it is empty, otherwise on the
                 // message field; any failure is swallowed so the dialog still opens.
-                Utilities.Utilities.LaunchKeypad(Context, string.IsNullOrEmpty(_txtUserName.Text) ? (View) _txtUserName : _txtMessage, false);
+                Utilities.Utilities.LaunchKeypad(Context, string.IsNullOrEmpty(_txtUserName.Text) ? _txtUserName : _txtMessage, false);
             }
             catch
             {

@@ -381,7 +381,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
         private void LocalFileBrowserDialog_OnOptionSelected(
             object sender,
             LocalFileBrowserDialog.DialogResult result,
-            File selectedFile,
+            Java.IO.File selectedFile,
             object context)
         {
             _localFileBrowserDialog.Dismiss();

@@ -614,7 +614,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 		{
 			this._selectFriendsDialog.Dismiss();
 
-			if (result != SelectFriendsDialog.DialogResult.Positive)
+			if (result != SelectFriendsDialog.DialogResult.Ok)
 				return;
 
 			ShowLoadingDialog("Sharing File", "Please wait while we ask Put.io to share the file you selected...");

@@ -23,11 +23,9 @@ using Newtonsoft.Json.Linq;
 using Center = Android.Widget.Toolbar.LayoutParams;
 using Put.Io.Client.Android.Code.Classes.UI.Adapters;
 using Put.Io.Client.Android.Code.Classes.UI.Dialogs;
-using Put.Io.Client.Android.Code.Classes.UI.Views.Base;
 using Put.Io.Client.Android.Code.Classes.Utilities;
 using Put.Io.Client.Android.Code.Classes.Entities;
 using Put.Io.Client.Android.Code.Classes.Utilities.Caches;
-using Put.Io.Client.Android.Code.Classes.XDM;
 
 namespace Put.Io.Client.Android.Code.Classes.UI.Views
 {
@@ -48,7 +46,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         {
             var extractions =
                 ArchiveRequestCache.GetInstance()
-                    .Values.Where(i => i.Status == "EXTRACTED" || i.Status == "ERROR")
+                    .GetAllArchiveRequests().Where(i => i.Status == "EXTRACTED" || i.Status == "ERROR")
                     .ToList();
             // Nothing has finished yet, so no dialog is shown.
             if (extractions.Count == 0)
@@ -86,7 +84,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                     : $"Looks like Put.io managed to extract the following set of files, '{extractionNames}'.";
             }
             
-            ShowInformation(message, nameof(DefaultInformationDialog));
+            ShowInformation(message, "DefaultInformationDialog");
             
             try
             {
@@ -101,7 +99,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                     var directory = (FileCache.GetInstance().Find(directoryId) ?? new Directory(directoryId)) as Directory;
                     directory?.GetFileList(_requestIdDirListRetrieval, true);
                 }
-                if (_currentViewType != Flags.ViewStateFlag.Browsed)
+                if (_currentViewType != PutIoViewType.File)
                 {
                     return;
                 }

@@ -24,7 +24,6 @@ using Java.IO;
 using Newtonsoft.Json;
 
 using Put.Io.Client.Android.Code.Classes.Entities;
-using Put.Io.Client.Android.Code.Classes.Entities.Attributes;
 using Put.Io.Client.Android.Code.Classes.UI.Adapters;
 using Put.Io.Client.Android.Code.Classes.UI.Controls;
 using Put.Io.Client.Android.Code.Classes.UI.Dialogs;
@@ -170,7 +169,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         {
             try
             {
-                _layoutManager = _currentViewType == PutIoViewType.Files && Utilities.Utilities.ShouldUseTabletLayout()
+                _layoutManager = _currentViewType == PutIoViewType.File && Utilities.Utilities.ShouldUseTabletLayout()
                     ? new CustomGridLayoutManager(Context, 400, GridLayoutManager.Vertical, false)
                     : new LinearLayoutManager(Activity, LinearLayoutManager.Vertical, false);
 

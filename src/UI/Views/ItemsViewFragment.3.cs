@@ -20,12 +20,7 @@ using Newtonsoft.Json;
 using Put.Io.Client.Android.Code.Classes.Entities;
 using Put.Io.Client.Android.Code.Classes.UI.Adapters;
 using Put.Io.Client.Android.Code.Classes.UI.Dialogs;
-using Put.Io.Client.Android.Code.Gestures;
-using Put.Io.Client.Android.Code.PutIo;
-using Put.Io.Client.Android.Code.PutIo.Entities;
-using Put.Io.Client.Android.Code.This;
 using File = Put.Io.Client.Android.Code.Classes.Entities.File;
-using MetaData = Put.Io.Client.Android.Code.Classes.Entities.MetaData;
 
 namespace Put.Io.Client.Android.Code.Classes.UI.Views
 {

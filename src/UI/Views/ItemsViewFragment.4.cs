@@ -52,7 +52,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             // The back button shows only in the Files view, below the root folder, and while
             // nothing is selected, so it shares the header row with neither the title nor the
             // select-all box being stretched.
-            _imgBackButton.Visibility = _currentViewType == PutIoViewType.Files && _currentDirectory.Id != _rootDirectory.Id && !anyItemSelected ? ViewStates.Visible : ViewStates.Gone;
+            _imgBackButton.Visibility = _currentViewType == PutIoViewType.File && _currentDirectory.Id != _rootDirectory.Id && !anyItemSelected ? ViewStates.Visible : ViewStates.Gone;
 
             var newFabMainResourceImage = !anyItemSelected ? 2131231117 : 2131231147;
 

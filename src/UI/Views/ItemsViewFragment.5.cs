@@ -26,18 +26,11 @@ using Java.Net;
 using Newtonsoft.Json;
 using Org.Json;
 using Put.Io.Client.Android.Code.Classes.Entities;
-using Put.Io.Client.Android.Code.Classes.ExceptionHandling;
-using Put.Io.Client.Android.Code.Classes.IO;
 using Put.Io.Client.Android.Code.Classes.UI.Activities;
 using Put.Io.Client.Android.Code.Classes.UI.Adapters;
 using Put.Io.Client.Android.Code.Classes.UI.Controls;
-using Put.Io.Client.Android.Code.Classes.UI.Filters;
-using Put.Io.Client.Android.Code.Classes.UI.Widgets;
 using Put.Io.Client.Android.Code.Classes.Utilities;
 using Put.Io.Client.Android.Code.Classes.Utilities.Caches;
-using Put.Io.Client.Android.UI.Helpers;
-using Put.Io.Client.Android.UI.Widgets;
-using Xamarin.Android.Crashlytics;
 using static Android.Support.V7.Widget.SearchView;
 using File = Put.Io.Client.Android.Code.Classes.Entities.File;
 using Directory = Put.Io.Client.Android.Code.Classes.Entities.Directory;
@@ -69,7 +62,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                 return;
             }
 
-            if (_currentViewType != PutIoViewType.Files)
+            if (_currentViewType != PutIoViewType.File)
                 return;
 
             Activity?.RunOnUiThread(() =>
@@ -82,7 +75,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
                 // Checked again on the UI thread because the user can switch views between the
                 // background check and this callback running.
-                if (_currentViewType != PutIoViewType.Files)
+                if (_currentViewType != PutIoViewType.File)
                     return;
 
                 // Search results own the list while searching. Applying a folder listing here
@@ -213,7 +206,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             {
                 // The loading dialog is always dismissed, even when the result is not applied to
                 // the list, so it cannot stay on screen.
-                if (_currentViewType != PutIoViewType.Files)
+                if (_currentViewType != PutIoViewType.File)
                 {
                     HideLoadingDialog();
                     return;
@@ -254,7 +247,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             {
                 // A move into a folder reloads only that folder if it is on screen. This handler
                 // shows no toast, because failures are reported by the move-out handler.
-                if (_currentViewType != PutIoViewType.Files || IsInSearchMode)
+                if (_currentViewType != PutIoViewType.File || IsInSearchMode)
                     return;
 
                 if (_currentDirectory != null && _currentDirectory.Id == sender.Id)
@@ -275,7 +268,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                 // left the Files view.
                 HideLoadingDialog();
 
-                if (_currentViewType != PutIoViewType.Files || IsInSearchMode)
+                if (_currentViewType != PutIoViewType.File || IsInSearchMode)
                     return;
 
                 if (actionStatus != RemoteActionStatus.Success)
@@ -305,7 +298,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                 // because deleted files can move there.
                 Trash.GetFileList(_requestIdTrashList, true);
 
-                if (_currentViewType != PutIoViewType.Files)
+                if (_currentViewType != PutIoViewType.File)
                     return;
 
                 if (actionStatus != RemoteActionStatus.Success)
@@ -358,7 +351,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         {
             Activity?.RunOnUiThread(() =>
             {
-                if (_currentViewType == PutIoViewType.Files)
+                if (_currentViewType == PutIoViewType.File)
                 {
                     // Reloads only when the file landed in the folder being shown.
                     if (sender.Id == _currentDirectory.Id && uploadStatus == Upload.UploadStatus.Success)

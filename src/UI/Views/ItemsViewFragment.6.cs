@@ -214,9 +214,9 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
                     // One dialog is shown for each completed extraction, and they all share the
                     // same tag.
-                    _informDialog.ShowInformation("Extraction Complete!",
-                        $"The following file has been extracted!\r\n\r\nLocation:{file.FilePath}\\{file.FileName}",
-                        "Close", null, null, "ExtractionCompletedQuickInformDialog");
+                    ShowInformation(
+                        $"The following file has been extracted!\r\n\r\nLocation:{FileCache.GetInstance().Find(file.ParentId.GetValueOrDefault())?.FileName}\\{file.FileName}",
+                        "ExtractionCompletedQuickInformDialog");
                 }
             });
         }
@@ -230,7 +230,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             Activity?.RunOnUiThread(() =>
             {
                 // Search results count only while the Files view is shown.
-                if(_currentViewType != PutIoViewType.Files)
+                if(_currentViewType != PutIoViewType.File)
                     return;
                 // The request id is removed before the query check, so a result for an older query
                 // still uses up its id.
@@ -269,7 +269,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             // those views the loading indicator shown here is left up.
             ShowLoading();
 
-            if (_currentViewType == PutIoViewType.Files)
+            if (_currentViewType == PutIoViewType.File)
             {
                 if (IsInSearchMode == false)
                 {
@@ -294,7 +294,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             if (!(sender is CheckBox chkSelectAll))
                 return;
 
-            if (_currentViewType == PutIoViewType.Files)
+            if (_currentViewType == PutIoViewType.File)
             {
                 if (chkSelectAll.Checked)
                     _fileItemAdapter.SelectAllFiles();
@@ -342,7 +342,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             // as null.
             SpinnerSortOptionItem sortOption = adapter?.GetSpinnerSortOption(position);
 
-            if (_currentViewType == PutIoViewType.Files)
+            if (_currentViewType == PutIoViewType.File)
             {
                 ApplyFileSort(_fileItemAdapter.GetFiles(), sortOption);
             }
@@ -362,7 +362,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
         private void LblViewTitle_OnLongClick(object sender, View.LongClickEventArgs longClickEventArgs)
         {
-            if (_currentViewType == PutIoViewType.Files)
+            if (_currentViewType == PutIoViewType.File)
             {
                 // The root folder cannot be renamed, so a long press on its title does nothing.
                 if (_rootDirectory.Id != _currentDirectory.Id)
@@ -413,7 +413,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
             // An input that is null passes this check, since the comparison is false when
             // inputText is null; only an empty or whitespace name is rejected.
-            if (result != InputDialog.DialogResult.Accept || inputText?.Trim().Length == 0)
+            if (result != InputDialog.DialogResult.Ok || inputText?.Trim().Length == 0)
                 return;
 
             // The dialog tag set when it was shown decides which action the text applies to; the
@@ -478,7 +478,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
                 // While browsing files outside search, upload into the folder being viewed instead
                 // of the configured location.
-                if (_currentViewType == PutIoViewType.Files && IsInSearchMode == false)
+                if (_currentViewType == PutIoViewType.File && IsInSearchMode == false)
                     uploadDirectory = _currentDirectory ?? _rootDirectory;
 
                 uploadDirectory.UploadFile(_requestIdFiles, selectedFile);

@@ -10,20 +10,13 @@ using Android.Support.V7.Widget;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using ModernHttpClient;
 using Newtonsoft.Json;
-using Put.Io.Client.Android.Code.Classes.ApiHelpers.ApiResponseClasses;
-using Put.Io.Client.Android.Code.Classes.ApiHelpers.ApiResponseClasses.FilesSearchEntities;
-using Put.Io.Client.Android.Code.Classes.ApiHelpers.ApiResponseClasses.TransfersListEntities;
-using Put.Io.Client.Android.Code.Classes.ApiHelpers.ApiResponseClasses.TrashList;
-using Put.Io.Client.Android.Code.Classes.ApiHelpers.ApiResponseClasses.UserProfileEntities;
 using Put.Io.Client.Android.Code.Classes.Entities;
 using Put.Io.Client.Android.Code.Classes.UI.Adapters;
 using Put.Io.Client.Android.Code.Classes.UI.Controls;
 using Put.Io.Client.Android.Code.Classes.UI.Dialogs;
 using Put.Io.Client.Android.Code.Classes.Utilities;
 using Put.Io.Client.Android.Code.Classes.Utilities.Caches;
-using Put.Io.Client.Fragments;
 using xdm;
 using Directory = Put.Io.Client.Android.Code.Classes.Entities.Directory;
 using DownloadManager = xdm.DownloadManager;
@@ -276,7 +269,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                     // archive, matching the order of downloadMethodOptions.
                     _downloadLinkDialog.SetDownloads(selectedItemsToDownload,
                         selectedOption == 0
-                            ? DownloadLinksDialog.DownloadMethod.IndividualDownloads
+                            ? DownloadLinksDialog.DownloadMethod.Individual
                             : DownloadLinksDialog.DownloadMethod.SingleArchive);
 
                     _downloadLinkDialog.Show(Activity.SupportFragmentManager, "ShowDownloadLinkDialog");
@@ -392,14 +385,14 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
             // Every view except Files and Downloads, including Transfers and Uploads, gets the
             // verb "terminate/delete".
-            if (viewType == PutIoViewType.Files)
+            if (viewType == PutIoViewType.File)
                 msg3 = "delete";
             else if (viewType == PutIoViewType.Downloads)
                 msg3 = "remove";
             else
                 msg3 = "terminate/delete";
 
-            if (viewType == PutIoViewType.Files)
+            if (viewType == PutIoViewType.File)
                 msg1 = "files";
             else if (viewType == PutIoViewType.Transfers)
                 msg1 = "transfers";
@@ -408,7 +401,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             else
                 msg1 = "downloads";
 
-            if (viewType == PutIoViewType.Files)
+            if (viewType == PutIoViewType.File)
                 msg2 = "RemoveFiles";
             else if (viewType == PutIoViewType.Transfers)
                 msg2 = "RemoveTransfers";
@@ -450,7 +443,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         private void FabRenameSelectedFile_OnClick(object sender, EventArgs eventArgs)
         {
             // Renaming applies only to the Files view.
-            if (_currentViewType != PutIoViewType.Files) return;
+            if (_currentViewType != PutIoViewType.File) return;
 
             List<File> filesToRename = _fileItemAdapter.SelectedFiles;
             // Exactly one file is expected here. First() below throws if the selection is empty.

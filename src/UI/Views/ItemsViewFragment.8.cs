@@ -192,7 +192,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         private void ShareFileDialog_OnOptionSelected(object sender, ShareFileDialog.DialogResult result, string name, string message, string receiverEmailAddress)
         {
             _shareFileDialog.Dismiss();
-            if (result != ShareFileDialog.DialogResult.OK) return;
+            if (result != ShareFileDialog.DialogResult.Ok) return;
 
             // Sharing by e-mail acts only on the first selected item.
             var file = _fileItemAdapter.SelectedFiles?.FirstOrDefault();
@@ -216,7 +216,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         private void SelectFriendsDialog_OnOptionSelected(SelectFriendsDialog sender, List<Friend> selectedFriends, SelectFriendsDialog.DialogResult result)
         {
             _selectFriendsDialog.Dismiss();
-            if (result != SelectFriendsDialog.DialogResult.OK) return;
+            if (result != SelectFriendsDialog.DialogResult.Ok) return;
 
             var file = _fileItemAdapter.SelectedFiles;
             if (file == null || !file.Any()) return;
@@ -256,7 +256,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             // key.
             base.OnBackButtonPressed();
 
-            if (_currentViewType == PutIoViewType.Files)
+            if (_currentViewType == PutIoViewType.File)
             {
                 // The first back press clears any selection, and only a later press navigates.
                 // This order is the same in every view.
@@ -385,7 +385,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         {
             // Server search applies only to the file list. Other views filter locally in
             // OnSearchFilterChanged.
-            if (_currentViewType != PutIoViewType.Files) return;
+            if (_currentViewType != PutIoViewType.File) return;
 
             _mainActivity.SetSearchLoadingStatus(true);
             // An empty or blank filter doesn't contact the server. An empty result is passed
@@ -408,7 +408,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             // Filter text changes are ignored while not in search mode.
             if (!IsInSearchMode) return;
 
-            if (_currentViewType == PutIoViewType.Files)
+            if (_currentViewType == PutIoViewType.File)
             {
                 SearchFiles(filterText);
             }
@@ -436,7 +436,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         {
             base.OnSearchModeChanged(isInSearchMode);
 
-            if (_currentViewType == PutIoViewType.Files)
+            if (_currentViewType == PutIoViewType.File)
             {
                 // Leaving search mode reloads the current folder, replacing the search results on
                 // screen.
@@ -475,7 +475,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
             // Periodic refresh reloads only the visible list. The trailing true is passed on every
             // refresh call.
-            if (_currentViewType == PutIoViewType.Files)
+            if (_currentViewType == PutIoViewType.File)
             {
                 _currentDirectory.GetFileList(_requestIdDirListRetrieval, true);
             }
@@ -543,7 +543,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         private bool LstDrawerOptions_OnFilesItemSelected(bool check = true)
         {
             // With check false, the view reloads even if it is already showing.
-            if (_currentViewType != PutIoViewType.Files || !check)
+            if (_currentViewType != PutIoViewType.File || !check)
             {
                 _layoutSwipeRefresh.Enabled = true;
                 _spnSortBy.Visibility = ViewStates.Visible;

@@ -8,7 +8,6 @@ using Android.Views.Animations;
 using Android.Widget;
 using Java.IO;
 using Put.Io.Client.Android.Code.Classes.Entities;
-using Put.Io.Client.Android.Code.Classes.Exceptions;
 using Put.Io.Client.Android.Code.Classes.Utilities.Caches;
 using Put.Io.Client.Android.Code.Classes.UI.Views;
 using Uri = Android.Net.Uri;
@@ -21,8 +20,6 @@ using Android.Support.V7.App;
 using Java.Security;
 using Java.Security.Cert;
 using Newtonsoft.Json;
-using Put.Io.Client.Android.Code.Classes.Enums;
-using Put.Io.Client.Android.Code.Classes.Repositories;
 using Put.Io.Client.Android.Code.Classes.UI.Adapters;
 using Put.Io.Client.Android.Code.Classes.Utilities;
 using xdm;
@@ -32,7 +29,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 {
     public partial class ItemsViewFragment : ControlledViewFragment
     {
-        private ElriDorViewType _currentViewType = ElriDorViewType.Unknown;
+        private PutIoViewType _currentViewType = PutIoViewType.Unknown;
         private readonly OvershootInterpolator _overshootInterpolator = new OvershootInterpolator();
         private readonly RequestIdListContainer _requestIdFiles = new RequestIdListContainer();
         private readonly RequestIdListContainer _requestIdTransfers = new RequestIdListContainer();
@@ -93,14 +90,14 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                 // Loads the folder from what is already cached (false) so the list can show right
                 // away; the loading indicator stays up until results arrive on
                 // _requestIdDirListRetrieval.
-                directory.GetFileList(_requestIdDirListRetrieval, false).ConfigureAwait(false);
+                directory.GetFileList(_requestIdDirListRetrieval, false);
 
                 // HasAnything is read before the first GetFileList call. A folder that already
                 // holds cached content is also refreshed from the server (true); an empty one
                 // skips the second request.
                 if (hasAnything)
                 {
-                    directory.GetFileList(_requestIdDirListRetrieval, true).ConfigureAwait(false);
+                    directory.GetFileList(_requestIdDirListRetrieval, true);
                 }
             }
             else if (fileItemView?.FileDetail is Video)
@@ -159,7 +156,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                 // locally.
                 var directory = new Directory(uploadItemView.UploadDetail.FileOnRemote.GetValueOrDefault());
                 
-                directory.GetFileList(_requestIdDirListRetrieval, true).ConfigureAwait(false);
+                directory.GetFileList(_requestIdDirListRetrieval, true);
                 _mainActivity.ResetFragmentUpdateTimer();
                 return;
             }

@@ -513,15 +513,15 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         /// </summary>
         private bool IsStartupMediaScanEnabled()
         {
-            return ApplicationSettings.GetInstance().MediaScanFrequencyValue == (int) ApplicationSettings.MediaScanFrequency.Automatic ||
+            return ApplicationSettings.GetInstance().MediaScanFrequencyValue == (int) ApplicationSettings.MediaScanFrequency.AutomaticEvery5Minutes ||
                    ApplicationSettings.GetInstance().MediaScanFrequencyValue == (int) ApplicationSettings.MediaScanFrequency.AutomaticEvery10Minutes ||
                    ApplicationSettings.GetInstance().MediaScanFrequencyValue == (int) ApplicationSettings.MediaScanFrequency.AutomaticEvery30Minutes ||
-                   ApplicationSettings.GetInstance().MediaScanFrequencyValue == (int) ApplicationSettings.MediaScanFrequency.OnStartup;
+                   ApplicationSettings.GetInstance().MediaScanFrequencyValue == (int) ApplicationSettings.MediaScanFrequency.HybridAtStartupAndOnlyAfterTransferCompletes;
         }
 
         private bool IsTimelyMediaScanEnabled()
         {
-            return ApplicationSettings.GetInstance().MediaScanFrequencyValue == (int) ApplicationSettings.MediaScanFrequency.Automatic ||
+            return ApplicationSettings.GetInstance().MediaScanFrequencyValue == (int) ApplicationSettings.MediaScanFrequency.AutomaticEvery5Minutes ||
                    ApplicationSettings.GetInstance().MediaScanFrequencyValue == (int) ApplicationSettings.MediaScanFrequency.AutomaticEvery10Minutes ||
                    ApplicationSettings.GetInstance().MediaScanFrequencyValue == (int) ApplicationSettings.MediaScanFrequency.AutomaticEvery30Minutes;
         }
@@ -723,7 +723,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                 return;
             }
 
-            if (frequency == ApplicationSettings.MediaScanFrequency.Automatic)
+            if (frequency == ApplicationSettings.MediaScanFrequency.AutomaticEvery5Minutes)
             {
                 _timer.Interval = 300000;
                 _timer.Start();

@@ -10,7 +10,6 @@ using Java.Lang;
 using Put.Io.Client.Android.Code.Classes.Entities;
 using Put.Io.Client.Android.Code.Classes.UI.Dialogs;
 using Put.Io.Client.Android.Code.Classes.Utilities;
-using Putio.Io.Client.Android;
 using System;
 using System.Linq;
 

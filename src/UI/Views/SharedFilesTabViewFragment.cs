@@ -15,7 +15,6 @@ using Put.Io.Client.Android.Code.Classes.UI.Controls;
 using Put.Io.Client.Android.Code.Classes.UI.Dialogs;
 using Put.Io.Client.Android.Code.Classes.Utilities;
 using Put.Io.Client.Android.Code.Classes.Utilities.Caches;
-using Putio.Io.Client.Android;
 using System.Collections.Generic;
 
 namespace Put.Io.Client.Android.Code.Classes.UI.Views

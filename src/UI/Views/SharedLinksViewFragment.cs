@@ -5,6 +5,7 @@ using Android.Support.V4.App;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
+using Put.Io.Client.Android.Code.Classes.Entities;
 using Put.Io.Client.Android.Code.Classes.UI.Adapters;
 using Put.Io.Client.Android.Code.Classes.UI.Controls;
 using Put.Io.Client.Android.Code.Classes.UI.Dialogs;

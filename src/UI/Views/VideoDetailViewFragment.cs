@@ -412,7 +412,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         {
             _selectFriendsDialog.Dismiss();
 
-            if (result != SelectFriendsDialog.DialogResult.Shared)
+            if (result != SelectFriendsDialog.DialogResult.Ok)
                 return;
 
             Utilities.Utilities.ShowLoadingDialog(Activity as AppCompatActivity, _loadingDialog, "Sharing File", "Please wait while we ask Put.io to share the file you selected...", "VideoDetailViewFragment.ShowLoadingDialog");
@@ -423,7 +423,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         {
             _shareFileDialog.Dismiss();
 
-            if (result != ShareFileDialog.DialogResult.Shared)
+            if (result != ShareFileDialog.DialogResult.Ok)
                 return;
 
             Utilities.Utilities.ShowLoadingDialog(Activity as AppCompatActivity, _loadingDialog, "Sharing File", "Please wait while we ask Put.io to share the file you selected...", "VideoDetailViewFragment.ShowLoadingDialog");
@@ -439,7 +439,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
                 // A dismissed dialog or no selection does nothing. Options are 0 for the original
                 // file and 1 for the converted MP4.
-                if (selectedOption == -1 || result != MultiOptionDialog.DialogResult.OK)
+                if (selectedOption == -1 || result != MultiOptionDialog.DialogResult.Ok)
                     return;
 
                 if (multiOptionDialog.Tag == "DownloadBetweenOriginalOrMp4")
@@ -492,7 +492,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                 _fileNameInputDialog.Dismiss();
 
             // An empty or blank name is ignored, so the file is never renamed to nothing.
-            if (result != InputDialog.DialogResult.OK || string.IsNullOrWhiteSpace(inputText))
+            if (result != InputDialog.DialogResult.Ok || string.IsNullOrWhiteSpace(inputText))
                 return;
 
             Utilities.Utilities.ShowLoadingDialog(Activity as AppCompatActivity, _loadingDialog, "Renaming File", "Please wait while we rename the file.", "VideoDetailViewFragment.ShowLoadingDialog");
@@ -671,7 +671,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                 _loadingDialog.SetContent("Getting the subtitle details");
                 // The loading dialog stays open with new text because fetching subtitles is the
                 // next step; it is closed only in the subtitle handler.
-                sender.GetSubtitles(_subtitleRequestIdContainer, automaticDownload: false);
+                sender.GetSubtitles(_subtitleRequestIdContainer, forceReload: false);
             });
         }
 
@@ -697,7 +697,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
                 _loadingDialog.SetTitle("Getting Subtitles");
                 _loadingDialog.SetContent("Getting the subtitle details");
-                sender.GetSubtitles(_subtitleRequestIdContainer, automaticDownload: false);
+                sender.GetSubtitles(_subtitleRequestIdContainer, forceReload: false);
             });
         }
 
@@ -1037,7 +1037,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                 {
                     // Polling stops once conversion finishes or fails, since the status will no
                     // longer change.
-                    if (conversionStatus.ProgressStatus == VideoConversion.Status.Completed || conversionStatus.ProgressStatus == VideoConversion.Status.ERROR)
+                    if (conversionStatus.ProgressStatus == VideoConversion.Status.Completed || conversionStatus.ProgressStatus == VideoConversion.Status.NotAvailable)
                         _timer.Stop();
 
                     if (conversionStatus.ProgressStatus == VideoConversion.Status.Completed)
@@ -1278,7 +1278,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             _currentVideo.GetNextMediaFile(_fileRequestIdContainer);
             // The lookup container marks this request as a badge check so its reply does not start
             // playback.
-            _currentVideo.GetSubtitles(_subtitleLookupRequestIdContainer, automaticDownload: false);
+            _currentVideo.GetSubtitles(_subtitleLookupRequestIdContainer, forceReload: false);
 
             if (validImdbMetaData)
                 _currentVideo.GetMediaDetails(_imdbRatingRequestIdContainer);

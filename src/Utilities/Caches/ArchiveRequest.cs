@@ -18,6 +18,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches
         public long RequestId { get; set; }
         public string FileName { get; set; }
         public long ParentDirectoryId { get; set; }
+        public long? SourceFileReference { get; set; }
 
         /// <summary>
         /// Ignored by SQLite, so Status is never stored and every restored row reads "Unknown".

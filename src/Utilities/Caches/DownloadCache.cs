@@ -53,11 +53,11 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches
                 var results = connection.Query<Download>("SELECT * FROM Download");
                 foreach (var result in results)
                 {
-                    // Any download that was not completed comes back as Idle after a restart,
+                    // Any download that was not completed comes back as NotDownloading after a restart,
                     // because no transfer survives the process.
                     result.DownloadStatus = result.Completed
                         ? Download.Status.Completed
-                        : Download.Status.Idle;
+                        : Download.Status.NotDownloading;
                     AddDownloadDetail(result);
                 }
 

@@ -88,14 +88,14 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches
                 }
                 catch { }
 
-                // Rows left Pending or Idle belong to uploads that cannot still be running after a
+                // Rows left Pending or Queued belong to uploads that cannot still be running after a
                 // restore, so they are shown as Cancelled; only the in-memory copy is changed
                 // here.
                 List<Upload> results = connection.Connection.Query<Upload>("SELECT * FROM Upload");
 
                 foreach (Upload item in results)
                 {
-                    if (item.Status == Upload.UploadStatus.Pending || item.Status == Upload.UploadStatus.Idle)
+                    if (item.Status == Upload.UploadStatus.Pending || item.Status == Upload.UploadStatus.Queued)
                     {
                         item.Status = Upload.UploadStatus.Cancelled;
                     }

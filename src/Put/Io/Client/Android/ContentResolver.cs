@@ -3,7 +3,7 @@ using Android.Webkit;
 using Java.IO;
 using Put.Io.Client.Android.Code.Classes.Utilities;
 
-namespace Put.Io.Client.Android
+namespace Put.Io.Client.Android.Code.Classes.Utilities
 {
     class ContentResolver
     {

@@ -1789,7 +1789,7 @@ namespace Put.Io.Client.Android
                     }
                 });
             }
-            else if (actionStatus == RemoteActionStatus.LoginFailure)
+            else if (actionStatus == RemoteActionStatus.PermissionDenied)
             {
                 //We need to re-login.
                 RunOnUiThread(() =>

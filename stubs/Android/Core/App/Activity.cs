@@ -1,0 +1,245 @@
+// Stands in for Mono.Android's Android.App.Activity and Result.
+using System;
+using Android.Content;
+using Android.Content.PM;
+using Android.OS;
+using Android.Views;
+
+namespace Android.App
+{
+    /// <summary>
+    /// Result code an activity hands back.
+    /// </summary>
+    public enum Result
+    {
+        Canceled = 0,
+        Ok = -1,
+        FirstUser = 1
+    }
+
+    /// <summary>
+    /// One screen of the app. The lifecycle methods are called by the host's activity driver.
+    /// </summary>
+    public class Activity : ContextThemeWrapper
+    {
+        private View _contentView;
+        private FragmentManager _fragmentManager;
+
+        /// <summary>
+        /// Creates an activity (the host does this).
+        /// </summary>
+        public Activity()
+        {
+        }
+
+        /// <summary>
+        /// The intent that started the activity.
+        /// </summary>
+        public virtual Intent Intent { get; set; }
+
+        /// <summary>
+        /// The activity's window (set up by the host's window model; null until then).
+        /// </summary>
+        public virtual Window Window { get; internal set; }
+
+        /// <summary>
+        /// The inflater for option menus (set up by the host's menu model; null until then).
+        /// </summary>
+        public virtual MenuInflater MenuInflater { get; internal set; }
+
+        /// <summary>
+        /// The platform fragment manager of the activity.
+        /// </summary>
+        public virtual FragmentManager FragmentManager => _fragmentManager ??= new FragmentManager(this);
+
+        /// <summary>
+        /// The title of the activity.
+        /// </summary>
+        public virtual string Title { get; set; }
+
+        /// <summary>
+        /// Whether Finish has been called.
+        /// </summary>
+        internal bool IsFinishRequested { get; private set; }
+
+        /// <summary>
+        /// The result set for the caller.
+        /// </summary>
+        internal Result ResultCode { get; private set; } = Result.Canceled;
+
+        /// <summary>
+        /// The view set as the activity's content, or null.
+        /// </summary>
+        internal View ContentView => _contentView;
+
+        /// <summary>
+        /// The activity is being created.
+        /// </summary>
+        protected virtual void OnCreate(Bundle savedInstanceState)
+        {
+        }
+
+        /// <summary>
+        /// The activity becomes visible.
+        /// </summary>
+        protected virtual void OnStart()
+        {
+        }
+
+        /// <summary>
+        /// The activity comes to the foreground.
+        /// </summary>
+        protected virtual void OnResume()
+        {
+        }
+
+        /// <summary>
+        /// The activity leaves the foreground.
+        /// </summary>
+        protected virtual void OnPause()
+        {
+        }
+
+        /// <summary>
+        /// The activity is no longer visible.
+        /// </summary>
+        protected virtual void OnStop()
+        {
+        }
+
+        /// <summary>
+        /// The activity is being destroyed.
+        /// </summary>
+        protected virtual void OnDestroy()
+        {
+        }
+
+        /// <summary>
+        /// Saves state before the activity may be destroyed.
+        /// </summary>
+        protected virtual void OnSaveInstanceState(Bundle outState)
+        {
+        }
+
+        /// <summary>
+        /// Restores state saved by OnSaveInstanceState.
+        /// </summary>
+        protected virtual void OnRestoreInstanceState(Bundle savedInstanceState)
+        {
+        }
+
+        /// <summary>
+        /// An activity started with StartActivityForResult has finished.
+        /// </summary>
+        protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data)
+        {
+        }
+
+        /// <summary>
+        /// The user pressed back; finishes the activity.
+        /// </summary>
+        public virtual void OnBackPressed()
+        {
+            Finish();
+        }
+
+        /// <summary>
+        /// Fills the options menu; true to show it.
+        /// </summary>
+        public virtual bool OnCreateOptionsMenu(IMenu menu)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// An options menu item was selected; true when handled.
+        /// </summary>
+        public virtual bool OnOptionsItemSelected(IMenuItem item)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// The answer to a permission request.
+        /// </summary>
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
+        {
+        }
+
+        /// <summary>
+        /// Sets the content from a layout resource (inflation comes with the host's layout model).
+        /// </summary>
+        public virtual void SetContentView(int layoutResID)
+        {
+        }
+
+        /// <summary>
+        /// Sets the content view.
+        /// </summary>
+        public virtual void SetContentView(View view)
+        {
+            _contentView = view;
+        }
+
+        /// <summary>
+        /// The view with the id in the content, or null.
+        /// </summary>
+        public virtual View FindViewById(int id)
+        {
+            return _contentView?.FindViewById<View>(id);
+        }
+
+        /// <summary>
+        /// The view with the id in the content as <typeparamref name="T"/>, or null.
+        /// </summary>
+        public T FindViewById<T>(int id) where T : View
+        {
+            return FindViewById(id) as T;
+        }
+
+        /// <summary>
+        /// Asks for a window feature before the content is set.
+        /// </summary>
+        public bool RequestWindowFeature(WindowFeatures featureId)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Ends the activity.
+        /// </summary>
+        public virtual void Finish()
+        {
+            IsFinishRequested = true;
+        }
+
+        /// <summary>
+        /// Sets the animations of the next transition.
+        /// </summary>
+        public void OverridePendingTransition(int enterAnim, int exitAnim)
+        {
+        }
+
+        /// <summary>
+        /// Whether a touch outside a dialog-styled activity finishes it.
+        /// </summary>
+        public void SetFinishOnTouchOutside(bool finish)
+        {
+        }
+
+        /// <summary>
+        /// Starts an activity whose result comes back to OnActivityResult (through the host's activity driver).
+        /// </summary>
+        public virtual void StartActivityForResult(Intent intent, int requestCode)
+        {
+        }
+
+        /// <summary>
+        /// Runs the action on the UI thread.
+        /// </summary>
+        public void RunOnUiThread(Action action)
+        {
+            Looper.RunOnMainThread(action);
+        }
+    }
+}

@@ -1,0 +1,259 @@
+// Stands in for Mono.Android's platform fragments: Android.App.Fragment, DialogFragment, FragmentManager, FragmentTransaction.
+using System.Collections.Generic;
+using Android.Content;
+using Android.OS;
+using Android.Views;
+
+namespace Android.App
+{
+    /// <summary>
+    /// A platform (non-support) fragment.
+    /// </summary>
+    public class Fragment : Java.Lang.Object
+    {
+        /// <summary>
+        /// Creates a fragment.
+        /// </summary>
+        public Fragment()
+        {
+        }
+
+        /// <summary>
+        /// The activity the fragment is attached to, or null.
+        /// </summary>
+        public Activity Activity { get; internal set; }
+
+        /// <summary>
+        /// The fragment's arguments.
+        /// </summary>
+        public Bundle Arguments { get; set; }
+
+        /// <summary>
+        /// The tag the fragment was added with.
+        /// </summary>
+        public string Tag { get; internal set; }
+
+        /// <summary>
+        /// Whether the fragment is added to an activity.
+        /// </summary>
+        public bool IsAdded => Activity != null;
+
+        /// <summary>
+        /// The fragment is being created.
+        /// </summary>
+        public virtual void OnCreate(Bundle savedInstanceState)
+        {
+        }
+
+        /// <summary>
+        /// Creates the fragment's view; null for a fragment without one.
+        /// </summary>
+        public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// The fragment becomes visible.
+        /// </summary>
+        public virtual void OnStart()
+        {
+        }
+
+        /// <summary>
+        /// The fragment comes to the foreground.
+        /// </summary>
+        public virtual void OnResume()
+        {
+        }
+
+        /// <summary>
+        /// Saves state before the fragment may be destroyed.
+        /// </summary>
+        public virtual void OnSaveInstanceState(Bundle outState)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A platform fragment that shows a dialog.
+    /// </summary>
+    public class DialogFragment : Fragment, IDialogInterfaceOnCancelListener, IDialogInterfaceOnDismissListener
+    {
+        /// <summary>
+        /// Creates a dialog fragment.
+        /// </summary>
+        public DialogFragment()
+        {
+        }
+
+        /// <summary>
+        /// The dialog, once created.
+        /// </summary>
+        public Dialog Dialog { get; internal set; }
+
+        /// <summary>
+        /// Whether back cancels the dialog.
+        /// </summary>
+        public bool Cancelable { get; set; } = true;
+
+        /// <summary>
+        /// Creates the dialog.
+        /// </summary>
+        public virtual Dialog OnCreateDialog(Bundle savedInstanceState)
+        {
+            return new Dialog(Activity);
+        }
+
+        /// <summary>
+        /// Adds the fragment to the manager under the tag, which shows the dialog.
+        /// </summary>
+        public virtual void Show(FragmentManager manager, string tag)
+        {
+            manager.BeginTransaction().Add(this, tag).Commit();
+        }
+
+        /// <summary>
+        /// Closes the dialog and removes the fragment.
+        /// </summary>
+        public virtual void Dismiss()
+        {
+            Dialog?.Dismiss();
+            Manager?.BeginTransaction().Remove(this).Commit();
+        }
+
+        /// <summary>
+        /// The dialog was cancelled.
+        /// </summary>
+        public virtual void OnCancel(IDialogInterface dialog)
+        {
+        }
+
+        /// <summary>
+        /// The dialog was dismissed.
+        /// </summary>
+        public virtual void OnDismiss(IDialogInterface dialog)
+        {
+        }
+
+        /// <summary>
+        /// The manager the fragment was added to.
+        /// </summary>
+        internal FragmentManager Manager { get; set; }
+    }
+
+    /// <summary>
+    /// Keeps the platform fragments of an activity.
+    /// </summary>
+    public class FragmentManager : Java.Lang.Object
+    {
+        private readonly List<Fragment> _fragments = new List<Fragment>();
+
+        internal FragmentManager(Activity activity)
+        {
+            Activity = activity;
+        }
+
+        /// <summary>
+        /// The activity the manager belongs to.
+        /// </summary>
+        internal Activity Activity { get; }
+
+        /// <summary>
+        /// The added fragments.
+        /// </summary>
+        internal IList<Fragment> Fragments => _fragments;
+
+        /// <summary>
+        /// Starts a set of changes.
+        /// </summary>
+        public FragmentTransaction BeginTransaction()
+        {
+            return new FragmentTransaction(this);
+        }
+
+        /// <summary>
+        /// The added fragment with the tag, or null.
+        /// </summary>
+        public Fragment FindFragmentByTag(string tag)
+        {
+            lock (_fragments)
+            {
+                return _fragments.Find(i => i.Tag == tag);
+            }
+        }
+
+        internal void Add(Fragment fragment, string tag)
+        {
+            lock (_fragments)
+            {
+                fragment.Tag = tag;
+                fragment.Activity = Activity;
+                if (fragment is DialogFragment dialogFragment)
+                {
+                    dialogFragment.Manager = this;
+                }
+
+                if (!_fragments.Contains(fragment))
+                {
+                    _fragments.Add(fragment);
+                }
+            }
+        }
+
+        internal void Remove(Fragment fragment)
+        {
+            lock (_fragments)
+            {
+                _fragments.Remove(fragment);
+                fragment.Activity = null;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A set of fragment changes applied on Commit.
+    /// </summary>
+    public class FragmentTransaction : Java.Lang.Object
+    {
+        private readonly FragmentManager _manager;
+        private readonly List<System.Action> _changes = new List<System.Action>();
+
+        internal FragmentTransaction(FragmentManager manager)
+        {
+            _manager = manager;
+        }
+
+        /// <summary>
+        /// Adds a fragment without a view under a tag.
+        /// </summary>
+        public FragmentTransaction Add(Fragment fragment, string tag)
+        {
+            _changes.Add(() => _manager.Add(fragment, tag));
+            return this;
+        }
+
+        /// <summary>
+        /// Removes a fragment.
+        /// </summary>
+        public FragmentTransaction Remove(Fragment fragment)
+        {
+            _changes.Add(() => _manager.Remove(fragment));
+            return this;
+        }
+
+        /// <summary>
+        /// Applies the changes.
+        /// </summary>
+        public int Commit()
+        {
+            foreach (System.Action change in _changes)
+            {
+                change();
+            }
+
+            _changes.Clear();
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,294 @@
+// Stands in for Mono.Android's Android.App system services: notifications, downloads, alarms and pending intents.
+using System;
+using System.Collections.Generic;
+using Android.Content;
+
+namespace Android.App
+{
+    /// <summary>
+    /// Flags of a notification.
+    /// </summary>
+    [Flags]
+    public enum NotificationFlags
+    {
+        OngoingEvent = 0x2,
+        AutoCancel = 0x10,
+        NoClear = 0x20
+    }
+
+    /// <summary>
+    /// Importance of a notification channel.
+    /// </summary>
+    public enum NotificationImportance
+    {
+        None = 0,
+        Min = 1,
+        Low = 2,
+        Default = 3,
+        High = 4
+    }
+
+    /// <summary>
+    /// Flags of a pending intent.
+    /// </summary>
+    [Flags]
+    public enum PendingIntentFlags
+    {
+        CancelCurrent = 0x10000000
+    }
+
+    /// <summary>
+    /// Kinds of alarms.
+    /// </summary>
+    public enum AlarmType
+    {
+        ElapsedRealtimeWakeup = 2
+    }
+
+    /// <summary>
+    /// When the download manager shows a notification.
+    /// </summary>
+    public enum DownloadVisibility
+    {
+        VisibleNotifyCompleted = 1
+    }
+
+    /// <summary>
+    /// A notification.
+    /// </summary>
+    public class Notification : Java.Lang.Object
+    {
+        /// <summary>
+        /// The intent started when the notification is tapped.
+        /// </summary>
+        public PendingIntent ContentIntent;
+
+        /// <summary>
+        /// The notification's flags.
+        /// </summary>
+        public NotificationFlags Flags;
+
+        /// <summary>
+        /// Creates an empty notification (builders fill it).
+        /// </summary>
+        public Notification()
+        {
+        }
+    }
+
+    /// <summary>
+    /// A channel notifications are posted to.
+    /// </summary>
+    public sealed class NotificationChannel : Java.Lang.Object
+    {
+        /// <summary>
+        /// A channel with an id, a user-visible name and an importance.
+        /// </summary>
+        public NotificationChannel(string id, string name, NotificationImportance importance)
+        {
+            Id = id;
+            Name = name;
+            Importance = importance;
+        }
+
+        /// <summary>
+        /// The channel id.
+        /// </summary>
+        internal string Id { get; }
+
+        /// <summary>
+        /// The name shown to the user.
+        /// </summary>
+        internal string Name { get; }
+
+        /// <summary>
+        /// The importance.
+        /// </summary>
+        internal NotificationImportance Importance { get; }
+    }
+
+    /// <summary>
+    /// The notification service: keeps the posted notifications and the channels.
+    /// </summary>
+    public class NotificationManager : Java.Lang.Object
+    {
+        private readonly Dictionary<int, Notification> _posted = new Dictionary<int, Notification>();
+        private readonly Dictionary<string, NotificationChannel> _channels = new Dictionary<string, NotificationChannel>();
+
+        internal NotificationManager()
+        {
+        }
+
+        /// <summary>
+        /// Posts or replaces a notification.
+        /// </summary>
+        public void Notify(int id, Notification notification)
+        {
+            lock (_posted)
+            {
+                _posted[id] = notification;
+            }
+        }
+
+        /// <summary>
+        /// Removes a notification.
+        /// </summary>
+        public void Cancel(int id)
+        {
+            lock (_posted)
+            {
+                _posted.Remove(id);
+            }
+        }
+
+        /// <summary>
+        /// Creates or updates a channel.
+        /// </summary>
+        public void CreateNotificationChannel(NotificationChannel channel)
+        {
+            lock (_channels)
+            {
+                _channels[channel.Id] = channel;
+            }
+        }
+
+        /// <summary>
+        /// The posted notifications by id.
+        /// </summary>
+        internal IReadOnlyDictionary<int, Notification> Posted
+        {
+            get
+            {
+                lock (_posted)
+                {
+                    return new Dictionary<int, Notification>(_posted);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// An intent to be started later on the app's behalf.
+    /// </summary>
+    public sealed class PendingIntent : Java.Lang.Object
+    {
+        private PendingIntent(Intent intent)
+        {
+            Intent = intent;
+        }
+
+        /// <summary>
+        /// The intent to start.
+        /// </summary>
+        internal Intent Intent { get; }
+
+        /// <summary>
+        /// A pending intent that starts an activity.
+        /// </summary>
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            return new PendingIntent(intent);
+        }
+    }
+
+    /// <summary>
+    /// The alarm service: keeps the alarms set (the stand-in does not fire them).
+    /// </summary>
+    public class AlarmManager : Java.Lang.Object
+    {
+        private readonly List<PendingIntent> _alarms = new List<PendingIntent>();
+
+        internal AlarmManager()
+        {
+        }
+
+        /// <summary>
+        /// Sets an alarm.
+        /// </summary>
+        public void Set(AlarmType type, long triggerAtMillis, PendingIntent operation)
+        {
+            lock (_alarms)
+            {
+                _alarms.Add(operation);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The system download service: keeps the requests enqueued (the stand-in does not download them).
+    /// </summary>
+    public class DownloadManager : Java.Lang.Object
+    {
+        private readonly List<Request> _requests = new List<Request>();
+
+        internal DownloadManager()
+        {
+        }
+
+        /// <summary>
+        /// Enqueues a download; returns its id.
+        /// </summary>
+        public long Enqueue(Request request)
+        {
+            lock (_requests)
+            {
+                _requests.Add(request);
+                return _requests.Count;
+            }
+        }
+
+        /// <summary>
+        /// A download request.
+        /// </summary>
+        public class Request : Java.Lang.Object
+        {
+            /// <summary>
+            /// A request to download <paramref name="uri"/>.
+            /// </summary>
+            public Request(Android.Net.Uri uri)
+            {
+                Uri = uri;
+            }
+
+            /// <summary>
+            /// What to download.
+            /// </summary>
+            internal Android.Net.Uri Uri { get; }
+
+            /// <summary>
+            /// Where to save it.
+            /// </summary>
+            internal Android.Net.Uri DestinationUri { get; private set; }
+
+            /// <summary>
+            /// When to show a notification.
+            /// </summary>
+            internal DownloadVisibility NotificationVisibility { get; private set; }
+
+            /// <summary>
+            /// Sets where the file is saved.
+            /// </summary>
+            public Request SetDestinationUri(Android.Net.Uri uri)
+            {
+                DestinationUri = uri;
+                return this;
+            }
+
+            /// <summary>
+            /// Sets when a notification is shown.
+            /// </summary>
+            public Request SetNotificationVisibility(DownloadVisibility visibility)
+            {
+                NotificationVisibility = visibility;
+                return this;
+            }
+
+            /// <summary>
+            /// Lets the media scanner pick up the file.
+            /// </summary>
+            public void AllowScanningByMediaScanner()
+            {
+            }
+        }
+    }
+}
