@@ -397,7 +397,9 @@ namespace xdm
         {
             for (var redirects = 0; ; redirects++)
             {
-                var request = new HttpRequestMessage(HttpMethod.Get, HostMapping.Map(url));
+                var mapped = Java.Net.StandInHosts.Map(url.ToString())
+                    ?? throw new HttpRequestException($"No network: the device can't reach {url.GetLeftPart(UriPartial.Authority)}.");
+                var request = new HttpRequestMessage(HttpMethod.Get, mapped);
                 if (offset > 0)
                 {
                     request.Headers.Range = new RangeHeaderValue(offset, null);

@@ -24,6 +24,8 @@ namespace Android.App
     {
         private View _contentView;
         private FragmentManager _fragmentManager;
+        private Window _window;
+        private MenuInflater _menuInflater;
 
         /// <summary>
         /// Creates an activity (the host does this).
@@ -38,14 +40,14 @@ namespace Android.App
         public virtual Intent Intent { get; set; }
 
         /// <summary>
-        /// The activity's window (set up by the host's window model; null until then).
+        /// The activity's window.
         /// </summary>
-        public virtual Window Window { get; internal set; }
+        public virtual Window Window => _window ??= new Window(this);
 
         /// <summary>
-        /// The inflater for option menus (set up by the host's menu model; null until then).
+        /// The inflater for option menus.
         /// </summary>
-        public virtual MenuInflater MenuInflater { get; internal set; }
+        public virtual MenuInflater MenuInflater => _menuInflater ??= new MenuInflater(this);
 
         /// <summary>
         /// The platform fragment manager of the activity.

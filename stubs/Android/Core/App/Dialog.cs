@@ -11,6 +11,7 @@ namespace Android.App
     public class Dialog : Java.Lang.Object, IDialogInterface
     {
         private View _contentView;
+        private Window _window;
 
         /// <summary>
         /// A dialog with the default theme.
@@ -44,9 +45,9 @@ namespace Android.App
         public Context Context { get; }
 
         /// <summary>
-        /// The dialog's window (set up by the host's window model; null until then).
+        /// The dialog's window.
         /// </summary>
-        public virtual Window Window { get; internal set; }
+        public virtual Window Window => _window ??= new Window(Context);
 
         /// <summary>
         /// Whether the dialog is showing.

@@ -191,6 +191,10 @@ namespace Android.Content
                     return new Android.App.NotificationManager();
                 case StorageService:
                     return new Android.OS.Storage.StorageManager();
+                case InputMethodService:
+                    return new Android.Views.InputMethods.InputMethodManager();
+                case WindowService:
+                    return new Android.Views.WindowManagerImpl(DisplayMetrics.ForDevice());
                 default:
                     return null;
             }
