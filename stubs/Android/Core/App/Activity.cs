@@ -75,6 +75,23 @@ namespace Android.App
         internal View ContentView => _contentView;
 
         /// <summary>
+        /// The frame of the window that holds the content (android.R.id.content).
+        /// </summary>
+        internal ViewGroup ContentParent
+        {
+            get
+            {
+                var decor = (ViewGroup)Window.DecorView;
+                if (decor.Id == View.NoId)
+                {
+                    decor.Id = Android.Resource.Id.Content;
+                }
+
+                return decor;
+            }
+        }
+
+        /// <summary>
         /// The activity is being created.
         /// </summary>
         protected virtual void OnCreate(Bundle savedInstanceState)
@@ -169,26 +186,38 @@ namespace Android.App
         }
 
         /// <summary>
-        /// Sets the content from a layout resource (inflation comes with the host's layout model).
+        /// Sets the content from a layout resource, inflated into the window's content frame.
         /// </summary>
         public virtual void SetContentView(int layoutResID)
         {
+            var parent = ContentParent;
+            parent.RemoveAllViews();
+            LayoutInflater.From(this).Inflate(layoutResID, parent, true);
+            _contentView = parent.GetChildAt(0);
         }
 
         /// <summary>
-        /// Sets the content view.
+        /// Sets the content view: it fills the window's content frame.
         /// </summary>
         public virtual void SetContentView(View view)
         {
+            var parent = ContentParent;
+            parent.RemoveAllViews();
+            if (view != null)
+            {
+                view.LayoutParameters ??= new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
+                parent.AddView(view);
+            }
+
             _contentView = view;
         }
 
         /// <summary>
-        /// The view with the id in the content, or null.
+        /// The view with the id in the window, or null.
         /// </summary>
         public virtual View FindViewById(int id)
         {
-            return _contentView?.FindViewById<View>(id);
+            return Window.DecorView.FindViewById(id);
         }
 
         /// <summary>
@@ -208,11 +237,15 @@ namespace Android.App
         }
 
         /// <summary>
-        /// Ends the activity.
+        /// Ends the activity: the host takes it off the back stack and destroys it.
         /// </summary>
         public virtual void Finish()
         {
-            IsFinishRequested = true;
+            if (!IsFinishRequested)
+            {
+                IsFinishRequested = true;
+                Host.Finish(this);
+            }
         }
 
         /// <summary>
@@ -230,18 +263,80 @@ namespace Android.App
         }
 
         /// <summary>
-        /// Starts an activity whose result comes back to OnActivityResult (through the host's activity driver).
+        /// Starts an activity on top of this one.
         /// </summary>
-        public virtual void StartActivityForResult(Intent intent, int requestCode)
+        public override void StartActivity(Intent intent)
         {
+            Host.StartActivity(this, intent, -1);
         }
 
         /// <summary>
-        /// Runs the action on the UI thread.
+        /// Starts an activity whose result comes back to OnActivityResult (a request code of 0 or more asks for one).
+        /// </summary>
+        public virtual void StartActivityForResult(Intent intent, int requestCode)
+        {
+            Host.StartActivity(this, intent, requestCode);
+        }
+
+        /// <summary>
+        /// Runs the action at once when called on the UI thread, else queues it there.
         /// </summary>
         public void RunOnUiThread(Action action)
         {
             Looper.RunOnMainThread(action);
+        }
+
+        /// <summary>The host creates the activity.</summary>
+        internal void PerformCreate(Bundle savedInstanceState)
+        {
+            OnCreate(savedInstanceState);
+        }
+
+        /// <summary>The host makes the activity visible.</summary>
+        internal void PerformStart()
+        {
+            OnStart();
+        }
+
+        /// <summary>The host brings the activity to the foreground.</summary>
+        internal void PerformResume()
+        {
+            OnResume();
+        }
+
+        /// <summary>The host has finished resuming the activity.</summary>
+        internal virtual void PerformPostResume()
+        {
+        }
+
+        /// <summary>The host takes the activity out of the foreground.</summary>
+        internal void PerformPause()
+        {
+            OnPause();
+        }
+
+        /// <summary>The host hides the activity.</summary>
+        internal void PerformStop()
+        {
+            OnStop();
+        }
+
+        /// <summary>The host destroys the activity.</summary>
+        internal void PerformDestroy()
+        {
+            OnDestroy();
+        }
+
+        /// <summary>The host asks the activity to save its state.</summary>
+        internal void PerformSaveInstanceState(Bundle outState)
+        {
+            OnSaveInstanceState(outState);
+        }
+
+        /// <summary>The host hands the activity a result.</summary>
+        internal void PerformActivityResult(int requestCode, Result resultCode, Intent data)
+        {
+            OnActivityResult(requestCode, resultCode, data);
         }
     }
 }

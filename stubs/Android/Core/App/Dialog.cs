@@ -6,12 +6,14 @@ using Android.Views;
 namespace Android.App
 {
     /// <summary>
-    /// A window shown above an activity.
+    /// A window shown above an activity; while showing it is one of the host's open dialogs.
     /// </summary>
     public class Dialog : Java.Lang.Object, IDialogInterface
     {
         private View _contentView;
         private Window _window;
+        private bool _hidden;
+        private bool _canceled;
 
         /// <summary>
         /// A dialog with the default theme.
@@ -75,11 +77,26 @@ namespace Android.App
         internal View ContentView => _contentView;
 
         /// <summary>
-        /// The view with the id in the content, or null.
+        /// The dialog fragment that shows this dialog, or null.
+        /// </summary>
+        internal object Owner { get; set; }
+
+        /// <summary>
+        /// Told when the dialog is cancelled (a dialog fragment sets itself).
+        /// </summary>
+        internal IDialogInterfaceOnCancelListener CancelListener { get; set; }
+
+        /// <summary>
+        /// Told when the dialog is dismissed (a dialog fragment sets itself).
+        /// </summary>
+        internal IDialogInterfaceOnDismissListener DismissListener { get; set; }
+
+        /// <summary>
+        /// The view with the id in the dialog's window, or null.
         /// </summary>
         public virtual View FindViewById(int id)
         {
-            return _contentView?.FindViewById<View>(id);
+            return Window.DecorView.FindViewById(id);
         }
 
         /// <summary>
@@ -99,48 +116,135 @@ namespace Android.App
         }
 
         /// <summary>
-        /// Sets the content view.
+        /// Sets the content view: it fills the dialog's window.
         /// </summary>
         public virtual void SetContentView(View view)
         {
+            var decor = (ViewGroup)Window.DecorView;
+            if (decor.Id == View.NoId)
+            {
+                decor.Id = Android.Resource.Id.Content;
+            }
+
+            decor.RemoveAllViews();
+            if (view != null)
+            {
+                decor.AddView(view);
+            }
+
             _contentView = view;
         }
 
         /// <summary>
-        /// Shows the dialog.
+        /// Shows the dialog above its activity (on the main thread).
         /// </summary>
         public virtual void Show()
         {
-            if (!IsShowing)
+            Host.RunOnMainThread(() =>
             {
+                if (IsShowing)
+                {
+                    if (_hidden)
+                    {
+                        _hidden = false;
+                        Host.AddDialog(this);
+                    }
+
+                    return;
+                }
+
                 IsShowing = true;
-                ShowEvent?.Invoke(this, EventArgs.Empty);
-            }
+                _hidden = false;
+                _canceled = false;
+                Host.AddDialog(this);
+                Host.Post(() => ShowEvent?.Invoke(this, EventArgs.Empty));
+            });
         }
 
         /// <summary>
-        /// Hides the dialog.
+        /// Takes the dialog off the screen and tells the dismiss listener.
         /// </summary>
         public virtual void Dismiss()
         {
-            IsShowing = false;
+            Host.RunOnMainThread(() =>
+            {
+                if (!IsShowing)
+                {
+                    return;
+                }
+
+                IsShowing = false;
+                _hidden = false;
+                Host.RemoveDialog(this);
+                var listener = DismissListener;
+                if (listener != null)
+                {
+                    Host.Post(() => listener.OnDismiss(this));
+                }
+            });
         }
 
         /// <summary>
-        /// Cancels the dialog (and dismisses it).
+        /// Cancels the dialog: tells the cancel listener, then dismisses it.
         /// </summary>
         public virtual void Cancel()
         {
+            var listener = CancelListener;
+            if (!_canceled && listener != null)
+            {
+                _canceled = true;
+                Host.Post(() => listener.OnCancel(this));
+            }
+
             Dismiss();
         }
 
         /// <summary>
-        /// Hands a key press to the KeyPress handlers; true when one of them handled it.
+        /// Hides the dialog without dismissing it; Show brings it back.
+        /// </summary>
+        internal void Hide()
+        {
+            if (IsShowing && !_hidden)
+            {
+                _hidden = true;
+                Host.RemoveDialog(this);
+            }
+        }
+
+        /// <summary>
+        /// The back key: the KeyPress handlers get it first (down, then up while still showing); unhandled, it cancels a cancelable dialog.
+        /// </summary>
+        internal void DispatchBackKey()
+        {
+            if (RaiseKeyPress(Keycode.Back))
+            {
+                if (IsShowing && !_hidden)
+                {
+                    RaiseKeyPress(Keycode.Back);
+                }
+
+                return;
+            }
+
+            if (Cancelable)
+            {
+                Cancel();
+            }
+        }
+
+        /// <summary>
+        /// Hands a key event to the KeyPress handlers; true when they handled it (as in Xamarin, handled unless a handler says otherwise).
         /// </summary>
         internal bool RaiseKeyPress(Keycode keyCode)
         {
-            var args = new DialogKeyEventArgs(false, keyCode);
-            KeyPress?.Invoke(this, args);
+            var handler = KeyPress;
+            if (handler == null)
+            {
+                return false;
+            }
+
+            var args = new DialogKeyEventArgs(true, keyCode);
+            handler(this, args);
             return args.Handled;
         }
     }

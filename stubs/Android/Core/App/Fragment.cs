@@ -73,6 +73,21 @@ namespace Android.App
         public virtual void OnSaveInstanceState(Bundle outState)
         {
         }
+
+        /// <summary>
+        /// The manager makes the fragment's view (a plain fragment without a container keeps none).
+        /// </summary>
+        internal virtual void PerformCreateView()
+        {
+            OnCreateView(LayoutInflater.From(Activity), null, null);
+        }
+
+        /// <summary>
+        /// The manager takes the fragment's view down.
+        /// </summary>
+        internal virtual void PerformDestroyView()
+        {
+        }
     }
 
     /// <summary>
@@ -80,6 +95,9 @@ namespace Android.App
     /// </summary>
     public class DialogFragment : Fragment, IDialogInterfaceOnCancelListener, IDialogInterfaceOnDismissListener
     {
+        private bool _dismissed;
+        private bool _viewDestroyed;
+
         /// <summary>
         /// Creates a dialog fragment.
         /// </summary>
@@ -110,6 +128,7 @@ namespace Android.App
         /// </summary>
         public virtual void Show(FragmentManager manager, string tag)
         {
+            _dismissed = false;
             manager.BeginTransaction().Add(this, tag).Commit();
         }
 
@@ -118,6 +137,12 @@ namespace Android.App
         /// </summary>
         public virtual void Dismiss()
         {
+            if (_dismissed)
+            {
+                return;
+            }
+
+            _dismissed = true;
             Dialog?.Dismiss();
             Manager?.BeginTransaction().Remove(this).Commit();
         }
@@ -130,16 +155,53 @@ namespace Android.App
         }
 
         /// <summary>
-        /// The dialog was dismissed.
+        /// The dialog was dismissed: the fragment goes too.
         /// </summary>
         public virtual void OnDismiss(IDialogInterface dialog)
         {
+            if (!_viewDestroyed)
+            {
+                Dismiss();
+            }
         }
 
         /// <summary>
         /// The manager the fragment was added to.
         /// </summary>
         internal FragmentManager Manager { get; set; }
+
+        /// <summary>
+        /// Makes the dialog, puts the fragment's view in it and shows it.
+        /// </summary>
+        internal override void PerformCreateView()
+        {
+            Dialog = OnCreateDialog(null);
+            Dialog.Owner = this;
+            var view = OnCreateView(LayoutInflater.From(Dialog.Context ?? Activity), null, null);
+            if (view != null)
+            {
+                Dialog.SetContentView(view);
+            }
+
+            Dialog.SetCancelable(Cancelable);
+            Dialog.CancelListener = this;
+            Dialog.DismissListener = this;
+            _viewDestroyed = false;
+            Dialog.Show();
+        }
+
+        /// <summary>
+        /// Dismisses the dialog along with the fragment.
+        /// </summary>
+        internal override void PerformDestroyView()
+        {
+            if (Dialog != null)
+            {
+                _viewDestroyed = true;
+                Dialog.Dismiss();
+                Dialog = null;
+            }
+        }
     }
 
     /// <summary>
@@ -183,31 +245,49 @@ namespace Android.App
             }
         }
 
+        /// <summary>
+        /// Adds the fragment and takes it through creation, its view, start and resume.
+        /// </summary>
         internal void Add(Fragment fragment, string tag)
         {
             lock (_fragments)
             {
+                if (_fragments.Contains(fragment))
+                {
+                    return;
+                }
+
                 fragment.Tag = tag;
                 fragment.Activity = Activity;
-                if (fragment is DialogFragment dialogFragment)
-                {
-                    dialogFragment.Manager = this;
-                }
-
-                if (!_fragments.Contains(fragment))
-                {
-                    _fragments.Add(fragment);
-                }
+                _fragments.Add(fragment);
             }
+
+            if (fragment is DialogFragment dialogFragment)
+            {
+                dialogFragment.Manager = this;
+            }
+
+            fragment.OnCreate(null);
+            fragment.PerformCreateView();
+            fragment.OnStart();
+            fragment.OnResume();
         }
 
+        /// <summary>
+        /// Removes the fragment and takes its view down.
+        /// </summary>
         internal void Remove(Fragment fragment)
         {
             lock (_fragments)
             {
-                _fragments.Remove(fragment);
-                fragment.Activity = null;
+                if (!_fragments.Remove(fragment))
+                {
+                    return;
+                }
             }
+
+            fragment.PerformDestroyView();
+            fragment.Activity = null;
         }
     }
 
@@ -243,17 +323,20 @@ namespace Android.App
         }
 
         /// <summary>
-        /// Applies the changes.
+        /// Applies the changes on the main thread.
         /// </summary>
         public int Commit()
         {
-            foreach (System.Action change in _changes)
-            {
-                change();
-            }
-
+            var changes = new List<System.Action>(_changes);
             _changes.Clear();
-            return 0;
+            Host.Post(() =>
+            {
+                foreach (System.Action change in changes)
+                {
+                    change();
+                }
+            });
+            return -1;
         }
     }
 }

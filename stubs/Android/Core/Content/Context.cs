@@ -129,10 +129,11 @@ namespace Android.Content
         }
 
         /// <summary>
-        /// Starts an activity. The activity driver of the host comes later; for now nothing starts.
+        /// Starts an activity: one of the app's, or (recorded by the host) another app's.
         /// </summary>
         public virtual void StartActivity(Intent intent)
         {
+            Android.App.Host.StartActivity(null, intent, -1);
         }
 
         /// <summary>

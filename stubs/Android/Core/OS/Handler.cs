@@ -1,16 +1,13 @@
 // Stands in for Mono.Android's Android.OS.Handler and Looper (the main thread).
 using System;
-using System.Threading;
 
 namespace Android.OS
 {
     /// <summary>
-    /// A thread's message loop; the stand-in has only the main one.
+    /// A thread's message loop; the stand-in has only the main one, whose queue the host runs.
     /// </summary>
     public sealed class Looper : Java.Lang.Object
     {
-        private static readonly object MainGate = new object();
-
         private Looper()
         {
         }
@@ -21,20 +18,11 @@ namespace Android.OS
         public static Looper MainLooper { get; } = new Looper();
 
         /// <summary>
-        /// Runs work on the main thread. For now it runs at once on the caller's thread, one piece
-        /// of work at a time; the queue driven by the host replaces this later.
+        /// Runs the action at once when called on the main thread, else queues it there.
         /// </summary>
         internal static void RunOnMainThread(Action action)
         {
-            if (action == null)
-            {
-                return;
-            }
-
-            lock (MainGate)
-            {
-                action();
-            }
+            Android.App.Host.RunOnMainThread(action);
         }
     }
 
@@ -64,11 +52,16 @@ namespace Android.OS
         public Looper Looper { get; }
 
         /// <summary>
-        /// Runs the action on the looper's thread.
+        /// Queues the action on the looper's thread; it runs after what is already queued.
         /// </summary>
         public bool Post(Action action)
         {
-            Looper.RunOnMainThread(action);
+            if (action == null)
+            {
+                return false;
+            }
+
+            Android.App.Host.Post(action);
             return true;
         }
     }

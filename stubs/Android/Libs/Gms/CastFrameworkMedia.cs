@@ -509,6 +509,28 @@ namespace Android.Gms.Cast.Framework.Media.Widget
             _uiMediaController ??= Activity == null ? null : new UIMediaController(Activity);
 
         /// <summary>
+        /// Builds the controller's own view: the title (text1), the subtitle (textView), the progress bar and the three
+        /// button slots; hidden, as the controller is while nothing is cast.
+        /// </summary>
+        public override Android.Views.View OnCreateView(Android.Views.LayoutInflater inflater, Android.Views.ViewGroup container, Android.OS.Bundle savedInstanceState)
+        {
+            var context = inflater.Context;
+            var layout = new LinearLayout(context) { Visibility = Android.Views.ViewStates.Gone };
+            layout.AddView(new TextView(context) { Id = Android.Content.Res.ResourceTable.GetIdentifier("text1", "id") });
+            layout.AddView(new TextView(context) { Id = Android.Content.Res.ResourceTable.GetIdentifier("textView", "id") });
+            layout.AddView(new ProgressBar(context) { Id = Android.Content.Res.ResourceTable.GetIdentifier("progressBar", "id") });
+
+            for (var i = 0; i < ButtonSlotCount; i++)
+            {
+                var button = GetButtonImageViewAt(i) ?? new ImageView(context);
+                (button.Parent as Android.Views.ViewGroup)?.RemoveView(button);
+                layout.AddView(button);
+            }
+
+            return layout;
+        }
+
+        /// <summary>
         /// Returns the image view of button slot <paramref name="slotIndex"/> (0 to 2), or null
         /// until the fragment is attached.
         /// </summary>

@@ -34,11 +34,13 @@ namespace Android.Views
         /// <summary>Creates a view for the given context with attributes from a layout.</summary>
         public View(Context context, IAttributeSet attrs) : this(context)
         {
+            (attrs as LayoutAttributeSet)?.ApplyTo(this);
         }
 
         /// <summary>Creates a view for the given context with attributes and a default style.</summary>
         public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context)
         {
+            (attrs as LayoutAttributeSet)?.ApplyTo(this);
         }
 
         /// <summary>Raised when the view is tapped.</summary>
@@ -130,6 +132,58 @@ namespace Android.Views
         {
             return id != NoId && Id == id ? this : null;
         }
+
+        /// <summary>
+        /// Taps the view as the user would: a clickable view (one with a Click handler, or a button) raises Click when enabled;
+        /// a tap on any other view goes to the nearest clickable view around it (in a list, to the list's item click).
+        /// True when a handler took the tap.
+        /// </summary>
+        public virtual bool PerformClick()
+        {
+            if (!IsClickable && !IsLongClickable)
+            {
+                return Parent is ViewGroup parent && parent.OnChildTapped(this);
+            }
+
+            var click = Click;
+
+            if (!Enabled || click == null)
+            {
+                return false;
+            }
+
+            click(this, EventArgs.Empty);
+            return true;
+        }
+
+        /// <summary>
+        /// Holds the view as the user would: the nearest view that takes touches (this one or one around it) raises LongClick
+        /// when enabled. True when a handler consumed it.
+        /// </summary>
+        public virtual bool PerformLongClick()
+        {
+            if (!IsClickable && !IsLongClickable)
+            {
+                return (Parent as View)?.PerformLongClick() ?? false;
+            }
+
+            var longClick = LongClick;
+
+            if (!Enabled || longClick == null)
+            {
+                return false;
+            }
+
+            var args = new LongClickEventArgs(true);
+            longClick(this, args);
+            return args.Handled;
+        }
+
+        /// <summary>Whether the view takes taps itself: it has a Click handler (buttons and boxes always do).</summary>
+        internal virtual bool IsClickable => Click != null;
+
+        /// <summary>Whether the view takes long presses itself: it has a LongClick handler.</summary>
+        internal bool IsLongClickable => LongClick != null;
 
         /// <summary>Queues the action on the main thread.</summary>
         public bool Post(Action action)

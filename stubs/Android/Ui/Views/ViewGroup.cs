@@ -115,6 +115,18 @@ namespace Android.Views
             return new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
         }
 
+        /// <summary>A tap on a child that does not take taps itself: the group takes it as a tap on itself.</summary>
+        internal virtual bool OnChildTapped(View child)
+        {
+            return PerformClick();
+        }
+
+        /// <summary>A new instance of this group's kind of layout parameters for a child (the inflater sizes it).</summary>
+        internal LayoutParams CreateLayoutParams()
+        {
+            return GenerateDefaultLayoutParams();
+        }
+
         /// <summary>Puts a view in the place of a child.</summary>
         internal void ReplaceChild(View child, View replacement)
         {

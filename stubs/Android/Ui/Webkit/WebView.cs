@@ -1,4 +1,8 @@
-// Stand-in for Android.Webkit WebView, WebViewClient and WebSettings (Mono.Android): the browser view, keeping its settings and the page asked for.
+// Stand-in for Android.Webkit WebView, WebViewClient and WebSettings (Mono.Android): the browser view, loading pages through the device's network setting.
+using System;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Android.Content;
 using Android.Graphics;
 using Android.Util;
@@ -11,8 +15,15 @@ namespace Android.Webkit
     /// </summary>
     public class WebView : FrameLayout
     {
-        private string _url;
+        private const int MaxRedirects = 20;
+
+        private static readonly HttpClient Http = new HttpClient(new SocketsHttpHandler { AllowAutoRedirect = false, UseCookies = false })
+        {
+            Timeout = TimeSpan.FromSeconds(30),
+        };
+
         private WebViewClient _client;
+        private int _loads;
 
         /// <summary>Creates a web view for the given context.</summary>
         public WebView(Context context) : base(context)
@@ -33,10 +44,96 @@ namespace Android.Webkit
             _client = client;
         }
 
-        /// <summary>Loads the page at the address.</summary>
+        /// <summary>The address of the page shown (or being loaded), or null.</summary>
+        public string Url { get; private set; }
+
+        /// <summary>The title of the page shown, or null.</summary>
+        public string Title { get; private set; }
+
+        /// <summary>
+        /// Loads the page at the address in the background, as a browser would: each redirect is offered to the
+        /// client's ShouldOverrideUrlLoading (which may stop the load), and the client hears OnPageStarted and OnPageFinished.
+        /// Unreachable addresses (outside the network setting) end as an error page.
+        /// </summary>
         public void LoadUrl(string url)
         {
-            _url = url;
+            var load = Interlocked.Increment(ref _loads);
+            Url = url;
+            Title = null;
+            Android.App.Host.Post(() =>
+            {
+                if (load != _loads)
+                {
+                    return;
+                }
+
+                _client?.OnPageStarted(this, url, null);
+                ThreadPool.QueueUserWorkItem(_ => Fetch(load, url, 0));
+            });
+        }
+
+        /// <summary>Fetches <paramref name="url"/> (on a pool thread) and hands the outcome to the main thread.</summary>
+        private void Fetch(int load, string url, int redirects)
+        {
+            string location = null;
+            string title = null;
+            try
+            {
+                var target = Java.Net.StandInHosts.Map(url) ?? throw new HttpRequestException("net::ERR_NAME_NOT_RESOLVED");
+                using (Android.App.Host.TrackRequest())
+                using (var response = Http.GetAsync(target).GetAwaiter().GetResult())
+                {
+                    var status = (int)response.StatusCode;
+                    if (status >= 300 && status < 400 && response.Headers.Location != null)
+                    {
+                        location = new Uri(new Uri(url), response.Headers.Location).ToString();
+                    }
+                    else
+                    {
+                        var html = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                        var match = Regex.Match(html, "<title[^>]*>(.*?)</title>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                        title = match.Success ? System.Net.WebUtility.HtmlDecode(match.Groups[1].Value.Trim()) : url;
+                        if (status >= 400)
+                        {
+                            title = "Error " + status + ": " + title;
+                        }
+                    }
+                }
+            }
+            catch (Exception exception) when (exception is HttpRequestException || exception is System.Threading.Tasks.TaskCanceledException || exception is UriFormatException)
+            {
+                title = "Webpage not available: " + exception.Message;
+            }
+
+            Android.App.Host.Post(() =>
+            {
+                if (load != _loads)
+                {
+                    return;
+                }
+
+                if (location == null)
+                {
+                    Title = title;
+                    _client?.OnPageFinished(this, url);
+                    return;
+                }
+
+                if (_client != null && _client.ShouldOverrideUrlLoading(this, location))
+                {
+                    return;
+                }
+
+                Url = location;
+                if (redirects >= MaxRedirects)
+                {
+                    Title = "Webpage not available: too many redirects";
+                    _client?.OnPageFinished(this, location);
+                    return;
+                }
+
+                ThreadPool.QueueUserWorkItem(_ => Fetch(load, location, redirects + 1));
+            });
         }
 
         /// <summary>Forgets the back/forward history.</summary>

@@ -34,8 +34,83 @@ namespace Android.Widget
         /// <summary>Raised when an item is tapped.</summary>
         public event EventHandler<ItemClickEventArgs> ItemClick;
 
+        /// <summary>Raised when another item becomes the selected one.</summary>
+        public event EventHandler<ItemSelectedEventArgs> ItemSelected;
+
         /// <summary>Position of the selected item, or -1.</summary>
         public int SelectedItemPosition { get; protected set; } = InvalidPosition;
+
+        /// <summary>Taps the item at the position, as the user would: raises ItemClick when the view is enabled; true when someone handled it.</summary>
+        public virtual bool PerformItemClick(View view, int position, long id)
+        {
+            var itemClick = ItemClick;
+
+            if (!Enabled || itemClick == null)
+            {
+                return false;
+            }
+
+            itemClick(this, new ItemClickEventArgs(this, view, position, id));
+            return true;
+        }
+
+        /// <summary>A tap on an item's view (or inside it) is an item click.</summary>
+        internal override bool OnChildTapped(View child)
+        {
+            var position = IndexOfChild(child);
+            return position >= 0 ? PerformItemClick(child, position, ItemIdAt(position)) : PerformClick();
+        }
+
+        /// <summary>The position of the item shown by a child view (its index among the children).</summary>
+        private int IndexOfChild(View child)
+        {
+            for (var i = 0; i < ChildCount; i++)
+            {
+                if (GetChildAt(i) == child)
+                {
+                    return i;
+                }
+            }
+
+            return InvalidPosition;
+        }
+
+        /// <summary>The row id of the item at the position.</summary>
+        internal virtual long ItemIdAt(int position)
+        {
+            return position;
+        }
+
+        /// <summary>Raises ItemSelected for the item at the position.</summary>
+        internal void OnItemSelected(int position, long id)
+        {
+            ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(0), position, id));
+        }
+
+        /// <summary>Data of the ItemSelected event.</summary>
+        public class ItemSelectedEventArgs : EventArgs
+        {
+            /// <summary>Creates the event data.</summary>
+            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id)
+            {
+                Parent = parent;
+                View = view;
+                Position = position;
+                Id = id;
+            }
+
+            /// <summary>The adapter view.</summary>
+            public AdapterView Parent { get; }
+
+            /// <summary>The selected item's view.</summary>
+            public View View { get; }
+
+            /// <summary>The selected item's position.</summary>
+            public int Position { get; }
+
+            /// <summary>The selected item's row id.</summary>
+            public long Id { get; }
+        }
 
         /// <summary>Data of the ItemClick event.</summary>
         public class ItemClickEventArgs : EventArgs
@@ -83,8 +158,79 @@ namespace Android.Widget
         {
         }
 
-        /// <summary>The adapter that supplies the items.</summary>
-        public virtual T Adapter { get; set; }
+        private T _adapter;
+
+        /// <summary>The adapter that supplies the items; setting one builds the children from it.</summary>
+        public virtual T Adapter
+        {
+            get
+            {
+                return _adapter;
+            }
+
+            set
+            {
+                if (_adapter is BaseAdapter old)
+                {
+                    old.DataSetChanged -= Adapter_DataSetChanged;
+                }
+
+                _adapter = value;
+
+                if (_adapter is BaseAdapter added)
+                {
+                    added.DataSetChanged += Adapter_DataSetChanged;
+                }
+
+                OnAdapterChanged();
+                Populate();
+            }
+        }
+
+        /// <summary>Called when a new adapter is set, before the children are built.</summary>
+        internal virtual void OnAdapterChanged()
+        {
+        }
+
+        /// <summary>Builds the children again from the adapter: by default one view per item, in order.</summary>
+        internal virtual void Populate()
+        {
+            RemoveAllViews();
+
+            var count = _adapter?.Count ?? 0;
+
+            for (var position = 0; position < count; position++)
+            {
+                AddItemView(_adapter.GetView(position, null, this));
+            }
+        }
+
+        /// <summary>Adds an item's view as a child, taking it from a former parent.</summary>
+        internal void AddItemView(View view)
+        {
+            if (view == null)
+            {
+                return;
+            }
+
+            if (view.Parent is ViewGroup parent)
+            {
+                parent.RemoveView(view);
+            }
+
+            AddView(view);
+        }
+
+        /// <summary>The row id of the item at the position.</summary>
+        internal override long ItemIdAt(int position)
+        {
+            return _adapter is BaseAdapter adapter && position >= 0 && position < adapter.Count ? adapter.GetItemId(position) : position;
+        }
+
+        private void Adapter_DataSetChanged(object sender, EventArgs e)
+        {
+            Populate();
+        }
     }
 
     /// <summary>
@@ -157,31 +303,80 @@ namespace Android.Widget
         {
         }
 
-        /// <summary>The adapter; setting one selects its first item, as on Android.</summary>
-        public override ISpinnerAdapter Adapter
+        /// <summary>A new adapter selects its first item, as on Android.</summary>
+        internal override void OnAdapterChanged()
         {
-            get
+            SelectedItemPosition = Adapter != null && Adapter.Count > 0 ? 0 : InvalidPosition;
+        }
+
+        /// <summary>The one child is the view of the selected item, as the closed spinner shows it.</summary>
+        internal override void Populate()
+        {
+            RemoveAllViews();
+
+            var count = Adapter?.Count ?? 0;
+
+            if (SelectedItemPosition >= count)
             {
-                return base.Adapter;
+                SelectedItemPosition = count > 0 ? count - 1 : InvalidPosition;
+            }
+            else if (SelectedItemPosition < 0 && count > 0)
+            {
+                SelectedItemPosition = 0;
             }
 
-            set
+            if (SelectedItemPosition >= 0)
             {
-                base.Adapter = value;
-                SelectedItemPosition = value != null && value.Count > 0 ? 0 : InvalidPosition;
+                AddItemView(Adapter.GetView(SelectedItemPosition, null, this));
             }
         }
 
-        /// <summary>Selects the item at the position.</summary>
+        /// <summary>Selects the item at the position; a change shows its view and raises ItemSelected.</summary>
         public virtual void SetSelection(int position)
         {
-            SelectedItemPosition = position;
+            Select(position);
         }
 
         /// <summary>Selects the item at the position, with or without animation.</summary>
         public virtual void SetSelection(int position, bool animate)
         {
+            Select(position);
+        }
+
+        /// <summary>A spinner takes taps itself (it opens its drop-down, which is not drawn here).</summary>
+        internal override bool IsClickable => true;
+
+        /// <summary>A tap on the shown item opens the drop-down: nothing is picked.</summary>
+        internal override bool OnChildTapped(View child)
+        {
+            return PerformClick();
+        }
+
+        /// <summary>Picks the item at the position from the drop-down: selects it (through SetSelection) and raises ItemClick.</summary>
+        public override bool PerformItemClick(View view, int position, long id)
+        {
+            if (!Enabled)
+            {
+                return false;
+            }
+
+            SetSelection(position);
+            base.PerformItemClick(view, position, id);
+            return true;
+        }
+
+        private void Select(int position)
+        {
+            var count = Adapter?.Count ?? 0;
+
+            if (position < 0 || position >= count || position == SelectedItemPosition)
+            {
+                return;
+            }
+
             SelectedItemPosition = position;
+            Populate();
+            OnItemSelected(position, ItemIdAt(position));
         }
     }
 

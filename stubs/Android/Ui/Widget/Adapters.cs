@@ -57,9 +57,13 @@ namespace Android.Widget
             return GetView(position, convertView, parent);
         }
 
+        /// <summary>Raised by NotifyDataSetChanged; the adapter views showing the adapter build their children again.</summary>
+        internal event System.EventHandler DataSetChanged;
+
         /// <summary>Tells the views showing the adapter that the data changed.</summary>
         public void NotifyDataSetChanged()
         {
+            DataSetChanged?.Invoke(this, System.EventArgs.Empty);
         }
     }
 
@@ -111,11 +115,12 @@ namespace Android.Widget
             var view = convertView ?? LayoutInflater.From(_context).Inflate(_resource, parent, false);
             var text = _textViewResourceId == 0 ? view as TextView : view.FindViewById<TextView>(_textViewResourceId);
 
-            if (text != null)
+            if (text == null)
             {
-                text.Text = _items[position]?.ToString();
+                throw new System.InvalidOperationException("ArrayAdapter requires the resource ID to be a TextView");
             }
 
+            text.Text = _items[position]?.ToString();
             return view;
         }
     }

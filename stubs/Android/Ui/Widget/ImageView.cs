@@ -88,6 +88,9 @@ namespace Android.Widget
         public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
+
+        /// <summary>An image button takes taps itself.</summary>
+        internal override bool IsClickable => true;
     }
 
     /// <summary>

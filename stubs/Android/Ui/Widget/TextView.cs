@@ -152,6 +152,9 @@ namespace Android.Widget
         public Button(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
+
+        /// <summary>A button takes taps itself.</summary>
+        internal override bool IsClickable => true;
     }
 
     /// <summary>
@@ -173,6 +176,9 @@ namespace Android.Widget
         {
             Background = new ColorDrawable(Color.Transparent);
         }
+
+        /// <summary>A text box takes taps itself (to focus).</summary>
+        internal override bool IsClickable => true;
 
         /// <summary>Selects all the text.</summary>
         public void SelectAll()
@@ -241,6 +247,25 @@ namespace Android.Widget
             }
         }
 
+        /// <summary>Flips the checked state.</summary>
+        public virtual void Toggle()
+        {
+            Checked = !Checked;
+        }
+
+        /// <summary>Taps the button: flips the checked state (raising CheckedChange), then raises Click.</summary>
+        public override bool PerformClick()
+        {
+            if (!Enabled)
+            {
+                return false;
+            }
+
+            Toggle();
+            base.PerformClick();
+            return true;
+        }
+
         /// <summary>Sets the drawable resource of the check mark.</summary>
         public void SetButtonDrawable(int resId)
         {
@@ -290,6 +315,15 @@ namespace Android.Widget
         /// <summary>Creates a radio button for the given context with attributes from a layout.</summary>
         public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs)
         {
+        }
+
+        /// <summary>Checks the button; a tap never unchecks a radio button.</summary>
+        public override void Toggle()
+        {
+            if (!Checked)
+            {
+                Checked = true;
+            }
         }
     }
 

@@ -19,16 +19,21 @@ namespace Android.Widget
     public class Toast : Java.Lang.Object
     {
         private readonly ToastLength _duration;
+        private readonly string _text;
 
         private Toast(Context context, string text, ToastLength duration)
         {
             _duration = duration;
+            _text = text;
 
             // Android's default toast view: a container holding one text view with the message.
             var layout = new LinearLayout(context);
             layout.AddView(new TextView(context) { Text = text });
             View = layout;
         }
+
+        /// <summary>The texts of the toasts shown so far, oldest first (the host prints and clears them).</summary>
+        public static List<string> Shown { get; } = new List<string>();
 
         /// <summary>The toast's view.</summary>
         public View View { get; set; }
@@ -42,6 +47,10 @@ namespace Android.Widget
         /// <summary>Shows the toast.</summary>
         public void Show()
         {
+            lock (Shown)
+            {
+                Shown.Add(_text ?? string.Empty);
+            }
         }
     }
 

@@ -1,5 +1,9 @@
 // Stands in for Mono.Android's Android.Content.Res: Resources, AssetManager, ColorStateList and TypedArray.
 using System;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Util;
@@ -7,8 +11,7 @@ using Android.Util;
 namespace Android.Content.Res
 {
     /// <summary>
-    /// The app's resources. Values from the resource files come with the host's resource model
-    /// (a later step); until then strings are empty and drawables null.
+    /// The app's resources: values read from the values/*.xml beside the program, through <see cref="ResourceTable"/>.
     /// </summary>
     public class Resources : Java.Lang.Object
     {
@@ -37,7 +40,7 @@ namespace Android.Content.Res
         /// </summary>
         public Color GetColor(int id)
         {
-            return default;
+            return Color.ParseColor(ValueText(id, "color"));
         }
 
         /// <summary>
@@ -45,23 +48,35 @@ namespace Android.Content.Res
         /// </summary>
         public Color GetColor(int id, Theme theme)
         {
-            return default;
+            return GetColor(id);
         }
 
         /// <summary>
-        /// A colour state list resource.
+        /// A colour state list resource: a plain colour's list holds that colour for every state.
         /// </summary>
         public ColorStateList GetColorStateList(int id)
         {
-            return new ColorStateList();
+            return ColorStateList.ValueOf(GetColor(id));
         }
 
         /// <summary>
-        /// A drawable resource.
+        /// A drawable resource: a colour drawable for a colour, else a plain drawable standing for the resource.
         /// </summary>
         public Drawable GetDrawable(int id)
         {
-            return null;
+            var type = ResourceTable.GetTypeName(id);
+
+            if (type == "color")
+            {
+                return new ColorDrawable(GetColor(id));
+            }
+
+            if (type != "drawable" && type != "mipmap")
+            {
+                throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
+            }
+
+            return new ResourceDrawable(id);
         }
 
         /// <summary>
@@ -69,7 +84,7 @@ namespace Android.Content.Res
         /// </summary>
         public bool GetBoolean(int id)
         {
-            return false;
+            return string.Equals(ValueText(id, "bool"), "true", StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
@@ -77,7 +92,7 @@ namespace Android.Content.Res
         /// </summary>
         public string GetString(int id)
         {
-            return string.Empty;
+            return ValueText(id, "string");
         }
 
         /// <summary>
@@ -85,7 +100,113 @@ namespace Android.Content.Res
         /// </summary>
         public string[] GetStringArray(int id)
         {
-            return Array.Empty<string>();
+            var element = Find(id, "array");
+            return element.Elements("item").Select(item => ResolveText(item.Value, "string")).ToArray();
+        }
+
+        /// <summary>
+        /// The text of a value written in resource XML: a reference ("@string/x") is followed; a literal is unescaped as aapt does.
+        /// </summary>
+        internal static string ResolveText(string value, string type)
+        {
+            if (value == null)
+            {
+                return null;
+            }
+
+            var trimmed = value.Trim();
+
+            if (trimmed.StartsWith("@", StringComparison.Ordinal) && trimmed.Contains('/'))
+            {
+                var id = ResourceTable.Resolve(trimmed);
+
+                if (id == 0)
+                {
+                    throw new NotFoundException("Unknown resource reference " + trimmed);
+                }
+
+                return Device.ValueText(id, ResourceTable.GetTypeName(id));
+            }
+
+            return Unescape(value);
+        }
+
+        /// <summary>The text of the value resource <paramref name="id"/>, which must be of type <paramref name="type"/>.</summary>
+        private string ValueText(int id, string type)
+        {
+            return ResolveText(Find(id, type).Value, type);
+        }
+
+        private static XElement Find(int id, string type)
+        {
+            var element = ResourceTable.GetTypeName(id) == type ? ResourceTable.FindValue(id) : null;
+
+            if (element == null)
+            {
+                throw new NotFoundException("Resource ID #0x" + id.ToString("x") + (type == null ? string.Empty : " (" + type + ")"));
+            }
+
+            return element;
+        }
+
+        /// <summary>Collapses white space outside quotes and resolves backslash escapes, as aapt does with string values.</summary>
+        private static string Unescape(string value)
+        {
+            var text = new StringBuilder();
+            var quoted = false;
+            var space = false;
+
+            for (var i = 0; i < value.Length; i++)
+            {
+                var c = value[i];
+
+                if (c == '\\' && i + 1 < value.Length)
+                {
+                    var next = value[++i];
+
+                    switch (next)
+                    {
+                        case 'n':
+                            text.Append('\n');
+                            break;
+                        case 't':
+                            text.Append('\t');
+                            break;
+                        case 'u':
+                            if (i + 4 < value.Length && int.TryParse(value.Substring(i + 1, 4), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var code))
+                            {
+                                text.Append((char)code);
+                                i += 4;
+                            }
+
+                            break;
+                        default:
+                            text.Append(next);
+                            break;
+                    }
+
+                    space = false;
+                }
+                else if (c == '"')
+                {
+                    quoted = !quoted;
+                }
+                else if (!quoted && char.IsWhiteSpace(c))
+                {
+                    if (!space)
+                    {
+                        text.Append(' ');
+                        space = true;
+                    }
+                }
+                else
+                {
+                    text.Append(c);
+                    space = false;
+                }
+            }
+
+            return value.Trim().StartsWith("\"", StringComparison.Ordinal) ? text.ToString() : text.ToString().Trim();
         }
 
         /// <summary>
@@ -97,6 +218,32 @@ namespace Android.Content.Res
             {
             }
         }
+
+        /// <summary>
+        /// Thrown when a resource id is not found.
+        /// </summary>
+        public class NotFoundException : Java.Lang.RuntimeException
+        {
+            /// <summary>Creates the exception with a message.</summary>
+            public NotFoundException(string message) : base(message)
+            {
+            }
+        }
+    }
+
+    /// <summary>
+    /// A drawable loaded from a drawable resource: it stands for the resource and draws nothing.
+    /// </summary>
+    internal sealed class ResourceDrawable : Drawable
+    {
+        /// <summary>Creates the drawable of resource <paramref name="id"/>.</summary>
+        public ResourceDrawable(int id)
+        {
+            ResourceId = id;
+        }
+
+        /// <summary>The drawable resource it was loaded from.</summary>
+        public int ResourceId { get; }
     }
 
     /// <summary>

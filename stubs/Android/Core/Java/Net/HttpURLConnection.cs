@@ -154,7 +154,11 @@ namespace Java.Net
                 {
                     try
                     {
-                        Send();
+                        using (Android.App.Host.TrackRequest())
+                        {
+                            Send();
+                        }
+
                         _responded = true;
                     }
                     catch (Java.IO.IOException exception)

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Runtime.CompilerServices;
 
 namespace Java.Net
 {
@@ -12,6 +13,17 @@ namespace Java.Net
     internal static class StandInHosts
     {
         private static readonly Lazy<Dictionary<string, Uri>> Routes = new Lazy<Dictionary<string, Uri>>(ReadRoutes);
+
+        /// <summary>
+        /// Routes the app's .NET <see cref="WebRequest"/>s (the upload) the same way, from the stand-in's start: the
+        /// "http://" and "https://" prefixes outrank the default "http:" and "https:" ones.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void RouteWebRequests()
+        {
+            WebRequest.RegisterPrefix("http://", MappedWebRequests.Instance);
+            WebRequest.RegisterPrefix("https://", MappedWebRequests.Instance);
+        }
 
         /// <summary>
         /// The URL to send a request for <paramref name="url"/> to, or null when it can't be reached.
@@ -62,6 +74,23 @@ namespace Java.Net
             }
 
             return routes;
+        }
+    }
+
+    /// <summary>
+    /// Creates the request for the mapped URL; an unmapped origin gets a request to a loopback port that refuses
+    /// connections, so that it fails when sent, as with no network.
+    /// </summary>
+    internal sealed class MappedWebRequests : IWebRequestCreate
+    {
+        public static readonly MappedWebRequests Instance = new MappedWebRequests();
+
+        public WebRequest Create(Uri uri)
+        {
+            string mapped = StandInHosts.Map(uri.ToString()) ?? "http://127.0.0.1:1" + uri.PathAndQuery;
+#pragma warning disable SYSLIB0014
+            return WebRequest.CreateDefault(new Uri(mapped));
+#pragma warning restore SYSLIB0014
         }
     }
 }

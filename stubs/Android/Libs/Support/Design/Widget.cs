@@ -57,6 +57,18 @@ namespace Android.Support.Design.Widget
         public BottomSheetDialog(Context context) : base(context)
         {
         }
+
+        /// <summary>Puts the view in the sheet (a frame with the id design_bottom_sheet) that fills the dialog.</summary>
+        public override void SetContentView(Android.Views.View view)
+        {
+            var sheet = new FrameLayout(Context) { Id = Android.Content.Res.ResourceTable.GetIdentifier("design_bottom_sheet", "id") };
+            if (view != null)
+            {
+                sheet.AddView(view);
+            }
+
+            base.SetContentView(sheet);
+        }
     }
 
     /// <summary>
@@ -106,11 +118,47 @@ namespace Android.Support.Design.Widget
         internal ViewPager ViewPager { get; private set; }
 
         /// <summary>
-        /// Shows one tab per page of <paramref name="viewPager"/> and keeps the two in step.
+        /// Shows one tab per page of <paramref name="viewPager"/> (a text view with the page's title; tapping it selects the page)
+        /// and keeps the two in step.
         /// </summary>
         public void SetupWithViewPager(ViewPager viewPager)
         {
+            if (ViewPager != null)
+            {
+                ViewPager.PageSelected -= ViewPager_PageSelected;
+            }
+
             ViewPager = viewPager;
+            RemoveAllViews();
+
+            if (viewPager?.Adapter == null)
+            {
+                return;
+            }
+
+            for (var i = 0; i < viewPager.Adapter.Count; i++)
+            {
+                var position = i;
+                var tab = new TextView(Context) { Text = viewPager.Adapter.GetPageTitleFormatted(i)?.ToString() ?? string.Empty };
+                tab.Click += (sender, e) => viewPager.CurrentItem = position;
+                AddView(tab);
+            }
+
+            viewPager.PageSelected += ViewPager_PageSelected;
+            SelectTab(viewPager.CurrentItem);
+        }
+
+        private void ViewPager_PageSelected(object sender, ViewPager.PageSelectedEventArgs e)
+        {
+            SelectTab(e.Position);
+        }
+
+        private void SelectTab(int position)
+        {
+            for (var i = 0; i < ChildCount; i++)
+            {
+                GetChildAt(i).Selected = i == position;
+            }
         }
     }
 }

@@ -36,10 +36,14 @@ namespace Android.Support.V4.View
     }
 
     /// <summary>
-    /// A layout that shows one page of an adapter at a time.
+    /// A layout that shows one page of an adapter at a time: the pages around the current one are instantiated
+    /// (as children), and only the current one is shown.
     /// </summary>
     public class ViewPager : ViewGroup
     {
+        private readonly System.Collections.Generic.Dictionary<int, Java.Lang.Object> _pages =
+            new System.Collections.Generic.Dictionary<int, Java.Lang.Object>();
+
         private PagerAdapter _adapter;
         private int _currentItem;
 
@@ -59,7 +63,8 @@ namespace Android.Support.V4.View
         public event EventHandler<PageSelectedEventArgs> PageSelected;
 
         /// <summary>
-        /// The adapter supplying the pages; setting it goes back to the first page.
+        /// The adapter supplying the pages; setting it goes back to the first page, whose pages are instantiated
+        /// on the main thread's next turn (once the pager sits in its window, as on Android's first layout).
         /// </summary>
         public PagerAdapter Adapter
         {
@@ -68,11 +73,17 @@ namespace Android.Support.V4.View
             {
                 _adapter = value;
                 _currentItem = 0;
+                _pages.Clear();
+
+                if (value != null)
+                {
+                    Post(Populate);
+                }
             }
         }
 
         /// <summary>
-        /// The index of the page shown; setting another index raises <see cref="PageSelected"/>.
+        /// The index of the page shown; setting another index shows it and raises <see cref="PageSelected"/>.
         /// </summary>
         public int CurrentItem
         {
@@ -91,7 +102,49 @@ namespace Android.Support.V4.View
                 }
 
                 _currentItem = item;
+                Populate();
                 PageSelected?.Invoke(this, new PageSelectedEventArgs(item));
+            }
+        }
+
+        /// <summary>Shows a page's view only when it is the current page.</summary>
+        public override void OnViewAdded(Android.Views.View child)
+        {
+            base.OnViewAdded(child);
+            ShowCurrentPage();
+        }
+
+        /// <summary>Instantiates the current page and its neighbours (the default off-screen limit of 1).</summary>
+        private void Populate()
+        {
+            if (_adapter == null)
+            {
+                return;
+            }
+
+            var last = System.Math.Min(_adapter.Count - 1, _currentItem + 1);
+
+            for (var position = System.Math.Max(0, _currentItem - 1); position <= last; position++)
+            {
+                if (!_pages.ContainsKey(position))
+                {
+                    _pages[position] = _adapter.InstantiateItem(this, position);
+                }
+            }
+
+            ShowCurrentPage();
+        }
+
+        private void ShowCurrentPage()
+        {
+            foreach (var page in _pages)
+            {
+                var view = (page.Value as Android.Support.V4.App.Fragment)?.View ?? page.Value as Android.Views.View;
+
+                if (view != null && view.Parent == this)
+                {
+                    view.Visibility = page.Key == _currentItem ? ViewStates.Visible : ViewStates.Gone;
+                }
             }
         }
 

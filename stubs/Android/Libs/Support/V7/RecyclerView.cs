@@ -19,7 +19,13 @@ namespace Android.Support.V7.Widget
         public const long NoId = -1;
 
         private readonly List<ItemDecoration> _itemDecorations = new List<ItemDecoration>();
+        /// <summary>How often one bind starts over when the adapter changes while it is bound.</summary>
+        private const int MaxBindPasses = 10;
+
+        private readonly List<ViewHolder> _holders = new List<ViewHolder>();
         private Adapter _adapter;
+        private bool _binding;
+        private bool _bindAgain;
         private LayoutManager _layoutManager;
         private ItemAnimator _itemAnimator = new DefaultItemAnimator();
 
@@ -61,7 +67,16 @@ namespace Android.Support.V7.Widget
         /// </summary>
         public virtual void SetAdapter(Adapter adapter)
         {
+            if (_adapter == adapter)
+            {
+                return;
+            }
+
+            _adapter?.Detach(this);
+            RecycleFrom(0);
             _adapter = adapter;
+            _adapter?.Attach(this);
+            BindAll();
         }
 
         /// <summary>
@@ -87,6 +102,128 @@ namespace Android.Support.V7.Widget
             {
                 layout.RecyclerView = this;
             }
+
+            BindAll();
+        }
+
+        /// <summary>
+        /// Binds every item of the adapter, in order, as the list's children: a holder whose view type still fits its
+        /// position is bound again, others are created; holders left over are recycled. No scrolling window: all rows are shown.
+        /// </summary>
+        internal void BindAll()
+        {
+            if (_binding)
+            {
+                _bindAgain = true;
+                return;
+            }
+
+            _binding = true;
+            var passes = 0;
+
+            try
+            {
+                do
+                {
+                    passes++;
+                    _bindAgain = false;
+                    var count = _adapter?.ItemCount ?? 0;
+
+                    for (var position = 0; position < count && !_bindAgain; position++)
+                    {
+                        var viewType = _adapter.GetItemViewType(position);
+                        ViewHolder holder = position < _holders.Count ? _holders[position] : null;
+
+                        if (holder == null || holder.ItemViewType != viewType)
+                        {
+                            if (holder != null)
+                            {
+                                Recycle(holder);
+                            }
+
+                            holder = _adapter.OnCreateViewHolder(this, viewType);
+                            holder.ItemViewType = viewType;
+
+                            if (position < _holders.Count)
+                            {
+                                _holders[position] = holder;
+                            }
+                            else
+                            {
+                                _holders.Add(holder);
+                            }
+                        }
+
+                        holder.AdapterPosition = position;
+                        holder.ItemId = _adapter.HasStableIds ? _adapter.GetItemId(position) : NoId;
+                        _adapter.OnBindViewHolder(holder, position);
+                    }
+
+                    if (!_bindAgain)
+                    {
+                        RecycleFrom(count);
+                    }
+                }
+                while (_bindAgain && passes < MaxBindPasses);
+
+                if (!ShowsHolders())
+                {
+                    RemoveAllViews();
+
+                    foreach (var holder in _holders)
+                    {
+                        if (holder.ItemView.Parent is ViewGroup parent)
+                        {
+                            parent.RemoveView(holder.ItemView);
+                        }
+
+                        AddView(holder.ItemView);
+                    }
+                }
+
+                _layoutManager?.OnLayoutChildren(new Recycler(), new State(_holders.Count));
+            }
+            finally
+            {
+                _binding = false;
+            }
+        }
+
+        /// <summary>Whether the children already are the holders' views, in order.</summary>
+        private bool ShowsHolders()
+        {
+            if (ChildCount != _holders.Count)
+            {
+                return false;
+            }
+
+            for (var i = 0; i < _holders.Count; i++)
+            {
+                if (GetChildAt(i) != _holders[i].ItemView)
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        /// <summary>Recycles the holders from <paramref name="start"/> on and drops them.</summary>
+        private void RecycleFrom(int start)
+        {
+            while (_holders.Count > start)
+            {
+                var holder = _holders[_holders.Count - 1];
+                _holders.RemoveAt(_holders.Count - 1);
+                Recycle(holder);
+            }
+        }
+
+        /// <summary>Hands a holder back to the adapter; it no longer stands for a position.</summary>
+        private void Recycle(ViewHolder holder)
+        {
+            holder.AdapterPosition = NoPosition;
+            _adapter?.OnViewRecycled(holder);
         }
 
         /// <summary>
@@ -126,6 +263,8 @@ namespace Android.Support.V7.Widget
         /// </summary>
         public abstract class Adapter : Java.Lang.Object
         {
+            private readonly List<RecyclerView> _lists = new List<RecyclerView>();
+
             /// <summary>Creates the adapter.</summary>
             protected Adapter()
             {
@@ -160,16 +299,49 @@ namespace Android.Support.V7.Widget
             {
             }
 
-            /// <summary>Tells the list that every item may have changed.</summary>
+            /// <summary>Tells the list that every item may have changed: the lists showing the adapter bind every item again.</summary>
             public void NotifyDataSetChanged()
             {
-                // Re-binding the shown items is the host's list binding, not done yet.
+                NotifyLists();
             }
 
-            /// <summary>Tells the list that the item at <paramref name="position"/> changed.</summary>
+            /// <summary>Tells the list that the item at <paramref name="position"/> changed: the lists bind every item again.</summary>
             public void NotifyItemChanged(int position)
             {
-                // Re-binding the shown items is the host's list binding, not done yet.
+                NotifyLists();
+            }
+
+            /// <summary>Starts telling <paramref name="list"/> about changes.</summary>
+            internal void Attach(RecyclerView list)
+            {
+                lock (_lists)
+                {
+                    _lists.Add(list);
+                }
+            }
+
+            /// <summary>Stops telling <paramref name="list"/> about changes.</summary>
+            internal void Detach(RecyclerView list)
+            {
+                lock (_lists)
+                {
+                    _lists.Remove(list);
+                }
+            }
+
+            private void NotifyLists()
+            {
+                RecyclerView[] lists;
+
+                lock (_lists)
+                {
+                    lists = _lists.ToArray();
+                }
+
+                foreach (var list in lists)
+                {
+                    list.BindAll();
+                }
             }
         }
 
@@ -189,6 +361,12 @@ namespace Android.Support.V7.Widget
 
             /// <summary>The adapter position of the bound item, or <see cref="NoPosition"/>.</summary>
             public int AdapterPosition { get; internal set; } = NoPosition;
+
+            /// <summary>The view type the holder was created for.</summary>
+            internal int ItemViewType { get; set; }
+
+            /// <summary>The stable id of the bound item, or <see cref="NoId"/>.</summary>
+            internal long ItemId { get; set; } = NoId;
         }
 
         /// <summary>

@@ -9,12 +9,12 @@ namespace Android.Support.V4.App
     public class ActivityCompat : ContextCompat
     {
         /// <summary>
-        /// Asks the user for permissions; the answer comes back through the activity's
-        /// OnRequestPermissionsResult once the host delivers it.
+        /// Asks the user for permissions; the stand-in device grants them all, and the answer comes back
+        /// through the activity's OnRequestPermissionsResult on the main thread.
         /// </summary>
         public static void RequestPermissions(Android.App.Activity activity, string[] permissions, int requestCode)
         {
-            // The answer needs the host's UI queue, which runs the prompt; nothing is asked yet.
+            Android.App.Host.RequestPermissions(activity, permissions, requestCode);
         }
     }
 }

@@ -2,16 +2,21 @@
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Android.Views;
 
 namespace Android.Support.V4.App
 {
     /// <summary>
-    /// A fragment that shows a dialog window; showing adds it to a fragment manager.
+    /// A fragment that shows a dialog window: showing adds it to a fragment manager; its view becomes
+    /// the dialog's content, the dialog shows while the fragment is started, and dismissing removes it.
     /// </summary>
     public class DialogFragment : Fragment, IDialogInterfaceOnCancelListener, IDialogInterfaceOnDismissListener
     {
         private bool _cancelable = true;
+        private bool _showsDialog = true;
         private bool _dismissed;
+        private bool _shownByMe;
+        private bool _viewDestroyed;
 
         /// <summary>
         /// Creates a dialog fragment.
@@ -21,7 +26,7 @@ namespace Android.Support.V4.App
         }
 
         /// <summary>
-        /// The dialog made by <see cref="OnCreateDialog"/>, once the lifecycle has created it.
+        /// The dialog made by <see cref="OnCreateDialog"/>, from just before OnCreateView until the view is destroyed.
         /// </summary>
         public Dialog Dialog { get; internal set; }
 
@@ -52,6 +57,7 @@ namespace Android.Support.V4.App
         public virtual void Show(FragmentManager manager, string tag)
         {
             _dismissed = false;
+            _shownByMe = true;
             manager.BeginTransaction().Add(this, tag).Commit();
         }
 
@@ -61,7 +67,9 @@ namespace Android.Support.V4.App
         public virtual int Show(FragmentTransaction transaction, string tag)
         {
             _dismissed = false;
+            _shownByMe = true;
             transaction.Add(this, tag);
+            _viewDestroyed = false;
             return transaction.Commit();
         }
 
@@ -70,7 +78,7 @@ namespace Android.Support.V4.App
         /// </summary>
         public virtual void Dismiss()
         {
-            DismissInternal();
+            DismissInternal(false);
         }
 
         /// <summary>
@@ -81,22 +89,118 @@ namespace Android.Support.V4.App
         }
 
         /// <summary>
-        /// Called when the dialog is dismissed; removes the fragment unless that already happened.
+        /// Called when the dialog is dismissed; removes the fragment unless its view is already gone.
         /// </summary>
         public virtual void OnDismiss(IDialogInterface dialog)
         {
-            DismissInternal();
+            if (!_viewDestroyed)
+            {
+                DismissInternal(true);
+            }
         }
 
         /// <summary>
-        /// Called when a transaction adds the fragment; it can be dismissed again from now on.
+        /// Puts the fragment's view into the dialog and becomes the dialog's cancel and dismiss listener.
         /// </summary>
-        internal override void OnAddedToManager()
+        public override void OnActivityCreated(Bundle savedInstanceState)
         {
-            _dismissed = false;
+            base.OnActivityCreated(savedInstanceState);
+            if (!_showsDialog || Dialog == null)
+            {
+                return;
+            }
+
+            var view = View;
+            if (view != null)
+            {
+                if (view.Parent != null)
+                {
+                    throw new System.InvalidOperationException("DialogFragment can not be attached to a container view");
+                }
+
+                Dialog.SetContentView(view);
+            }
+
+            Dialog.SetCancelable(_cancelable);
+            Dialog.CancelListener = this;
+            Dialog.DismissListener = this;
         }
 
-        private void DismissInternal()
+        /// <summary>
+        /// Shows the dialog.
+        /// </summary>
+        public override void OnStart()
+        {
+            base.OnStart();
+            if (Dialog != null)
+            {
+                _viewDestroyed = false;
+                Dialog.Show();
+            }
+        }
+
+        /// <summary>
+        /// Hides the dialog while the fragment is stopped.
+        /// </summary>
+        public override void OnStop()
+        {
+            base.OnStop();
+            Dialog?.Hide();
+        }
+
+        /// <summary>
+        /// A fragment added without a container shows a dialog; one added other than through Show counts as not dismissed.
+        /// </summary>
+        internal override void PerformAttach()
+        {
+            if (!_shownByMe)
+            {
+                _dismissed = false;
+            }
+
+            _showsDialog = ContainerId == 0;
+        }
+
+        /// <summary>
+        /// A fragment removed other than through Dismiss counts as dismissed.
+        /// </summary>
+        internal override void PerformDetach()
+        {
+            if (!_shownByMe && !_dismissed)
+            {
+                _dismissed = true;
+            }
+        }
+
+        /// <summary>
+        /// Makes the dialog before OnCreateView, and inflates in its context.
+        /// </summary>
+        internal override LayoutInflater PerformGetLayoutInflater(Bundle savedInstanceState)
+        {
+            if (!_showsDialog)
+            {
+                return base.PerformGetLayoutInflater(savedInstanceState);
+            }
+
+            Dialog = OnCreateDialog(savedInstanceState);
+            Dialog.Owner = this;
+            return LayoutInflater.From(Dialog.Context ?? Activity);
+        }
+
+        /// <summary>
+        /// Dismisses the dialog along with the view.
+        /// </summary>
+        internal override void PerformDestroyView()
+        {
+            if (Dialog != null)
+            {
+                _viewDestroyed = true;
+                Dialog.Dismiss();
+                Dialog = null;
+            }
+        }
+
+        private void DismissInternal(bool allowStateLoss)
         {
             if (_dismissed)
             {
@@ -104,17 +208,19 @@ namespace Android.Support.V4.App
             }
 
             _dismissed = true;
-            var dialog = Dialog;
-            if (dialog != null)
-            {
-                // The fragment is its dialog's dismiss listener, as in the real library.
-                dialog.Dismiss();
-                OnDismiss(dialog);
-            }
+            _shownByMe = false;
+            Dialog?.Dismiss();
+            _viewDestroyed = true;
 
-            if (IsAdded && FragmentManager != null)
+            var manager = FragmentManager ?? throw new Java.Lang.NullPointerException();
+            var transaction = manager.BeginTransaction().Remove(this);
+            if (allowStateLoss)
             {
-                FragmentManager.BeginTransaction().Remove(this).CommitAllowingStateLoss();
+                transaction.CommitAllowingStateLoss();
+            }
+            else
+            {
+                transaction.Commit();
             }
         }
     }

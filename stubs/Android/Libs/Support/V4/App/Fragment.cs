@@ -12,6 +12,8 @@ namespace Android.Support.V4.App
     /// </summary>
     public class Fragment : Java.Lang.Object
     {
+        private bool _added;
+
         /// <summary>
         /// Creates a fragment that is not yet attached to an activity.
         /// </summary>
@@ -52,7 +54,11 @@ namespace Android.Support.V4.App
         /// <summary>
         /// Whether the fragment is currently added to its activity.
         /// </summary>
-        public bool IsAdded { get; internal set; }
+        public bool IsAdded
+        {
+            get => _added && Activity != null;
+            internal set => _added = value;
+        }
 
         /// <summary>
         /// Whether the fragment is added, not hidden, and has a view.
@@ -75,9 +81,51 @@ namespace Android.Support.V4.App
         internal int ContainerId { get; set; }
 
         /// <summary>
-        /// Called when a transaction adds the fragment to its manager.
+        /// The id the fragment is found by: its container's, or its layout tag's.
         /// </summary>
-        internal virtual void OnAddedToManager()
+        internal int FragmentId { get; set; }
+
+        /// <summary>
+        /// Whether the fragment came from a &lt;fragment&gt; tag of a layout.
+        /// </summary>
+        internal bool FromLayout { get; set; }
+
+        /// <summary>
+        /// Where the fragment is in its lifecycle (one of the FragmentManager state constants).
+        /// </summary>
+        internal int State { get; set; }
+
+        /// <summary>
+        /// The container view the fragment's view was put into, or null.
+        /// </summary>
+        internal ViewGroup Container { get; set; }
+
+        /// <summary>
+        /// The manager is about to create the fragment.
+        /// </summary>
+        internal virtual void PerformAttach()
+        {
+        }
+
+        /// <summary>
+        /// The manager has destroyed the fragment and is about to detach it.
+        /// </summary>
+        internal virtual void PerformDetach()
+        {
+        }
+
+        /// <summary>
+        /// The inflater handed to OnCreateView (a dialog fragment makes its dialog here).
+        /// </summary>
+        internal virtual LayoutInflater PerformGetLayoutInflater(Bundle savedInstanceState)
+        {
+            return LayoutInflater.From(Activity);
+        }
+
+        /// <summary>
+        /// The manager takes the fragment's view down.
+        /// </summary>
+        internal virtual void PerformDestroyView()
         {
         }
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
+using Android.OS;
 
 namespace Android.Support.V4.App
 {
@@ -16,6 +17,7 @@ namespace Android.Support.V4.App
         private readonly Dictionary<int, Fragment> _pendingFragmentRequests = new Dictionary<int, Fragment>();
         private FragmentManager _supportFragmentManager;
         private int _nextRequestIndex = 1;
+        private bool _created;
 
         /// <summary>
         /// Creates the activity.
@@ -28,6 +30,78 @@ namespace Android.Support.V4.App
         /// The manager of this activity's support fragments.
         /// </summary>
         public FragmentManager SupportFragmentManager => _supportFragmentManager ??= new FragmentManager(this);
+
+        /// <summary>
+        /// Creates the fragments' manager along with the activity.
+        /// </summary>
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            SupportFragmentManager.DispatchCreate();
+        }
+
+        /// <summary>
+        /// Runs the waiting fragment transactions and starts the fragments (making their views the first time).
+        /// </summary>
+        protected override void OnStart()
+        {
+            base.OnStart();
+            var manager = SupportFragmentManager;
+            if (!_created)
+            {
+                _created = true;
+                manager.DispatchActivityCreated();
+            }
+
+            manager.NoteStateNotSaved();
+            manager.ExecutePendingActions();
+            manager.DispatchStart();
+        }
+
+        /// <summary>
+        /// Pauses the fragments.
+        /// </summary>
+        protected override void OnPause()
+        {
+            base.OnPause();
+            SupportFragmentManager.DispatchPause();
+        }
+
+        /// <summary>
+        /// Stops the fragments.
+        /// </summary>
+        protected override void OnStop()
+        {
+            base.OnStop();
+            SupportFragmentManager.DispatchStop();
+        }
+
+        /// <summary>
+        /// Destroys the fragments.
+        /// </summary>
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            SupportFragmentManager.DispatchDestroy();
+        }
+
+        /// <summary>
+        /// Saves the fragments' state.
+        /// </summary>
+        protected override void OnSaveInstanceState(Bundle outState)
+        {
+            base.OnSaveInstanceState(outState);
+            SupportFragmentManager.SaveAllState();
+        }
+
+        /// <summary>
+        /// Resumes the fragments once the activity has resumed.
+        /// </summary>
+        internal override void PerformPostResume()
+        {
+            base.PerformPostResume();
+            SupportFragmentManager.DispatchResume();
+        }
 
         /// <summary>
         /// Hands a result meant for a fragment (its request code carries the fragment's request

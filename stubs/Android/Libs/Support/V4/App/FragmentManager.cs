@@ -1,29 +1,51 @@
 // Stands in for the Support V4 FragmentManager and FragmentTransaction.
 using System;
 using System.Collections.Generic;
+using Android.OS;
+using Android.Views;
 
 namespace Android.Support.V4.App
 {
     /// <summary>
-    /// Keeps the fragments added to one activity and finds them again by id or tag.
+    /// Keeps the fragments added to one activity, moves them through their lifecycle with the
+    /// activity's, and finds them again by id or tag. Committed transactions run on the main thread.
     /// </summary>
     public class FragmentManager : Java.Lang.Object
     {
+        /// <summary>Not created (or destroyed).</summary>
+        internal const int Initializing = 0;
+
+        /// <summary>Created, without a view.</summary>
+        internal const int Created = 1;
+
+        /// <summary>The view is made and the activity is created.</summary>
+        internal const int ActivityCreated = 2;
+
+        /// <summary>Visible.</summary>
+        internal const int Started = 3;
+
+        /// <summary>In the foreground.</summary>
+        internal const int Resumed = 4;
+
         private readonly List<Fragment> _added = new List<Fragment>();
-        private int _lastCommitId;
+        private readonly List<FragmentTransaction> _pending = new List<FragmentTransaction>();
+        private int _state = Initializing;
+        private bool _executing;
+        private bool _executionPosted;
+        private bool _stateSaved;
 
         /// <summary>
         /// Creates the manager of <paramref name="host"/>'s fragments.
         /// </summary>
         internal FragmentManager(FragmentActivity host)
         {
-            Host = host;
+            HostActivity = host;
         }
 
         /// <summary>
         /// The activity whose fragments this manager keeps.
         /// </summary>
-        internal FragmentActivity Host { get; }
+        internal FragmentActivity HostActivity { get; }
 
         /// <summary>
         /// The fragments currently added, in the order they were added.
@@ -39,13 +61,13 @@ namespace Android.Support.V4.App
         }
 
         /// <summary>
-        /// Finds the most recently added fragment in the container with the given id, or null.
+        /// Finds the most recently added fragment with the id (its container's, or its layout tag's), or null.
         /// </summary>
         public Fragment FindFragmentById(int id)
         {
             for (var i = _added.Count - 1; i >= 0; i--)
             {
-                if (_added[i].ContainerId == id)
+                if (_added[i].FragmentId == id)
                 {
                     return _added[i];
                 }
@@ -76,9 +98,193 @@ namespace Android.Support.V4.App
         }
 
         /// <summary>
-        /// Applies a committed transaction's operations in order and returns its commit id.
+        /// Adds a fragment met as a &lt;fragment&gt; tag while inflating a layout: it is created at once, and its view
+        /// (given the tag's id) is returned for the inflater to put in the tag's place.
         /// </summary>
-        internal int Execute(IEnumerable<FragmentTransaction.Operation> operations)
+        internal Android.Views.View AddFromLayout(Fragment fragment, int id, string tag, ViewGroup parent)
+        {
+            fragment.FromLayout = true;
+            fragment.FragmentId = id;
+            fragment.ContainerId = parent?.Id ?? 0;
+            fragment.Tag = tag;
+            fragment.FragmentManager = this;
+            fragment.IsHidden = false;
+            fragment.IsAdded = true;
+            _added.Add(fragment);
+
+            MoveToState(fragment, Created);
+            var view = fragment.OnCreateView(fragment.PerformGetLayoutInflater(null), parent, null);
+            fragment.View = view;
+            if (view != null)
+            {
+                if (view.Id == Android.Views.View.NoId)
+                {
+                    view.Id = id;
+                }
+
+                fragment.OnViewCreated(view, null);
+            }
+
+            if (_state > Created)
+            {
+                MoveToState(fragment, _state);
+            }
+
+            return view;
+        }
+
+        /// <summary>
+        /// Queues a committed transaction; it runs on the main thread. Without <paramref name="allowStateLoss"/> it fails once the activity has saved its state.
+        /// </summary>
+        internal int Enqueue(FragmentTransaction transaction, bool allowStateLoss)
+        {
+            if (!allowStateLoss && _stateSaved)
+            {
+                throw new InvalidOperationException("Can not perform this action after onSaveInstanceState");
+            }
+
+            lock (_pending)
+            {
+                _pending.Add(transaction);
+                if (!_executionPosted)
+                {
+                    _executionPosted = true;
+                    Android.App.Host.Post(ExecutePendingActions);
+                }
+            }
+
+            return -1;
+        }
+
+        /// <summary>
+        /// Runs the committed transactions that wait (on the main thread).
+        /// </summary>
+        internal void ExecutePendingActions()
+        {
+            if (_executing)
+            {
+                return;
+            }
+
+            while (true)
+            {
+                List<FragmentTransaction> transactions;
+                lock (_pending)
+                {
+                    _executionPosted = false;
+                    if (_pending.Count == 0)
+                    {
+                        return;
+                    }
+
+                    transactions = new List<FragmentTransaction>(_pending);
+                    _pending.Clear();
+                }
+
+                _executing = true;
+                try
+                {
+                    foreach (var transaction in transactions)
+                    {
+                        Execute(transaction.Operations);
+                    }
+                }
+                finally
+                {
+                    _executing = false;
+                }
+            }
+        }
+
+        /// <summary>The activity was created.</summary>
+        internal void DispatchCreate()
+        {
+            _stateSaved = false;
+            DispatchStateChange(Created);
+        }
+
+        /// <summary>The activity's OnCreate is over: fragments make their views.</summary>
+        internal void DispatchActivityCreated()
+        {
+            _stateSaved = false;
+            DispatchStateChange(ActivityCreated);
+        }
+
+        /// <summary>The activity started.</summary>
+        internal void DispatchStart()
+        {
+            _stateSaved = false;
+            DispatchStateChange(Started);
+        }
+
+        /// <summary>The activity resumed.</summary>
+        internal void DispatchResume()
+        {
+            _stateSaved = false;
+            DispatchStateChange(Resumed);
+        }
+
+        /// <summary>The activity paused.</summary>
+        internal void DispatchPause()
+        {
+            DispatchStateChange(Started);
+        }
+
+        /// <summary>The activity stopped.</summary>
+        internal void DispatchStop()
+        {
+            _stateSaved = true;
+            DispatchStateChange(ActivityCreated);
+        }
+
+        /// <summary>The activity is destroyed.</summary>
+        internal void DispatchDestroy()
+        {
+            ExecutePendingActions();
+            DispatchStateChange(Initializing);
+        }
+
+        /// <summary>The activity saves its state: each created fragment saves its own.</summary>
+        internal void SaveAllState()
+        {
+            ExecutePendingActions();
+            foreach (var fragment in new List<Fragment>(_added))
+            {
+                if (fragment.State >= Created)
+                {
+                    fragment.OnSaveInstanceState(new Bundle());
+                }
+            }
+
+            _stateSaved = true;
+        }
+
+        /// <summary>The activity is active again: commits are allowed.</summary>
+        internal void NoteStateNotSaved()
+        {
+            _stateSaved = false;
+        }
+
+        private void DispatchStateChange(int state)
+        {
+            _state = state;
+            _executing = true;
+            try
+            {
+                foreach (var fragment in new List<Fragment>(_added))
+                {
+                    MoveToState(fragment, state);
+                }
+            }
+            finally
+            {
+                _executing = false;
+            }
+
+            ExecutePendingActions();
+        }
+
+        private void Execute(IEnumerable<FragmentTransaction.Operation> operations)
         {
             foreach (var operation in operations)
             {
@@ -93,35 +299,163 @@ namespace Android.Support.V4.App
 
                         fragment.Tag = operation.Tag ?? fragment.Tag;
                         fragment.ContainerId = operation.ContainerId;
+                        fragment.FragmentId = operation.ContainerId;
+                        fragment.FromLayout = false;
                         fragment.FragmentManager = this;
-                        fragment.Activity = Host;
                         fragment.IsHidden = false;
                         fragment.IsAdded = true;
                         _added.Add(fragment);
-                        fragment.OnAddedToManager();
+                        MoveToState(fragment, _state);
                         break;
 
                     case FragmentTransaction.OperationKind.Remove:
-                        _added.Remove(fragment);
-                        fragment.IsAdded = false;
+                        if (_added.Remove(fragment))
+                        {
+                            fragment.IsAdded = false;
+                            MoveToState(fragment, Initializing);
+                        }
+
                         break;
 
                     case FragmentTransaction.OperationKind.Hide:
-                        fragment.IsHidden = true;
+                        if (!fragment.IsHidden)
+                        {
+                            fragment.IsHidden = true;
+                            if (fragment.View != null)
+                            {
+                                fragment.View.Visibility = ViewStates.Gone;
+                            }
+                        }
+
                         break;
 
                     case FragmentTransaction.OperationKind.Show:
-                        fragment.IsHidden = false;
+                        if (fragment.IsHidden)
+                        {
+                            fragment.IsHidden = false;
+                            if (fragment.View != null)
+                            {
+                                fragment.View.Visibility = ViewStates.Visible;
+                            }
+                        }
+
+                        break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Moves a fragment up or down its lifecycle, one step at a time, calling its lifecycle methods.
+        /// </summary>
+        private void MoveToState(Fragment fragment, int state)
+        {
+            while (fragment.State < state)
+            {
+                switch (fragment.State)
+                {
+                    case Initializing:
+                        fragment.Activity = HostActivity;
+                        fragment.FragmentManager = this;
+                        fragment.PerformAttach();
+                        fragment.State = Created;
+                        fragment.OnCreate(null);
+                        break;
+
+                    case Created:
+                        if (!fragment.FromLayout)
+                        {
+                            CreateView(fragment);
+                        }
+
+                        fragment.State = ActivityCreated;
+                        fragment.OnActivityCreated(null);
+                        break;
+
+                    case ActivityCreated:
+                        fragment.State = Started;
+                        fragment.OnStart();
+                        break;
+
+                    case Started:
+                        fragment.State = Resumed;
+                        fragment.OnResume();
                         break;
                 }
             }
 
-            return ++_lastCommitId;
+            while (fragment.State > state)
+            {
+                switch (fragment.State)
+                {
+                    case Resumed:
+                        fragment.State = Started;
+                        fragment.OnPause();
+                        break;
+
+                    case Started:
+                        fragment.State = ActivityCreated;
+                        fragment.OnStop();
+                        break;
+
+                    case ActivityCreated:
+                        fragment.State = Created;
+                        fragment.PerformDestroyView();
+                        if (fragment.View?.Parent is ViewGroup parent)
+                        {
+                            parent.RemoveView(fragment.View);
+                        }
+
+                        fragment.View = null;
+                        fragment.Container = null;
+                        break;
+
+                    case Created:
+                        fragment.State = Initializing;
+                        fragment.PerformDetach();
+                        fragment.Activity = null;
+                        fragment.FragmentManager = null;
+                        break;
+                }
+            }
+        }
+
+        private void CreateView(Fragment fragment)
+        {
+            ViewGroup container = null;
+            if (fragment.ContainerId != 0)
+            {
+                container = HostActivity.FindViewById(fragment.ContainerId) as ViewGroup;
+                if (container == null)
+                {
+                    var name = Android.Content.Res.ResourceTable.GetName(fragment.ContainerId) ?? "unknown";
+                    throw new ArgumentException("No view found for id 0x" + fragment.ContainerId.ToString("x") + " (" + name + ") for fragment " + fragment.GetType().Name);
+                }
+            }
+
+            fragment.Container = container;
+            var view = fragment.OnCreateView(fragment.PerformGetLayoutInflater(null), container, null);
+            fragment.View = view;
+            if (view == null)
+            {
+                return;
+            }
+
+            if (container != null)
+            {
+                container.AddView(view);
+            }
+
+            if (fragment.IsHidden)
+            {
+                view.Visibility = ViewStates.Gone;
+            }
+
+            fragment.OnViewCreated(view, null);
         }
     }
 
     /// <summary>
-    /// A set of fragment operations applied together on commit.
+    /// A set of fragment operations applied together once committed.
     /// </summary>
     public class FragmentTransaction : Java.Lang.Object
     {
@@ -148,6 +482,11 @@ namespace Android.Support.V4.App
         internal int ExitAnimation { get; private set; }
 
         /// <summary>
+        /// The recorded operations, in order.
+        /// </summary>
+        internal IReadOnlyList<Operation> Operations => _operations;
+
+        /// <summary>
         /// Adds a fragment that has no container view (e.g. a dialog).
         /// </summary>
         public FragmentTransaction Add(Fragment fragment, string tag)
@@ -160,6 +499,12 @@ namespace Android.Support.V4.App
         /// </summary>
         public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag)
         {
+            if (fragment.Tag != null && tag != null && fragment.Tag != tag && fragment.IsAdded)
+            {
+                throw new InvalidOperationException("Can't change tag of fragment " + fragment + ": was " + fragment.Tag + " now " + tag);
+            }
+
+            fragment.FragmentManager = _manager;
             _operations.Add(new Operation(OperationKind.Add, fragment, containerViewId, tag));
             return this;
         }
@@ -202,9 +547,22 @@ namespace Android.Support.V4.App
         }
 
         /// <summary>
-        /// Applies the operations and returns the commit id.
+        /// Queues the operations to run on the main thread; fails once the activity has saved its state.
         /// </summary>
         public int Commit()
+        {
+            return CommitInternal(false);
+        }
+
+        /// <summary>
+        /// Like <see cref="Commit"/>, also after the activity has saved its state.
+        /// </summary>
+        public int CommitAllowingStateLoss()
+        {
+            return CommitInternal(true);
+        }
+
+        private int CommitInternal(bool allowStateLoss)
         {
             if (_committed)
             {
@@ -212,15 +570,7 @@ namespace Android.Support.V4.App
             }
 
             _committed = true;
-            return _manager.Execute(_operations);
-        }
-
-        /// <summary>
-        /// Like <see cref="Commit"/>; the stand-in keeps no saved-state check to relax.
-        /// </summary>
-        public int CommitAllowingStateLoss()
-        {
-            return Commit();
+            return _manager.Enqueue(this, allowStateLoss);
         }
 
         /// <summary>
