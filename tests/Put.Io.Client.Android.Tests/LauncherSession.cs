@@ -1,0 +1,155 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Microsoft.AspNetCore.Builder;
+using StandIn.Api;
+
+namespace Put.Io.Client.Android.Tests
+{
+    /// <summary>
+    /// A user at the phone: the API replacement on a free loopback port with its own state, and the launcher as a
+    /// child process with its own device folder, driven by typed commands and read through the screens it prints.
+    /// </summary>
+    public sealed class LauncherSession : IDisposable
+    {
+        private static readonly string[] Origins =
+        {
+            "https://api.put.io", "https://upload.put.io", "http://203.0.113.10:3000", "https://play.google.com",
+        };
+
+        private readonly WebApplication _server;
+        private readonly StringBuilder _output = new StringBuilder();
+        private Process _launcher;
+        private int _read;
+
+        public LauncherSession()
+        {
+            _server = ApiServer.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            _server.StartAsync().GetAwaiter().GetResult();
+            Device = System.IO.Directory.CreateTempSubdirectory("standin-launcher-").FullName;
+        }
+
+        /// <summary>The device folder, kept across starts of the launcher.</summary>
+        public string Device { get; }
+
+        /// <summary>Starts the launcher (the phone's home screen tapping the app's icon) and waits for its first screen.</summary>
+        public void Start()
+        {
+            Stop();
+            string address = _server.Urls.First();
+            var repository = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
+            var launcher = Path.Combine(repository, "stubs/Launcher/bin", new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net10.0/Launcher.dll");
+            var start = new ProcessStartInfo("dotnet", $"\"{launcher}\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                WorkingDirectory = Device,
+            };
+            start.Environment["STANDIN_DEVICE"] = Device;
+            start.Environment["STANDIN_HOSTS"] = string.Join(";", Origins.Select(origin => origin + "=" + address));
+            _launcher = Process.Start(start);
+            _launcher.OutputDataReceived += (sender, e) => Append(e.Data);
+            _launcher.ErrorDataReceived += (sender, e) => Append(e.Data == null ? null : "stderr: " + e.Data);
+            _launcher.BeginOutputReadLine();
+            _launcher.BeginErrorReadLine();
+            WaitFor("== end");
+        }
+
+        /// <summary>Types one command and waits until the launcher has printed the screen after it.</summary>
+        public void Send(string command)
+        {
+            lock (_output)
+            {
+                _read = _output.Length;
+            }
+
+            _launcher.StandardInput.WriteLine(command);
+            _launcher.StandardInput.Flush();
+            WaitFor("== end");
+        }
+
+        /// <summary>Waits for <paramref name="text"/> in what the launcher printed since the last command; returns that output.</summary>
+        public string WaitFor(string text, int seconds = 40)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(seconds);
+            while (true)
+            {
+                string seen;
+                lock (_output)
+                {
+                    seen = _output.ToString(_read, _output.Length - _read);
+                }
+
+                if (seen.Contains(text))
+                {
+                    return seen;
+                }
+
+                if (DateTime.UtcNow > deadline || (_launcher.HasExited && _launcher.WaitForExit(1000) && !Printed(text)))
+                {
+                    throw new TimeoutException($"'{text}' did not appear; the launcher printed:\n{seen}");
+                }
+
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>Ends the launcher (end of input) and waits for it.</summary>
+        public void Stop()
+        {
+            if (_launcher == null)
+            {
+                return;
+            }
+
+            if (!_launcher.HasExited)
+            {
+                _launcher.StandardInput.Close();
+                if (!_launcher.WaitForExit(20000))
+                {
+                    _launcher.Kill(true);
+                }
+            }
+
+            _launcher.WaitForExit();
+            _launcher.Dispose();
+            _launcher = null;
+            lock (_output)
+            {
+                _read = _output.Length;
+            }
+        }
+
+        public void Dispose()
+        {
+            Stop();
+            _server.StopAsync().GetAwaiter().GetResult();
+            System.IO.Directory.Delete(Device, true);
+        }
+
+        private bool Printed(string text)
+        {
+            lock (_output)
+            {
+                return _output.ToString(_read, _output.Length - _read).Contains(text);
+            }
+        }
+
+        private void Append(string line)
+        {
+            if (line == null)
+            {
+                return;
+            }
+
+            lock (_output)
+            {
+                _output.AppendLine(line);
+            }
+        }
+    }
+}
