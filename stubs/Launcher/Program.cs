@@ -17,7 +17,8 @@ namespace Launcher
     /// <summary>
     /// The launcher: its thread is the app's main thread. Commands come from standard input, one a line:
     /// tap ID|TEXT, longtap ID|TEXT, type ID TEXT, row LIST N [ID] (a spinner: selects item N), longrow LIST N [ID],
-    /// back, wait [SECONDS], screen, intent ACTION [DATA] [TYPE] [key=value…], result ok|cancel [DATA] [key=value…], quit.
+    /// back, wait [SECONDS], screen, intent ACTION [DATA] [TYPE] [key=value…], result ok|cancel [DATA] [key=value…],
+    /// player PACKAGE|none, quit.
     /// </summary>
     internal static class Program
     {
@@ -178,8 +179,17 @@ namespace Launcher
                     error = words.Count == 0 || (words[0] != "ok" && words[0] != "cancel") ? "usage: result ok|cancel [DATA] [key=value…]" : SendResult(words);
                     break;
 
+                case "player":
+                    if (words.Count != 1)
+                    {
+                        return "usage: player PACKAGE|none";
+                    }
+
+                    Host.DefaultPlayer = words[0] == "none" ? null : words[0];
+                    break;
+
                 default:
-                    return "unknown command '" + verb + "' (tap, longtap, type, row, longrow, back, wait, screen, intent, result, quit)";
+                    return "unknown command '" + verb + "' (tap, longtap, type, row, longrow, back, wait, screen, intent, result, player, quit)";
             }
 
             Host.RunUntilIdle(Quiet, Limit);
@@ -358,7 +368,7 @@ namespace Launcher
             if (words.Count > 1)
             {
                 data = new Intent();
-                var error = Fill(data, words.Skip(1));
+                var error = Fill(data, words.Skip(1), true);
                 if (error != null)
                 {
                     return error;
@@ -369,10 +379,11 @@ namespace Launcher
         }
 
         /// <summary>
-        /// Fills an intent from words: key=value extras (a key without a dot is android.intent.extra.KEY; whole numbers
-        /// become ints), a word with a ':' is the data URI, a word like main/sub is the MIME type, '-' is skipped.
+        /// Fills an intent from words: key=value extras (a key without a dot is android.intent.extra.KEY, unless
+        /// <paramref name="ownKeys"/>, as in another app's result; whole numbers become ints), a word with a ':' is the
+        /// data URI, a word like main/sub is the MIME type, '-' is skipped.
         /// </summary>
-        private static string Fill(Intent intent, IEnumerable<string> words)
+        private static string Fill(Intent intent, IEnumerable<string> words, bool ownKeys = false)
         {
             Android.Net.Uri data = null;
             string type = null;
@@ -384,7 +395,7 @@ namespace Launcher
                 {
                     var key = word.Substring(0, equals);
                     var value = word.Substring(equals + 1);
-                    key = key.Contains('.') ? key : "android.intent.extra." + key.ToUpperInvariant();
+                    key = key.Contains('.') || ownKeys ? key : "android.intent.extra." + key.ToUpperInvariant();
                     if (int.TryParse(value, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out var number))
                     {
                         intent.PutExtra(key, number);

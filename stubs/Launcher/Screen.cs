@@ -258,6 +258,17 @@ namespace Launcher
                     break;
             }
 
+            // A status shown by colour: the drawable resource of the background, or of a bar.
+            if (view.BackgroundResource != 0)
+            {
+                line.Append(" background=").Append(ResourceTable.GetName(view.BackgroundResource));
+            }
+
+            if (view is ProgressBar { ProgressDrawable: ResourceDrawable drawable })
+            {
+                line.Append(" drawable=").Append(ResourceTable.GetName(drawable.ResourceId));
+            }
+
             if (IsList(view) && view is not AbsSpinner)
             {
                 line.Append(" rows=").Append(Rows(view).Count);

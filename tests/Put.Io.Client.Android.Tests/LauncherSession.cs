@@ -32,6 +32,9 @@ namespace Put.Io.Client.Android.Tests
             Device = System.IO.Directory.CreateTempSubdirectory("standin-launcher-").FullName;
         }
 
+        /// <summary>The API replacement's base address (http://127.0.0.1:PORT), for a test to act on the server as another client would.</summary>
+        public string Address => _server.Urls.First();
+
         /// <summary>The device folder, kept across starts of the launcher.</summary>
         public string Device { get; }
 

@@ -50,6 +50,9 @@ namespace Android.App
         /// <summary>Exceptions that escaped the app's code on the main thread (on a phone, each would end the app).</summary>
         public static List<Exception> UncaughtExceptions { get; } = new List<Exception>();
 
+        /// <summary>The package of the player the user chose as the default for videos and audio, or null (none chosen).</summary>
+        public static string DefaultPlayer { get; set; }
+
         /// <summary>Whether the caller runs on the main thread.</summary>
         public static bool IsMainThread => _mainThread != null && Thread.CurrentThread == _mainThread;
 

@@ -246,6 +246,9 @@ namespace Android.Views
             Background = new ColorDrawable(color);
         }
 
+        /// <summary>The drawable resource set as the background, or 0 (the host's screen shows it).</summary>
+        internal int BackgroundResource => _backgroundResource;
+
         /// <summary>Sets a drawable resource as the background.</summary>
         public void SetBackgroundResource(int resid)
         {

@@ -155,11 +155,18 @@ namespace Android.Content.PM
         }
 
         /// <summary>
-        /// The activity that would handle an intent, or null (no other apps are installed).
+        /// The activity that would handle an intent: the default player chosen on the device for a video or audio
+        /// to view (<see cref="Android.App.Host.DefaultPlayer"/>), else null (no other apps are installed).
         /// </summary>
         public virtual ResolveInfo ResolveActivity(Intent intent, PackageInfoFlags flags)
         {
-            return null;
+            var type = intent?.Type ?? string.Empty;
+            if (Android.App.Host.DefaultPlayer == null || intent.Action != Intent.ActionView || !(type.StartsWith("video/") || type.StartsWith("audio/")))
+            {
+                return null;
+            }
+
+            return new ResolveInfo { ActivityInfo = new ActivityInfo { PackageName = Android.App.Host.DefaultPlayer } };
         }
 
         /// <summary>

@@ -1,0 +1,227 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading;
+using Xunit;
+
+namespace Put.Io.Client.Android.Tests
+{
+    /// <summary>
+    /// Video and audio from the launcher: play (player intent, remembered place), next and previous, MP4 conversion,
+    /// subtitles and Cast.
+    /// </summary>
+    public class MediaJobsTests
+    {
+        private const string Token = "demo-token-7f3a9c";
+
+        [Fact]
+        public void PlaysAVideoWithItsSubtitlesAndThePlayersPositionIsStoredForTheNextPlay()
+        {
+            using var phone = SignIn();
+            phone.Send("player com.mxtech.videoplayer.ad");
+            OpenVideo(phone, "Big Buck Bunny (2008).mkv");
+
+            phone.Send("tap loadingButton_actionButton");
+            var screen = phone.WaitFor("intent: ");
+            Assert.Contains($"data=https://api.put.io/v2/files/21/stream?oauth_token={Token} type=video/* class=com.mxtech.videoplayer.ad.ActivityScreen", screen);
+            Assert.Contains("position=42000", screen);
+            Assert.Contains($"subs=[https://api.put.io/v2/files/21/subtitles/22?oauth_token={Token}]", screen);
+            Assert.Contains("subs.name=[Big Buck Bunny (2008).srt]", screen);
+
+            phone.Send($"result ok https://api.put.io/v2/files/21/stream?oauth_token={Token} position=95000 duration=600000");
+            WaitForServer(phone, "files/21", "\"start_from\":95,");
+
+            // The next start of the app reads the place from the server (in this run the screen's own refresh on
+            // resume may race the store and bring back the old one).
+            phone.Start();
+            phone.Send("player com.mxtech.videoplayer.ad");
+            OpenVideo(phone, "Big Buck Bunny (2008).mkv");
+            phone.Send("tap loadingButton_actionButton");
+            phone.WaitFor("position=95000");
+        }
+
+        [Fact]
+        public void ThePlayerNoticeComesOnceAndAFailedStreamRequestGivesTheToast()
+        {
+            using var phone = SignIn();
+            OpenVideo(phone, "Big Buck Bunny (2008).mkv");
+            Post(phone, "files/delete", "file_ids=21");
+
+            phone.Send("tap loadingButton_actionButton");
+            phone.WaitFor("Currently the only player that lets us embed subtitle data");
+            phone.Send("tap OKAY");
+            phone.WaitFor("toast: Oops... Something happened while we were trying to get the video stream.");
+
+            phone.Send("tap loadingButton_actionButton");
+            var screen = phone.WaitFor("toast: Oops... Something happened while we were trying to get the video stream.");
+            Assert.DoesNotContain("Currently the only player", screen);
+        }
+
+        [Fact]
+        public void PlaysAudioAndGoesToTheNextAndBackToThePreviousTrack()
+        {
+            using var phone = SignIn();
+            phone.Send("tap Music");
+            phone.WaitFor("Evening Song.mp3");
+            phone.Send("tap Evening Song.mp3");
+            phone.WaitFor("btn_nextAudio");
+
+            phone.Send("tap btn_nextAudio");
+            phone.WaitFor("lbl_title TextView \"Morning Song.mp3\"");
+            phone.Send("tap loadingButton_actionButton");
+            var screen = phone.WaitFor("intent: ");
+            Assert.Contains($"data=https://api.put.io/v2/files/32/stream.mp3?oauth_token={Token} type=audio/*", screen);
+
+            phone.Send("back");
+            phone.Send("tap btn_previousAudio");
+            phone.WaitFor("lbl_title TextView \"Evening Song.mp3\"");
+        }
+
+        [Fact]
+        public void GoesToTheNextVideoAnotherClientAddedAndBack()
+        {
+            using var phone = SignIn();
+            phone.Send("tap Movies");
+            phone.WaitFor("Sintel (2010).mp4");
+            Upload(phone, 20, "Tears of Steel (2012).mkv");
+            phone.Send("tap Sintel (2010).mp4");
+            phone.WaitFor("btnNextVideo");
+
+            phone.Send("tap btnNextVideo");
+            phone.WaitFor("lblTitle TextView \"Tears of Steel (2012).mkv\"");
+            phone.Send("tap btnPreviousVideo");
+            phone.WaitFor("lblTitle TextView \"Sintel (2010).mp4\"");
+        }
+
+        [Fact]
+        public void ANextVideoDeletedMeanwhileGivesTheMessage()
+        {
+            using var phone = SignIn();
+            phone.Send("tap Movies");
+            phone.WaitFor("Sintel (2010).mp4");
+            var id = Upload(phone, 20, "Tears of Steel (2012).mkv");
+            phone.Send("tap Sintel (2010).mp4");
+            phone.WaitFor("btnNextVideo");
+            Post(phone, "files/delete", "file_ids=" + id);
+
+            phone.Send("tap btnNextVideo");
+            phone.WaitFor("toast: We couldn't find the video. Perhaps the file was delete ?!");
+        }
+
+        [Fact]
+        public void ConvertsToMp4AndOffersTheMp4WhenPlaying()
+        {
+            using var phone = SignIn();
+            OpenVideo(phone, "Big Buck Bunny (2008).mkv");
+            phone.WaitFor("drawable=round_view_error_or_not_available");
+
+            phone.Send("tap imgMp4ConversionProgress");
+            phone.WaitFor("Do you want to convert this file to MP4 ?");
+            phone.Send("tap Yes");
+            phone.WaitFor("drawable=round_view_warning");
+            phone.Send("tap imgMp4ConversionProgress");
+            phone.WaitFor("toast: Please wait a while. Your file is still been converted to Mp4.");
+            WaitOnScreen(phone, "progress=100 drawable=round_view_success");
+            Assert.Contains("\"status\":\"COMPLETED\"", Get(phone, "files/21/mp4"));
+
+            phone.Send("tap loadingButton_actionButton");
+            phone.Send("tap OKAY");
+            phone.WaitFor("What file should we stream ?");
+            phone.Send("tap Converted Mp4 File ( 6.00 KB )");
+            phone.Send("tap OKAY");
+            phone.WaitFor($"intent: action=android.intent.action.VIEW data=https://api.put.io/v2/files/21/mp4/stream?oauth_token={Token}");
+        }
+
+        [Fact]
+        public void OffersTheSubtitlesOfAVideoAndSaysWhenThereAreNone()
+        {
+            using var phone = SignIn();
+            OpenVideo(phone, "Big Buck Bunny (2008).mkv");
+            phone.Send("tap imgCcAvailabilityStatus");
+            phone.WaitFor("Would you like to download the only available subtitle ?");
+            phone.Send("tap Yes");
+
+            phone.Send("back");
+            phone.Send("tap Sintel (2010).mp4");
+            phone.WaitFor("background=round_view_error_or_not_available");
+            phone.Send("tap imgCcAvailabilityStatus");
+            phone.WaitFor("toast: Look like Put.io couldn't find any subtitles for this video.");
+        }
+
+        /// <summary>A new phone signed in to the seeded user, at the Files list (the update offer declined).</summary>
+        private static LauncherSession SignIn()
+        {
+            var phone = new LauncherSession();
+            phone.Start();
+            phone.WaitFor("btnNext");
+            phone.Send("tap btnNext");
+            phone.WaitFor("Movies");
+            DeclineUpdate(phone);
+            return phone;
+        }
+
+        /// <summary>Declines the update the app offers at its start (the store's version is newer).</summary>
+        private static void DeclineUpdate(LauncherSession phone)
+        {
+            WaitOnScreen(phone, "== Dialog: ConfirmDialog");
+            phone.Send("tap No");
+        }
+
+        /// <summary>Lets the app run until the screen shows <paramref name="text"/>.</summary>
+        private static void WaitOnScreen(LauncherSession phone, string text, int seconds = 30)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(seconds);
+            string screen;
+            do
+            {
+                Assert.True(DateTime.UtcNow < deadline, $"the screen never showed {text}");
+                phone.Send("wait 1");
+                screen = phone.WaitFor("== end");
+            }
+            while (!screen.Contains(text));
+        }
+
+        /// <summary>Opens a video of the Movies folder and waits for its subtitle badge.</summary>
+        private static void OpenVideo(LauncherSession phone, string name)
+        {
+            phone.Send("tap Movies");
+            phone.WaitFor(name);
+            phone.Send("tap " + name);
+            phone.WaitFor("viewCcAvailabilityStatusBackground LinearLayout background=round_view_success");
+        }
+
+        private static string Get(LauncherSession phone, string path)
+        {
+            using var http = new HttpClient();
+            return http.GetStringAsync($"{phone.Address}/v2/{path}?oauth_token={Token}").GetAwaiter().GetResult();
+        }
+
+        private static string Post(LauncherSession phone, string path, string form)
+        {
+            using var http = new HttpClient();
+            var content = new StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
+            return http.PostAsync($"{phone.Address}/v2/{path}?oauth_token={Token}", content).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult();
+        }
+
+        /// <summary>Uploads a small file as another client would; returns its id.</summary>
+        private static long Upload(LauncherSession phone, long parentId, string name)
+        {
+            using var http = new HttpClient();
+            using var form = new MultipartFormDataContent { { new ByteArrayContent(new byte[2048]), "file", name } };
+            var json = http.PostAsync($"{phone.Address}/v2/files/upload?parent_id={parentId}&oauth_token={Token}", form).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            return System.Text.Json.JsonDocument.Parse(json).RootElement.GetProperty("file").GetProperty("id").GetInt64();
+        }
+
+        /// <summary>Waits until the server's answer for <paramref name="path"/> holds <paramref name="text"/>.</summary>
+        private static void WaitForServer(LauncherSession phone, string path, string text)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(20);
+            string answer;
+            while (!(answer = Get(phone, path)).Contains(text))
+            {
+                Assert.True(DateTime.UtcNow < deadline, $"the server never held {text}: {answer}");
+                Thread.Sleep(100);
+            }
+        }
+    }
+}
