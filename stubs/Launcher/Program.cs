@@ -18,7 +18,7 @@ namespace Launcher
     /// The launcher: its thread is the app's main thread. Commands come from standard input, one a line:
     /// tap ID|TEXT, longtap ID|TEXT, type ID TEXT, row LIST N [ID] (a spinner: selects item N), longrow LIST N [ID],
     /// back, wait [SECONDS], screen, intent ACTION [DATA] [TYPE] [key=value…], result ok|cancel [DATA] [key=value…],
-    /// player PACKAGE|none, quit.
+    /// player PACKAGE|none, cast connect|end, quit.
     /// </summary>
     internal static class Program
     {
@@ -188,8 +188,13 @@ namespace Launcher
                     Host.DefaultPlayer = words[0] == "none" ? null : words[0];
                     break;
 
+                case "cast":
+                    error = words.Count != 1 || (words[0] != "connect" && words[0] != "end") ? "usage: cast connect|end"
+                        : words[0] == "connect" ? Android.Gms.Cast.Framework.CastReceiver.Connect() : Android.Gms.Cast.Framework.CastReceiver.End();
+                    break;
+
                 default:
-                    return "unknown command '" + verb + "' (tap, longtap, type, row, longrow, back, wait, screen, intent, result, player, quit)";
+                    return "unknown command '" + verb + "' (tap, longtap, type, row, longrow, back, wait, screen, intent, result, player, cast, quit)";
             }
 
             Host.RunUntilIdle(Quiet, Limit);

@@ -65,6 +65,11 @@ namespace Launcher
                 output.WriteLine("toast: " + OneLine(toast));
             }
 
+            foreach (var line in Android.Gms.Cast.Framework.CastReceiver.TakeEvents())
+            {
+                output.WriteLine("cast: " + OneLine(line));
+            }
+
             foreach (var intent in Host.OutsideIntents.ToList())
             {
                 output.WriteLine("intent: " + Host.Describe(intent));

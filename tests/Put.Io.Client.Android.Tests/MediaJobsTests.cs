@@ -148,6 +148,67 @@ namespace Put.Io.Client.Android.Tests
             phone.WaitFor("toast: Look like Put.io couldn't find any subtitles for this video.");
         }
 
+        [Fact]
+        public void CastsAVideoSavesItsProgressAndAdvancesToTheNextAtItsEnd()
+        {
+            using var phone = SignIn();
+            phone.Send("row lstDrawerOptions 7");
+            phone.Send("tap swAutoPlayNextVideoFile");
+            phone.WaitFor("swAutoPlayNextVideoFile Switch \"Play the next video file\" checked");
+            phone.Send("row lstDrawerOptions 0");
+            phone.Send("cast connect");
+            phone.WaitFor("cast: connected to Living Room TV");
+            OpenVideo(phone, "Big Buck Bunny (2008).mkv");
+
+            phone.Send("tap loadingButton_actionButton");
+            var screen = phone.WaitFor("cast: load ");
+            Assert.Contains("== Activity: CustomExpandedControllerActivity", screen);
+            Assert.Contains($"cast: load https://api.put.io/v2/files/21/stream?oauth_token={Token} type=video/x-matroska title=Big Buck Bunny (2008).mkv", screen);
+            Assert.Contains("/screenshots/21.jpg]", screen);
+            Assert.Contains($"tracks=[0 text/vtt eng Big Buck Bunny (2008).srt https://api.put.io/v2/files/21/subtitles/22?format=webvtt&oauth_token={Token}] active=[0] from=42000", screen);
+            Assert.DoesNotContain("intent: ", screen);
+
+            phone.Send("back");
+            phone.WaitFor("text1 TextView \"Big Buck Bunny (2008).mkv\"");
+            var deadline = DateTime.UtcNow.AddSeconds(20);
+            while (System.Text.Json.JsonDocument.Parse(Get(phone, "files/21")).RootElement.GetProperty("file").GetProperty("start_from").GetDouble() <= 42)
+            {
+                Assert.True(DateTime.UtcNow < deadline, "the receiver's progress was never stored");
+                phone.Send("wait 1");
+            }
+
+            phone.Send("back");
+            phone.Send("cast end");
+            screen = phone.WaitFor("cast: load ");
+            Assert.Contains("toast: Playing next video file, 'Sintel (2010).mp4'.", screen);
+            Assert.Contains($"cast: load https://api.put.io/v2/files/23/mp4/stream?oauth_token={Token} type=video/mp4 title=Sintel (2010).mp4", screen);
+            WaitForServer(phone, "files/21", "\"start_from\":0,");
+
+            phone.Send("back");
+            phone.Send("tap textView");
+            phone.WaitFor("lblTitle TextView \"Sintel (2010).mp4\"");
+        }
+
+        [Fact]
+        public void CastsAnAudioFileOncePerPlayEvenAfterTheAppCameBack()
+        {
+            using var phone = SignIn();
+            phone.Send("cast connect");
+            phone.Send("tap Music");
+            phone.WaitFor("Evening Song.mp3");
+            phone.Send("tap Evening Song.mp3");
+            phone.WaitFor("btn_nextAudio");
+
+            for (var play = 0; play < 2; play++)
+            {
+                phone.Send("tap loadingButton_actionButton");
+                var screen = phone.WaitFor("cast: load ");
+                var load = $"cast: load https://api.put.io/v2/files/31/stream.mp3?oauth_token={Token} type=audio/mpeg title=Evening Song.mp3 images=[https://media.example/";
+                Assert.Single(screen.Split('\n'), line => line.StartsWith(load, StringComparison.Ordinal));
+                phone.Send("back");
+            }
+        }
+
         /// <summary>A new phone signed in to the seeded user, at the Files list (the update offer declined).</summary>
         private static LauncherSession SignIn()
         {

@@ -27,7 +27,7 @@ namespace Android.Gms.Cast.Framework
     }
 
     /// <summary>
-    /// The process-wide cast context. The stand-in has no cast device around.
+    /// The process-wide cast context; its one receiver is <see cref="CastReceiver"/>.
     /// </summary>
     public sealed class CastContext : Java.Lang.Object
     {
@@ -41,6 +41,18 @@ namespace Android.Gms.Cast.Framework
         }
 
         internal Context Context { get; }
+
+        /// <summary>The shared instance, or null before the app first asks for it.</summary>
+        internal static CastContext Shared
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    return _sharedInstance;
+                }
+            }
+        }
 
         /// <summary>The manager of cast sessions.</summary>
         public SessionManager SessionManager { get; } = new SessionManager();
@@ -252,8 +264,7 @@ namespace Android.Gms.Cast.Framework
         /// </summary>
         public static IMenuItem SetUpMediaRouteButton(Context context, IMenu menu, int menuResourceId)
         {
-            // The stand-in's menus cannot look an item up by id yet, so there is no item to return.
-            return null;
+            return new CastMenuItem();
         }
     }
 

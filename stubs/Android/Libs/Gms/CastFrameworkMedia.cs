@@ -1,5 +1,6 @@
 // Stands in for Play Services Cast's media framework (Android.Gms.Cast.Framework.Media, .UI, .Widget).
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Gms.Cast.Framework.Media.UI;
@@ -272,12 +273,16 @@ namespace Android.Gms.Cast.Framework.Media
     }
 
     /// <summary>
-    /// Controls media on the connected device; the stand-in keeps what it is asked to load.
+    /// Controls media on the connected device; the stand-in's receiver plays what it is asked to load from the
+    /// start position on (the clock's time), tells the callbacks and progress listeners on the main thread, and
+    /// goes idle when the launcher plays it to its end.
     /// </summary>
     public class RemoteMediaClient : Java.Lang.Object
     {
         private readonly List<Callback> _callbacks = new List<Callback>();
         private readonly Dictionary<IProgressListener, long> _progressListeners = new Dictionary<IProgressListener, long>();
+        private readonly System.Diagnostics.Stopwatch _playing = new System.Diagnostics.Stopwatch();
+        private int _loads;
 
         internal RemoteMediaClient()
         {
@@ -312,7 +317,79 @@ namespace Android.Gms.Cast.Framework.Media
             MediaInfo = mediaInfo;
             LoadOptions = loadOptions;
             CurrentItem = mediaInfo == null ? null : new MediaQueueItem(mediaInfo);
+            var load = ++_loads;
+            CastReceiver.Report("load " + Describe(mediaInfo, loadOptions));
+            Android.App.Host.Post(() =>
+            {
+                if (load != _loads)
+                {
+                    return;
+                }
+
+                _playing.Restart();
+                MediaStatus = new MediaStatus(MediaStatus.PlayerStatePlaying, MediaStatus.IdleReasonNone);
+                foreach (var controller in CastReceiver.MiniControllers.ToList())
+                {
+                    controller.ShowMedia(mediaInfo);
+                }
+
+                TellStatus();
+                foreach (var listener in _progressListeners.Keys.ToList())
+                {
+                    ScheduleProgress(listener, load);
+                }
+            });
             return new CompletedPendingResult();
+        }
+
+        /// <summary>The play position in milliseconds: the load's start position and the time played since.</summary>
+        internal long ApproximateStreamPosition => (LoadOptions?.PlayPosition ?? 0) + _playing.ElapsedMilliseconds;
+
+        /// <summary>
+        /// The media played to its end: the receiver goes idle (finished) and tells the callbacks.
+        /// </summary>
+        internal void Finish()
+        {
+            _loads++;
+            _playing.Stop();
+            CastReceiver.Report("ended " + MediaInfo?.Metadata?.GetString(MediaMetadata.KeyTitle));
+            MediaStatus = new MediaStatus(MediaStatus.PlayerStateIdle, MediaStatus.IdleReasonFinished);
+            TellStatus();
+        }
+
+        private void TellStatus()
+        {
+            foreach (var callback in _callbacks.ToList())
+            {
+                callback.OnStatusUpdated();
+            }
+        }
+
+        /// <summary>Tells the listener the position every period while the same load plays.</summary>
+        private void ScheduleProgress(IProgressListener listener, int load)
+        {
+            if (!_progressListeners.TryGetValue(listener, out var period))
+            {
+                return;
+            }
+
+            Android.App.Host.PostDelayed(() =>
+            {
+                if (load == _loads && _progressListeners.ContainsKey(listener))
+                {
+                    listener.OnProgressUpdated(ApproximateStreamPosition, 0);
+                    ScheduleProgress(listener, load);
+                }
+            }, System.TimeSpan.FromMilliseconds(period));
+        }
+
+        private static string Describe(MediaInfo media, MediaLoadOptions options)
+        {
+            var tracks = (media?.MediaTracks ?? new List<MediaTrack>()).Select(t => t.Id + " " + t.ContentType + " " + t.Language + " " + t.Name + " " + t.ContentId);
+            var images = (media?.Metadata?.Images ?? new List<Android.Gms.Common.Images.WebImage>()).Select(i => i.Url?.ToString());
+            return media?.ContentId + " type=" + media?.ContentType + " title=" + media?.Metadata?.GetString(MediaMetadata.KeyTitle)
+                + " images=[" + string.Join(", ", images) + "] tracks=[" + string.Join(", ", tracks) + "] active=["
+                + string.Join(", ", options?.ActiveTrackIds ?? new long[0]) + "] from=" + (options?.PlayPosition ?? 0);
         }
 
         /// <summary>
@@ -357,6 +434,11 @@ namespace Android.Gms.Cast.Framework.Media
             }
 
             _progressListeners[listener] = periodMs;
+            if (MediaStatus?.PlayerState == MediaStatus.PlayerStatePlaying)
+            {
+                ScheduleProgress(listener, _loads);
+            }
+
             return true;
         }
 
@@ -479,6 +561,24 @@ namespace Android.Gms.Cast.Framework.Media.Widget
         public UIMediaController UIMediaController => _uiMediaController ??= new UIMediaController(this);
 
         /// <summary>
+        /// Builds the controller's own view: the title and subtitle of the media the receiver plays, and the button slots.
+        /// </summary>
+        protected override void OnCreate(Android.OS.Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            var metadata = CastContext.Shared?.SessionManager.CurrentCastSession?.RemoteMediaClient.MediaInfo?.Metadata;
+            var layout = new LinearLayout(this) { Id = Android.Content.Res.ResourceTable.GetIdentifier("cast_controller_root_layout", "id") };
+            layout.AddView(new TextView(this) { Text = metadata?.GetString(MediaMetadata.KeyTitle) });
+            layout.AddView(new TextView(this) { Text = metadata?.GetString(MediaMetadata.KeySubtitle) });
+            for (var i = 0; i < ButtonSlotCount; i++)
+            {
+                layout.AddView(GetButtonImageViewAt(i));
+            }
+
+            SetContentView(layout);
+        }
+
+        /// <summary>
         /// Returns the image view of button slot <paramref name="slotIndex"/> (0 to 3).
         /// </summary>
         public ImageView GetButtonImageViewAt(int slotIndex)
@@ -516,6 +616,7 @@ namespace Android.Gms.Cast.Framework.Media.Widget
         {
             var context = inflater.Context;
             var layout = new LinearLayout(context) { Visibility = Android.Views.ViewStates.Gone };
+            CastReceiver.MiniControllers.Add(this);
             layout.AddView(new TextView(context) { Id = Android.Content.Res.ResourceTable.GetIdentifier("text1", "id") });
             layout.AddView(new TextView(context) { Id = Android.Content.Res.ResourceTable.GetIdentifier("textView", "id") });
             layout.AddView(new ProgressBar(context) { Id = Android.Content.Res.ResourceTable.GetIdentifier("progressBar", "id") });
@@ -528,6 +629,21 @@ namespace Android.Gms.Cast.Framework.Media.Widget
             }
 
             return layout;
+        }
+
+        /// <summary>
+        /// Shows the controller with the title and subtitle of the media the receiver plays.
+        /// </summary>
+        internal void ShowMedia(MediaInfo media)
+        {
+            if (View == null)
+            {
+                return;
+            }
+
+            View.Visibility = Android.Views.ViewStates.Visible;
+            View.FindViewById<TextView>(Android.Content.Res.ResourceTable.GetIdentifier("text1", "id")).Text = media?.Metadata?.GetString(MediaMetadata.KeyTitle);
+            View.FindViewById<TextView>(Android.Content.Res.ResourceTable.GetIdentifier("textView", "id")).Text = media?.Metadata?.GetString(MediaMetadata.KeySubtitle);
         }
 
         /// <summary>

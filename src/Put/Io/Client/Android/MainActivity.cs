@@ -300,6 +300,7 @@ namespace Put.Io.Client.Android
             _fileItemViewFragment.OnSpecialFileSelected -= FileItemViewFragment_OnSpecialFileSelected;
             _videoItemViewFragment.OnParentDirectoryRequested -= VideoItemViewFragment_OnParentDirectoryRequested;
             _fileItemViewFragment.OnParentDirectoryRequested -= VideoItemViewFragment_OnParentDirectoryRequested;
+            _fileItemViewFragment.OnAudioDetailsReceivedForCasting -= FileItemViewFragment_OnAudioDetailsReceivedForCasting;
             _videoItemViewFragment.OnVideoDetailsReceivedForCasting -= VideoItemViewFragment_OnVideoDetailsReceivedForCasting;
             _videoItemViewFragment.OnSpecialFileSelected -= VideoItemViewFragment_OnSpecialFileSelected;
             _mediaDetailItemsFragment.OnMediaDetailItemChosen -= MediaDetailItemsFragment_OnMediaDetailItemChosen;
