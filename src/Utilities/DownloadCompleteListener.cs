@@ -161,4 +161,19 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
             callback?.OnDownloadsCompleted();
         }
     }
+
+    /// <summary>
+    /// Receives the system download manager's DOWNLOAD_COMPLETE broadcast (declared in the manifest) and reports the
+    /// download to <see cref="DownloadCompleteListener"/>.
+    /// </summary>
+    public class DownloadCompleteReceiver : global::Android.Content.BroadcastReceiver
+    {
+        /// <summary>Reports the completed download with its file URI and MIME type.</summary>
+        public override void OnReceive(global::Android.Content.Context context, global::Android.Content.Intent intent)
+        {
+            var downloadId = intent.GetLongExtra(global::Android.App.DownloadManager.ExtraDownloadId, -1);
+            var downloadManager = (global::Android.App.DownloadManager)context.GetSystemService(global::Android.Content.Context.DownloadService);
+            DownloadCompleteListener.OnSystemDownloadCompleted(downloadId, downloadManager.GetUriForDownloadedFile(downloadId), downloadManager.GetMimeTypeForDownloadedFile(downloadId));
+        }
+    }
 }

@@ -65,6 +65,16 @@ namespace Launcher
                 output.WriteLine("toast: " + OneLine(toast));
             }
 
+            lock (Host.Notifications)
+            {
+                foreach (var notification in Host.Notifications)
+                {
+                    output.WriteLine("notification: " + OneLine(notification));
+                }
+
+                Host.Notifications.Clear();
+            }
+
             foreach (var intent in Host.OutsideIntents.ToList())
             {
                 output.WriteLine("intent: " + Host.Describe(intent));

@@ -50,6 +50,33 @@ namespace Android.App
         /// <summary>Exceptions that escaped the app's code on the main thread (on a phone, each would end the app).</summary>
         public static List<Exception> UncaughtExceptions { get; } = new List<Exception>();
 
+        /// <summary>Notifications posted (by the app or the system), as "title: text", in the order they came.</summary>
+        public static List<string> Notifications { get; } = new List<string>();
+
+        /// <summary>Posts a notification to the list (any thread).</summary>
+        internal static void AddNotification(string text)
+        {
+            lock (Notifications)
+            {
+                Notifications.Add(text);
+            }
+        }
+
+        /// <summary>Delivers a broadcast on the main thread to each receiver of the manifest whose filter has its action.</summary>
+        internal static void SendBroadcast(Intent intent)
+        {
+            Post(() =>
+            {
+                foreach (var receiver in _manifest?.Receivers ?? new List<(Type Type, List<HostManifest.IntentFilterInfo> Filters)>())
+                {
+                    if (receiver.Filters.Any(f => f.Actions.Contains(intent.Action)))
+                    {
+                        Guard(() => ((BroadcastReceiver)Activator.CreateInstance(receiver.Type)).OnReceive(Application.Context, intent));
+                    }
+                }
+            });
+        }
+
         /// <summary>Whether the caller runs on the main thread.</summary>
         public static bool IsMainThread => _mainThread != null && Thread.CurrentThread == _mainThread;
 

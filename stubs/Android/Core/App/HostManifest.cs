@@ -62,8 +62,23 @@ namespace Android.App
                 activities.Add(new ActivityInfo(name, type, (string)element.Attribute(AndroidNs + "noHistory") == "true", filters));
             }
 
-            return new HostManifest(package, activities);
+            var receiverTypes = app.GetTypes().Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) && !t.IsAbstract).ToList();
+            var receivers = new List<(Type, List<IntentFilterInfo>)>();
+            foreach (var element in root.Descendants("receiver"))
+            {
+                var name = (string)element.Attribute(AndroidNs + "name") ?? string.Empty;
+                var type = receiverTypes.FirstOrDefault(t => t.FullName == name);
+                if (type != null)
+                {
+                    receivers.Add((type, element.Elements("intent-filter").Select(ReadFilter).ToList()));
+                }
+            }
+
+            return new HostManifest(package, activities) { Receivers = receivers };
         }
+
+        /// <summary>The declared broadcast receivers whose class the app has, with their intent filters.</summary>
+        public List<(Type Type, List<IntentFilterInfo> Filters)> Receivers { get; private set; }
 
         /// <summary>The declared activity of the class, or null.</summary>
         public ActivityInfo Find(Type type)

@@ -69,6 +69,16 @@ namespace Android.App
         public NotificationFlags Flags;
 
         /// <summary>
+        /// The title the builder gave.
+        /// </summary>
+        internal string Title;
+
+        /// <summary>
+        /// The text the builder gave.
+        /// </summary>
+        internal string Text;
+
+        /// <summary>
         /// Creates an empty notification (builders fill it).
         /// </summary>
         public Notification()
@@ -128,6 +138,8 @@ namespace Android.App
             {
                 _posted[id] = notification;
             }
+
+            Host.AddNotification(notification.Title + ": " + notification.Text);
         }
 
         /// <summary>
@@ -215,10 +227,18 @@ namespace Android.App
     }
 
     /// <summary>
-    /// The system download service: keeps the requests enqueued (the stand-in does not download them).
+    /// The system download service: downloads each request into its destination file on a background task (through
+    /// the device's network setting), then shows its notification and broadcasts DOWNLOAD_COMPLETE.
     /// </summary>
     public class DownloadManager : Java.Lang.Object
     {
+        /// <summary>The broadcast sent when a download ends.</summary>
+        public const string ActionDownloadComplete = "android.intent.action.DOWNLOAD_COMPLETE";
+
+        /// <summary>The extra of <see cref="ActionDownloadComplete"/> holding the download's id.</summary>
+        public const string ExtraDownloadId = "extra_download_id";
+
+        private static readonly System.Net.Http.HttpClient Client = new System.Net.Http.HttpClient(new System.Net.Http.SocketsHttpHandler { AllowAutoRedirect = false, UseProxy = false });
         private readonly List<Request> _requests = new List<Request>();
 
         internal DownloadManager()
@@ -226,15 +246,98 @@ namespace Android.App
         }
 
         /// <summary>
-        /// Enqueues a download; returns its id.
+        /// Enqueues a download and starts it; returns its id.
         /// </summary>
         public long Enqueue(Request request)
         {
+            long id;
             lock (_requests)
             {
                 _requests.Add(request);
-                return _requests.Count;
+                id = _requests.Count;
             }
+
+            var mark = Host.TrackRequest();
+            System.Threading.Tasks.Task.Run(async () =>
+            {
+                using (mark)
+                {
+                    await DownloadAsync(id, request);
+                }
+            });
+            return id;
+        }
+
+        /// <summary>
+        /// The URI of a successfully downloaded file, or null.
+        /// </summary>
+        public Android.Net.Uri GetUriForDownloadedFile(long id)
+        {
+            var request = Find(id);
+            return request?.Succeeded == true ? request.DestinationUri : null;
+        }
+
+        /// <summary>
+        /// The MIME type the server gave a successfully downloaded file, or null.
+        /// </summary>
+        public string GetMimeTypeForDownloadedFile(long id)
+        {
+            var request = Find(id);
+            return request?.Succeeded == true ? request.MimeType : null;
+        }
+
+        private Request Find(long id)
+        {
+            lock (_requests)
+            {
+                return id >= 1 && id <= _requests.Count ? _requests[(int)id - 1] : null;
+            }
+        }
+
+        private static async System.Threading.Tasks.Task DownloadAsync(long id, Request request)
+        {
+            string name = request.DestinationUri?.LastPathSegment ?? request.Uri.LastPathSegment;
+            try
+            {
+                var url = new System.Uri(request.Uri.ToString());
+                for (var redirects = 0; ; redirects++)
+                {
+                    var mapped = Java.Net.StandInHosts.Map(url.ToString()) ?? throw new System.Net.Http.HttpRequestException("No network for " + url);
+                    using (var response = await Client.GetAsync(mapped, System.Net.Http.HttpCompletionOption.ResponseHeadersRead))
+                    {
+                        if ((int)response.StatusCode >= 300 && (int)response.StatusCode < 400 && response.Headers.Location != null && redirects < 10)
+                        {
+                            url = new System.Uri(url, response.Headers.Location);
+                            continue;
+                        }
+
+                        response.EnsureSuccessStatusCode();
+                        var path = request.DestinationUri?.Path ?? System.IO.Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath, name);
+                        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+                        using (var file = System.IO.File.Create(path))
+                        {
+                            await response.Content.CopyToAsync(file);
+                        }
+
+                        request.MimeType = response.Content.Headers.ContentType?.MediaType;
+                        request.Succeeded = true;
+                        break;
+                    }
+                }
+            }
+            catch (System.Exception)
+            {
+                // A failed download only shows as failed in the system's notification.
+            }
+
+            if (request.NotificationVisibility == DownloadVisibility.VisibleNotifyCompleted)
+            {
+                Host.AddNotification(name + ": " + (request.Succeeded ? "Download complete." : "Download unsuccessful."));
+            }
+
+            var intent = new Intent(ActionDownloadComplete);
+            intent.PutExtra(ExtraDownloadId, id);
+            Host.SendBroadcast(intent);
         }
 
         /// <summary>
@@ -264,6 +367,16 @@ namespace Android.App
             /// When to show a notification.
             /// </summary>
             internal DownloadVisibility NotificationVisibility { get; private set; }
+
+            /// <summary>
+            /// The MIME type the server gave, once downloaded.
+            /// </summary>
+            internal string MimeType { get; set; }
+
+            /// <summary>
+            /// Whether the whole file was downloaded.
+            /// </summary>
+            internal bool Succeeded { get; set; }
 
             /// <summary>
             /// Sets where the file is saved.

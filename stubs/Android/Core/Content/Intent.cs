@@ -323,6 +323,14 @@ namespace Android.Content
         }
 
         /// <summary>
+        /// A long extra, or <paramref name="defaultValue"/>.
+        /// </summary>
+        public long GetLongExtra(string name, long defaultValue)
+        {
+            return _extras?.GetValue(name) is long value ? value : defaultValue;
+        }
+
+        /// <summary>
         /// A string extra, or null.
         /// </summary>
         public string GetStringExtra(string name)

@@ -47,6 +47,11 @@ namespace Android.OS
         public static string ExternalStorage => Folder(Path.Combine(Root, "storage", "emulated", "0"));
 
         /// <summary>
+        /// The removable storage (an SD card): in the phone only while this folder exists in the device folder.
+        /// </summary>
+        public static string RemovableStorage => Path.Combine(Root, "storage", "1A2B-3C4D");
+
+        /// <summary>
         /// The app's private data folder (/data/data/package).
         /// </summary>
         public static string DataDir => Folder(Path.Combine(Root, "data", "data", PackageName));

@@ -29,14 +29,21 @@ namespace Android.Support.V4.Content
         }
 
         /// <summary>
-        /// Returns the app's files folder on each external storage (one here), creating it.
+        /// Returns the app's files folder on each external storage (the primary one, then the SD card when in), creating it.
         /// </summary>
         public static Java.IO.File[] GetExternalFilesDirs(Context context, string type)
         {
             var root = new Java.IO.File(Android.OS.Environment.ExternalStorageDirectory, "Android/data/" + context.PackageName + "/files");
             var folder = type == null ? root : new Java.IO.File(root, type);
             folder.Mkdirs();
-            return new[] { folder };
+            if (!System.IO.Directory.Exists(Android.OS.StandInDevice.RemovableStorage))
+            {
+                return new[] { folder };
+            }
+
+            var card = new Java.IO.File(Android.OS.StandInDevice.RemovableStorage, "Android/data/" + context.PackageName + "/files" + (type == null ? "" : "/" + type));
+            card.Mkdirs();
+            return new[] { folder, card };
         }
     }
 

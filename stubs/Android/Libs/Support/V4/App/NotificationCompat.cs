@@ -112,7 +112,7 @@ namespace Android.Support.V4.App
             /// <summary>Builds the notification.</summary>
             public Notification Build()
             {
-                return new Notification();
+                return new Notification { Title = ContentTitle, Text = ContentText };
             }
         }
 
