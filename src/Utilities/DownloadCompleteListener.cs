@@ -168,12 +168,16 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
     /// </summary>
     public class DownloadCompleteReceiver : global::Android.Content.BroadcastReceiver
     {
-        /// <summary>Reports the completed download with its file URI and MIME type.</summary>
+        /// <summary>Reports a successful download with its file URI and MIME type (a failed one has no file).</summary>
         public override void OnReceive(global::Android.Content.Context context, global::Android.Content.Intent intent)
         {
             var downloadId = intent.GetLongExtra(global::Android.App.DownloadManager.ExtraDownloadId, -1);
             var downloadManager = (global::Android.App.DownloadManager)context.GetSystemService(global::Android.Content.Context.DownloadService);
-            DownloadCompleteListener.OnSystemDownloadCompleted(downloadId, downloadManager.GetUriForDownloadedFile(downloadId), downloadManager.GetMimeTypeForDownloadedFile(downloadId));
+            var contentUri = downloadManager.GetUriForDownloadedFile(downloadId);
+            if (contentUri != null)
+            {
+                DownloadCompleteListener.OnSystemDownloadCompleted(downloadId, contentUri, downloadManager.GetMimeTypeForDownloadedFile(downloadId));
+            }
         }
     }
 }

@@ -1,6 +1,9 @@
 // Stands in for Mono.Android's Android.App system services: notifications, downloads, alarms and pending intents.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Threading.Tasks;
 using Android.Content;
 
 namespace Android.App
@@ -238,7 +241,7 @@ namespace Android.App
         /// <summary>The extra of <see cref="ActionDownloadComplete"/> holding the download's id.</summary>
         public const string ExtraDownloadId = "extra_download_id";
 
-        private static readonly System.Net.Http.HttpClient Client = new System.Net.Http.HttpClient(new System.Net.Http.SocketsHttpHandler { AllowAutoRedirect = false, UseProxy = false });
+        private static readonly HttpClient Client = new HttpClient(new SocketsHttpHandler { AllowAutoRedirect = false, UseProxy = false });
         private readonly List<Request> _requests = new List<Request>();
 
         internal DownloadManager()
@@ -258,7 +261,7 @@ namespace Android.App
             }
 
             var mark = Host.TrackRequest();
-            System.Threading.Tasks.Task.Run(async () =>
+            Task.Run(async () =>
             {
                 using (mark)
                 {
@@ -294,16 +297,16 @@ namespace Android.App
             }
         }
 
-        private static async System.Threading.Tasks.Task DownloadAsync(long id, Request request)
+        private static async Task DownloadAsync(long id, Request request)
         {
-            string name = request.DestinationUri?.LastPathSegment ?? request.Uri.LastPathSegment;
+            string name = request.DestinationUri.LastPathSegment;
             try
             {
                 var url = new System.Uri(request.Uri.ToString());
                 for (var redirects = 0; ; redirects++)
                 {
-                    var mapped = Java.Net.StandInHosts.Map(url.ToString()) ?? throw new System.Net.Http.HttpRequestException("No network for " + url);
-                    using (var response = await Client.GetAsync(mapped, System.Net.Http.HttpCompletionOption.ResponseHeadersRead))
+                    var mapped = Java.Net.StandInHosts.Map(url.ToString()) ?? throw new HttpRequestException("No network for " + url);
+                    using (var response = await Client.GetAsync(mapped, HttpCompletionOption.ResponseHeadersRead))
                     {
                         if ((int)response.StatusCode >= 300 && (int)response.StatusCode < 400 && response.Headers.Location != null && redirects < 10)
                         {
@@ -312,9 +315,9 @@ namespace Android.App
                         }
 
                         response.EnsureSuccessStatusCode();
-                        var path = request.DestinationUri?.Path ?? System.IO.Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath, name);
-                        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
-                        using (var file = System.IO.File.Create(path))
+                        var path = request.DestinationUri.Path;
+                        Directory.CreateDirectory(Path.GetDirectoryName(path));
+                        using (var file = File.Create(path))
                         {
                             await response.Content.CopyToAsync(file);
                         }
