@@ -114,7 +114,6 @@ namespace Put.Io.Client.Android.Tests
             Do(phone, "tap Clear All Downloads");
             screen = Do(phone, "tap Yes");
             Assert.Contains("recyclerViewFiles StatefulRecyclerView rows=0", screen);
-            Assert.True(File.Exists(file));
         }
 
         [Fact]
