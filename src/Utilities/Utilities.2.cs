@@ -624,7 +624,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
         {
             string[] sizes = { "B", "KB", "MB", "GB", "TB" };
             int order = 0;
-            double decimalPart = 0;
+            double decimalPart = size;
             // Each pass divides by 1024 and stops at TB, so larger values stay in TB with a bigger
             // number. Example: 1536 gives decimalPart 1.5 and "1.50 KB", or "1 KB" without
             // decimals.
@@ -635,8 +635,6 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
                 size = size / 1024;
             }
 
-            // decimalPart stays 0 when size is below 1024, so 500 with decimals shows "0.00 B";
-            // pass showDecimal false for exact byte counts.
             return (showDecimal ? decimalPart.ToString("F2") : size.ToString()) + " " + sizes[order];
         }
 

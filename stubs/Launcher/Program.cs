@@ -16,7 +16,7 @@ namespace Launcher
 {
     /// <summary>
     /// The launcher: its thread is the app's main thread. Commands come from standard input, one a line:
-    /// tap ID|TEXT, longtap ID|TEXT, type ID TEXT, row LIST N [ID] (a spinner: selects item N), longrow LIST N [ID],
+    /// tap ID|TEXT, longtap ID|TEXT, type ID TEXT, row LIST N [ID] (a spinner: selects item N), longrow LIST N [ID], pull ID,
     /// back, wait [SECONDS], screen, intent ACTION [DATA] [TYPE] [key=value…], result ok|cancel [DATA] [key=value…], quit.
     /// </summary>
     internal static class Program
@@ -153,6 +153,10 @@ namespace Launcher
                     error = words.Count < 2 || words.Count > 3 ? "usage: " + verb + " LIST N [ID]" : Row(verb == "longrow", words);
                     break;
 
+                case "pull":
+                    error = words.Count == 0 ? "usage: pull ID" : Pull(string.Join(" ", words));
+                    break;
+
                 case "back":
                     Host.Back();
                     break;
@@ -179,7 +183,7 @@ namespace Launcher
                     break;
 
                 default:
-                    return "unknown command '" + verb + "' (tap, longtap, type, row, longrow, back, wait, screen, intent, result, quit)";
+                    return "unknown command '" + verb + "' (tap, longtap, type, row, longrow, pull, back, wait, screen, intent, result, quit)";
             }
 
             Host.RunUntilIdle(Quiet, Limit);
@@ -196,6 +200,31 @@ namespace Launcher
 
             var view = Screen.Find(root, name) ?? Screen.FindText(root, name);
             return view == null ? NotShown(name) : Press(view, longPress);
+        }
+
+        /// <summary>
+        /// Pulls down the list (or the pull-to-refresh layout) named <paramref name="name"/>, as a finger pulls to refresh.
+        /// </summary>
+        private static string Pull(string name)
+        {
+            var root = Screen.ActiveRoot();
+            if (root == null)
+            {
+                return "the app is not in front";
+            }
+
+            var view = Screen.Find(root, name);
+            if (view == null)
+            {
+                return NotShown(name);
+            }
+
+            if (!view.Enabled)
+            {
+                return "'" + name + "' is disabled";
+            }
+
+            return Host.PullToRefresh(view) ? null : "'" + name + "' can't be pulled to refresh";
         }
 
         private static string TypeText(string rest)

@@ -193,6 +193,23 @@ namespace Android.App
             return true;
         }
 
+        /// <summary>
+        /// The user pulls down the content of the pull-to-refresh layout that holds <paramref name="view"/>; false when none holds it.
+        /// </summary>
+        public static bool PullToRefresh(Android.Views.View view)
+        {
+            for (var current = view; current != null; current = current.Parent as Android.Views.View)
+            {
+                if (current is Android.Support.V4.Widget.SwipeRefreshLayout layout)
+                {
+                    Guard(layout.Pull);
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
         /// <summary>The dialog's name for the screen: its dialog fragment's class, else the dialog's own class.</summary>
         public static string GetDialogName(Dialog dialog)
         {

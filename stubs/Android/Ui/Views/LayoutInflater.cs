@@ -9,6 +9,8 @@ using System.Runtime.ExceptionServices;
 using System.Xml.Linq;
 using Android.Content;
 using Android.Content.Res;
+using Android.Graphics;
+using Android.Graphics.Drawables;
 using Android.Util;
 using Android.Widget;
 
@@ -453,6 +455,15 @@ namespace Android.Views
             if (this["enabled"] != null)
             {
                 view.Enabled = ParseBool(this["enabled"]);
+            }
+
+            if (this["background"] != null)
+            {
+                var background = this["background"];
+                var drawable = ResourceTable.Resolve(background);
+                var type = ResourceTable.GetTypeName(drawable);
+                view.Background = type == "drawable" || type == "color" || type == "mipmap" ? Resources.Device.GetDrawable(drawable)
+                    : background.StartsWith("#", StringComparison.Ordinal) ? new ColorDrawable(Color.ParseColor(background)) : null;
             }
 
             if (view is TextView textView && this["text"] != null)

@@ -76,6 +76,20 @@ namespace Android.Content.Res
                 throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
             }
 
+            var file = ResourceTable.FindFile(id);
+
+            if (file != null && file.EndsWith(".xml", StringComparison.OrdinalIgnoreCase))
+            {
+                // A <transition> drawable cross-fades between its items.
+                var root = XDocument.Load(file).Root;
+                XNamespace android = "http://schemas.android.com/apk/res/android";
+
+                if (root?.Name.LocalName == "transition")
+                {
+                    return new TransitionDrawable(root.Elements("item").Select(item => GetDrawable(ResourceTable.Resolve((string)item.Attribute(android + "drawable")))).ToArray());
+                }
+            }
+
             return new ResourceDrawable(id);
         }
 

@@ -150,6 +150,13 @@ namespace Android.Support.V4.Widget
         /// <summary>Whether the refresh indicator is showing.</summary>
         public bool Refreshing { get; set; }
 
+        /// <summary>The user's pull: shows the refresh indicator and raises <see cref="Refresh"/>.</summary>
+        internal void Pull()
+        {
+            Refreshing = true;
+            Refresh?.Invoke(this, EventArgs.Empty);
+        }
+
         /// <summary>The colour resource behind the refresh indicator.</summary>
         internal int ProgressBackgroundColorResource { get; private set; }
 

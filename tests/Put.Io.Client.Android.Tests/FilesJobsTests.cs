@@ -1,0 +1,327 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Put.Io.Client.Android.Tests
+{
+    /// <summary>
+    /// The jobs of the Files screen, typed at the launcher as a user would: browse, details and item information, create
+    /// a folder, rename, delete, move and search; each checks the screen and what the API replacement now holds.
+    /// </summary>
+    public class FilesJobsTests
+    {
+        private const string Token = "demo-token-7f3a9c";
+        private static readonly HttpClient Http = new HttpClient();
+
+        [Fact]
+        public void BrowsesIntoAFolderBackByArrowAndKeyAndPullsInWhatTheServerGained()
+        {
+            using var phone = SignIn();
+            var screen = Tap(phone, "row recyclerViewFiles", "Movies");
+            Assert.Contains("lblViewTitle TextView \"Movies\"", screen);
+            Assert.Contains("imgBackButton ImageView", screen);
+            Assert.Contains("optionName TextView \"Sintel (2010).mp4\"", screen);
+
+            phone.Send("tap imgBackButton");
+            screen = Tap(phone, "row recyclerViewFiles", "Music");
+            Assert.Contains("optionName TextView \"Morning Song.mp3\"", screen);
+
+            phone.Send("back");
+            screen = phone.WaitFor("== end");
+            Assert.Contains("lblViewTitle TextView \"Your Files\"", screen);
+            Assert.DoesNotContain("imgBackButton", screen);
+
+            Post(phone, "files/create-folder", "parent_id=0&name=From the web");
+            phone.Send("pull recyclerViewFiles");
+            Assert.Contains("optionName TextView \"From the web\"", phone.WaitFor("== end"));
+        }
+
+        [Fact]
+        public void SortsBothWaysKeepsTheSortAcrossStartsAndSelectsByLongPressAndSelectAll()
+        {
+            using var phone = SignIn();
+            phone.Send("row spnSortBy 2");
+            Assert.Equal(new[] { "welcome.txt", "Music", "Movies", "Documents" }, Names(phone.WaitFor("== end")));
+            phone.Send("row spnSortBy 2");
+            Assert.Equal(new[] { "Documents", "Movies", "Music", "welcome.txt" }, Names(phone.WaitFor("== end")));
+
+            phone.Start();
+            var screen = phone.WaitFor("Movies");
+            Assert.Contains("OrderOption TextView \"N v\"", screen);
+            Assert.Equal(new[] { "Documents", "Movies", "Music", "welcome.txt" }, Names(screen));
+
+            phone.Send("longrow recyclerViewFiles 1");
+            screen = phone.WaitFor("== end");
+            Assert.Contains("[1] selectFile AppCompatCheckBox \"\" checked", screen);
+            Assert.Contains("[0] selectFile AppCompatCheckBox \"\" unchecked", screen);
+
+            phone.Send("tap chkSelectAll");
+            screen = phone.WaitFor("== end");
+            Assert.Equal(4, Regex.Matches(screen, "selectFile AppCompatCheckBox \"\" checked").Count);
+        }
+
+        [Fact]
+        public void AFolderTheServerNoLongerHasGivesTheCouldNotFindToast()
+        {
+            using var phone = SignIn();
+            Tap(phone, "row recyclerViewFiles", "Music");
+            Post(phone, "files/delete", "file_ids=30");
+
+            phone.Send("pull recyclerViewFiles");
+            Assert.Contains("toast: We couldn't find the file you wanted. Perhaps the file was deleted ?!", phone.WaitFor("== end"));
+        }
+
+        [Fact]
+        public void OpensAFileAndAVideoOnTheirDetailScreensAndBackReturnsToTheList()
+        {
+            using var phone = SignIn();
+            var screen = Tap(phone, "row recyclerViewFiles", "welcome.txt");
+            Assert.Contains("lbl_title TextView \"welcome.txt\"", screen);
+            Assert.Contains("lbl_keyName TextView \"Content Type \"", screen);
+            Assert.Contains("lbl_keyValue TextView \"66.00 B\"", screen);
+
+            phone.Send("back");
+            Tap(phone, "row recyclerViewFiles", "Movies");
+            screen = Tap(phone, "row recyclerViewFiles", "Sintel (2010).mp4");
+            Assert.Contains("lblTitle TextView \"Sintel (2010).mp4\"", screen);
+            Assert.Contains("tblVideoFileDetails TableLayout", screen);
+            Assert.Contains("lbl_keyValue TextView \"video/mp4\"", screen);
+
+            phone.Send("back");
+            Assert.Contains("lblViewTitle TextView \"Movies\"", phone.WaitFor("== end"));
+        }
+
+        [Fact]
+        public void ItemInformationCopiesALinkValueAndALongPressedTableValueIsToasted()
+        {
+            using var phone = SignIn();
+            phone.Send("row lstDrawerOptions 1");
+            phone.Send("row recyclerViewFiles 0");
+            var screen = phone.WaitFor("== end");
+            Assert.Contains("== Dialog: ItemInformationDialog", screen);
+            Assert.Contains("dialogItemInformation_lblDialogTitle TextView \"Transfer Details\"", screen);
+
+            phone.Send("tap tableItemInformationParameterRow_btnAction");
+            Assert.Contains("toast: The value was copied to the clipboard successfully.", phone.WaitFor("== end"));
+
+            phone.Send("tap dialogItemInformation_btnClose");
+            phone.Send("row lstDrawerOptions 0");
+            Tap(phone, "row recyclerViewFiles", "welcome.txt");
+            phone.Send("longtap lbl_keyValue");
+            Assert.Contains("toast: 40", phone.WaitFor("== end"));
+        }
+
+        [Fact]
+        public void CreatesAFolderThatTheListAndTheServerShow()
+        {
+            using var phone = SignIn();
+            phone.Send("tap fabMain");
+            phone.Send("tap Create Folder");
+            Assert.Contains("lblMessage TextView \"Enter the folder name\"", phone.WaitFor("== end"));
+            phone.Send("type txtInput Holiday");
+            phone.Send("tap btnOk");
+
+            Assert.Contains("optionName TextView \"Holiday\"", phone.WaitFor("== end"));
+            Assert.Contains("Holiday", ServerNames(phone, 0));
+        }
+
+        [Fact]
+        public void CreatingAFolderRefusesABlankNameAndToastsWhenTheFolderIsGone()
+        {
+            using var phone = SignIn();
+            phone.Send("tap fabMain");
+            phone.Send("tap Create Folder");
+            phone.Send("type txtInput    ");
+            phone.Send("tap btnOk");
+            var screen = phone.WaitFor("== end");
+            Assert.Contains("error: 'btnOk' is disabled", screen);
+            phone.Send("tap btnCancel");
+
+            Tap(phone, "row recyclerViewFiles", "Music");
+            Post(phone, "files/delete", "file_ids=30");
+            phone.Send("tap fabMain");
+            phone.Send("tap Create Folder");
+            phone.Send("type txtInput Live");
+            phone.Send("tap btnOk");
+            Assert.Contains("toast: There was an issue and we were not able to create the directory you want.", phone.WaitFor("== end"));
+        }
+
+        [Fact]
+        public void RenamesFromTheListOptionsAndFromTheDetailScreen()
+        {
+            using var phone = SignIn();
+            Tap(phone, "longrow recyclerViewFiles", "welcome.txt");
+            phone.Send("tap fabMain");
+            phone.Send("tap Rename File");
+            phone.Send("type txtInput hello.txt");
+            phone.Send("tap btnOk");
+            Assert.Contains("optionName TextView \"hello.txt\"", phone.WaitFor("== end"));
+            Assert.Contains("hello.txt", ServerNames(phone, 0));
+
+            Tap(phone, "row recyclerViewFiles", "hello.txt");
+            phone.Send("longtap lbl_title");
+            phone.Send("type txtInput greeting.txt");
+            phone.Send("tap btnOk");
+            Assert.Contains("lbl_title TextView \"greeting.txt\"", phone.WaitFor("== end"));
+            phone.Send("back");
+            Assert.Contains("optionName TextView \"greeting.txt\"", phone.WaitFor("== end"));
+            Assert.Contains("greeting.txt", ServerNames(phone, 0));
+        }
+
+        [Fact]
+        public void RenamingAFileTheServerNoLongerHasToastsTheFailure()
+        {
+            using var phone = SignIn();
+            Tap(phone, "row recyclerViewFiles", "welcome.txt");
+            Post(phone, "files/delete", "file_ids=40");
+            phone.Send("longtap lbl_title");
+            phone.Send("type txtInput hello.txt");
+            phone.Send("tap btnOk");
+            var screen = phone.WaitFor("== end");
+            Assert.Contains("toast: Oops... Something happened while we were trying to rename the file.", screen);
+            Assert.Contains("lbl_title TextView \"welcome.txt\"", screen);
+        }
+
+        [Fact]
+        public void DeletesSelectedItemsAfterTheConfirmationIntoTheTrash()
+        {
+            using var phone = SignIn();
+            Tap(phone, "longrow recyclerViewFiles", "welcome.txt");
+            Tap(phone, "longrow recyclerViewFiles", "Documents");
+            phone.Send("tap fabMain");
+            phone.Send("tap Delete Files");
+            Assert.Contains("lblMessage TextView \"You sure, you want to delete these files ? \"", phone.WaitFor("== end"));
+            phone.Send("tap Yes");
+
+            Assert.Equal(new[] { "Music", "Movies" }, Names(phone.WaitFor("== end")));
+            var trash = Get(phone, "trash/list")["files"].AsArray().Select(f => (string)f["name"]).ToList();
+            Assert.Contains("welcome.txt", trash);
+            Assert.Contains("Documents", trash);
+        }
+
+        [Fact]
+        public void MovesASelectedFileIntoAFolderChosenInTheFolderBrowser()
+        {
+            using var phone = SignIn();
+            Tap(phone, "longrow recyclerViewFiles", "welcome.txt");
+            phone.Send("tap fabMain");
+            phone.Send("tap Move File");
+            var screen = phone.WaitFor("== end");
+            Assert.Contains("== Dialog: RemoteFolderBrowserDialog", screen);
+            phone.Send("row lstRemoteFolderBrowserDialogFolderList " + Row(screen, "RFTNameText", "Music"));
+            phone.Send("tap btnRemoteFolderBrowserDialogOk");
+
+            Assert.DoesNotContain("welcome.txt", Names(phone.WaitFor("== end")));
+            Assert.Contains("welcome.txt", ServerNames(phone, 30));
+        }
+
+        [Fact]
+        public void MovingAFolderIntoItselfToastsTheFailure()
+        {
+            using var phone = SignIn();
+            Tap(phone, "longrow recyclerViewFiles", "Documents");
+            phone.Send("tap fabMain");
+            phone.Send("tap Move File");
+            phone.Send("row lstRemoteFolderBrowserDialogFolderList " + Row(phone.WaitFor("== end"), "RFTNameText", "Documents"));
+            phone.Send("tap btnRemoteFolderBrowserDialogOk");
+
+            Assert.Contains("toast: There was an issue and we were not able to move the files you selected.", phone.WaitFor("== end"));
+            Assert.Contains("Documents", ServerNames(phone, 0));
+        }
+
+        [Fact]
+        public void SearchesShowsTheCountOrNoResultAndLeavingReloadsTheFolder()
+        {
+            using var phone = SignIn();
+            phone.Send("tap imgSearch");
+            phone.Send("type txtSearch song");
+            var screen = phone.WaitFor("== end");
+            Assert.Contains("lblViewTitle TextView \"Search Results (2 Items)\"", screen);
+            Assert.Equal(new[] { "Evening Song.mp3", "Morning Song.mp3" }, Names(screen).OrderBy(n => n));
+
+            phone.Send("type txtSearch nothing-like-it");
+            Assert.Contains("lblEmptyStatus TextView \"No search result\"", phone.WaitFor("== end"));
+
+            phone.Send("tap imgSearch");
+            screen = phone.WaitFor("== end");
+            Assert.Contains("lblViewTitle TextView \"Your Files\"", screen);
+            Assert.Contains("optionName TextView \"Movies\"", screen);
+        }
+
+        [Fact]
+        public void TheInAppSearchProviderOfSettingsSearchesTheFullListing()
+        {
+            using var phone = SignIn();
+            phone.Send("row lstDrawerOptions 7");
+            phone.Send("row spinnerSearchProvider 1");
+            Assert.Contains("\"App's Own Search Functionality\"", phone.WaitFor("== end"));
+            phone.Send("row lstDrawerOptions 0");
+            phone.Send("tap imgSearch");
+            phone.Send("type txtSearch bunny");
+
+            var screen = phone.WaitFor("== end");
+            Assert.Contains("lblViewTitle TextView \"Search Results (2 Items)\"", screen);
+            Assert.Contains("optionName TextView \"Big Buck Bunny (2008).mkv\"", screen);
+        }
+
+        /// <summary>A new phone signed in to the Files list, the update prompt answered "No".</summary>
+        private static LauncherSession SignIn()
+        {
+            var phone = new LauncherSession();
+            phone.Start();
+            phone.WaitFor("btnNext");
+            phone.Send("tap btnNext");
+            if (phone.WaitFor("Movies").Contains("importance update"))
+            {
+                phone.Send("tap No");
+            }
+
+            return phone;
+        }
+
+        /// <summary>Taps (with <paramref name="command"/>, e.g. "row recyclerViewFiles") the row named <paramref name="name"/>; the screen after.</summary>
+        private static string Tap(LauncherSession phone, string command, string name)
+        {
+            phone.Send("screen");
+            phone.Send(command + " " + Row(phone.WaitFor("== end"), "optionName", name));
+            return phone.WaitFor("== end");
+        }
+
+        /// <summary>The row number of the list row whose <paramref name="view"/> shows <paramref name="name"/>.</summary>
+        private static int Row(string screen, string view, string name)
+        {
+            var match = Regex.Match(screen, @"\[(\d+)\] " + view + " TextView \"" + Regex.Escape(name) + "\"");
+            Assert.True(match.Success, $"no row '{name}' in:\n{screen}");
+            return int.Parse(match.Groups[1].Value);
+        }
+
+        /// <summary>The names of the Files list's rows, in order.</summary>
+        private static List<string> Names(string screen)
+        {
+            return Regex.Matches(screen, "\\] optionName TextView \"(.*)\"").Select(m => m.Groups[1].Value).ToList();
+        }
+
+        /// <summary>The names the server now holds in folder <paramref name="parent"/>.</summary>
+        private static List<string> ServerNames(LauncherSession phone, long parent)
+        {
+            return Get(phone, "files/list?parent_id=" + parent)["files"].AsArray().Select(f => (string)f["name"]).ToList();
+        }
+
+        private static JsonNode Get(LauncherSession phone, string path)
+        {
+            var separator = path.Contains('?') ? "&" : "?";
+            return JsonNode.Parse(Http.GetStringAsync($"{phone.ApiAddress}/v2/{path}{separator}oauth_token={Token}").GetAwaiter().GetResult());
+        }
+
+        /// <summary>A change made on the server from elsewhere (another device), as a form post.</summary>
+        private static void Post(LauncherSession phone, string path, string form)
+        {
+            var content = new StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
+            Http.PostAsync($"{phone.ApiAddress}/v2/{path}?oauth_token={Token}", content).GetAwaiter().GetResult().EnsureSuccessStatusCode();
+        }
+    }
+}
