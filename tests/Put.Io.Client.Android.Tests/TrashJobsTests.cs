@@ -1,0 +1,203 @@
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Put.Io.Client.Android.Tests
+{
+    /// <summary>The trash (J18) and archive extraction (J19), driven from the launcher as a user would.</summary>
+    public class TrashJobsTests
+    {
+        private const string Token = "demo-token-7f3a9c";
+
+        [Fact]
+        public void TrashListsSortsRestoresDeletesAndEmpties()
+        {
+            using var phone = new LauncherSession();
+            // Two more files go to the trash beside the seeded "old draft.txt" (13).
+            Post(phone, "files/delete", "file_ids=40,11");
+            SignIn(phone);
+
+            phone.Send("row lstDrawerOptions 5");
+            var screen = phone.WaitFor("old draft.txt");
+            Assert.Contains("lblViewTitle TextView \"Trash\"", screen);
+
+            // Sorted by name, descending first.
+            phone.Send("row spnSortBy 2");
+            screen = phone.WaitFor("== end");
+            Assert.Equal(new[] { "welcome.txt", "old draft.txt", "notes.txt" }, Rows(screen));
+
+            phone.Send("longrow recyclerViewFiles 0");
+            phone.Send("tap fabMain");
+            phone.Send("tap Restore Files");
+            phone.WaitFor("toast: Restore started!");
+            screen = Until(phone, s => Rows(s).Length == 2);
+            Assert.Equal(new[] { "old draft.txt", "notes.txt" }, Rows(screen));
+            Assert.Contains(Get(phone, "files/list?parent_id=0")["files"].AsArray(), f => (long)f["id"] == 40);
+
+            phone.Send("longrow recyclerViewFiles 1");
+            phone.Send("tap fabMain");
+            phone.Send("tap Delete Files");
+            phone.WaitFor("Are you sure you want to remove these files?");
+            phone.Send("tap OKAY");
+            Assert.Equal(new[] { "old draft.txt" }, Rows(Until(phone, s => Rows(s).Length == 1)));
+            Assert.Equal(new long[] { 13 }, TrashIds(phone));
+            Assert.DoesNotContain(Get(phone, "files/list?parent_id=10")["files"].AsArray(), f => (long)f["id"] == 11);
+
+            phone.Send("tap fabMain");
+            phone.Send("tap Empty Trash");
+            phone.WaitFor("Are you sure you want to remove these files?");
+            phone.Send("tap OKAY");
+            screen = phone.WaitFor("Your Trash Folder is Empty");
+            Assert.Empty(Rows(screen));
+            Assert.Empty(TrashIds(phone));
+        }
+
+        [Fact]
+        public void TrashRefusesAnEmptyTrashAndTheTrashTurnedOff()
+        {
+            using var phone = new LauncherSession();
+            Post(phone, "trash/empty", "");
+            SignIn(phone);
+
+            phone.Send("row lstDrawerOptions 5");
+            phone.WaitFor("Your Trash Folder is Empty");
+            phone.Send("tap fabMain");
+            phone.Send("tap Empty Trash");
+            phone.WaitFor("There aren't any trash files to empty.");
+            phone.Send("tap OKAY");
+
+            // Turned off on the website while the Trash is shown: the next account poll (10 s) moves the user back.
+            Post(phone, "account/settings", "{\"trash_enabled\":false}");
+            var screen = Until(phone, s => s.Contains("toast: Oops"));
+            Assert.Contains("toast: Oops... looks like the setting 'Move deleted files to trash' was disabled.", screen);
+            Assert.Contains("lblViewTitle TextView \"Your Files\"", screen);
+            Assert.Contains("OptionText TextView \"Trash\" disabled", screen);
+
+            phone.Send("row lstDrawerOptions 5");
+            screen = phone.WaitFor("Please enable the 'Move deleted files to trash' option");
+            Assert.Contains("lblViewTitle TextView \"Your Files\"", screen);
+        }
+
+        [Fact]
+        public void RestoreAndDeleteOfFilesGoneFromTheServerShowTheFailureToast()
+        {
+            using var phone = new LauncherSession();
+            SignIn(phone);
+            phone.Send("row lstDrawerOptions 5");
+            phone.WaitFor("old draft.txt");
+
+            // Deleted for good elsewhere after the list was shown.
+            Post(phone, "trash/delete", "file_ids=13");
+            phone.Send("longrow recyclerViewFiles 0");
+            phone.Send("tap fabMain");
+            phone.Send("tap Restore Files");
+            var screen = phone.WaitFor("toast: There was an issue and we were not able to restore the files you selected.");
+            Assert.Equal(new[] { "old draft.txt" }, Rows(screen));
+
+            phone.Send("longrow recyclerViewFiles 0");
+            phone.Send("tap fabMain");
+            phone.Send("tap Delete Files");
+            phone.Send("tap OKAY");
+            phone.WaitFor("toast: There was an issue and we were not able to restore the files you selected.");
+        }
+
+        [Fact]
+        public void ExtractsTheSelectedArchiveAndThePollReportsItDone()
+        {
+            using var phone = new LauncherSession();
+            OpenDocumentsAndSelectTheZip(phone);
+
+            phone.Send("tap Extract File");
+            phone.WaitFor("We asked Put.io to extract the file. We'll inform you once the file is extracted.");
+            var screen = Until(phone, s => s.Contains("The following file has been extracted!"));
+            Assert.Contains("The following file has been extracted!\\n\\nLocation:Documents\\\\photos-and-notes.zip", screen);
+            phone.Send("tap OKAY");
+
+            // The folder's 10-s refresh lists the unpacked folder; it holds the archive's files.
+            screen = Until(phone, s => Rows(s).Contains("photos-and-notes"));
+            phone.Send($"row recyclerViewFiles {Rows(screen).ToList().IndexOf("photos-and-notes")}");
+            screen = phone.WaitFor("readme.txt");
+            Assert.Equal(new[] { "readme.txt", "lists" }.OrderBy(n => n), Rows(screen).OrderBy(n => n));
+            Assert.Equal("EXTRACTED", (string)Get(phone, "files/extract")["extractions"][0]["status"]);
+        }
+
+        [Fact]
+        public void ExtractOfAnArchiveGoneFromTheServerIsRejected()
+        {
+            using var phone = new LauncherSession();
+            OpenDocumentsAndSelectTheZip(phone);
+            Post(phone, "files/delete", "file_ids=12");
+
+            phone.Send("tap Extract File");
+            phone.WaitFor("Due to some reason, Put.io rejected the request to extract the file you selected.");
+            Assert.Empty(Get(phone, "files/extract")["extractions"].AsArray());
+        }
+
+        private static void OpenDocumentsAndSelectTheZip(LauncherSession phone)
+        {
+            var screen = SignIn(phone);
+            phone.Send($"row recyclerViewFiles {Rows(screen).ToList().IndexOf("Documents")}");
+            screen = phone.WaitFor("photos-and-notes.zip");
+            phone.Send($"longrow recyclerViewFiles {Rows(screen).ToList().IndexOf("photos-and-notes.zip")}");
+            phone.Send("tap fabMain");
+            phone.WaitFor("Extract File");
+        }
+
+        /// <summary>Signs in on a new phone and answers No to the update prompt; returns the Files screen.</summary>
+        private static string SignIn(LauncherSession phone)
+        {
+            phone.Start();
+            phone.Send("tap btnNext");
+            var screen = phone.WaitFor("Movies");
+            for (var i = 0; i < 10 && !screen.Contains("btnButton1 Button \"No\""); i++)
+            {
+                phone.Send("wait 1");
+                screen = phone.WaitFor("== end");
+            }
+
+            phone.Send("tap No");
+            return phone.WaitFor("== end");
+        }
+
+        /// <summary>Lets the app run a second at a time (at most 25) until the screen printed meets <paramref name="done"/>.</summary>
+        private static string Until(LauncherSession phone, System.Func<string, bool> done)
+        {
+            var screen = phone.WaitFor("== end");
+            for (var i = 0; i < 25 && !done(screen); i++)
+            {
+                phone.Send("wait 1");
+                screen = phone.WaitFor("== end");
+            }
+
+            Assert.True(done(screen), screen);
+            return screen;
+        }
+
+        /// <summary>The names in the file list of the last screen printed in <paramref name="output"/>.</summary>
+        private static string[] Rows(string output)
+        {
+            var screen = output.Substring(output.LastIndexOf("== Activity:"));
+            return Regex.Matches(screen, "\\[\\d+\\] optionName TextView \"(.*)\"").Select(m => m.Groups[1].Value).ToArray();
+        }
+
+        private static long[] TrashIds(LauncherSession phone) =>
+            Get(phone, "trash/list")["files"].AsArray().Select(f => (long)f["id"]).OrderBy(id => id).ToArray();
+
+        private static JsonNode Get(LauncherSession phone, string path)
+        {
+            using var client = new HttpClient();
+            var separator = path.Contains('?') ? "&" : "?";
+            return JsonNode.Parse(client.GetStringAsync($"{phone.Address}/v2/{path}{separator}oauth_token={Token}").Result);
+        }
+
+        private static void Post(LauncherSession phone, string path, string body)
+        {
+            using var client = new HttpClient();
+            var content = new StringContent(body, Encoding.UTF8, body.StartsWith('{') ? "application/json" : "application/x-www-form-urlencoded");
+            client.PostAsync($"{phone.Address}/v2/{path}?oauth_token={Token}", content).Result.EnsureSuccessStatusCode();
+        }
+    }
+}
