@@ -314,14 +314,14 @@ namespace Put.Io.Client.Android.Tests
         private static JsonNode Get(LauncherSession phone, string path)
         {
             var separator = path.Contains('?') ? "&" : "?";
-            return JsonNode.Parse(Http.GetStringAsync($"{phone.ApiAddress}/v2/{path}{separator}oauth_token={Token}").GetAwaiter().GetResult());
+            return JsonNode.Parse(Http.GetStringAsync($"{phone.Address}/v2/{path}{separator}oauth_token={Token}").GetAwaiter().GetResult());
         }
 
         /// <summary>A change made on the server from elsewhere (another device), as a form post.</summary>
         private static void Post(LauncherSession phone, string path, string form)
         {
             var content = new StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
-            Http.PostAsync($"{phone.ApiAddress}/v2/{path}?oauth_token={Token}", content).GetAwaiter().GetResult().EnsureSuccessStatusCode();
+            Http.PostAsync($"{phone.Address}/v2/{path}?oauth_token={Token}", content).GetAwaiter().GetResult().EnsureSuccessStatusCode();
         }
     }
 }
