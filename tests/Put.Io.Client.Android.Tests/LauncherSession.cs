@@ -32,9 +32,6 @@ namespace Put.Io.Client.Android.Tests
             Device = System.IO.Directory.CreateTempSubdirectory("standin-launcher-").FullName;
         }
 
-        /// <summary>The API replacement's base address (to see or change what the server holds).</summary>
-        public string Address => _server.Urls.First();
-
         /// <summary>The device folder, kept across starts of the launcher.</summary>
         public string Device { get; }
 
