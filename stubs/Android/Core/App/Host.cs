@@ -67,7 +67,7 @@ namespace Android.App
         {
             Post(() =>
             {
-                foreach (var receiver in _manifest?.Receivers ?? new List<(Type Type, List<HostManifest.IntentFilterInfo> Filters)>())
+                foreach (var receiver in _manifest.Receivers)
                 {
                     if (receiver.Filters.Any(f => f.Actions.Contains(intent.Action)))
                     {

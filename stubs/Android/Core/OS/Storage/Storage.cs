@@ -13,7 +13,7 @@ namespace Android.OS.Storage
         }
 
         /// <summary>
-        /// The volume holding a path (the single primary volume of the stand-in).
+        /// The volume holding a path (one plain volume for the primary storage and the SD card alike).
         /// </summary>
         public StorageVolume GetStorageVolume(Java.IO.File file)
         {
