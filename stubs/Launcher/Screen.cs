@@ -65,6 +65,16 @@ namespace Launcher
                 output.WriteLine("toast: " + OneLine(toast));
             }
 
+            lock (Host.Notifications)
+            {
+                foreach (var notification in Host.Notifications)
+                {
+                    output.WriteLine("notification: " + OneLine(notification));
+                }
+
+                Host.Notifications.Clear();
+            }
+
             foreach (var line in Android.Gms.Cast.Framework.CastReceiver.TakeEvents())
             {
                 output.WriteLine("cast: " + OneLine(line));

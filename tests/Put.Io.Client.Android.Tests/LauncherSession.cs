@@ -32,11 +32,11 @@ namespace Put.Io.Client.Android.Tests
             Device = System.IO.Directory.CreateTempSubdirectory("standin-launcher-").FullName;
         }
 
-        /// <summary>The API replacement's base address (http://127.0.0.1:PORT), for a test to act on the server as another client would.</summary>
-        public string Address => _server.Urls.First();
-
         /// <summary>The device folder, kept across starts of the launcher.</summary>
         public string Device { get; }
+
+        /// <summary>The API replacement's base address, for asking it what it now holds.</summary>
+        public string Address => _server.Urls.First();
 
         /// <summary>Starts the launcher (the phone's home screen tapping the app's icon) and waits for its first screen.</summary>
         public void Start()

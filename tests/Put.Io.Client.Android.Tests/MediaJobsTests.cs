@@ -140,6 +140,9 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("tap imgCcAvailabilityStatus");
             phone.WaitFor("Would you like to download the only available subtitle ?");
             phone.Send("tap Yes");
+            phone.WaitFor("notification: [eng]-Big Buck Bunny (2008).srt: Download complete.");
+            var saved = System.IO.Path.Combine(phone.Device, "storage/emulated/0/Download/Client for Put.io/Big Buck Bunny (2008).mkv/[eng]-Big Buck Bunny (2008).srt");
+            Assert.Contains("A big rabbit wakes up.", System.IO.File.ReadAllText(saved));
 
             phone.Send("back");
             phone.Send("tap Sintel (2010).mp4");
