@@ -35,6 +35,9 @@ namespace Put.Io.Client.Android.Tests
         /// <summary>The device folder, kept across starts of the launcher.</summary>
         public string Device { get; }
 
+        /// <summary>The API replacement's base address, for reading or changing what the server holds.</summary>
+        public string ApiAddress => _server.Urls.First();
+
         /// <summary>Starts the launcher (the phone's home screen tapping the app's icon) and waits for its first screen.</summary>
         public void Start()
         {
