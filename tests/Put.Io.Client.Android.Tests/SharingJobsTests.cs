@@ -211,7 +211,7 @@ namespace Put.Io.Client.Android.Tests
         /// <summary>Calls the API replacement directly (another user or device acting), returning the answer's body.</summary>
         private static string Call(LauncherSession phone, HttpMethod method, string path, string form = null)
         {
-            var request = new HttpRequestMessage(method, phone.ApiAddress + path);
+            var request = new HttpRequestMessage(method, phone.Address + path);
             if (form != null)
             {
                 request.Content = new StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
