@@ -345,7 +345,8 @@ namespace StandIn.Api
                         return NotFound();
                     }
 
-                    if (!fileName.EndsWith(".torrent", StringComparison.OrdinalIgnoreCase))
+                    // A torrent is known by its content (the app uploads a shared one under a made-up name); anything else is a file.
+                    if (State.TorrentName(bytes) is not { } torrentName)
                     {
                         return Ok(("file", FileJson(state.AddNode(u, parent.Id, fileName, bytes), Base(c))));
                     }
@@ -353,7 +354,7 @@ namespace StandIn.Api
                     var transfer = new Transfer
                     {
                         Id = state.NextId(), Owner = u.Id, Type = "TORRENT", Source = fileName, SaveParentId = parent.Id, Created = State.Now,
-                        Name = State.TorrentName(bytes) ?? Path.GetFileNameWithoutExtension(fileName)
+                        Name = torrentName
                     };
                     transfer.Content = Encoding.UTF8.GetBytes($"Fetched by transfer {transfer.Id} from {fileName}\n");
                     state.Transfers.Add(transfer);

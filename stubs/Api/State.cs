@@ -473,7 +473,7 @@ namespace StandIn.Api
         {
             var text = Encoding.UTF8.GetString(torrent);
             var match = Regex.Match(text, @"4:name(\d+):");
-            if (!match.Success)
+            if (!match.Success || !text.StartsWith('d'))
             {
                 return null;
             }

@@ -18,6 +18,7 @@ namespace Launcher
     /// The launcher: its thread is the app's main thread. Commands come from standard input, one a line:
     /// tap ID|TEXT, longtap ID|TEXT, type ID TEXT, row LIST N [ID] (a spinner: selects item N), longrow LIST N [ID],
     /// back, wait [SECONDS], screen, intent ACTION [DATA] [TYPE] [key=value…], result ok|cancel [DATA] [key=value…], quit.
+    /// Started with the arguments "intent ACTION [DATA] [TYPE] [key=value…]", the app starts from that intent instead.
     /// </summary>
     internal static class Program
     {
@@ -30,7 +31,7 @@ namespace Launcher
         /// <summary>Whether the launcher itself is ending the process (not the app).</summary>
         private static bool _exiting;
 
-        private static int Main()
+        private static int Main(string[] args)
         {
             Console.OutputEncoding = new UTF8Encoding(false);
             var output = Console.Out;
@@ -44,7 +45,19 @@ namespace Launcher
                 }
             };
 
-            Host.Start(typeof(Put.Io.Client.Android.MainActivity).Assembly);
+            // "intent ACTION [DATA] [TYPE] [key=value…]" as arguments: another app starts the app with it, as the first thing.
+            Intent first = null;
+            if (args.Length > 1 && args[0] == "intent")
+            {
+                first = Outside(args.Skip(1).ToList(), out var error);
+                if (first == null)
+                {
+                    Console.Error.WriteLine("error: " + error);
+                    return 2;
+                }
+            }
+
+            Host.Start(typeof(Put.Io.Client.Android.MainActivity).Assembly, first);
             Host.RunUntilIdle(Quiet, Limit);
             Screen.Print(output);
 
@@ -341,15 +354,24 @@ namespace Launcher
 
         private static string SendIntent(List<string> words)
         {
-            var action = words[0].Contains('.') ? words[0] : "android.intent.action." + words[0].ToUpperInvariant();
-            var intent = new Intent(action);
-            var error = Fill(intent, words.Skip(1));
-            if (error != null)
+            var intent = Outside(words, out var error);
+            if (intent == null)
             {
                 return error;
             }
 
             return Host.StartFromOutside(intent) ? null : "no activity of the app takes " + Host.Describe(intent);
+        }
+
+        /// <summary>
+        /// The intent another app sends, from words: ACTION [DATA] [TYPE] [key=value…]; null (and the error) when they don't make one.
+        /// </summary>
+        private static Intent Outside(List<string> words, out string error)
+        {
+            var action = words[0].Contains('.') ? words[0] : "android.intent.action." + words[0].ToUpperInvariant();
+            var intent = new Intent(action);
+            error = Fill(intent, words.Skip(1));
+            return error == null ? intent : null;
         }
 
         private static string SendResult(List<string> words)
@@ -385,7 +407,12 @@ namespace Launcher
                     var key = word.Substring(0, equals);
                     var value = word.Substring(equals + 1);
                     key = key.Contains('.') ? key : "android.intent.extra." + key.ToUpperInvariant();
-                    if (int.TryParse(value, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out var number))
+                    if (key == Intent.ExtraStream)
+                    {
+                        // The shared content's URI, as a sending app puts it.
+                        intent.PutExtra(key, Android.Net.Uri.Parse(value));
+                    }
+                    else if (int.TryParse(value, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out var number))
                     {
                         intent.PutExtra(key, number);
                     }

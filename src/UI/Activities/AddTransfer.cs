@@ -337,9 +337,9 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Activities
             {
                 HideDialog(_loadingDialog);
 
-                // A Failed status here means the file was uploaded but not recognised as a
+                // A file (not a transfer) came back, so the upload worked but was not taken as a
                 // torrent. That is why the message says it will be handled as a regular file.
-                if (uploadStatus == Upload.UploadStatus.Failed)
+                if (uploadStatus == Upload.UploadStatus.Success)
                 {
                     Utilities.Utilities.ShowToast(this, "We managed to upload the file you wanted. But the file does not look like a torrent file, so it will be processed like a regular file.", ToastLength.Long);
                 }

@@ -161,6 +161,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
             _btnOk.SetTypeface(Utilities.Utilities.GetDefaultTypeface());
             _btnCancel.Text = _strButtonCancelText ?? "CANCEL";
             _btnOk.Text = _strButtonOkText ?? "OKAY";
+            _lblTitle.Text = _strTitle ?? "";
 
             _btnOk.Enabled = false;
 

@@ -53,8 +53,12 @@ namespace Android.App
         /// <summary>Whether the caller runs on the main thread.</summary>
         public static bool IsMainThread => _mainThread != null && Thread.CurrentThread == _mainThread;
 
-        /// <summary>Starts the app in <paramref name="app"/> at the manifest's launcher activity; the calling thread becomes the main thread.</summary>
-        public static void Start(Assembly app)
+        /// <summary>
+        /// Starts the app in <paramref name="app"/> at the manifest's launcher activity, or at the activity that takes
+        /// <paramref name="outside"/> (another app handing the app an intent while it is not running); the calling
+        /// thread becomes the main thread.
+        /// </summary>
+        public static void Start(Assembly app, Intent outside = null)
         {
             _mainThread = Thread.CurrentThread;
             ResourceTable.Register(app);
@@ -63,6 +67,14 @@ namespace Android.App
 
             // As in Xamarin.Android, the personal folder (where the app keeps its database) is the app's files folder.
             System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", StandInDevice.Folder(System.IO.Path.Combine(StandInDevice.DataDir, "files")));
+
+            if (outside != null)
+            {
+                var target = _manifest.Resolve(outside) ?? throw new ActivityNotFoundException("No activity of the app takes " + Describe(outside));
+                Post(() => Launch(target, outside, null, -1));
+                RunPending();
+                return;
+            }
 
             var launcher = _manifest.Launcher ?? throw new InvalidOperationException("The manifest has no activity with the MAIN action and the LAUNCHER category.");
             var intent = new Intent(Application.Context, launcher.Type);

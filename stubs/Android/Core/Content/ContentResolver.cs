@@ -5,7 +5,8 @@ using Android.Database;
 namespace Android.Content
 {
     /// <summary>
-    /// Access to content by URI. The stand-in resolves file: URIs; no other provider is installed.
+    /// Access to content by URI. The stand-in resolves file: URIs and the external storage's documents provider
+    /// (content://com.android.externalstorage.documents/document/primary:PATH, as the system's file picker hands out).
     /// </summary>
     public abstract class ContentResolver : Java.Lang.Object
     {
@@ -80,6 +81,16 @@ namespace Android.Content
 
         private static string FilePath(Android.Net.Uri uri)
         {
+            const string Documents = "content://com.android.externalstorage.documents/document/";
+            string text = uri?.ToString() ?? string.Empty;
+            if (text.StartsWith(Documents, System.StringComparison.Ordinal))
+            {
+                string document = System.Uri.UnescapeDataString(text.Substring(Documents.Length));
+                return document.StartsWith("primary:", System.StringComparison.Ordinal)
+                    ? System.IO.Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, document.Substring(8))
+                    : null;
+            }
+
             return uri != null && uri.Scheme == "file" ? uri.Path : null;
         }
     }
