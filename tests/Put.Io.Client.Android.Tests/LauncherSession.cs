@@ -25,9 +25,10 @@ namespace Put.Io.Client.Android.Tests
         private Process _launcher;
         private int _read;
 
-        public LauncherSession()
+        /// <summary>Starts the API replacement; <paramref name="serverArguments"/> are added to its command line (e.g. --seed FILE).</summary>
+        public LauncherSession(params string[] serverArguments)
         {
-            _server = ApiServer.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            _server = ApiServer.Build(new[] { "--urls", "http://127.0.0.1:0" }.Concat(serverArguments).ToArray());
             _server.StartAsync().GetAwaiter().GetResult();
             Device = System.IO.Directory.CreateTempSubdirectory("standin-launcher-").FullName;
         }
@@ -35,20 +36,28 @@ namespace Put.Io.Client.Android.Tests
         /// <summary>The device folder, kept across starts of the launcher.</summary>
         public string Device { get; }
 
-        /// <summary>Starts the launcher (the phone's home screen tapping the app's icon) and waits for its first screen.</summary>
-        public void Start()
+        /// <summary>The API replacement's base address (http://127.0.0.1:PORT).</summary>
+        public string Address => _server.Urls.First();
+
+        /// <summary>
+        /// Starts the launcher (the phone's home screen tapping the app's icon, or with "intent ACTION …" another app
+        /// handing the app an intent) and waits for its first screen.
+        /// </summary>
+        public void Start(params string[] arguments)
         {
             Stop();
             string address = _server.Urls.First();
             var repository = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
             var launcher = Path.Combine(repository, "stubs/Launcher/bin", new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net10.0/Launcher.dll");
-            var start = new ProcessStartInfo("dotnet", $"\"{launcher}\"")
+            var start = new ProcessStartInfo("dotnet")
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
                 WorkingDirectory = Device,
             };
+            start.ArgumentList.Add(launcher);
+            arguments.ToList().ForEach(start.ArgumentList.Add);
             start.Environment["STANDIN_DEVICE"] = Device;
             start.Environment["STANDIN_HOSTS"] = string.Join(";", Origins.Select(origin => origin + "=" + address));
             _launcher = Process.Start(start);

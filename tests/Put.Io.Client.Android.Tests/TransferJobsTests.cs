@@ -1,0 +1,352 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using System.Threading;
+using SQLite;
+using Xunit;
+
+namespace Put.Io.Client.Android.Tests
+{
+    /// <summary>
+    /// Transfers and uploads as a user does them at the launcher: adding a transfer (J14), uploading a .torrent (J15),
+    /// the Transfers list (J16) and uploading a local file with the Uploads list (J13).
+    /// </summary>
+    public class TransferJobsTests
+    {
+        private const string Token = "demo-token-7f3a9c";
+        private const string Magnet = "magnet:?xt=urn:btih:c9e15763f722f23e98a29decdfae341b98d53056&dn=Cosmos+Laundromat";
+        private const string Torrent = "d8:announce23:udp://tracker.example:804:infod6:lengthi4096e4:name20:Elephants Dream.webm12:piece lengthi16384eee";
+
+        [Fact]
+        public void AddsAMagnetLinkFromTheFilesScreenIntoTheChosenFolder()
+        {
+            using var phone = new LauncherSession();
+            SignIn(phone);
+
+            phone.Send("tap fabMain");
+            phone.Send("tap Upload Torrent");
+            phone.Send("type txtMagnetUrl " + Magnet);
+            var screen = Send(phone, "tap btnSaveLocation", "Select a Folder");
+            Assert.Contains("[2] RFTNameText TextView \"Movies\"", screen);
+            phone.Send("row lstRemoteFolderBrowserDialogFolderList 2");
+            screen = Send(phone, "tap btnRemoteFolderBrowserDialogOk", "btnSaveLocation Button \"Movies\"");
+            Assert.Contains("btnOk Button \"OKAY\"\n", screen.Replace("\r", ""));
+
+            Send(phone, "tap btnOk", "toast: The transfer was added successfully.");
+            screen = Send(phone, "row lstDrawerOptions 1", "transferName TextView \"Cosmos Laundromat\"");
+            Assert.Contains("lblViewTitle TextView \"Transfers\"", screen);
+
+            var transfer = Transfers(phone)["transfers"].AsArray()[1];
+            Assert.Equal("Cosmos Laundromat", (string)transfer["name"]);
+            Assert.Equal(20, (int)transfer["save_parent_id"]);
+        }
+
+        [Fact]
+        public void AddTransferTakesALinkSharedByAnotherApp()
+        {
+            using var phone = new LauncherSession();
+            SignIn(phone);
+
+            var screen = Send(phone, "intent SEND text/plain text=https://downloads.example/iso/debian-12.iso", "== Activity: AddTransfer");
+            Assert.Contains("txt_magnetUrl_add_transfer EditText \"https://downloads.example/iso/debian-12.iso\"", screen);
+            Send(phone, "tap btn_saveLocation_add_transfer", "Select a Folder");
+            phone.Send("row lstRemoteFolderBrowserDialogFolderList 1");
+            Send(phone, "tap btnRemoteFolderBrowserDialogOk", "btn_saveLocation_add_transfer Button \"Documents\"");
+
+            screen = Send(phone, "tap btn_ok_add_transfer", "toast: The transfer was added successfully.");
+            Assert.Contains("== Activity: MainActivity", screen);
+
+            var transfer = Transfers(phone)["transfers"].AsArray()[1];
+            Assert.Equal("debian-12.iso", (string)transfer["name"]);
+            Assert.Equal("URL", (string)transfer["type"]);
+            Assert.Equal(10, (int)transfer["save_parent_id"]);
+        }
+
+        [Fact]
+        public void AddingAsksForALoginFirstAndReportsALinkTheServerRefuses()
+        {
+            using var phone = new LauncherSession();
+
+            // Another app hands over a magnet link before the app has ever signed in.
+            phone.Start("intent", "VIEW", Magnet);
+            var screen = phone.WaitFor("You need to login via the app first.");
+            Assert.Contains("== Activity: AddTransfer", screen);
+            Assert.Contains("btnButton2 Button \"LOGIN\"", screen);
+            phone.Send("tap CLOSE");
+
+            SignIn(phone);
+            const string refused = "magnet:?xt=urn:sha1:0123456789abcdef&dn=Nothing";
+            Send(phone, "intent VIEW " + refused, "== Activity: AddTransfer");
+            Send(phone, "tap btn_ok_add_transfer", "toast: We tried to add the transfer, but Put.io could not find anything to download there.");
+
+            phone.Send("tap fabMain");
+            phone.Send("tap Upload Torrent");
+            phone.Send("type txtMagnetUrl " + refused);
+            Send(phone, "tap btnOk", "toast: We tried to add the torrent, but Put.io could not find anything to download there.");
+            Assert.Single(Transfers(phone)["transfers"].AsArray());
+        }
+
+        [Fact]
+        public void UploadsATorrentFromTheDocumentPickerAsATransfer()
+        {
+            using var phone = new LauncherSession();
+            Store(phone, "elephants.torrent", Torrent);
+            SignIn(phone);
+
+            phone.Send("tap fabMain");
+            phone.Send("tap Upload Torrent");
+            phone.Send("tap rbtnTorrentFile");
+            Send(phone, "tap btnSelectTorrentFile", "intent: action=android.intent.action.OPEN_DOCUMENT data=- type=application/x-bittorrent");
+            Send(phone, "result ok content://com.android.externalstorage.documents/document/primary%3ADownload%2Felephants.torrent",
+                "btnSelectTorrentFile Button \"elephants.torrent\"");
+            Send(phone, "tap btnOk", "toast: The transfer was added successfully. You can visit the 'Transfer' view");
+
+            var transfer = Transfers(phone)["transfers"].AsArray()[1];
+            Assert.Equal("Elephants Dream.webm", (string)transfer["name"]);
+            Assert.Equal("TORRENT", (string)transfer["type"]);
+        }
+
+        [Fact]
+        public void AddTransferUploadsATorrentFileButTellsAPlainFileAndRefusesTheAppsOwnFiles()
+        {
+            using var phone = new LauncherSession();
+            var notes = Store(phone, "notes.txt", "just some notes\n");
+            var torrent = Store(phone, "elephants.torrent", Torrent);
+            SignIn(phone);
+
+            var screen = Send(phone, $"intent VIEW file://{torrent} application/x-bittorrent", "== Activity: AddTransfer");
+            Assert.Contains("btn_selectTorrent_add_transfer Button \"elephants.torrent\"", screen);
+            Send(phone, "tap btn_ok_add_transfer", "toast: The transfer was added successfully.");
+            Assert.Equal("Elephants Dream.webm", (string)Transfers(phone)["transfers"].AsArray()[1]["name"]);
+
+            Send(phone, $"intent SEND application/x-bittorrent stream=file://{notes}", "btn_selectTorrent_add_transfer Button \"notes.txt\"");
+            Send(phone, "tap btn_ok_add_transfer", "toast: We managed to upload the file you wanted. But the file does not look like a torrent file");
+            Assert.Contains("\"name\":\"notes.txt\"", Get(phone, "/v2/files/list?parent_id=0"));
+
+            var own = Path.Combine(phone.Device, "data/data/putio.client.android/files/elephants.torrent");
+            File.Copy(torrent, own);
+            Send(phone, $"intent VIEW file://{own} application/x-bittorrent", "== Activity: AddTransfer");
+            screen = Send(phone, "tap btn_ok_add_transfer", "toast: This file cannot be added as a transfer.");
+            Assert.Contains("== Activity: AddTransfer", screen);
+            Assert.Equal(2, Transfers(phone)["transfers"].AsArray().Count);
+        }
+
+        [Fact]
+        public void TransfersListSortsShowsDetailsAndGoesToTheFile()
+        {
+            using var phone = new LauncherSession();
+            SignIn(phone);
+
+            var screen = Send(phone, "row lstDrawerOptions 1", "transferName TextView \"Sintel (2010).mp4\"");
+            Assert.Matches("OptionText TextView \"Transfers\"\\s+\\[1\\] OptionCount TextView \"1\"", screen);
+            Assert.Contains("statusMessage TextView \"Completed\"", screen);
+            Assert.Contains("progress ProgressBar progress=100", screen);
+
+            phone.Send("tap fabMain");
+            phone.Send("tap Upload Torrent");
+            phone.Send("type txtMagnetUrl " + Magnet);
+            screen = Send(phone, "tap btnOk", "transferName TextView \"Cosmos Laundromat\"");
+            Assert.Contains("statusMessage TextView \"In queue\"", screen);
+            Assert.Contains("estimatedTime TextView \"08\"", screen);
+
+            screen = Send(phone, "row spnSortBy 2", "OrderOption TextView \"N ^\"");
+            Assert.True(screen.IndexOf("Sintel (2010).mp4", StringComparison.Ordinal) < screen.IndexOf("Cosmos Laundromat", StringComparison.Ordinal));
+            screen = Send(phone, "row spnSortBy 2", "OrderOption TextView \"N v\"");
+            Assert.True(screen.IndexOf("Cosmos Laundromat", StringComparison.Ordinal) < screen.IndexOf("Sintel (2010).mp4", StringComparison.Ordinal));
+
+            screen = Send(phone, "row recyclerViewFiles 1", "== Dialog: ItemInformationDialog");
+            Assert.Contains("\"Transfer Details\"", screen);
+            Assert.Contains("\"magnet:?xt=urn:btih:08ada5a7a6183aae1e09d831df6748d566095a10&dn=Sintel\"", screen);
+            phone.Send("tap dialogItemInformation_btnClose");
+
+            screen = Send(phone, "row recyclerViewFiles 1 goToFile", "lblTitle TextView \"Sintel (2010).mp4\"");
+            Assert.Contains("lbl_keyValue TextView \"23\"", screen);
+        }
+
+        [Fact]
+        public void RemovingAndClearingTransfersAskFirstAndTouchOnlyWhatTheySay()
+        {
+            using var phone = new LauncherSession();
+            SignIn(phone);
+            phone.Send("row lstDrawerOptions 1");
+            phone.Send("tap fabMain");
+            phone.Send("tap Upload Torrent");
+            phone.Send("type txtMagnetUrl " + Magnet);
+            Send(phone, "tap btnOk", "transferName TextView \"Cosmos Laundromat\"");
+
+            phone.Send("tap fabMain");
+            Send(phone, "tap Clear Completed Transfers", "You sure, you want to clear all the completed transfers ?");
+            Send(phone, "tap No", "transferName TextView \"Sintel (2010).mp4\"");
+            Assert.Equal(2, Transfers(phone)["transfers"].AsArray().Count);
+
+            phone.Send("tap fabMain");
+            phone.Send("tap Clear Completed Transfers");
+            var screen = Send(phone, "tap Yes", "recyclerViewFiles StatefulRecyclerView rows=1");
+            Assert.DoesNotContain("Sintel (2010).mp4", screen);
+            Assert.Equal("Cosmos Laundromat", (string)Transfers(phone)["transfers"].AsArray()[0]["name"]);
+
+            Send(phone, "longrow recyclerViewFiles 0", "selectTransfer AppCompatCheckBox \"\" checked");
+            phone.Send("tap fabMain");
+            Send(phone, "tap Remove Transfer", "You sure, you want to terminate/delete these transfers ?");
+            Send(phone, "tap Yes", "lblEmptyStatus TextView \"No transfers whatsoever!\"");
+            Assert.Empty(Transfers(phone)["transfers"].AsArray());
+        }
+
+        [Fact]
+        public void AFinishedTransferIsLookedUpForTheMoviesCategory()
+        {
+            var seed = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")));
+            seed["timings"]["transfer_seconds"] = 1;
+            var seedFile = Path.GetTempFileName();
+            File.WriteAllText(seedFile, seed.ToJsonString());
+            try
+            {
+                using var phone = new LauncherSession("--seed", seedFile);
+                SignIn(phone);
+                phone.Send("row lstDrawerOptions 7");
+                Send(phone, "tap swEnableMoviesAndTvShows", "swEnableMoviesAndTvShows Switch \"Movies and TV shows category\" checked");
+                phone.Send("row lstDrawerOptions 0");
+                phone.Send("tap fabMain");
+                phone.Send("tap Upload Torrent");
+                phone.Send("type txtMagnetUrl magnet:?xt=urn:btih:209c8226b299b308beaf2b9cd3fb49212dbd13ec&dn=Tears+of+Steel+(2012).mkv");
+                Send(phone, "tap btnOk", "toast: The transfer was added successfully.");
+                phone.Send("wait 1.5");
+
+                Send(phone, "row lstDrawerOptions 1", "\"Tears of Steel (2012).mkv\"\n    [0] statusMessage TextView \"Completed\"");
+                var database = Path.Combine(phone.Device, "data/data/putio.client.android/files/applicationdb.sqlite");
+                for (var i = 0; i < 20 && MediaRecords(database, "Tears of Steel (2012).mkv") == 0; i++)
+                {
+                    phone.Send("wait 0.5");
+                }
+
+                Assert.Equal(1, MediaRecords(database, "Tears of Steel (2012).mkv"));
+            }
+            finally
+            {
+                File.Delete(seedFile);
+            }
+        }
+
+        [Fact]
+        public void UploadsALocalFileIntoTheOpenFolderAndListsIt()
+        {
+            using var phone = new LauncherSession();
+            var content = string.Concat(System.Linq.Enumerable.Repeat("holiday notes, day by day\n", 400));
+            Store(phone, "holiday-notes.txt", content);
+            SignIn(phone);
+            Send(phone, "row recyclerViewFiles 1", "lblViewTitle TextView \"Movies\"");
+
+            phone.Send("tap fabMain");
+            var screen = Send(phone, "tap Upload File", "lblLocalFolderBrowserDialogTitle TextView \"Select a File\"");
+            screen = Send(phone, $"row lstLocalFolderBrowserDialogFolderList {RowOf(screen, "Download")} expandButton", "\"holiday-notes.txt\"");
+            phone.Send($"row lstLocalFolderBrowserDialogFolderList {RowOf(screen, "holiday-notes.txt")}");
+            screen = Send(phone, "tap btnLocalFolderBrowserDialogOk", "toast: We added the file to the upload queue.");
+
+            var listing = Get(phone, "/v2/files/list?parent_id=20");
+            var id = Regex.Match(listing, "\"id\":(\\d+),\"name\":\"holiday-notes.txt\"").Groups[1].Value;
+            Assert.NotEmpty(id);
+            Assert.Contains($"\"size\":{content.Length}", listing);
+
+            screen = Send(phone, "row lstDrawerOptions 2", "TextViewUploadName TextView \"holiday-notes.txt\"");
+            Assert.Contains("| Successfully Uploaded\"", screen);
+            Assert.Contains("ProgressBarUploadProgress ProgressBar progress=100", screen);
+            screen = Send(phone, "row recyclerViewFiles 0 ButtonGoToFile", "lbl_title TextView \"holiday-notes.txt\"");
+            Assert.Contains($"lbl_keyValue TextView \"{id}\"", screen);
+        }
+
+        [Fact]
+        public void AnUploadIntoAFolderThatIsGoneIsListedAsFailedAndCleaningEmptiesTheList()
+        {
+            using var phone = new LauncherSession();
+            Store(phone, "notes.txt", "just some notes\n");
+            SignIn(phone);
+            Send(phone, "row recyclerViewFiles 0", "lblViewTitle TextView \"Music\"");
+
+            // The folder goes away elsewhere (the website) while the phone still shows it.
+            using (var client = new HttpClient())
+            {
+                var answer = client.PostAsync($"{phone.Address}/v2/files/delete?oauth_token={Token}",
+                    new StringContent("file_ids=30", System.Text.Encoding.UTF8, "application/x-www-form-urlencoded")).GetAwaiter().GetResult();
+                Assert.True(answer.IsSuccessStatusCode);
+            }
+
+            phone.Send("tap fabMain");
+            var screen = Send(phone, "tap Upload File", "Select a File");
+            screen = Send(phone, $"row lstLocalFolderBrowserDialogFolderList {RowOf(screen, "Download")} expandButton", "\"notes.txt\"");
+            phone.Send($"row lstLocalFolderBrowserDialogFolderList {RowOf(screen, "notes.txt")}");
+            Send(phone, "tap btnLocalFolderBrowserDialogOk", "toast: We added the file to the upload queue.");
+
+            screen = Send(phone, "row lstDrawerOptions 2", "TextViewUploadName TextView \"notes.txt\"");
+            Assert.Contains("| Upload Failed\"", screen);
+            Assert.DoesNotContain("ButtonGoToFile", screen);
+
+            phone.Send("longrow recyclerViewFiles 0");
+            phone.Send("tap fabMain");
+            Send(phone, "tap Clean All Uploads", "You sure, you want to clean all the uploads ?");
+            Send(phone, "tap Yes", "lblEmptyStatus TextView \"No uploads whatsoever!\"");
+        }
+
+        /// <summary>Signs in from a new phone and turns down the update prompt, leaving the Files screen.</summary>
+        private static void SignIn(LauncherSession phone)
+        {
+            phone.Start();
+            phone.WaitFor("btnNext");
+            Send(phone, "tap btnNext", "btnButton1 Button \"No\"");
+            Send(phone, "tap No", "lblViewTitle TextView \"Your Files\"");
+        }
+
+        /// <summary>Types a command and lets the app run until <paramref name="text"/> is on the screen; returns that screen.</summary>
+        private static string Send(LauncherSession phone, string command, string text)
+        {
+            phone.Send(command);
+            var screen = phone.WaitFor("== end");
+            for (var i = 0; i < 20 && !screen.Contains(text); i++)
+            {
+                phone.Send("wait 0.5");
+                screen = phone.WaitFor("== end");
+            }
+
+            Assert.Contains(text, screen);
+            return screen;
+        }
+
+        /// <summary>Puts a file into the phone's Download folder; returns its path.</summary>
+        private static string Store(LauncherSession phone, string name, string content)
+        {
+            var folder = Path.Combine(phone.Device, "storage/emulated/0/Download");
+            System.IO.Directory.CreateDirectory(folder);
+            var path = Path.Combine(folder, name);
+            File.WriteAllText(path, content);
+            return path;
+        }
+
+        /// <summary>The row of the local file browser that shows <paramref name="name"/>.</summary>
+        private static string RowOf(string screen, string name)
+        {
+            var row = Regex.Match(screen, $"\\[(\\d+)\\] fileName TextView \"{Regex.Escape(name)}\"");
+            Assert.True(row.Success, name + " is not listed:\n" + screen);
+            return row.Groups[1].Value;
+        }
+
+        private static string Get(LauncherSession phone, string path)
+        {
+            using var client = new HttpClient();
+            return client.GetStringAsync($"{phone.Address}{path}{(path.Contains('?') ? "&" : "?")}oauth_token={Token}").GetAwaiter().GetResult();
+        }
+
+        private static JsonNode Transfers(LauncherSession phone) => JsonNode.Parse(Get(phone, "/v2/transfers/list"));
+
+        private static int MediaRecords(string database, string fileName)
+        {
+            if (!File.Exists(database))
+            {
+                return 0;
+            }
+
+            using var connection = new SQLiteConnection(database, SQLiteOpenFlags.ReadOnly);
+            return connection.ExecuteScalar<int>("SELECT COUNT(*) FROM FileNameToMediaDetailsRecords WHERE FileName = ?", fileName);
+        }
+    }
+}
