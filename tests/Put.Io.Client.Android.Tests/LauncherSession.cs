@@ -36,7 +36,7 @@ namespace Put.Io.Client.Android.Tests
         /// <summary>The device folder, kept across starts of the launcher.</summary>
         public string Device { get; }
 
-        /// <summary>The API replacement's base address (http://127.0.0.1:PORT).</summary>
+        /// <summary>The API replacement's base address, for asking it what it now holds.</summary>
         public string Address => _server.Urls.First();
 
         /// <summary>
