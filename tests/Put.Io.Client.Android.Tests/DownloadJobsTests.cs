@@ -26,7 +26,7 @@ namespace Put.Io.Client.Android.Tests
             using var phone = SignedIn();
             Do(phone, "row recyclerViewFiles 3");
             var screen = Do(phone, "tap btn_downloadAndOpen");
-            screen += Until(phone, "Would you like to open this file ?");
+            screen += phone.Until("Would you like to open this file ?");
             Assert.Contains("notification: welcome.txt: Download complete.", screen);
 
             var file = Path.Combine(phone.Device, "storage/emulated/0/Download/Client for Put.io/welcome.txt");
@@ -44,7 +44,7 @@ namespace Put.Io.Client.Android.Tests
             Do(phone, "tap fabMain");
             var screen = Do(phone, "tap Download File");
             Assert.Contains("toast: We asked Put.io to create an archive for you.", screen);
-            Until(phone, "notification: Documents.zip: Download complete.");
+            phone.Until("notification: Documents.zip: Download complete.");
 
             using var zip = ZipFile.OpenRead(Path.Combine(phone.Device, "storage/emulated/0/Download/Client for Put.io/Documents.zip"));
             Assert.Equal(new[] { "Documents/notes.txt", "Documents/photos-and-notes.zip" }, zip.Entries.Select(e => e.FullName).OrderBy(n => n));
@@ -62,7 +62,7 @@ namespace Put.Io.Client.Android.Tests
             Assert.Contains("== Dialog: DownloadLinksDialog", screen);
             Assert.Contains("lblDownloadName TextView \"Movies,welcome.txt.zip\"", screen);
 
-            screen = Until(phone, "lblDownloadLink TextView");
+            screen = phone.Until("lblDownloadLink TextView");
             var link = Regex.Match(screen, "lblDownloadLink TextView \"([^\"]+)\"").Groups[1].Value;
             using (var zip = new ZipArchive(new MemoryStream(Http.GetByteArrayAsync(link).GetAwaiter().GetResult())))
             {
@@ -145,7 +145,7 @@ namespace Put.Io.Client.Android.Tests
             Do(phone, "tap Download Link(s)");
             Do(phone, "tap As individual downloads");
             screen = Do(phone, "tap OKAY");
-            screen += Until(phone, "lblDownloadLink TextView \"http");
+            screen += phone.Until("lblDownloadLink TextView \"http");
             Assert.Contains("toast: Due to an issue, we failed to collect one of the download links.", screen);
             Assert.Contains("lblDownloadLink TextView \"Not Found\"", screen);
             Do(phone, "tap CLOSE");
@@ -207,7 +207,7 @@ namespace Put.Io.Client.Android.Tests
             phone.Start();
             phone.Send("tap btnNext");
             phone.WaitFor("Movies");
-            Until(phone, "ConfirmDialog");
+            phone.Until("ConfirmDialog");
             Do(phone, "tap No");
         }
 
@@ -216,21 +216,6 @@ namespace Put.Io.Client.Android.Tests
         {
             phone.Send(command);
             return phone.WaitFor("== end");
-        }
-
-        /// <summary>Lets the app run a second at a time until a screen shows <paramref name="text"/>; returns that screen.</summary>
-        private static string Until(LauncherSession phone, string text, int seconds = 30)
-        {
-            for (var second = 0; second < seconds; second++)
-            {
-                var screen = Do(phone, "wait 1");
-                if (screen.Contains(text))
-                {
-                    return screen;
-                }
-            }
-
-            throw new TimeoutException("'" + text + "' was not shown within " + seconds + " s.");
         }
 
         private static void Relist(LauncherSession phone)

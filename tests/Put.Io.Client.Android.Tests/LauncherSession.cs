@@ -107,6 +107,28 @@ namespace Put.Io.Client.Android.Tests
             }
         }
 
+        /// <summary>
+        /// Lets the app run half a second at a time (at most <paramref name="seconds"/>) until a screen it prints meets
+        /// <paramref name="done"/>, for work that ends on other threads; returns that screen.
+        /// </summary>
+        public string Until(Func<string, bool> done, int seconds = 20)
+        {
+            var screen = WaitFor("== end");
+            for (var i = 0; i < seconds * 2 && !done(screen); i++)
+            {
+                Send("wait 0.5");
+                screen = WaitFor("== end");
+            }
+
+            return done(screen) ? screen : throw new TimeoutException("The screen did not come; the last one:\n" + screen);
+        }
+
+        /// <summary>Lets the app run until a screen shows <paramref name="text"/>; returns that screen.</summary>
+        public string Until(string text, int seconds = 20)
+        {
+            return Until(screen => screen.Contains(text), seconds);
+        }
+
         /// <summary>Ends the launcher (end of input) and waits for it.</summary>
         public void Stop()
         {

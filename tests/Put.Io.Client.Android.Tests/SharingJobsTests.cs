@@ -191,21 +191,7 @@ namespace Put.Io.Client.Android.Tests
         private static string Until(LauncherSession phone, string command, Func<string, bool> done)
         {
             phone.Send(command);
-            for (var i = 0; ; i++)
-            {
-                var seen = phone.WaitFor("== end");
-                if (done(seen))
-                {
-                    return seen;
-                }
-
-                if (i == 15)
-                {
-                    throw new TimeoutException("The screen did not come; the last one:\n" + seen);
-                }
-
-                phone.Send("wait 1");
-            }
+            return phone.Until(done, 8);
         }
 
         /// <summary>Calls the API replacement directly (another user or device acting), returning the answer's body.</summary>

@@ -13,15 +13,15 @@ namespace Put.Io.Client.Android.Tests
             Assert.Contains("started: Login", screen);
 
             phone.Send("tap btnNext");
-            screen = phone.WaitFor("Movies");
+            screen = phone.Until(seen => seen.Contains("Movies") && seen.Contains("of 10 GB free"));
             Assert.Contains("== Activity: MainActivity", screen);
             Assert.Contains("lblViewTitle TextView \"Your Files\"", screen);
-            Assert.Contains("of 10 GB free", screen);
 
             phone.Start();
-            screen = phone.WaitFor("Movies");
+            screen = phone.WaitFor("== end");
             Assert.Contains("started: MainActivity", screen);
             Assert.DoesNotContain("started: Login", screen);
+            phone.Until("Movies");
         }
     }
 }

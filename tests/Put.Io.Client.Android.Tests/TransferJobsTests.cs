@@ -301,15 +301,7 @@ namespace Put.Io.Client.Android.Tests
         private static string Send(LauncherSession phone, string command, string text)
         {
             phone.Send(command);
-            var screen = phone.WaitFor("== end");
-            for (var i = 0; i < 20 && !screen.Contains(text); i++)
-            {
-                phone.Send("wait 0.5");
-                screen = phone.WaitFor("== end");
-            }
-
-            Assert.Contains(text, screen);
-            return screen;
+            return phone.Until(text, 10);
         }
 
         /// <summary>Puts a file into the phone's Download folder; returns its path.</summary>

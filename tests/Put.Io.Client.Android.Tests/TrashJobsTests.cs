@@ -33,7 +33,7 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("tap fabMain");
             phone.Send("tap Restore Files");
             phone.WaitFor("toast: Restore started!");
-            screen = Until(phone, s => Rows(s).Length == 2);
+            screen = phone.Until(s => Rows(s).Length == 2);
             Assert.Equal(new[] { "old draft.txt", "notes.txt" }, Rows(screen));
             Assert.Contains(Get(phone, "files/list?parent_id=0")["files"].AsArray(), f => (long)f["id"] == 40);
 
@@ -42,7 +42,7 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("tap Delete Files");
             phone.WaitFor("Are you sure you want to remove these files?");
             phone.Send("tap OKAY");
-            Assert.Equal(new[] { "old draft.txt" }, Rows(Until(phone, s => Rows(s).Length == 1)));
+            Assert.Equal(new[] { "old draft.txt" }, Rows(phone.Until(s => Rows(s).Length == 1)));
             Assert.Equal(new long[] { 13 }, TrashIds(phone));
             Assert.DoesNotContain(Get(phone, "files/list?parent_id=10")["files"].AsArray(), f => (long)f["id"] == 11);
 
@@ -71,7 +71,7 @@ namespace Put.Io.Client.Android.Tests
 
             // Turned off on the website while the Trash is shown: the next account poll (10 s) moves the user back.
             Post(phone, "account/settings", "{\"trash_enabled\":false}");
-            var screen = Until(phone, s => s.Contains("toast: Oops"));
+            var screen = phone.Until(s => s.Contains("toast: Oops"));
             Assert.Contains("toast: Oops... looks like the setting 'Move deleted files to trash' was disabled.", screen);
             Assert.Contains("lblViewTitle TextView \"Your Files\"", screen);
             Assert.Contains("OptionText TextView \"Trash\" disabled", screen);
@@ -112,12 +112,12 @@ namespace Put.Io.Client.Android.Tests
 
             phone.Send("tap Extract File");
             phone.WaitFor("We asked Put.io to extract the file. We'll inform you once the file is extracted.");
-            var screen = Until(phone, s => s.Contains("The following file has been extracted!"));
+            var screen = phone.Until(s => s.Contains("The following file has been extracted!"));
             Assert.Contains("The following file has been extracted!\\n\\nLocation:Documents\\\\photos-and-notes.zip", screen);
             phone.Send("tap OKAY");
 
             // The folder's 10-s refresh lists the unpacked folder; it holds the archive's files.
-            screen = Until(phone, s => Rows(s).Contains("photos-and-notes"));
+            screen = phone.Until(s => Rows(s).Contains("photos-and-notes"));
             phone.Send($"row recyclerViewFiles {Rows(screen).ToList().IndexOf("photos-and-notes")}");
             screen = phone.WaitFor("readme.txt");
             Assert.Equal(new[] { "readme.txt", "lists" }.OrderBy(n => n), Rows(screen).OrderBy(n => n));
@@ -160,20 +160,6 @@ namespace Put.Io.Client.Android.Tests
 
             phone.Send("tap No");
             return phone.WaitFor("== end");
-        }
-
-        /// <summary>Lets the app run a second at a time (at most 25) until the screen printed meets <paramref name="done"/>.</summary>
-        private static string Until(LauncherSession phone, System.Func<string, bool> done)
-        {
-            var screen = phone.WaitFor("== end");
-            for (var i = 0; i < 25 && !done(screen); i++)
-            {
-                phone.Send("wait 1");
-                screen = phone.WaitFor("== end");
-            }
-
-            Assert.True(done(screen), screen);
-            return screen;
         }
 
         /// <summary>The names in the file list of the last screen printed in <paramref name="output"/>.</summary>
