@@ -25,15 +25,18 @@ namespace Put.Io.Client.Android.Tests
         private Process _launcher;
         private int _read;
 
-        public LauncherSession()
+        public LauncherSession(string seed = null)
         {
-            _server = ApiServer.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            _server = ApiServer.Build(seed == null ? new[] { "--urls", "http://127.0.0.1:0" } : new[] { "--urls", "http://127.0.0.1:0", "--seed", seed });
             _server.StartAsync().GetAwaiter().GetResult();
             Device = System.IO.Directory.CreateTempSubdirectory("standin-launcher-").FullName;
         }
 
         /// <summary>The device folder, kept across starts of the launcher.</summary>
         public string Device { get; }
+
+        /// <summary>The API replacement's base address (http://127.0.0.1:PORT).</summary>
+        public string Address => _server.Urls.First();
 
         /// <summary>Starts the launcher (the phone's home screen tapping the app's icon) and waits for its first screen.</summary>
         public void Start()
@@ -59,8 +62,8 @@ namespace Put.Io.Client.Android.Tests
             WaitFor("== end");
         }
 
-        /// <summary>Types one command and waits until the launcher has printed the screen after it.</summary>
-        public void Send(string command)
+        /// <summary>Types one command and waits until the launcher has printed <paramref name="until"/> (the screen's end) after it.</summary>
+        public void Send(string command, string until = "== end")
         {
             lock (_output)
             {
@@ -69,7 +72,7 @@ namespace Put.Io.Client.Android.Tests
 
             _launcher.StandardInput.WriteLine(command);
             _launcher.StandardInput.Flush();
-            WaitFor("== end");
+            WaitFor(until);
         }
 
         /// <summary>Waits for <paramref name="text"/> in what the launcher printed since the last command; returns that output.</summary>

@@ -175,7 +175,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         /// </summary>
         protected override List<MediaDetails> OnFilterTextChanged(string text)
         {
-            var filteredList = string.IsNullOrWhiteSpace(text) ? Items : Items.Where(i => i.Title.ToLower().Contains(text)).ToList();
+            var filteredList = string.IsNullOrWhiteSpace(text) ? Items.ToList() : Items.Where(i => i.Title.ToLower().Contains(text)).ToList();
             filteredList =
                 _tags.Any()
                     ? filteredList.Where(i => _tags.Contains(i.Type.ToLower())).ToList()

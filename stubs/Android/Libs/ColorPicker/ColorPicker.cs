@@ -1,8 +1,11 @@
 // Stands in for the Net.ArcanaStudio.ColorPicker colour picker library.
 using Android.Content;
+using Android.Content.Res;
 using Android.Graphics;
+using Android.OS;
 using Android.Util;
 using Android.Views;
+using Android.Widget;
 
 namespace Net.ArcanaStudio.ColorPicker
 {
@@ -52,6 +55,35 @@ namespace Net.ArcanaStudio.ColorPicker
         public void SetColorPickerDialogListener(IColorPickerDialogListener listener)
         {
             _listener = listener;
+        }
+
+        /// <summary>
+        /// The picker's view: the colour as hex (<c>cpv_hex</c>, "AARRGGBB") and "Select", which hands it to the listener.
+        /// </summary>
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            var layout = new LinearLayout(Activity);
+            var hex = new EditText(Activity) { Id = ResourceTable.GetIdentifier("cpv_hex", "id"), Text = Color.ToArgb().ToString("X8") };
+            var select = new Button(Activity) { Text = "Select" };
+            select.Click += (sender, e) =>
+            {
+                var text = (hex.Text ?? string.Empty).Trim().TrimStart('#');
+                if (uint.TryParse(text, System.Globalization.NumberStyles.HexNumber, null, out var argb))
+                {
+                    _listener?.OnColorSelected(DialogId, new Color((int)(text.Length <= 6 ? argb | 0xFF000000 : argb)));
+                    Dismiss();
+                }
+            };
+            layout.AddView(hex);
+            layout.AddView(select);
+            return layout;
+        }
+
+        /// <summary>The dialog closed: the listener is told.</summary>
+        public override void OnDismiss(IDialogInterface dialog)
+        {
+            base.OnDismiss(dialog);
+            _listener?.OnDialogDismissed(DialogId);
         }
 
         /// <summary>

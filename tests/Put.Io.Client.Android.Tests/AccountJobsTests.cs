@@ -1,0 +1,354 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Put.Io.Client.Android.Tests
+{
+    /// <summary>
+    /// The account and app jobs as a user does them at the launcher: storage summary, log out and re-login, settings,
+    /// Movies &amp; TV Shows, recently played, feedback, about and the update prompt.
+    /// </summary>
+    public class AccountJobsTests
+    {
+        private const string Drawer = "row lstDrawerOptions ";
+        private const string UpdatePrompt = "visit the PlayStore";
+
+        [Fact]
+        public void StorageBarTogglesToTheUserAndSettingsShowTheAccount()
+        {
+            using var phone = new LauncherSession();
+            var screen = SignIn(phone);
+            Assert.Contains("lblStorage TextView \"9 GB of 10 GB free\"", screen);
+
+            phone.Send("tap prgStorage");
+            Assert.Contains("lblStorage TextView \"Logged in as, demo\"", phone.WaitFor("== end"));
+
+            phone.Send(Drawer + "7");
+            screen = phone.WaitFor("== end");
+            Assert.Contains("txtUsername TextView \"demo\"", screen);
+            Assert.Contains("txtEmail TextView \"demo@mail.example\"", screen);
+            Assert.Contains("active until the 31st of December, 2027", screen);
+            Assert.Contains("20 download(s) at a time", screen);
+            Assert.Contains("routed through 'Direct'", screen);
+        }
+
+        [Fact]
+        public void TrashFollowsTheAccountSettingWithAToastAndARefusal()
+        {
+            using var phone = new LauncherSession();
+            SignIn(phone);
+            phone.Send(Drawer + "5");
+            Assert.Contains("optionName TextView \"old draft.txt\"", phone.WaitFor("== end"));
+
+            // The user turns "move deleted files to trash" off on the website; the next poll of account/info sees it.
+            using (var http = new HttpClient())
+            {
+                var answer = http.PostAsync(phone.Address + "/v2/account/settings?oauth_token=demo-token-7f3a9c",
+                    new StringContent("{\"trash_enabled\":false}", Encoding.UTF8, "application/json")).GetAwaiter().GetResult();
+                Assert.True(answer.IsSuccessStatusCode);
+            }
+
+            var screen = WaitOnScreen(phone, "We'll move you back to your files.");
+            Assert.Contains("lblViewTitle TextView \"Your Files\"", screen);
+
+            phone.Send(Drawer + "5");
+            screen = phone.WaitFor("== end");
+            Assert.Contains("Please enable the 'Move deleted files to trash' option", screen);
+            Assert.DoesNotContain("old draft.txt", screen);
+        }
+
+        [Fact]
+        public void LogsOutFromTheDrawerToTheLogin()
+        {
+            using var phone = new LauncherSession();
+            SignIn(phone);
+            phone.Send("tap btnLogout");
+            Assert.Contains("Are you sure you want to logout ?", phone.WaitFor("== end"));
+
+            phone.Send("tap YES", "process ended by the app");
+            Assert.DoesNotContain("demo-token-7f3a9c", File.ReadAllText(Preferences(phone)));
+
+            phone.Start();
+            var screen = phone.WaitFor("btnNext");
+            Assert.Contains("started: Login", screen);
+            Assert.DoesNotContain("started: MainActivity", screen);
+        }
+
+        [Fact]
+        public void ARefusedTokenAsksToReLoginNoResumesAndYesLogsOut()
+        {
+            using var phone = new LauncherSession();
+            SignIn(phone);
+            phone.Stop();
+            var preferences = Preferences(phone);
+            File.WriteAllText(preferences, File.ReadAllText(preferences).Replace("demo-token-7f3a9c", "revoked-token"));
+
+            phone.Start();
+            WaitOnScreen(phone, "Would you like to Re-login ?");
+            phone.Send("tap NO");
+            Assert.DoesNotContain("Re-login ?", phone.WaitFor("== end"));
+
+            // Polling resumes, the server still refuses the token, so the prompt comes back.
+            WaitOnScreen(phone, "Would you like to Re-login ?");
+            phone.Send("tap YES", "process ended by the app");
+            phone.Start();
+            Assert.Contains("started: Login", phone.WaitFor("btnNext"));
+        }
+
+        [Fact]
+        public void SettingsChangeAndAreKeptAfterARestart()
+        {
+            using var phone = new LauncherSession();
+            SignIn(phone);
+            phone.Send(Drawer + "7");
+
+            phone.Send("tap btnSetDownloadLocation");
+            Assert.Contains("lblLocalFolderBrowserTitle TextView \"Select a Folder\"", phone.WaitFor("== end"));
+            phone.Send("row lstLocalFolderBrowserFolderList 1");
+            phone.Send("tap btnLocalFolderBrowserOk");
+            Assert.Contains("btnSetDownloadLocation Button \"Android\"", phone.WaitFor("== end"));
+
+            phone.Send("tap btnSetUploadLocation");
+            Assert.Contains("lblRemoteFolderBrowserDialogTitle TextView \"Select a Folder\"", WaitOnScreen(phone, "RFTNameText TextView \"Music\""));
+            phone.Send("row lstRemoteFolderBrowserDialogFolderList 3");
+            phone.Send("tap btnRemoteFolderBrowserDialogOk");
+            Assert.Contains("btnSetUploadLocation Button \"Music\"", phone.WaitFor("== end"));
+
+            phone.Send("tap btnChromecastSettingsFontColor");
+            Assert.Contains("cpv_hex EditText \"FFFFFFFF\"", phone.WaitFor("== end"));
+            phone.Send("type cpv_hex FFFFFF00");
+            phone.Send("tap Select");
+            Assert.DoesNotContain("ColorPickerDialog", phone.WaitFor("== end"));
+
+            foreach (var command in new[]
+            {
+                "row spinnerSearchProvider 1", "tap swEnableMoviesAndTvShows", "row spinnerMediaScanFrequency 5", "row spinnerSkipDuration 2",
+                "row btnChromecastSettingsFontScale 3", "tap swResumeAudioPlayback", "tap swShowExpandedControls", "tap swAutoPlayNextVideoFile",
+                "tap swUseTabletLayout",
+            })
+            {
+                phone.Send(command);
+            }
+
+            var screen = phone.WaitFor("== end");
+            Assert.Contains("rowChromecastSettingsWarning TableRow", screen);
+            Assert.Contains("rowGeneralSettingsWarning TableRow", screen);
+
+            phone.Send("tap btnSearchProviderFaq");
+            Assert.Contains("intent: action=android.intent.action.VIEW data=http://app-website.example/clientforputio/faq.html#search-providers", phone.WaitFor("== end"));
+            phone.Send("back");
+
+            phone.Start();
+            phone.Send(Drawer + "7");
+            screen = phone.WaitFor("== end");
+            Assert.Contains("btnSetDownloadLocation Button \"Android\"", screen);
+            Assert.Contains("btnSetUploadLocation Button \"Music\"", screen);
+            Assert.Contains("swEnableMoviesAndTvShows Switch \"Movies and TV shows category\" checked", screen);
+            Assert.Contains("spinnerMediaScanFrequency ReselectableSpinner selected=5", screen);
+            Assert.Contains("spinnerSearchProvider ReselectableSpinner selected=1", screen);
+            Assert.Contains("spinnerSkipDuration ReselectableSpinner selected=2", screen);
+            Assert.Contains("btnChromecastSettingsFontScale ReselectableSpinner selected=3", screen);
+            Assert.Contains("swResumeAudioPlayback Switch \"Resume audio playback\" checked", screen);
+            Assert.Contains("swShowExpandedControls Switch \"Show expanded controls\" unchecked", screen);
+            Assert.Contains("swAutoPlayNextVideoFile Switch \"Play the next video file\" checked", screen);
+            Assert.Contains("swUseTabletLayout Switch \"Use the tablet layout\" checked", screen);
+
+            phone.Send("tap btnChromecastSettingsFontColor");
+            Assert.Contains("cpv_hex EditText \"FFFFFF00\"", phone.WaitFor("== end"));
+        }
+
+        [Fact]
+        public void SendingTheLogNeedsLoggingOnThenMailsTheLog()
+        {
+            using var phone = new LauncherSession();
+            SignIn(phone);
+            phone.Send(Drawer + "7");
+            phone.Send("tap btnUploadLog");
+            Assert.Contains("Please enable the logging option.", phone.WaitFor("== end"));
+
+            phone.Send("tap dialogInformDialog_btnOk");
+            phone.Send("tap swEnableLogging");
+
+            // The log file opens with the first line logged, such as moving between screens.
+            phone.Send(Drawer + "0");
+            phone.Send(Drawer + "7");
+            phone.Send("tap btnUploadLog");
+            var screen = phone.WaitFor("== end");
+            Assert.Contains("android.intent.extra.SUBJECT=[Feedback][Log]", screen);
+            Assert.Contains("android.intent.extra.STREAM=content://putio.client.android.fileProvider/", screen);
+        }
+
+        [Fact]
+        public void FeedbackMailIsSignedWithTheAccount()
+        {
+            using var phone = new LauncherSession();
+            SignIn(phone);
+            phone.Send(Drawer + "8");
+            var screen = phone.WaitFor("== end");
+            Assert.Contains("intent: action=android.intent.action.CHOOSER", screen);
+            Assert.Contains("android.intent.extra.EMAIL=[feedback@mail.example]", screen);
+            Assert.Contains("Regards, \\ndemo (demo@mail.example)", screen);
+        }
+
+        [Fact]
+        public void AboutOpensItsScreen()
+        {
+            using var phone = new LauncherSession();
+            SignIn(phone);
+            phone.Send("tap btnAbout");
+            var screen = phone.WaitFor("== end");
+            Assert.Contains("== Activity: About", screen);
+            Assert.Contains("About this app", screen);
+
+            phone.Send("back");
+            Assert.Contains("== Activity: MainActivity", phone.WaitFor("== end"));
+        }
+
+        [Fact]
+        public void MoviesAndTvShowsScansTheVideosIntoTitlesThatOpenTheirVideos()
+        {
+            using var phone = new LauncherSession();
+            OpenLibrary(phone);
+            var screen = WaitOnScreen(phone, "MediaListItemTitle TextView \"Sintel\"");
+            Assert.Contains("MediaListItemSubtitle TextView \"Movie (2008)\"", screen);
+            Assert.Contains("MediaListItemSubtitle TextView \"Movie (2010)\"", screen);
+
+            // By year, newest first.
+            phone.Send("row spinnerSortBy 1");
+            screen = phone.WaitFor("== end");
+            Assert.True(screen.IndexOf("\"Sintel\"", StringComparison.Ordinal) < screen.IndexOf("\"Big Buck Bunny\"", StringComparison.Ordinal));
+
+            phone.Send("row recyclerView " + RowOf(screen, "Big Buck Bunny"));
+            screen = phone.WaitFor("== end");
+            Assert.Contains("TxtTitle TextView \"Big Buck Bunny\"", screen);
+            Assert.Contains("optionName TextView \"Big Buck Bunny (2008).mkv\"", screen);
+
+            phone.Send("tap ImgOpenInBrowser");
+            Assert.Contains("intent: action=android.intent.action.VIEW data=https://www.imdb.com/title/tt", phone.WaitFor("== end"));
+            phone.Send("back");
+
+            phone.Send("row LstFileItems 0");
+            Assert.Contains("lblTitle TextView \"Big Buck Bunny (2008).mkv\"", phone.WaitFor("== end"));
+        }
+
+        [Fact]
+        public void APlayedVideoIsRecentlyPlayedUntilCleared()
+        {
+            using var phone = new LauncherSession();
+            OpenLibrary(phone);
+            var screen = WaitOnScreen(phone, "MediaListItemTitle TextView \"Big Buck Bunny\"");
+            phone.Send("row recyclerView " + RowOf(screen, "Big Buck Bunny"));
+            phone.Send("row LstFileItems 0");
+            phone.Send("tap loadingButton_actionButton");
+            Assert.Contains("'MX Player'", phone.WaitFor("== end"));
+            phone.Send("tap dialogInformDialog_btnOk");
+            phone.Send("tap loadingButton_actionButton");
+            Assert.Contains("data=https://api.put.io/v2/files/21/stream", phone.WaitFor("== end"));
+            phone.Send("result cancel");
+            phone.Send("back");
+            phone.Send("back");
+            screen = phone.WaitFor("== end");
+            Assert.Contains("recentsList StatefulRecyclerView rows=1", screen);
+            Assert.Contains("MediaListItemSubtitle TextView \"Big Buck Bunny (2008).mkv\"", screen);
+
+            phone.Send("row recentsList 0");
+            Assert.Contains("lblTitle TextView \"Big Buck Bunny (2008).mkv\"", phone.WaitFor("== end"));
+            phone.Send("back");
+            phone.Send("back");
+
+            phone.Send("tap btnClearRecenList");
+            Assert.Contains("Are you sure that you want to clear the recent list ?", phone.WaitFor("== end"));
+            phone.Send("tap YES");
+            screen = phone.WaitFor("== end");
+            Assert.Contains("toast: Recent List Cleared", screen);
+            Assert.DoesNotContain("recentsList", screen);
+        }
+
+        [Fact]
+        public void UpdatePromptSendsToTheStoreAndShowsOnceADay()
+        {
+            using var phone = new LauncherSession();
+            phone.Start();
+            phone.WaitFor("btnNext");
+            phone.Send("tap btnNext", "Movies");
+            WaitOnScreen(phone, UpdatePrompt);
+            phone.Send("tap Yes");
+            Assert.Contains("intent: action=android.intent.action.VIEW data=market://details?id=putio.client.android", phone.WaitFor("== end"));
+
+            phone.Start();
+            phone.Send("wait 3");
+            Assert.DoesNotContain(UpdatePrompt, phone.WaitFor("== end"));
+        }
+
+        [Fact]
+        public void NoUpdatePromptWhenTheStoreIsNotNewer()
+        {
+            var seed = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(seed, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))
+                    .Replace("\"putio.client.android\": \"1.2.0\"", "\"putio.client.android\": \"1.0\""));
+                using var phone = new LauncherSession(seed);
+                phone.Start();
+                phone.WaitFor("btnNext");
+                phone.Send("tap btnNext", "Movies");
+                phone.Send("wait 3");
+                Assert.DoesNotContain(UpdatePrompt, phone.WaitFor("== end"));
+            }
+            finally
+            {
+                File.Delete(seed);
+            }
+        }
+
+        /// <summary>Signs in on a new phone and declines the update prompt of the seed's newer store version.</summary>
+        private static string SignIn(LauncherSession phone)
+        {
+            phone.Start();
+            phone.WaitFor("btnNext");
+            phone.Send("tap btnNext", "Movies");
+            WaitOnScreen(phone, UpdatePrompt);
+            phone.Send("tap No");
+            return phone.WaitFor("== end");
+        }
+
+        /// <summary>Signs in, turns Movies &amp; TV Shows on in Settings (which starts a scan) and opens it.</summary>
+        private static void OpenLibrary(LauncherSession phone)
+        {
+            SignIn(phone);
+            phone.Send(Drawer + "7");
+            phone.Send("tap swEnableMoviesAndTvShows");
+            phone.Send(Drawer + "6");
+        }
+
+        /// <summary>Lets the app run until the screen shows <paramref name="text"/>; returns that screen.</summary>
+        private static string WaitOnScreen(LauncherSession phone, string text, int seconds = 30)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(seconds);
+            while (true)
+            {
+                phone.Send("wait");
+                try
+                {
+                    return phone.WaitFor(text, 0);
+                }
+                catch (TimeoutException) when (DateTime.UtcNow < deadline)
+                {
+                }
+            }
+        }
+
+        private static int RowOf(string screen, string title)
+        {
+            return int.Parse(Regex.Match(screen, @"\[(\d+)\] MediaListItemTitle TextView """ + Regex.Escape(title) + "\"").Groups[1].Value);
+        }
+
+        private static string Preferences(LauncherSession phone)
+        {
+            return Path.Combine(phone.Device, "data/data/putio.client.android/shared_prefs/putio.client.android_preferences.xml");
+        }
+    }
+}
