@@ -16,8 +16,9 @@ namespace Launcher
 {
     /// <summary>
     /// The launcher: its thread is the app's main thread. Commands come from standard input, one a line:
-    /// tap ID|TEXT, longtap ID|TEXT, type ID TEXT, row LIST N [ID] (a spinner: selects item N), longrow LIST N [ID],
-    /// back, wait [SECONDS], screen, intent ACTION [DATA] [TYPE] [key=value…], result ok|cancel [DATA] [key=value…], quit.
+    /// tap ID|TEXT, longtap ID|TEXT, type ID TEXT, row LIST N [ID] (a spinner: selects item N), longrow LIST N [ID], pull ID,
+    /// back, wait [SECONDS], screen, intent ACTION [DATA] [TYPE] [key=value…], result ok|cancel [DATA] [key=value…],
+    /// player PACKAGE|none, cast connect|end, quit.
     /// </summary>
     internal static class Program
     {
@@ -153,6 +154,10 @@ namespace Launcher
                     error = words.Count < 2 || words.Count > 3 ? "usage: " + verb + " LIST N [ID]" : Row(verb == "longrow", words);
                     break;
 
+                case "pull":
+                    error = words.Count == 0 ? "usage: pull ID" : Pull(string.Join(" ", words));
+                    break;
+
                 case "back":
                     Host.Back();
                     break;
@@ -178,8 +183,22 @@ namespace Launcher
                     error = words.Count == 0 || (words[0] != "ok" && words[0] != "cancel") ? "usage: result ok|cancel [DATA] [key=value…]" : SendResult(words);
                     break;
 
+                case "player":
+                    if (words.Count != 1)
+                    {
+                        return "usage: player PACKAGE|none";
+                    }
+
+                    Host.DefaultPlayer = words[0] == "none" ? null : words[0];
+                    break;
+
+                case "cast":
+                    error = words.Count != 1 || (words[0] != "connect" && words[0] != "end") ? "usage: cast connect|end"
+                        : words[0] == "connect" ? Android.Gms.Cast.Framework.CastReceiver.Connect() : Android.Gms.Cast.Framework.CastReceiver.End();
+                    break;
+
                 default:
-                    return "unknown command '" + verb + "' (tap, longtap, type, row, longrow, back, wait, screen, intent, result, quit)";
+                    return "unknown command '" + verb + "' (tap, longtap, type, row, longrow, pull, back, wait, screen, intent, result, player, cast, quit)";
             }
 
             Host.RunUntilIdle(Quiet, Limit);
@@ -196,6 +215,31 @@ namespace Launcher
 
             var view = Screen.Find(root, name) ?? Screen.FindText(root, name);
             return view == null ? NotShown(name) : Press(view, longPress);
+        }
+
+        /// <summary>
+        /// Pulls down the list (or the pull-to-refresh layout) named <paramref name="name"/>, as a finger pulls to refresh.
+        /// </summary>
+        private static string Pull(string name)
+        {
+            var root = Screen.ActiveRoot();
+            if (root == null)
+            {
+                return "the app is not in front";
+            }
+
+            var view = Screen.Find(root, name);
+            if (view == null)
+            {
+                return NotShown(name);
+            }
+
+            if (!view.Enabled)
+            {
+                return "'" + name + "' is disabled";
+            }
+
+            return Host.PullToRefresh(view) ? null : "'" + name + "' can't be pulled to refresh";
         }
 
         private static string TypeText(string rest)
@@ -358,7 +402,7 @@ namespace Launcher
             if (words.Count > 1)
             {
                 data = new Intent();
-                var error = Fill(data, words.Skip(1));
+                var error = Fill(data, words.Skip(1), true);
                 if (error != null)
                 {
                     return error;
@@ -369,10 +413,11 @@ namespace Launcher
         }
 
         /// <summary>
-        /// Fills an intent from words: key=value extras (a key without a dot is android.intent.extra.KEY; whole numbers
-        /// become ints), a word with a ':' is the data URI, a word like main/sub is the MIME type, '-' is skipped.
+        /// Fills an intent from words: key=value extras (a key without a dot is android.intent.extra.KEY, unless
+        /// <paramref name="ownKeys"/>, as in another app's result; whole numbers become ints), a word with a ':' is the
+        /// data URI, a word like main/sub is the MIME type, '-' is skipped.
         /// </summary>
-        private static string Fill(Intent intent, IEnumerable<string> words)
+        private static string Fill(Intent intent, IEnumerable<string> words, bool ownKeys = false)
         {
             Android.Net.Uri data = null;
             string type = null;
@@ -384,7 +429,7 @@ namespace Launcher
                 {
                     var key = word.Substring(0, equals);
                     var value = word.Substring(equals + 1);
-                    key = key.Contains('.') ? key : "android.intent.extra." + key.ToUpperInvariant();
+                    key = key.Contains('.') || ownKeys ? key : "android.intent.extra." + key.ToUpperInvariant();
                     if (int.TryParse(value, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out var number))
                     {
                         intent.PutExtra(key, number);

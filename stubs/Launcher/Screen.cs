@@ -65,6 +65,21 @@ namespace Launcher
                 output.WriteLine("toast: " + OneLine(toast));
             }
 
+            lock (Host.Notifications)
+            {
+                foreach (var notification in Host.Notifications)
+                {
+                    output.WriteLine("notification: " + OneLine(notification));
+                }
+
+                Host.Notifications.Clear();
+            }
+
+            foreach (var line in Android.Gms.Cast.Framework.CastReceiver.TakeEvents())
+            {
+                output.WriteLine("cast: " + OneLine(line));
+            }
+
             foreach (var intent in Host.OutsideIntents.ToList())
             {
                 output.WriteLine("intent: " + Host.Describe(intent));
@@ -256,6 +271,17 @@ namespace Launcher
                 case WebView web:
                     line.Append(" url=").Append(web.Url ?? "-").Append(" title=\"").Append(OneLine(web.Title ?? string.Empty)).Append('"');
                     break;
+            }
+
+            // A status shown by colour: the drawable resource of the background, or of a bar.
+            if (view.BackgroundResource != 0)
+            {
+                line.Append(" background=").Append(ResourceTable.GetName(view.BackgroundResource));
+            }
+
+            if (view is ProgressBar { ProgressDrawable: ResourceDrawable drawable })
+            {
+                line.Append(" drawable=").Append(ResourceTable.GetName(drawable.ResourceId));
             }
 
             if (IsList(view) && view is not AbsSpinner)

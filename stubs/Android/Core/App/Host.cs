@@ -50,6 +50,36 @@ namespace Android.App
         /// <summary>Exceptions that escaped the app's code on the main thread (on a phone, each would end the app).</summary>
         public static List<Exception> UncaughtExceptions { get; } = new List<Exception>();
 
+        /// <summary>The package of the player the user chose as the default for videos and audio, or null (none chosen).</summary>
+        public static string DefaultPlayer { get; set; }
+
+        /// <summary>Notifications posted (by the app or the system), as "title: text", in the order they came.</summary>
+        public static List<string> Notifications { get; } = new List<string>();
+
+        /// <summary>Posts a notification to the list (any thread).</summary>
+        internal static void AddNotification(string text)
+        {
+            lock (Notifications)
+            {
+                Notifications.Add(text);
+            }
+        }
+
+        /// <summary>Delivers a broadcast on the main thread to each receiver of the manifest whose filter has its action.</summary>
+        internal static void SendBroadcast(Intent intent)
+        {
+            Post(() =>
+            {
+                foreach (var receiver in _manifest.Receivers)
+                {
+                    if (receiver.Filters.Any(f => f.Actions.Contains(intent.Action)))
+                    {
+                        Guard(() => ((BroadcastReceiver)Activator.CreateInstance(receiver.Type)).OnReceive(Application.Context, intent));
+                    }
+                }
+            });
+        }
+
         /// <summary>Whether the caller runs on the main thread.</summary>
         public static bool IsMainThread => _mainThread != null && Thread.CurrentThread == _mainThread;
 
@@ -191,6 +221,23 @@ namespace Android.App
 
             Guard(() => CloseOutside(top, code, data));
             return true;
+        }
+
+        /// <summary>
+        /// The user pulls down the content of the pull-to-refresh layout that holds <paramref name="view"/>; false when none holds it.
+        /// </summary>
+        public static bool PullToRefresh(Android.Views.View view)
+        {
+            for (var current = view; current != null; current = current.Parent as Android.Views.View)
+            {
+                if (current is Android.Support.V4.Widget.SwipeRefreshLayout layout)
+                {
+                    Guard(layout.Pull);
+                    return true;
+                }
+            }
+
+            return false;
         }
 
         /// <summary>The dialog's name for the screen: its dialog fragment's class, else the dialog's own class.</summary>
