@@ -68,8 +68,8 @@ namespace Put.Io.Client.Android.Tests
             WaitFor("== end");
         }
 
-        /// <summary>Types one command and waits until the launcher has printed the screen after it.</summary>
-        public void Send(string command)
+        /// <summary>Types one command and waits until the launcher has printed <paramref name="until"/> (the screen's end) after it.</summary>
+        public void Send(string command, string until = "== end")
         {
             lock (_output)
             {
@@ -78,7 +78,7 @@ namespace Put.Io.Client.Android.Tests
 
             _launcher.StandardInput.WriteLine(command);
             _launcher.StandardInput.Flush();
-            WaitFor("== end");
+            WaitFor(until);
         }
 
         /// <summary>Waits for <paramref name="text"/> in what the launcher printed since the last command; returns that output.</summary>
