@@ -159,7 +159,6 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
             _lstFolderList.SetTypeface(Utilities.Utilities.GetDefaultTypeface());
             _btnCancel.SetTypeface(Utilities.Utilities.GetDefaultTypeface());
             _btnOk.SetTypeface(Utilities.Utilities.GetDefaultTypeface());
-            _lblTitle.Text = _strTitle;
             _btnCancel.Text = _strButtonCancelText ?? "CANCEL";
             _btnOk.Text = _strButtonOkText ?? "OKAY";
             _lblTitle.Text = _strTitle ?? "";
