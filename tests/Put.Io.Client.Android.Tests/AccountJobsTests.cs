@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net.Http;
-using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -20,7 +18,7 @@ namespace Put.Io.Client.Android.Tests
         public void StorageBarTogglesToTheUserAndSettingsShowTheAccount()
         {
             using var phone = new LauncherSession();
-            var screen = SignIn(phone);
+            var screen = phone.SignIn();
             Assert.Contains("lblStorage TextView \"9 GB of 10 GB free\"", screen);
 
             phone.Send("tap prgStorage");
@@ -39,19 +37,14 @@ namespace Put.Io.Client.Android.Tests
         public void TrashFollowsTheAccountSettingWithAToastAndARefusal()
         {
             using var phone = new LauncherSession();
-            SignIn(phone);
+            phone.SignIn();
             phone.Send(Drawer + "5");
             Assert.Contains("optionName TextView \"old draft.txt\"", phone.WaitFor("== end"));
 
             // The user turns "move deleted files to trash" off on the website; the next poll of account/info sees it.
-            using (var http = new HttpClient())
-            {
-                var answer = http.PostAsync(phone.Address + "/v2/account/settings?oauth_token=demo-token-7f3a9c",
-                    new StringContent("{\"trash_enabled\":false}", Encoding.UTF8, "application/json")).GetAwaiter().GetResult();
-                Assert.True(answer.IsSuccessStatusCode);
-            }
+            phone.Post("account/settings", "{\"trash_enabled\":false}");
 
-            var screen = WaitOnScreen(phone, "We'll move you back to your files.");
+            var screen = phone.Until("We'll move you back to your files.", 30);
             Assert.Contains("lblViewTitle TextView \"Your Files\"", screen);
 
             phone.Send(Drawer + "5");
@@ -64,12 +57,12 @@ namespace Put.Io.Client.Android.Tests
         public void LogsOutFromTheDrawerToTheLogin()
         {
             using var phone = new LauncherSession();
-            SignIn(phone);
+            phone.SignIn();
             phone.Send("tap btnLogout");
             Assert.Contains("Are you sure you want to logout ?", phone.WaitFor("== end"));
 
             phone.Send("tap YES", "process ended by the app");
-            Assert.DoesNotContain("demo-token-7f3a9c", File.ReadAllText(Preferences(phone)));
+            Assert.DoesNotContain(LauncherSession.Token, File.ReadAllText(Preferences(phone)));
 
             phone.Start();
             var screen = phone.WaitFor("btnNext");
@@ -81,18 +74,18 @@ namespace Put.Io.Client.Android.Tests
         public void ARefusedTokenAsksToReLoginNoResumesAndYesLogsOut()
         {
             using var phone = new LauncherSession();
-            SignIn(phone);
+            phone.SignIn();
             phone.Stop();
             var preferences = Preferences(phone);
-            File.WriteAllText(preferences, File.ReadAllText(preferences).Replace("demo-token-7f3a9c", "revoked-token"));
+            File.WriteAllText(preferences, File.ReadAllText(preferences).Replace(LauncherSession.Token, "revoked-token"));
 
             phone.Start();
-            WaitOnScreen(phone, "Would you like to Re-login ?");
+            phone.Until("Would you like to Re-login ?", 30);
             phone.Send("tap NO");
             Assert.DoesNotContain("Re-login ?", phone.WaitFor("== end"));
 
             // Polling resumes, the server still refuses the token, so the prompt comes back.
-            WaitOnScreen(phone, "Would you like to Re-login ?");
+            phone.Until("Would you like to Re-login ?", 30);
             phone.Send("tap YES", "process ended by the app");
             phone.Start();
             Assert.Contains("started: Login", phone.WaitFor("btnNext"));
@@ -102,7 +95,7 @@ namespace Put.Io.Client.Android.Tests
         public void SettingsChangeAndAreKeptAfterARestart()
         {
             using var phone = new LauncherSession();
-            SignIn(phone);
+            phone.SignIn();
             phone.Send(Drawer + "7");
 
             phone.Send("tap btnSetDownloadLocation");
@@ -112,7 +105,7 @@ namespace Put.Io.Client.Android.Tests
             Assert.Contains("btnSetDownloadLocation Button \"Android\"", phone.WaitFor("== end"));
 
             phone.Send("tap btnSetUploadLocation");
-            Assert.Contains("lblRemoteFolderBrowserDialogTitle TextView \"Select a Folder\"", WaitOnScreen(phone, "RFTNameText TextView \"Music\""));
+            Assert.Contains("lblRemoteFolderBrowserDialogTitle TextView \"Select a Folder\"", phone.Until("RFTNameText TextView \"Music\"", 30));
             phone.Send("row lstRemoteFolderBrowserDialogFolderList 3");
             phone.Send("tap btnRemoteFolderBrowserDialogOk");
             Assert.Contains("btnSetUploadLocation Button \"Music\"", phone.WaitFor("== end"));
@@ -164,7 +157,7 @@ namespace Put.Io.Client.Android.Tests
         public void SendingTheLogNeedsLoggingOnThenMailsTheLog()
         {
             using var phone = new LauncherSession();
-            SignIn(phone);
+            phone.SignIn();
             phone.Send(Drawer + "7");
             phone.Send("tap btnUploadLog");
             Assert.Contains("Please enable the logging option.", phone.WaitFor("== end"));
@@ -185,7 +178,7 @@ namespace Put.Io.Client.Android.Tests
         public void FeedbackMailIsSignedWithTheAccount()
         {
             using var phone = new LauncherSession();
-            SignIn(phone);
+            phone.SignIn();
             phone.Send(Drawer + "8");
             var screen = phone.WaitFor("== end");
             Assert.Contains("intent: action=android.intent.action.CHOOSER", screen);
@@ -197,7 +190,7 @@ namespace Put.Io.Client.Android.Tests
         public void AboutOpensItsScreen()
         {
             using var phone = new LauncherSession();
-            SignIn(phone);
+            phone.SignIn();
             phone.Send("tap btnAbout");
             var screen = phone.WaitFor("== end");
             Assert.Contains("== Activity: About", screen);
@@ -212,7 +205,7 @@ namespace Put.Io.Client.Android.Tests
         {
             using var phone = new LauncherSession();
             OpenLibrary(phone);
-            var screen = WaitOnScreen(phone, "MediaListItemTitle TextView \"Sintel\"");
+            var screen = phone.Until("MediaListItemTitle TextView \"Sintel\"", 30);
             Assert.Contains("MediaListItemSubtitle TextView \"Movie (2008)\"", screen);
             Assert.Contains("MediaListItemSubtitle TextView \"Movie (2010)\"", screen);
 
@@ -239,7 +232,7 @@ namespace Put.Io.Client.Android.Tests
         {
             using var phone = new LauncherSession();
             OpenLibrary(phone);
-            var screen = WaitOnScreen(phone, "MediaListItemTitle TextView \"Big Buck Bunny\"");
+            var screen = phone.Until("MediaListItemTitle TextView \"Big Buck Bunny\"", 30);
             phone.Send("row recyclerView " + RowOf(screen, "Big Buck Bunny"));
             phone.Send("row LstFileItems 0");
             phone.Send("tap loadingButton_actionButton");
@@ -274,7 +267,7 @@ namespace Put.Io.Client.Android.Tests
             phone.Start();
             phone.WaitFor("btnNext");
             phone.Send("tap btnNext", "Movies");
-            WaitOnScreen(phone, UpdatePrompt);
+            phone.Until(UpdatePrompt, 30);
             phone.Send("tap Yes");
             Assert.Contains("intent: action=android.intent.action.VIEW data=market://details?id=putio.client.android", phone.WaitFor("== end"));
 
@@ -304,41 +297,13 @@ namespace Put.Io.Client.Android.Tests
             }
         }
 
-        /// <summary>Signs in on a new phone and declines the update prompt of the seed's newer store version.</summary>
-        private static string SignIn(LauncherSession phone)
-        {
-            phone.Start();
-            phone.WaitFor("btnNext");
-            phone.Send("tap btnNext", "Movies");
-            WaitOnScreen(phone, UpdatePrompt);
-            phone.Send("tap No");
-            return phone.WaitFor("== end");
-        }
-
         /// <summary>Signs in, turns Movies &amp; TV Shows on in Settings (which starts a scan) and opens it.</summary>
         private static void OpenLibrary(LauncherSession phone)
         {
-            SignIn(phone);
+            phone.SignIn();
             phone.Send(Drawer + "7");
             phone.Send("tap swEnableMoviesAndTvShows");
             phone.Send(Drawer + "6");
-        }
-
-        /// <summary>Lets the app run until the screen shows <paramref name="text"/>; returns that screen.</summary>
-        private static string WaitOnScreen(LauncherSession phone, string text, int seconds = 30)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(seconds);
-            while (true)
-            {
-                phone.Send("wait");
-                try
-                {
-                    return phone.WaitFor(text, 0);
-                }
-                catch (TimeoutException) when (DateTime.UtcNow < deadline)
-                {
-                }
-            }
         }
 
         private static int RowOf(string screen, string title)

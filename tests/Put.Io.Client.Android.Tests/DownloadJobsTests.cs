@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -16,33 +15,34 @@ namespace Put.Io.Client.Android.Tests
     /// </summary>
     public class DownloadJobsTests
     {
-        private const string Token = "demo-token-7f3a9c";
         private const string SdCardTree = "content://com.android.externalstorage.documents/tree/1A2B-3C4D%3A";
         private static readonly HttpClient Http = new HttpClient();
 
         [Fact]
         public void DownloadsAFileWithTheSystemDownloadManagerAndOpensIt()
         {
-            using var phone = SignedIn();
-            Do(phone, "row recyclerViewFiles 3");
-            var screen = Do(phone, "tap btn_downloadAndOpen");
+            using var phone = new LauncherSession();
+            phone.SignIn();
+            phone.Send("row recyclerViewFiles 3");
+            var screen = phone.Send("tap btn_downloadAndOpen");
             screen += phone.Until("Would you like to open this file ?");
             Assert.Contains("notification: welcome.txt: Download complete.", screen);
 
             var file = Path.Combine(phone.Device, "storage/emulated/0/Download/Client for Put.io/welcome.txt");
-            Assert.Equal(ServerBytes(phone, "/v2/files/40/download"), File.ReadAllBytes(file));
+            Assert.Equal(phone.GetBytes("files/40/download"), File.ReadAllBytes(file));
 
-            screen = Do(phone, "tap YES");
+            screen = phone.Send("tap YES");
             Assert.Contains("intent: action=android.intent.action.VIEW data=" + global::Android.Net.Uri.FromFile(new Java.IO.File(file)) + " type=text/plain", screen);
         }
 
         [Fact]
         public void ZipsAFolderOnTheServerAndDownloadsTheArchive()
         {
-            using var phone = SignedIn();
-            Do(phone, "longrow recyclerViewFiles 2");
-            Do(phone, "tap fabMain");
-            var screen = Do(phone, "tap Download File");
+            using var phone = new LauncherSession();
+            phone.SignIn();
+            phone.Send("longrow recyclerViewFiles 2");
+            phone.Send("tap fabMain");
+            var screen = phone.Send("tap Download File");
             Assert.Contains("toast: We asked Put.io to create an archive for you.", screen);
             phone.Until("notification: Documents.zip: Download complete.");
 
@@ -53,12 +53,13 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void ShowsTheLinkOfASingleArchiveOnceTheServerHasZippedIt()
         {
-            using var phone = SignedIn();
-            Do(phone, "longrow recyclerViewFiles 3");
-            Do(phone, "longrow recyclerViewFiles 1");
-            Do(phone, "tap fabMain");
-            Do(phone, "tap Download Link(s)");
-            var screen = Do(phone, "tap OKAY");
+            using var phone = new LauncherSession();
+            phone.SignIn();
+            phone.Send("longrow recyclerViewFiles 3");
+            phone.Send("longrow recyclerViewFiles 1");
+            phone.Send("tap fabMain");
+            phone.Send("tap Download Link(s)");
+            var screen = phone.Send("tap OKAY");
             Assert.Contains("== Dialog: DownloadLinksDialog", screen);
             Assert.Contains("lblDownloadName TextView \"Movies,welcome.txt.zip\"", screen);
 
@@ -70,7 +71,7 @@ namespace Put.Io.Client.Android.Tests
                 Assert.Contains("Movies/Sintel (2010).mp4", zip.Entries.Select(e => e.FullName));
             }
 
-            screen = Do(phone, "tap btnCopyAllDownloadLinksToClipboard");
+            screen = phone.Send("tap btnCopyAllDownloadLinksToClipboard");
             Assert.Contains("toast: The download links were copied to the clipboard successfully !", screen);
         }
 
@@ -79,80 +80,81 @@ namespace Put.Io.Client.Android.Tests
         {
             using var phone = new LauncherSession();
             Directory.CreateDirectory(Path.Combine(phone.Device, "storage/1A2B-3C4D"));
-            SignIn(phone);
-            Do(phone, "row lstDrawerOptions 7");
-            Do(phone, "tap btnSetDownloadLocation");
-            Do(phone, "row lstLocalFolderBrowserFolderList 1");
-            Do(phone, "tap OKAY");
-            Do(phone, "row lstDrawerOptions 0");
-            Do(phone, "longrow recyclerViewFiles 3");
-            Do(phone, "tap fabMain");
-            var screen = Do(phone, "tap Download File");
+            phone.SignIn();
+            phone.Send("row lstDrawerOptions 7");
+            phone.Send("tap btnSetDownloadLocation");
+            phone.Send("row lstLocalFolderBrowserFolderList 1");
+            phone.Send("tap OKAY");
+            phone.Send("row lstDrawerOptions 0");
+            phone.Send("longrow recyclerViewFiles 3");
+            phone.Send("tap fabMain");
+            var screen = phone.Send("tap Download File");
             Assert.Contains("== Outside app: action=android.os.storage.action.OPEN_EXTERNAL_DIRECTORY", screen);
             Assert.Contains("toast: We queued the download requests.", screen);
 
-            Do(phone, "back");
-            screen = Do(phone, "row lstDrawerOptions 3");
+            phone.Send("back");
+            screen = phone.Send("row lstDrawerOptions 3");
             Assert.Contains("[0] itemName TextView \"welcome.txt\"", screen);
             Assert.Contains("[0] statusMessage TextView \"Status unknown. Start or resume to continue.\"", screen);
 
-            Do(phone, "longrow recyclerViewFiles 0");
-            Do(phone, "tap fabMain");
-            Do(phone, "tap Resume Download");
-            Do(phone, "tap Yes");
-            screen = Do(phone, "result ok " + SdCardTree);
+            phone.Send("longrow recyclerViewFiles 0");
+            phone.Send("tap fabMain");
+            phone.Send("tap Resume Download");
+            phone.Send("tap Yes");
+            screen = phone.Send("result ok " + SdCardTree);
             Assert.Contains("[0] statusMessage TextView \"Downloaded\"", screen);
             Assert.Contains("notification: Download Completed: The file 'welcome.txt' was downloaded.", screen);
             var file = Path.Combine(phone.Device, "storage/1A2B-3C4D/Client for Put.io/welcome.txt");
-            Assert.Equal(ServerBytes(phone, "/v2/files/40/download"), File.ReadAllBytes(file));
+            Assert.Equal(phone.GetBytes("files/40/download"), File.ReadAllBytes(file));
 
-            screen = Do(phone, "row recyclerViewFiles 0 openFile");
+            screen = phone.Send("row recyclerViewFiles 0 openFile");
             Assert.Contains("intent: action=android.intent.action.VIEW data=" + global::Android.Net.Uri.FromFile(new Java.IO.File(file)) + " type=text/plain", screen);
 
-            Do(phone, "back");
-            Do(phone, "tap fabMain");
-            Do(phone, "tap Clear All Downloads");
-            screen = Do(phone, "tap Yes");
+            phone.Send("back");
+            phone.Send("tap fabMain");
+            phone.Send("tap Clear All Downloads");
+            screen = phone.Send("tap Yes");
             Assert.Contains("recyclerViewFiles StatefulRecyclerView rows=0", screen);
         }
 
         [Fact]
         public void FilesGoneFromTheServerAndAnEmptyDownloadsListGetTheCodesMessages()
         {
-            using var phone = SignedIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
 
             // The file's details are open when another device deletes it.
-            Do(phone, "row recyclerViewFiles 3");
-            Delete(phone, 40);
-            var screen = Do(phone, "tap btn_downloadFile");
+            phone.Send("row recyclerViewFiles 3");
+            phone.Post("files/delete", "file_ids=40");
+            var screen = phone.Send("tap btn_downloadFile");
             Assert.Contains("toast: Oops... Something happened while we were trying to download the file.", screen);
 
             // Opening a folder and coming back lists the root again, so no refresh drops the selection before the
             // download is asked for.
-            Do(phone, "back");
+            phone.Send("back");
             Relist(phone);
-            Do(phone, "longrow recyclerViewFiles 2");
-            Delete(phone, 10);
-            Do(phone, "tap fabMain");
-            screen = Do(phone, "tap Download File");
+            phone.Send("longrow recyclerViewFiles 2");
+            phone.Post("files/delete", "file_ids=10");
+            phone.Send("tap fabMain");
+            screen = phone.Send("tap Download File");
             Assert.Contains("toast: Oops... something happened while we were trying to create an archive.", screen);
 
             Relist(phone);
-            Do(phone, "longrow recyclerViewFiles 0");
-            Do(phone, "longrow recyclerViewFiles 1");
-            Delete(phone, 30);
-            Do(phone, "tap fabMain");
-            Do(phone, "tap Download Link(s)");
-            Do(phone, "tap As individual downloads");
-            screen = Do(phone, "tap OKAY");
+            phone.Send("longrow recyclerViewFiles 0");
+            phone.Send("longrow recyclerViewFiles 1");
+            phone.Post("files/delete", "file_ids=30");
+            phone.Send("tap fabMain");
+            phone.Send("tap Download Link(s)");
+            phone.Send("tap As individual downloads");
+            screen = phone.Send("tap OKAY");
             screen += phone.Until("lblDownloadLink TextView \"http");
             Assert.Contains("toast: Due to an issue, we failed to collect one of the download links.", screen);
             Assert.Contains("lblDownloadLink TextView \"Not Found\"", screen);
-            Do(phone, "tap CLOSE");
+            phone.Send("tap CLOSE");
 
-            Do(phone, "row lstDrawerOptions 3");
-            Do(phone, "tap fabMain");
-            screen = Do(phone, "tap Clear All Downloads");
+            phone.Send("row lstDrawerOptions 3");
+            phone.Send("tap fabMain");
+            screen = phone.Send("tap Clear All Downloads");
             Assert.Contains("There aren't any downloads to remove.", screen);
         }
 
@@ -195,45 +197,10 @@ namespace Put.Io.Client.Android.Tests
             }
         }
 
-        private static LauncherSession SignedIn()
-        {
-            var phone = new LauncherSession();
-            SignIn(phone);
-            return phone;
-        }
-
-        private static void SignIn(LauncherSession phone)
-        {
-            phone.Start();
-            phone.Send("tap btnNext");
-            phone.WaitFor("Movies");
-            phone.Until("ConfirmDialog");
-            Do(phone, "tap No");
-        }
-
-        /// <summary>Types a command; returns what the launcher printed after it.</summary>
-        private static string Do(LauncherSession phone, string command)
-        {
-            phone.Send(command);
-            return phone.WaitFor("== end");
-        }
-
         private static void Relist(LauncherSession phone)
         {
-            Do(phone, "row recyclerViewFiles 1");
-            Do(phone, "back");
-        }
-
-        private static byte[] ServerBytes(LauncherSession phone, string path)
-        {
-            return Http.GetByteArrayAsync(phone.Address + path + "?oauth_token=" + Token).GetAwaiter().GetResult();
-        }
-
-        /// <summary>Deletes a file on the server, as another device of the user would.</summary>
-        private static void Delete(LauncherSession phone, long id)
-        {
-            var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["file_ids"] = id.ToString() });
-            Http.PostAsync(phone.Address + "/v2/files/delete?oauth_token=" + Token, form).GetAwaiter().GetResult().EnsureSuccessStatusCode();
+            phone.Send("row recyclerViewFiles 1");
+            phone.Send("back");
         }
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
-using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -14,13 +12,11 @@ namespace Put.Io.Client.Android.Tests
     /// </summary>
     public class FilesJobsTests
     {
-        private const string Token = "demo-token-7f3a9c";
-        private static readonly HttpClient Http = new HttpClient();
-
         [Fact]
         public void BrowsesIntoAFolderBackByArrowAndKeyAndPullsInWhatTheServerGained()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             var screen = Tap(phone, "row recyclerViewFiles", "Movies");
             Assert.Contains("lblViewTitle TextView \"Movies\"", screen);
             Assert.Contains("imgBackButton ImageView", screen);
@@ -35,7 +31,7 @@ namespace Put.Io.Client.Android.Tests
             Assert.Contains("lblViewTitle TextView \"Your Files\"", screen);
             Assert.DoesNotContain("imgBackButton", screen);
 
-            Post(phone, "files/create-folder", "parent_id=0&name=From the web");
+            phone.Post("files/create-folder", "parent_id=0&name=From the web");
             phone.Send("pull recyclerViewFiles");
             Assert.Contains("optionName TextView \"From the web\"", phone.WaitFor("== end"));
         }
@@ -43,7 +39,8 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void SortsBothWaysKeepsTheSortAcrossStartsAndSelectsByLongPressAndSelectAll()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             phone.Send("row spnSortBy 2");
             Assert.Equal(new[] { "welcome.txt", "Music", "Movies", "Documents" }, Names(phone.WaitFor("== end")));
             phone.Send("row spnSortBy 2");
@@ -67,9 +64,10 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void AFolderTheServerNoLongerHasGivesTheCouldNotFindToast()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             Tap(phone, "row recyclerViewFiles", "Music");
-            Post(phone, "files/delete", "file_ids=30");
+            phone.Post("files/delete", "file_ids=30");
 
             phone.Send("pull recyclerViewFiles");
             Assert.Contains("toast: We couldn't find the file you wanted. Perhaps the file was deleted ?!", phone.WaitFor("== end"));
@@ -78,7 +76,8 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void OpensAFileAndAVideoOnTheirDetailScreensAndBackReturnsToTheList()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             var screen = Tap(phone, "row recyclerViewFiles", "welcome.txt");
             Assert.Contains("lbl_title TextView \"welcome.txt\"", screen);
             Assert.Contains("lbl_keyName TextView \"Content Type \"", screen);
@@ -98,7 +97,8 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void ItemInformationCopiesALinkValueAndALongPressedTableValueIsToasted()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             phone.Send("row lstDrawerOptions 1");
             phone.Send("row recyclerViewFiles 0");
             var screen = phone.WaitFor("== end");
@@ -118,7 +118,8 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void CreatesAFolderThatTheListAndTheServerShow()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             phone.Send("tap fabMain");
             phone.Send("tap Create Folder");
             Assert.Contains("lblMessage TextView \"Enter the folder name\"", phone.WaitFor("== end"));
@@ -132,7 +133,8 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void CreatingAFolderRefusesABlankNameAndToastsWhenTheFolderIsGone()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             phone.Send("tap fabMain");
             phone.Send("tap Create Folder");
             phone.Send("type txtInput    ");
@@ -142,7 +144,7 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("tap btnCancel");
 
             Tap(phone, "row recyclerViewFiles", "Music");
-            Post(phone, "files/delete", "file_ids=30");
+            phone.Post("files/delete", "file_ids=30");
             phone.Send("tap fabMain");
             phone.Send("tap Create Folder");
             phone.Send("type txtInput Live");
@@ -153,7 +155,8 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void RenamesFromTheListOptionsAndFromTheDetailScreen()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             Tap(phone, "longrow recyclerViewFiles", "welcome.txt");
             phone.Send("tap fabMain");
             phone.Send("tap Rename File");
@@ -175,9 +178,10 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void RenamingAFileTheServerNoLongerHasToastsTheFailure()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             Tap(phone, "row recyclerViewFiles", "welcome.txt");
-            Post(phone, "files/delete", "file_ids=40");
+            phone.Post("files/delete", "file_ids=40");
             phone.Send("longtap lbl_title");
             phone.Send("type txtInput hello.txt");
             phone.Send("tap btnOk");
@@ -189,7 +193,8 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void DeletesSelectedItemsAfterTheConfirmationIntoTheTrash()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             Tap(phone, "longrow recyclerViewFiles", "welcome.txt");
             Tap(phone, "longrow recyclerViewFiles", "Documents");
             phone.Send("tap fabMain");
@@ -198,7 +203,7 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("tap Yes");
 
             Assert.Equal(new[] { "Music", "Movies" }, Names(phone.WaitFor("== end")));
-            var trash = Get(phone, "trash/list")["files"].AsArray().Select(f => (string)f["name"]).ToList();
+            var trash = phone.GetJson("trash/list")["files"].AsArray().Select(f => (string)f["name"]).ToList();
             Assert.Contains("welcome.txt", trash);
             Assert.Contains("Documents", trash);
         }
@@ -206,7 +211,8 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void MovesASelectedFileIntoAFolderChosenInTheFolderBrowser()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             Tap(phone, "longrow recyclerViewFiles", "welcome.txt");
             phone.Send("tap fabMain");
             phone.Send("tap Move File");
@@ -222,7 +228,8 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void MovingAFolderIntoItselfToastsTheFailure()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             Tap(phone, "longrow recyclerViewFiles", "Documents");
             phone.Send("tap fabMain");
             phone.Send("tap Move File");
@@ -236,7 +243,8 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void SearchesShowsTheCountOrNoResultAndLeavingReloadsTheFolder()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             phone.Send("tap imgSearch");
             phone.Send("type txtSearch song");
             var screen = phone.WaitFor("== end");
@@ -255,7 +263,8 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void TheInAppSearchProviderOfSettingsSearchesTheFullListing()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             phone.Send("row lstDrawerOptions 7");
             phone.Send("row spinnerSearchProvider 1");
             Assert.Contains("\"App's Own Search Functionality\"", phone.WaitFor("== end"));
@@ -266,21 +275,6 @@ namespace Put.Io.Client.Android.Tests
             var screen = phone.WaitFor("== end");
             Assert.Contains("lblViewTitle TextView \"Search Results (2 Items)\"", screen);
             Assert.Contains("optionName TextView \"Big Buck Bunny (2008).mkv\"", screen);
-        }
-
-        /// <summary>A new phone signed in to the Files list, the update prompt answered "No".</summary>
-        private static LauncherSession SignIn()
-        {
-            var phone = new LauncherSession();
-            phone.Start();
-            phone.WaitFor("btnNext");
-            phone.Send("tap btnNext");
-            if (phone.WaitFor("Movies").Contains("importance update"))
-            {
-                phone.Send("tap No");
-            }
-
-            return phone;
         }
 
         /// <summary>Taps (with <paramref name="command"/>, e.g. "row recyclerViewFiles") the row named <paramref name="name"/>; the screen after.</summary>
@@ -308,20 +302,7 @@ namespace Put.Io.Client.Android.Tests
         /// <summary>The names the server now holds in folder <paramref name="parent"/>.</summary>
         private static List<string> ServerNames(LauncherSession phone, long parent)
         {
-            return Get(phone, "files/list?parent_id=" + parent)["files"].AsArray().Select(f => (string)f["name"]).ToList();
-        }
-
-        private static JsonNode Get(LauncherSession phone, string path)
-        {
-            var separator = path.Contains('?') ? "&" : "?";
-            return JsonNode.Parse(Http.GetStringAsync($"{phone.Address}/v2/{path}{separator}oauth_token={Token}").GetAwaiter().GetResult());
-        }
-
-        /// <summary>A change made on the server from elsewhere (another device), as a form post.</summary>
-        private static void Post(LauncherSession phone, string path, string form)
-        {
-            var content = new StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
-            Http.PostAsync($"{phone.Address}/v2/{path}?oauth_token={Token}", content).GetAwaiter().GetResult().EnsureSuccessStatusCode();
+            return phone.GetJson("files/list?parent_id=" + parent)["files"].AsArray().Select(f => (string)f["name"]).ToList();
         }
     }
 }

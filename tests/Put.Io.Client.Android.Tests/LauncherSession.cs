@@ -2,7 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Text;
+using System.Text.Json.Nodes;
 using System.Threading;
 using Microsoft.AspNetCore.Builder;
 using StandIn.Api;
@@ -15,6 +17,11 @@ namespace Put.Io.Client.Android.Tests
     /// </summary>
     public sealed class LauncherSession : IDisposable
     {
+        /// <summary>The seeded user's token, which the app holds once signed in.</summary>
+        public const string Token = RemoteApiFixture.SeededToken;
+
+        private static readonly HttpClient Http = new HttpClient();
+
         private static readonly string[] Origins =
         {
             "https://api.put.io", "https://upload.put.io", "http://203.0.113.10:3000", "https://play.google.com",
@@ -68,8 +75,11 @@ namespace Put.Io.Client.Android.Tests
             WaitFor("== end");
         }
 
-        /// <summary>Types one command and waits until the launcher has printed <paramref name="until"/> (the screen's end) after it.</summary>
-        public void Send(string command, string until = "== end")
+        /// <summary>
+        /// Types one command and waits until the launcher has printed <paramref name="until"/> (the screen's end) after it;
+        /// returns what it printed so far.
+        /// </summary>
+        public string Send(string command, string until = "== end")
         {
             lock (_output)
             {
@@ -78,7 +88,7 @@ namespace Put.Io.Client.Android.Tests
 
             _launcher.StandardInput.WriteLine(command);
             _launcher.StandardInput.Flush();
-            WaitFor(until);
+            return WaitFor(until);
         }
 
         /// <summary>Waits for <paramref name="text"/> in what the launcher printed since the last command; returns that output.</summary>
@@ -129,6 +139,74 @@ namespace Put.Io.Client.Android.Tests
             return Until(screen => screen.Contains(text), seconds);
         }
 
+        /// <summary>
+        /// Types one command, then lets the app run until a screen shows <paramref name="text"/> (work that ends on other
+        /// threads); returns that screen.
+        /// </summary>
+        public string SendUntil(string command, string text, int seconds = 8)
+        {
+            Send(command);
+            return Until(text, seconds);
+        }
+
+        /// <summary>
+        /// Signs in on a new phone: starts the launcher, taps Next on the login, answers No to the update prompt (the
+        /// seed's store version is newer) and waits for the Files list; returns that screen.
+        /// </summary>
+        public string SignIn()
+        {
+            Start();
+            WaitFor("btnNext");
+            Send("tap btnNext", "Movies");
+            Until(screen => screen.Contains("== Dialog: ConfirmDialog") && screen.Contains("visit the PlayStore")
+                && screen.Contains("btnButton1 Button \"No\""), 10);
+            Send("tap No");
+            return Until(screen => screen.Contains("lblViewTitle TextView \"Your Files\"") && screen.Contains("optionName TextView \"Movies\""), 8);
+        }
+
+        /// <summary>
+        /// GETs <c>/v2/</c><paramref name="path"/> from the API replacement as the user of <paramref name="token"/> (the
+        /// seeded user by default), as another device or user would; returns the answer's body.
+        /// </summary>
+        public string Get(string path, string token = Token)
+        {
+            return Call(HttpMethod.Get, path, null, token).Content.ReadAsStringAsync().GetAwaiter().GetResult();
+        }
+
+        /// <summary>GETs <c>/v2/</c><paramref name="path"/> like <see cref="Get"/>; returns the answer as JSON.</summary>
+        public JsonNode GetJson(string path, string token = Token)
+        {
+            return JsonNode.Parse(Get(path, token));
+        }
+
+        /// <summary>GETs <c>/v2/</c><paramref name="path"/> like <see cref="Get"/>; returns the answer's bytes (a download).</summary>
+        public byte[] GetBytes(string path, string token = Token)
+        {
+            return Call(HttpMethod.Get, path, null, token).Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// POSTs <paramref name="body"/> (a form, or JSON where it starts with '{') to <c>/v2/</c><paramref name="path"/> as
+        /// the user of <paramref name="token"/>; returns the answer's body.
+        /// </summary>
+        public string Post(string path, string body = "", string token = Token)
+        {
+            var type = body.StartsWith('{') ? "application/json" : "application/x-www-form-urlencoded";
+            return Post(path, new StringContent(body, Encoding.UTF8, type), token);
+        }
+
+        /// <summary>POSTs <paramref name="content"/> (e.g. a multipart upload) to <c>/v2/</c><paramref name="path"/>; returns the answer's body.</summary>
+        public string Post(string path, HttpContent content, string token = Token)
+        {
+            return Call(HttpMethod.Post, path, content, token).Content.ReadAsStringAsync().GetAwaiter().GetResult();
+        }
+
+        /// <summary>DELETEs <c>/v2/</c><paramref name="path"/> as the user of <paramref name="token"/>; returns the answer's body.</summary>
+        public string Delete(string path, string token = Token)
+        {
+            return Call(HttpMethod.Delete, path, null, token).Content.ReadAsStringAsync().GetAwaiter().GetResult();
+        }
+
         /// <summary>Ends the launcher (end of input) and waits for it.</summary>
         public void Stop()
         {
@@ -160,6 +238,14 @@ namespace Put.Io.Client.Android.Tests
             Stop();
             _server.StopAsync().GetAwaiter().GetResult();
             System.IO.Directory.Delete(Device, true);
+        }
+
+        /// <summary>Sends one request to <c>/v2/</c><paramref name="path"/> with <paramref name="token"/> appended; fails unless it succeeds.</summary>
+        private HttpResponseMessage Call(HttpMethod method, string path, HttpContent content, string token)
+        {
+            var separator = path.Contains('?') ? "&" : "?";
+            var request = new HttpRequestMessage(method, $"{Address}/v2/{path}{separator}oauth_token={token}") { Content = content };
+            return Http.Send(request).EnsureSuccessStatusCode();
         }
 
         private bool Printed(string text)

@@ -12,23 +12,22 @@ namespace Put.Io.Client.Android.Tests
     /// </summary>
     public class MediaJobsTests
     {
-        private const string Token = "demo-token-7f3a9c";
-
         [Fact]
         public void PlaysAVideoWithItsSubtitlesAndThePlayersPositionIsStoredForTheNextPlay()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             phone.Send("player com.mxtech.videoplayer.ad");
             OpenVideo(phone, "Big Buck Bunny (2008).mkv");
 
             phone.Send("tap loadingButton_actionButton");
             var screen = phone.WaitFor("intent: ");
-            Assert.Contains($"data=https://api.put.io/v2/files/21/stream?oauth_token={Token} type=video/* class=com.mxtech.videoplayer.ad.ActivityScreen", screen);
+            Assert.Contains($"data=https://api.put.io/v2/files/21/stream?oauth_token={LauncherSession.Token} type=video/* class=com.mxtech.videoplayer.ad.ActivityScreen", screen);
             Assert.Contains("position=42000", screen);
-            Assert.Contains($"subs=[https://api.put.io/v2/files/21/subtitles/22?oauth_token={Token}]", screen);
+            Assert.Contains($"subs=[https://api.put.io/v2/files/21/subtitles/22?oauth_token={LauncherSession.Token}]", screen);
             Assert.Contains("subs.name=[Big Buck Bunny (2008).srt]", screen);
 
-            phone.Send($"result ok https://api.put.io/v2/files/21/stream?oauth_token={Token} position=95000 duration=600000");
+            phone.Send($"result ok https://api.put.io/v2/files/21/stream?oauth_token={LauncherSession.Token} position=95000 duration=600000");
             WaitForServer(phone, "files/21", "\"start_from\":95,");
 
             // The next start of the app reads the place from the server (in this run the screen's own refresh on
@@ -43,9 +42,10 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void ThePlayerNoticeComesOnceAndAFailedStreamRequestGivesTheToast()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             OpenVideo(phone, "Big Buck Bunny (2008).mkv");
-            Post(phone, "files/delete", "file_ids=21");
+            phone.Post("files/delete", "file_ids=21");
 
             phone.Send("tap loadingButton_actionButton");
             phone.WaitFor("Currently the only player that lets us embed subtitle data");
@@ -60,7 +60,8 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void PlaysAudioAndGoesToTheNextAndBackToThePreviousTrack()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             phone.Send("tap Music");
             phone.WaitFor("Evening Song.mp3");
             phone.Send("tap Evening Song.mp3");
@@ -70,7 +71,7 @@ namespace Put.Io.Client.Android.Tests
             phone.WaitFor("lbl_title TextView \"Morning Song.mp3\"");
             phone.Send("tap loadingButton_actionButton");
             var screen = phone.WaitFor("intent: ");
-            Assert.Contains($"data=https://api.put.io/v2/files/32/stream.mp3?oauth_token={Token} type=audio/*", screen);
+            Assert.Contains($"data=https://api.put.io/v2/files/32/stream.mp3?oauth_token={LauncherSession.Token} type=audio/*", screen);
 
             phone.Send("back");
             phone.Send("tap btn_previousAudio");
@@ -80,7 +81,8 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void GoesToTheNextVideoAnotherClientAddedAndBack()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             phone.Send("tap Movies");
             phone.WaitFor("Sintel (2010).mp4");
             Upload(phone, 20, "Tears of Steel (2012).mkv");
@@ -96,13 +98,14 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void ANextVideoDeletedMeanwhileGivesTheMessage()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             phone.Send("tap Movies");
             phone.WaitFor("Sintel (2010).mp4");
             var id = Upload(phone, 20, "Tears of Steel (2012).mkv");
             phone.Send("tap Sintel (2010).mp4");
             phone.WaitFor("btnNextVideo");
-            Post(phone, "files/delete", "file_ids=" + id);
+            phone.Post("files/delete", "file_ids=" + id);
 
             phone.Send("tap btnNextVideo");
             phone.WaitFor("toast: We couldn't find the video. Perhaps the file was delete ?!");
@@ -111,7 +114,8 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void ConvertsToMp4AndOffersTheMp4WhenPlaying()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             OpenVideo(phone, "Big Buck Bunny (2008).mkv");
             phone.WaitFor("drawable=round_view_error_or_not_available");
 
@@ -121,21 +125,22 @@ namespace Put.Io.Client.Android.Tests
             phone.WaitFor("drawable=round_view_warning");
             phone.Send("tap imgMp4ConversionProgress");
             phone.WaitFor("toast: Please wait a while. Your file is still been converted to Mp4.");
-            WaitOnScreen(phone, "progress=100 drawable=round_view_success");
-            Assert.Contains("\"status\":\"COMPLETED\"", Get(phone, "files/21/mp4"));
+            phone.Until("progress=100 drawable=round_view_success", 30);
+            Assert.Contains("\"status\":\"COMPLETED\"", phone.Get("files/21/mp4"));
 
             phone.Send("tap loadingButton_actionButton");
             phone.Send("tap OKAY");
             phone.WaitFor("What file should we stream ?");
             phone.Send("tap Converted Mp4 File ( 6.00 KB )");
             phone.Send("tap OKAY");
-            phone.WaitFor($"intent: action=android.intent.action.VIEW data=https://api.put.io/v2/files/21/mp4/stream?oauth_token={Token}");
+            phone.WaitFor($"intent: action=android.intent.action.VIEW data=https://api.put.io/v2/files/21/mp4/stream?oauth_token={LauncherSession.Token}");
         }
 
         [Fact]
         public void OffersTheSubtitlesOfAVideoAndSaysWhenThereAreNone()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             OpenVideo(phone, "Big Buck Bunny (2008).mkv");
             phone.Send("tap imgCcAvailabilityStatus");
             phone.WaitFor("Would you like to download the only available subtitle ?");
@@ -154,7 +159,8 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void CastsAVideoSavesItsProgressAndAdvancesToTheNextAtItsEnd()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             phone.Send("row lstDrawerOptions 7");
             phone.Send("tap swAutoPlayNextVideoFile");
             phone.WaitFor("swAutoPlayNextVideoFile Switch \"Play the next video file\" checked");
@@ -166,15 +172,15 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("tap loadingButton_actionButton");
             var screen = phone.WaitFor("cast: load ");
             Assert.Contains("== Activity: CustomExpandedControllerActivity", screen);
-            Assert.Contains($"cast: load https://api.put.io/v2/files/21/stream?oauth_token={Token} type=video/x-matroska title=Big Buck Bunny (2008).mkv", screen);
+            Assert.Contains($"cast: load https://api.put.io/v2/files/21/stream?oauth_token={LauncherSession.Token} type=video/x-matroska title=Big Buck Bunny (2008).mkv", screen);
             Assert.Contains("/screenshots/21.jpg]", screen);
-            Assert.Contains($"tracks=[0 text/vtt eng Big Buck Bunny (2008).srt https://api.put.io/v2/files/21/subtitles/22?format=webvtt&oauth_token={Token}] active=[0] from=42000", screen);
+            Assert.Contains($"tracks=[0 text/vtt eng Big Buck Bunny (2008).srt https://api.put.io/v2/files/21/subtitles/22?format=webvtt&oauth_token={LauncherSession.Token}] active=[0] from=42000", screen);
             Assert.DoesNotContain("intent: ", screen);
 
             phone.Send("back");
             phone.WaitFor("text1 TextView \"Big Buck Bunny (2008).mkv\"");
             var deadline = DateTime.UtcNow.AddSeconds(20);
-            while (System.Text.Json.JsonDocument.Parse(Get(phone, "files/21")).RootElement.GetProperty("file").GetProperty("start_from").GetDouble() <= 42)
+            while (System.Text.Json.JsonDocument.Parse(phone.Get("files/21")).RootElement.GetProperty("file").GetProperty("start_from").GetDouble() <= 42)
             {
                 Assert.True(DateTime.UtcNow < deadline, "the receiver's progress was never stored");
                 phone.Send("wait 1");
@@ -184,7 +190,7 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("cast end");
             screen = phone.WaitFor("cast: load ");
             Assert.Contains("toast: Playing next video file, 'Sintel (2010).mp4'.", screen);
-            Assert.Contains($"cast: load https://api.put.io/v2/files/23/mp4/stream?oauth_token={Token} type=video/mp4 title=Sintel (2010).mp4", screen);
+            Assert.Contains($"cast: load https://api.put.io/v2/files/23/mp4/stream?oauth_token={LauncherSession.Token} type=video/mp4 title=Sintel (2010).mp4", screen);
             WaitForServer(phone, "files/21", "\"start_from\":0,");
 
             phone.Send("back");
@@ -195,7 +201,8 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void CastsAnAudioFileOncePerPlayEvenAfterTheAppCameBack()
         {
-            using var phone = SignIn();
+            using var phone = new LauncherSession();
+            phone.SignIn();
             phone.Send("cast connect");
             phone.Send("tap Music");
             phone.WaitFor("Evening Song.mp3");
@@ -206,43 +213,10 @@ namespace Put.Io.Client.Android.Tests
             {
                 phone.Send("tap loadingButton_actionButton");
                 var screen = phone.WaitFor("cast: load ");
-                var load = $"cast: load https://api.put.io/v2/files/31/stream.mp3?oauth_token={Token} type=audio/mpeg title=Evening Song.mp3 images=[https://media.example/";
+                var load = $"cast: load https://api.put.io/v2/files/31/stream.mp3?oauth_token={LauncherSession.Token} type=audio/mpeg title=Evening Song.mp3 images=[https://media.example/";
                 Assert.Single(screen.Split('\n'), line => line.StartsWith(load, StringComparison.Ordinal));
                 phone.Send("back");
             }
-        }
-
-        /// <summary>A new phone signed in to the seeded user, at the Files list (the update offer declined).</summary>
-        private static LauncherSession SignIn()
-        {
-            var phone = new LauncherSession();
-            phone.Start();
-            phone.WaitFor("btnNext");
-            phone.Send("tap btnNext");
-            phone.WaitFor("Movies");
-            DeclineUpdate(phone);
-            return phone;
-        }
-
-        /// <summary>Declines the update the app offers at its start (the store's version is newer).</summary>
-        private static void DeclineUpdate(LauncherSession phone)
-        {
-            WaitOnScreen(phone, "== Dialog: ConfirmDialog");
-            phone.Send("tap No");
-        }
-
-        /// <summary>Lets the app run until the screen shows <paramref name="text"/>.</summary>
-        private static void WaitOnScreen(LauncherSession phone, string text, int seconds = 30)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(seconds);
-            string screen;
-            do
-            {
-                Assert.True(DateTime.UtcNow < deadline, $"the screen never showed {text}");
-                phone.Send("wait 1");
-                screen = phone.WaitFor("== end");
-            }
-            while (!screen.Contains(text));
         }
 
         /// <summary>Opens a video of the Movies folder and waits for its subtitle badge.</summary>
@@ -254,25 +228,11 @@ namespace Put.Io.Client.Android.Tests
             phone.WaitFor("viewCcAvailabilityStatusBackground LinearLayout background=round_view_success");
         }
 
-        private static string Get(LauncherSession phone, string path)
-        {
-            using var http = new HttpClient();
-            return http.GetStringAsync($"{phone.Address}/v2/{path}?oauth_token={Token}").GetAwaiter().GetResult();
-        }
-
-        private static string Post(LauncherSession phone, string path, string form)
-        {
-            using var http = new HttpClient();
-            var content = new StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
-            return http.PostAsync($"{phone.Address}/v2/{path}?oauth_token={Token}", content).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult();
-        }
-
         /// <summary>Uploads a small file as another client would; returns its id.</summary>
         private static long Upload(LauncherSession phone, long parentId, string name)
         {
-            using var http = new HttpClient();
             using var form = new MultipartFormDataContent { { new ByteArrayContent(new byte[2048]), "file", name } };
-            var json = http.PostAsync($"{phone.Address}/v2/files/upload?parent_id={parentId}&oauth_token={Token}", form).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            var json = phone.Post($"files/upload?parent_id={parentId}", form);
             return System.Text.Json.JsonDocument.Parse(json).RootElement.GetProperty("file").GetProperty("id").GetInt64();
         }
 
@@ -281,7 +241,7 @@ namespace Put.Io.Client.Android.Tests
         {
             var deadline = DateTime.UtcNow.AddSeconds(20);
             string answer;
-            while (!(answer = Get(phone, path)).Contains(text))
+            while (!(answer = phone.Get(path)).Contains(text))
             {
                 Assert.True(DateTime.UtcNow < deadline, $"the server never held {text}: {answer}");
                 Thread.Sleep(100);

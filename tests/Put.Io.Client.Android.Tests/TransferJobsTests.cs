@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net.Http;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -15,7 +14,6 @@ namespace Put.Io.Client.Android.Tests
     /// </summary>
     public class TransferJobsTests
     {
-        private const string Token = "demo-token-7f3a9c";
         private const string Magnet = "magnet:?xt=urn:btih:c9e15763f722f23e98a29decdfae341b98d53056&dn=Cosmos+Laundromat";
         private const string Torrent = "d8:announce23:udp://tracker.example:804:infod6:lengthi4096e4:name20:Elephants Dream.webm12:piece lengthi16384eee";
 
@@ -23,19 +21,19 @@ namespace Put.Io.Client.Android.Tests
         public void AddsAMagnetLinkFromTheFilesScreenIntoTheChosenFolder()
         {
             using var phone = new LauncherSession();
-            SignIn(phone);
+            phone.SignIn();
 
             phone.Send("tap fabMain");
             phone.Send("tap Upload Torrent");
             phone.Send("type txtMagnetUrl " + Magnet);
-            var screen = Send(phone, "tap btnSaveLocation", "Select a Folder");
+            var screen = phone.SendUntil("tap btnSaveLocation", "Select a Folder");
             Assert.Contains("[2] RFTNameText TextView \"Movies\"", screen);
             phone.Send("row lstRemoteFolderBrowserDialogFolderList 2");
-            screen = Send(phone, "tap btnRemoteFolderBrowserDialogOk", "btnSaveLocation Button \"Movies\"");
+            screen = phone.SendUntil("tap btnRemoteFolderBrowserDialogOk", "btnSaveLocation Button \"Movies\"");
             Assert.Contains("btnOk Button \"OKAY\"\n", screen.Replace("\r", ""));
 
-            Send(phone, "tap btnOk", "toast: The transfer was added successfully.");
-            screen = Send(phone, "row lstDrawerOptions 1", "transferName TextView \"Cosmos Laundromat\"");
+            phone.SendUntil("tap btnOk", "toast: The transfer was added successfully.");
+            screen = phone.SendUntil("row lstDrawerOptions 1", "transferName TextView \"Cosmos Laundromat\"");
             Assert.Contains("lblViewTitle TextView \"Transfers\"", screen);
 
             var transfer = Transfers(phone)["transfers"].AsArray()[1];
@@ -47,15 +45,15 @@ namespace Put.Io.Client.Android.Tests
         public void AddTransferTakesALinkSharedByAnotherApp()
         {
             using var phone = new LauncherSession();
-            SignIn(phone);
+            phone.SignIn();
 
-            var screen = Send(phone, "intent SEND text/plain text=https://downloads.example/iso/debian-12.iso", "== Activity: AddTransfer");
+            var screen = phone.SendUntil("intent SEND text/plain text=https://downloads.example/iso/debian-12.iso", "== Activity: AddTransfer");
             Assert.Contains("txt_magnetUrl_add_transfer EditText \"https://downloads.example/iso/debian-12.iso\"", screen);
-            Send(phone, "tap btn_saveLocation_add_transfer", "Select a Folder");
+            phone.SendUntil("tap btn_saveLocation_add_transfer", "Select a Folder");
             phone.Send("row lstRemoteFolderBrowserDialogFolderList 1");
-            Send(phone, "tap btnRemoteFolderBrowserDialogOk", "btn_saveLocation_add_transfer Button \"Documents\"");
+            phone.SendUntil("tap btnRemoteFolderBrowserDialogOk", "btn_saveLocation_add_transfer Button \"Documents\"");
 
-            screen = Send(phone, "tap btn_ok_add_transfer", "toast: The transfer was added successfully.");
+            screen = phone.SendUntil("tap btn_ok_add_transfer", "toast: The transfer was added successfully.");
             Assert.Contains("== Activity: MainActivity", screen);
 
             var transfer = Transfers(phone)["transfers"].AsArray()[1];
@@ -76,15 +74,15 @@ namespace Put.Io.Client.Android.Tests
             Assert.Contains("btnButton2 Button \"LOGIN\"", screen);
             phone.Send("tap CLOSE");
 
-            SignIn(phone);
+            phone.SignIn();
             const string refused = "magnet:?xt=urn:sha1:0123456789abcdef&dn=Nothing";
-            Send(phone, "intent VIEW " + refused, "== Activity: AddTransfer");
-            Send(phone, "tap btn_ok_add_transfer", "toast: We tried to add the transfer, but Put.io could not find anything to download there.");
+            phone.SendUntil("intent VIEW " + refused, "== Activity: AddTransfer");
+            phone.SendUntil("tap btn_ok_add_transfer", "toast: We tried to add the transfer, but Put.io could not find anything to download there.");
 
             phone.Send("tap fabMain");
             phone.Send("tap Upload Torrent");
             phone.Send("type txtMagnetUrl " + refused);
-            Send(phone, "tap btnOk", "toast: We tried to add the torrent, but Put.io could not find anything to download there.");
+            phone.SendUntil("tap btnOk", "toast: We tried to add the torrent, but Put.io could not find anything to download there.");
             Assert.Single(Transfers(phone)["transfers"].AsArray());
         }
 
@@ -93,15 +91,15 @@ namespace Put.Io.Client.Android.Tests
         {
             using var phone = new LauncherSession();
             Store(phone, "elephants.torrent", Torrent);
-            SignIn(phone);
+            phone.SignIn();
 
             phone.Send("tap fabMain");
             phone.Send("tap Upload Torrent");
             phone.Send("tap rbtnTorrentFile");
-            Send(phone, "tap btnSelectTorrentFile", "intent: action=android.intent.action.OPEN_DOCUMENT data=- type=application/x-bittorrent");
-            Send(phone, "result ok content://com.android.externalstorage.documents/document/primary%3ADownload%2Felephants.torrent",
+            phone.SendUntil("tap btnSelectTorrentFile", "intent: action=android.intent.action.OPEN_DOCUMENT data=- type=application/x-bittorrent");
+            phone.SendUntil("result ok content://com.android.externalstorage.documents/document/primary%3ADownload%2Felephants.torrent",
                 "btnSelectTorrentFile Button \"elephants.torrent\"");
-            Send(phone, "tap btnOk", "toast: The transfer was added successfully. You can visit the 'Transfer' view");
+            phone.SendUntil("tap btnOk", "toast: The transfer was added successfully. You can visit the 'Transfer' view");
 
             var transfer = Transfers(phone)["transfers"].AsArray()[1];
             Assert.Equal("Elephants Dream.webm", (string)transfer["name"]);
@@ -114,21 +112,21 @@ namespace Put.Io.Client.Android.Tests
             using var phone = new LauncherSession();
             var notes = Store(phone, "notes.txt", "just some notes\n");
             var torrent = Store(phone, "elephants.torrent", Torrent);
-            SignIn(phone);
+            phone.SignIn();
 
-            var screen = Send(phone, $"intent VIEW file://{torrent} application/x-bittorrent", "== Activity: AddTransfer");
+            var screen = phone.SendUntil($"intent VIEW file://{torrent} application/x-bittorrent", "== Activity: AddTransfer");
             Assert.Contains("btn_selectTorrent_add_transfer Button \"elephants.torrent\"", screen);
-            Send(phone, "tap btn_ok_add_transfer", "toast: The transfer was added successfully.");
+            phone.SendUntil("tap btn_ok_add_transfer", "toast: The transfer was added successfully.");
             Assert.Equal("Elephants Dream.webm", (string)Transfers(phone)["transfers"].AsArray()[1]["name"]);
 
-            Send(phone, $"intent SEND application/x-bittorrent stream=file://{notes}", "btn_selectTorrent_add_transfer Button \"notes.txt\"");
-            Send(phone, "tap btn_ok_add_transfer", "toast: We managed to upload the file you wanted. But the file does not look like a torrent file");
-            Assert.Contains("\"name\":\"notes.txt\"", Get(phone, "/v2/files/list?parent_id=0"));
+            phone.SendUntil($"intent SEND application/x-bittorrent stream=file://{notes}", "btn_selectTorrent_add_transfer Button \"notes.txt\"");
+            phone.SendUntil("tap btn_ok_add_transfer", "toast: We managed to upload the file you wanted. But the file does not look like a torrent file");
+            Assert.Contains("\"name\":\"notes.txt\"", phone.Get("files/list?parent_id=0"));
 
             var own = Path.Combine(phone.Device, "data/data/putio.client.android/files/elephants.torrent");
             File.Copy(torrent, own);
-            Send(phone, $"intent VIEW file://{own} application/x-bittorrent", "== Activity: AddTransfer");
-            screen = Send(phone, "tap btn_ok_add_transfer", "toast: This file cannot be added as a transfer.");
+            phone.SendUntil($"intent VIEW file://{own} application/x-bittorrent", "== Activity: AddTransfer");
+            screen = phone.SendUntil("tap btn_ok_add_transfer", "toast: This file cannot be added as a transfer.");
             Assert.Contains("== Activity: AddTransfer", screen);
             Assert.Equal(2, Transfers(phone)["transfers"].AsArray().Count);
         }
@@ -137,9 +135,9 @@ namespace Put.Io.Client.Android.Tests
         public void TransfersListSortsShowsDetailsAndGoesToTheFile()
         {
             using var phone = new LauncherSession();
-            SignIn(phone);
+            phone.SignIn();
 
-            var screen = Send(phone, "row lstDrawerOptions 1", "transferName TextView \"Sintel (2010).mp4\"");
+            var screen = phone.SendUntil("row lstDrawerOptions 1", "transferName TextView \"Sintel (2010).mp4\"");
             Assert.Matches("OptionText TextView \"Transfers\"\\s+\\[1\\] OptionCount TextView \"1\"", screen);
             Assert.Contains("statusMessage TextView \"Completed\"", screen);
             Assert.Contains("progress ProgressBar progress=100", screen);
@@ -147,21 +145,21 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("tap fabMain");
             phone.Send("tap Upload Torrent");
             phone.Send("type txtMagnetUrl " + Magnet);
-            screen = Send(phone, "tap btnOk", "transferName TextView \"Cosmos Laundromat\"");
+            screen = phone.SendUntil("tap btnOk", "transferName TextView \"Cosmos Laundromat\"");
             Assert.Contains("statusMessage TextView \"In queue\"", screen);
             Assert.Contains("estimatedTime TextView \"08\"", screen);
 
-            screen = Send(phone, "row spnSortBy 2", "OrderOption TextView \"N ^\"");
+            screen = phone.SendUntil("row spnSortBy 2", "OrderOption TextView \"N ^\"");
             Assert.True(screen.IndexOf("Sintel (2010).mp4", StringComparison.Ordinal) < screen.IndexOf("Cosmos Laundromat", StringComparison.Ordinal));
-            screen = Send(phone, "row spnSortBy 2", "OrderOption TextView \"N v\"");
+            screen = phone.SendUntil("row spnSortBy 2", "OrderOption TextView \"N v\"");
             Assert.True(screen.IndexOf("Cosmos Laundromat", StringComparison.Ordinal) < screen.IndexOf("Sintel (2010).mp4", StringComparison.Ordinal));
 
-            screen = Send(phone, "row recyclerViewFiles 1", "== Dialog: ItemInformationDialog");
+            screen = phone.SendUntil("row recyclerViewFiles 1", "== Dialog: ItemInformationDialog");
             Assert.Contains("\"Transfer Details\"", screen);
             Assert.Contains("\"magnet:?xt=urn:btih:08ada5a7a6183aae1e09d831df6748d566095a10&dn=Sintel\"", screen);
             phone.Send("tap dialogItemInformation_btnClose");
 
-            screen = Send(phone, "row recyclerViewFiles 1 goToFile", "lblTitle TextView \"Sintel (2010).mp4\"");
+            screen = phone.SendUntil("row recyclerViewFiles 1 goToFile", "lblTitle TextView \"Sintel (2010).mp4\"");
             Assert.Contains("lbl_keyValue TextView \"23\"", screen);
         }
 
@@ -169,28 +167,28 @@ namespace Put.Io.Client.Android.Tests
         public void RemovingAndClearingTransfersAskFirstAndTouchOnlyWhatTheySay()
         {
             using var phone = new LauncherSession();
-            SignIn(phone);
+            phone.SignIn();
             phone.Send("row lstDrawerOptions 1");
             phone.Send("tap fabMain");
             phone.Send("tap Upload Torrent");
             phone.Send("type txtMagnetUrl " + Magnet);
-            Send(phone, "tap btnOk", "transferName TextView \"Cosmos Laundromat\"");
+            phone.SendUntil("tap btnOk", "transferName TextView \"Cosmos Laundromat\"");
 
             phone.Send("tap fabMain");
-            Send(phone, "tap Clear Completed Transfers", "You sure, you want to clear all the completed transfers ?");
-            Send(phone, "tap No", "transferName TextView \"Sintel (2010).mp4\"");
+            phone.SendUntil("tap Clear Completed Transfers", "You sure, you want to clear all the completed transfers ?");
+            phone.SendUntil("tap No", "transferName TextView \"Sintel (2010).mp4\"");
             Assert.Equal(2, Transfers(phone)["transfers"].AsArray().Count);
 
             phone.Send("tap fabMain");
             phone.Send("tap Clear Completed Transfers");
-            var screen = Send(phone, "tap Yes", "recyclerViewFiles StatefulRecyclerView rows=1");
+            var screen = phone.SendUntil("tap Yes", "recyclerViewFiles StatefulRecyclerView rows=1");
             Assert.DoesNotContain("Sintel (2010).mp4", screen);
             Assert.Equal("Cosmos Laundromat", (string)Transfers(phone)["transfers"].AsArray()[0]["name"]);
 
-            Send(phone, "longrow recyclerViewFiles 0", "selectTransfer AppCompatCheckBox \"\" checked");
+            phone.SendUntil("longrow recyclerViewFiles 0", "selectTransfer AppCompatCheckBox \"\" checked");
             phone.Send("tap fabMain");
-            Send(phone, "tap Remove Transfer", "You sure, you want to terminate/delete these transfers ?");
-            Send(phone, "tap Yes", "lblEmptyStatus TextView \"No transfers whatsoever!\"");
+            phone.SendUntil("tap Remove Transfer", "You sure, you want to terminate/delete these transfers ?");
+            phone.SendUntil("tap Yes", "lblEmptyStatus TextView \"No transfers whatsoever!\"");
             Assert.Empty(Transfers(phone)["transfers"].AsArray());
         }
 
@@ -204,17 +202,17 @@ namespace Put.Io.Client.Android.Tests
             try
             {
                 using var phone = new LauncherSession("--seed", seedFile);
-                SignIn(phone);
+                phone.SignIn();
                 phone.Send("row lstDrawerOptions 7");
-                Send(phone, "tap swEnableMoviesAndTvShows", "swEnableMoviesAndTvShows Switch \"Movies and TV shows category\" checked");
+                phone.SendUntil("tap swEnableMoviesAndTvShows", "swEnableMoviesAndTvShows Switch \"Movies and TV shows category\" checked");
                 phone.Send("row lstDrawerOptions 0");
                 phone.Send("tap fabMain");
                 phone.Send("tap Upload Torrent");
                 phone.Send("type txtMagnetUrl magnet:?xt=urn:btih:209c8226b299b308beaf2b9cd3fb49212dbd13ec&dn=Tears+of+Steel+(2012).mkv");
-                Send(phone, "tap btnOk", "toast: The transfer was added successfully.");
+                phone.SendUntil("tap btnOk", "toast: The transfer was added successfully.");
                 phone.Send("wait 1.5");
 
-                Send(phone, "row lstDrawerOptions 1", "\"Tears of Steel (2012).mkv\"\n    [0] statusMessage TextView \"Completed\"");
+                phone.SendUntil("row lstDrawerOptions 1", "\"Tears of Steel (2012).mkv\"\n    [0] statusMessage TextView \"Completed\"", 10);
                 var database = Path.Combine(phone.Device, "data/data/putio.client.android/files/applicationdb.sqlite");
                 for (var i = 0; i < 20 && MediaRecords(database, "Tears of Steel (2012).mkv") == 0; i++)
                 {
@@ -235,24 +233,24 @@ namespace Put.Io.Client.Android.Tests
             using var phone = new LauncherSession();
             var content = string.Concat(System.Linq.Enumerable.Repeat("holiday notes, day by day\n", 400));
             Store(phone, "holiday-notes.txt", content);
-            SignIn(phone);
-            Send(phone, "row recyclerViewFiles 1", "lblViewTitle TextView \"Movies\"");
+            phone.SignIn();
+            phone.SendUntil("row recyclerViewFiles 1", "lblViewTitle TextView \"Movies\"");
 
             phone.Send("tap fabMain");
-            var screen = Send(phone, "tap Upload File", "lblLocalFolderBrowserDialogTitle TextView \"Select a File\"");
-            screen = Send(phone, $"row lstLocalFolderBrowserDialogFolderList {RowOf(screen, "Download")} expandButton", "\"holiday-notes.txt\"");
+            var screen = phone.SendUntil("tap Upload File", "lblLocalFolderBrowserDialogTitle TextView \"Select a File\"");
+            screen = phone.SendUntil($"row lstLocalFolderBrowserDialogFolderList {RowOf(screen, "Download")} expandButton", "\"holiday-notes.txt\"");
             phone.Send($"row lstLocalFolderBrowserDialogFolderList {RowOf(screen, "holiday-notes.txt")}");
-            screen = Send(phone, "tap btnLocalFolderBrowserDialogOk", "toast: We added the file to the upload queue.");
+            screen = phone.SendUntil("tap btnLocalFolderBrowserDialogOk", "toast: We added the file to the upload queue.");
 
-            var listing = Get(phone, "/v2/files/list?parent_id=20");
+            var listing = phone.Get("files/list?parent_id=20");
             var id = Regex.Match(listing, "\"id\":(\\d+),\"name\":\"holiday-notes.txt\"").Groups[1].Value;
             Assert.NotEmpty(id);
             Assert.Contains($"\"size\":{content.Length}", listing);
 
-            screen = Send(phone, "row lstDrawerOptions 2", "TextViewUploadName TextView \"holiday-notes.txt\"");
+            screen = phone.SendUntil("row lstDrawerOptions 2", "TextViewUploadName TextView \"holiday-notes.txt\"");
             Assert.Contains("| Successfully Uploaded\"", screen);
             Assert.Contains("ProgressBarUploadProgress ProgressBar progress=100", screen);
-            screen = Send(phone, "row recyclerViewFiles 0 ButtonGoToFile", "lbl_title TextView \"holiday-notes.txt\"");
+            screen = phone.SendUntil("row recyclerViewFiles 0 ButtonGoToFile", "lbl_title TextView \"holiday-notes.txt\"");
             Assert.Contains($"lbl_keyValue TextView \"{id}\"", screen);
         }
 
@@ -261,47 +259,26 @@ namespace Put.Io.Client.Android.Tests
         {
             using var phone = new LauncherSession();
             Store(phone, "notes.txt", "just some notes\n");
-            SignIn(phone);
-            Send(phone, "row recyclerViewFiles 0", "lblViewTitle TextView \"Music\"");
+            phone.SignIn();
+            phone.SendUntil("row recyclerViewFiles 0", "lblViewTitle TextView \"Music\"");
 
             // The folder goes away elsewhere (the website) while the phone still shows it.
-            using (var client = new HttpClient())
-            {
-                var answer = client.PostAsync($"{phone.Address}/v2/files/delete?oauth_token={Token}",
-                    new StringContent("file_ids=30", System.Text.Encoding.UTF8, "application/x-www-form-urlencoded")).GetAwaiter().GetResult();
-                Assert.True(answer.IsSuccessStatusCode);
-            }
+            phone.Post("files/delete", "file_ids=30");
 
             phone.Send("tap fabMain");
-            var screen = Send(phone, "tap Upload File", "Select a File");
-            screen = Send(phone, $"row lstLocalFolderBrowserDialogFolderList {RowOf(screen, "Download")} expandButton", "\"notes.txt\"");
+            var screen = phone.SendUntil("tap Upload File", "Select a File");
+            screen = phone.SendUntil($"row lstLocalFolderBrowserDialogFolderList {RowOf(screen, "Download")} expandButton", "\"notes.txt\"");
             phone.Send($"row lstLocalFolderBrowserDialogFolderList {RowOf(screen, "notes.txt")}");
-            Send(phone, "tap btnLocalFolderBrowserDialogOk", "toast: We added the file to the upload queue.");
+            phone.SendUntil("tap btnLocalFolderBrowserDialogOk", "toast: We added the file to the upload queue.");
 
-            screen = Send(phone, "row lstDrawerOptions 2", "TextViewUploadName TextView \"notes.txt\"");
+            screen = phone.SendUntil("row lstDrawerOptions 2", "TextViewUploadName TextView \"notes.txt\"");
             Assert.Contains("| Upload Failed\"", screen);
             Assert.DoesNotContain("ButtonGoToFile", screen);
 
             phone.Send("longrow recyclerViewFiles 0");
             phone.Send("tap fabMain");
-            Send(phone, "tap Clean All Uploads", "You sure, you want to clean all the uploads ?");
-            Send(phone, "tap Yes", "lblEmptyStatus TextView \"No uploads whatsoever!\"");
-        }
-
-        /// <summary>Signs in from a new phone and turns down the update prompt, leaving the Files screen.</summary>
-        private static void SignIn(LauncherSession phone)
-        {
-            phone.Start();
-            phone.WaitFor("btnNext");
-            Send(phone, "tap btnNext", "btnButton1 Button \"No\"");
-            Send(phone, "tap No", "lblViewTitle TextView \"Your Files\"");
-        }
-
-        /// <summary>Types a command and lets the app run until <paramref name="text"/> is on the screen; returns that screen.</summary>
-        private static string Send(LauncherSession phone, string command, string text)
-        {
-            phone.Send(command);
-            return phone.Until(text, 10);
+            phone.SendUntil("tap Clean All Uploads", "You sure, you want to clean all the uploads ?");
+            phone.SendUntil("tap Yes", "lblEmptyStatus TextView \"No uploads whatsoever!\"");
         }
 
         /// <summary>Puts a file into the phone's Download folder; returns its path.</summary>
@@ -322,13 +299,7 @@ namespace Put.Io.Client.Android.Tests
             return row.Groups[1].Value;
         }
 
-        private static string Get(LauncherSession phone, string path)
-        {
-            using var client = new HttpClient();
-            return client.GetStringAsync($"{phone.Address}{path}{(path.Contains('?') ? "&" : "?")}oauth_token={Token}").GetAwaiter().GetResult();
-        }
-
-        private static JsonNode Transfers(LauncherSession phone) => JsonNode.Parse(Get(phone, "/v2/transfers/list"));
+        private static JsonNode Transfers(LauncherSession phone) => phone.GetJson("transfers/list");
 
         private static int MediaRecords(string database, string fileName)
         {

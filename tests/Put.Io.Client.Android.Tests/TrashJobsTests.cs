@@ -1,7 +1,4 @@
 using System.Linq;
-using System.Net.Http;
-using System.Text;
-using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -10,15 +7,13 @@ namespace Put.Io.Client.Android.Tests
     /// <summary>The trash (J18) and archive extraction (J19), driven from the launcher as a user would.</summary>
     public class TrashJobsTests
     {
-        private const string Token = "demo-token-7f3a9c";
-
         [Fact]
         public void TrashListsSortsRestoresDeletesAndEmpties()
         {
             using var phone = new LauncherSession();
             // Two more files go to the trash beside the seeded "old draft.txt" (13).
-            Post(phone, "files/delete", "file_ids=40,11");
-            SignIn(phone);
+            phone.Post("files/delete", "file_ids=40,11");
+            phone.SignIn();
 
             phone.Send("row lstDrawerOptions 5");
             var screen = phone.WaitFor("old draft.txt");
@@ -35,7 +30,7 @@ namespace Put.Io.Client.Android.Tests
             phone.WaitFor("toast: Restore started!");
             screen = phone.Until(s => Rows(s).Length == 2);
             Assert.Equal(new[] { "old draft.txt", "notes.txt" }, Rows(screen));
-            Assert.Contains(Get(phone, "files/list?parent_id=0")["files"].AsArray(), f => (long)f["id"] == 40);
+            Assert.Contains(phone.GetJson("files/list?parent_id=0")["files"].AsArray(), f => (long)f["id"] == 40);
 
             phone.Send("longrow recyclerViewFiles 1");
             phone.Send("tap fabMain");
@@ -44,7 +39,7 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("tap OKAY");
             Assert.Equal(new[] { "old draft.txt" }, Rows(phone.Until(s => Rows(s).Length == 1)));
             Assert.Equal(new long[] { 13 }, TrashIds(phone));
-            Assert.DoesNotContain(Get(phone, "files/list?parent_id=10")["files"].AsArray(), f => (long)f["id"] == 11);
+            Assert.DoesNotContain(phone.GetJson("files/list?parent_id=10")["files"].AsArray(), f => (long)f["id"] == 11);
 
             phone.Send("tap fabMain");
             phone.Send("tap Empty Trash");
@@ -59,8 +54,8 @@ namespace Put.Io.Client.Android.Tests
         public void TrashRefusesAnEmptyTrashAndTheTrashTurnedOff()
         {
             using var phone = new LauncherSession();
-            Post(phone, "trash/empty", "");
-            SignIn(phone);
+            phone.Post("trash/empty", "");
+            phone.SignIn();
 
             phone.Send("row lstDrawerOptions 5");
             phone.WaitFor("Your Trash Folder is Empty");
@@ -70,7 +65,7 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("tap OKAY");
 
             // Turned off on the website while the Trash is shown: the next account poll (10 s) moves the user back.
-            Post(phone, "account/settings", "{\"trash_enabled\":false}");
+            phone.Post("account/settings", "{\"trash_enabled\":false}");
             var screen = phone.Until(s => s.Contains("toast: Oops"));
             Assert.Contains("toast: Oops... looks like the setting 'Move deleted files to trash' was disabled.", screen);
             Assert.Contains("lblViewTitle TextView \"Your Files\"", screen);
@@ -85,12 +80,12 @@ namespace Put.Io.Client.Android.Tests
         public void RestoreAndDeleteOfFilesGoneFromTheServerShowTheFailureToast()
         {
             using var phone = new LauncherSession();
-            SignIn(phone);
+            phone.SignIn();
             phone.Send("row lstDrawerOptions 5");
             phone.WaitFor("old draft.txt");
 
             // Deleted for good elsewhere after the list was shown.
-            Post(phone, "trash/delete", "file_ids=13");
+            phone.Post("trash/delete", "file_ids=13");
             phone.Send("longrow recyclerViewFiles 0");
             phone.Send("tap fabMain");
             phone.Send("tap Restore Files");
@@ -121,7 +116,7 @@ namespace Put.Io.Client.Android.Tests
             phone.Send($"row recyclerViewFiles {Rows(screen).ToList().IndexOf("photos-and-notes")}");
             screen = phone.WaitFor("readme.txt");
             Assert.Equal(new[] { "readme.txt", "lists" }.OrderBy(n => n), Rows(screen).OrderBy(n => n));
-            Assert.Equal("EXTRACTED", (string)Get(phone, "files/extract")["extractions"][0]["status"]);
+            Assert.Equal("EXTRACTED", (string)phone.GetJson("files/extract")["extractions"][0]["status"]);
         }
 
         [Fact]
@@ -129,37 +124,21 @@ namespace Put.Io.Client.Android.Tests
         {
             using var phone = new LauncherSession();
             OpenDocumentsAndSelectTheZip(phone);
-            Post(phone, "files/delete", "file_ids=12");
+            phone.Post("files/delete", "file_ids=12");
 
             phone.Send("tap Extract File");
             phone.WaitFor("Due to some reason, Put.io rejected the request to extract the file you selected.");
-            Assert.Empty(Get(phone, "files/extract")["extractions"].AsArray());
+            Assert.Empty(phone.GetJson("files/extract")["extractions"].AsArray());
         }
 
         private static void OpenDocumentsAndSelectTheZip(LauncherSession phone)
         {
-            var screen = SignIn(phone);
+            var screen = phone.SignIn();
             phone.Send($"row recyclerViewFiles {Rows(screen).ToList().IndexOf("Documents")}");
             screen = phone.WaitFor("photos-and-notes.zip");
             phone.Send($"longrow recyclerViewFiles {Rows(screen).ToList().IndexOf("photos-and-notes.zip")}");
             phone.Send("tap fabMain");
             phone.WaitFor("Extract File");
-        }
-
-        /// <summary>Signs in on a new phone and answers No to the update prompt; returns the Files screen.</summary>
-        private static string SignIn(LauncherSession phone)
-        {
-            phone.Start();
-            phone.Send("tap btnNext");
-            var screen = phone.WaitFor("Movies");
-            for (var i = 0; i < 10 && !screen.Contains("btnButton1 Button \"No\""); i++)
-            {
-                phone.Send("wait 1");
-                screen = phone.WaitFor("== end");
-            }
-
-            phone.Send("tap No");
-            return phone.WaitFor("== end");
         }
 
         /// <summary>The names in the file list of the last screen printed in <paramref name="output"/>.</summary>
@@ -170,20 +149,6 @@ namespace Put.Io.Client.Android.Tests
         }
 
         private static long[] TrashIds(LauncherSession phone) =>
-            Get(phone, "trash/list")["files"].AsArray().Select(f => (long)f["id"]).OrderBy(id => id).ToArray();
-
-        private static JsonNode Get(LauncherSession phone, string path)
-        {
-            using var client = new HttpClient();
-            var separator = path.Contains('?') ? "&" : "?";
-            return JsonNode.Parse(client.GetStringAsync($"{phone.Address}/v2/{path}{separator}oauth_token={Token}").Result);
-        }
-
-        private static void Post(LauncherSession phone, string path, string body)
-        {
-            using var client = new HttpClient();
-            var content = new StringContent(body, Encoding.UTF8, body.StartsWith('{') ? "application/json" : "application/x-www-form-urlencoded");
-            client.PostAsync($"{phone.Address}/v2/{path}?oauth_token={Token}", content).Result.EnsureSuccessStatusCode();
-        }
+            phone.GetJson("trash/list")["files"].AsArray().Select(f => (long)f["id"]).OrderBy(id => id).ToArray();
     }
 }
