@@ -108,7 +108,7 @@ namespace Put.Io.Client.Android.Tests
                     return seen;
                 }
 
-                if (DateTime.UtcNow > deadline || (_launcher.HasExited && _launcher.WaitForExit(1000) && !Printed(text)))
+                if (DateTime.UtcNow > deadline || (_launcher.HasExited && Drained() && !Printed(text)))
                 {
                     throw new TimeoutException($"'{text}' did not appear; the launcher printed:\n{seen}");
                 }
@@ -246,6 +246,13 @@ namespace Put.Io.Client.Android.Tests
             var separator = path.Contains('?') ? "&" : "?";
             var request = new HttpRequestMessage(method, $"{Address}/v2/{path}{separator}oauth_token={token}") { Content = content };
             return Http.Send(request).EnsureSuccessStatusCode();
+        }
+
+        /// <summary>Waits until the ended launcher's output has all been read (the timed WaitForExit does not wait for it).</summary>
+        private bool Drained()
+        {
+            _launcher.WaitForExit();
+            return true;
         }
 
         private bool Printed(string text)
