@@ -237,6 +237,7 @@ namespace Put.Io.Client.Android.Tests
         {
             Stop();
             _server.StopAsync().GetAwaiter().GetResult();
+            _server.DisposeAsync().AsTask().GetAwaiter().GetResult();
             System.IO.Directory.Delete(Device, true);
         }
 

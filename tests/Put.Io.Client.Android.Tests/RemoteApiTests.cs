@@ -36,6 +36,7 @@ namespace Put.Io.Client.Android.Tests
         public void Dispose()
         {
             _server.StopAsync().GetAwaiter().GetResult();
+            _server.DisposeAsync().AsTask().GetAwaiter().GetResult();
             System.IO.Directory.Delete(_device, true);
         }
     }
