@@ -76,7 +76,7 @@ namespace Put.Io.Client.Android.Tests
         }
 
         [Fact]
-        public void ListsAnSdCardDownloadThatIsResumedOpenedAndCleared()
+        public void ListsAnSdCardDownloadThatIsStoppedResumedOpenedAndCleared()
         {
             using var phone = new LauncherSession();
             Directory.CreateDirectory(Path.Combine(phone.Device, "storage/1A2B-3C4D"));
@@ -101,7 +101,23 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("tap fabMain");
             phone.Send("tap Resume Download");
             phone.Send("tap Yes");
+            phone.Network.Reset();
             screen = phone.Send("result ok " + SdCardTree);
+            Assert.Contains("[0] statusMessage TextView \"0.00 B / 66.00 B\"", screen);
+
+            // Half of the file has come when the user stops it; it goes on from there once resumed.
+            phone.Send("longrow recyclerViewFiles 0");
+            phone.Send("tap fabMain");
+            phone.Send("tap Stop Download");
+            screen = phone.Send("tap Yes");
+            Assert.Contains("[0] statusMessage TextView \"Paused\"", screen);
+            Assert.Contains("[0] progress ProgressBar progress=50", screen);
+
+            phone.Network.Set();
+            phone.Send("longrow recyclerViewFiles 0");
+            phone.Send("tap fabMain");
+            phone.Send("tap Resume Download");
+            screen = phone.Send("tap Yes");
             Assert.Contains("[0] statusMessage TextView \"Downloaded\"", screen);
             Assert.Contains("notification: Download Completed: The file 'welcome.txt' was downloaded.", screen);
             var file = Path.Combine(phone.Device, "storage/1A2B-3C4D/Client for Put.io/welcome.txt");

@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using StandIn.Api;
 
@@ -36,9 +37,33 @@ namespace Put.Io.Client.Android.Tests
         public LauncherSession(params string[] serverArguments)
         {
             _server = ApiServer.Build(new[] { "--urls", "http://127.0.0.1:0" }.Concat(serverArguments).ToArray());
+            _server.Use(async (context, next) =>
+            {
+                if (Network.IsSet || !context.Request.Path.StartsWithSegments("/content"))
+                {
+                    await next();
+                    return;
+                }
+
+                // A slow network: the first half of the file arrives, the rest once the network is set again.
+                var body = context.Response.Body;
+                using var whole = new MemoryStream();
+                context.Response.Body = whole;
+                await next();
+                context.Response.Body = body;
+                var bytes = whole.ToArray();
+                context.Response.ContentLength = bytes.Length;
+                await body.WriteAsync(bytes.AsMemory(0, bytes.Length / 2));
+                await body.FlushAsync();
+                await Task.Run(() => Network.Wait(context.RequestAborted));
+                await body.WriteAsync(bytes.AsMemory(bytes.Length / 2));
+            });
             _server.StartAsync().GetAwaiter().GetResult();
             Device = System.IO.Directory.CreateTempSubdirectory("standin-launcher-").FullName;
         }
+
+        /// <summary>While reset, the server holds back the second half of each file's content.</summary>
+        public ManualResetEventSlim Network { get; } = new ManualResetEventSlim(true);
 
         /// <summary>The device folder, kept across starts of the launcher.</summary>
         public string Device { get; }
@@ -235,6 +260,7 @@ namespace Put.Io.Client.Android.Tests
 
         public void Dispose()
         {
+            Network.Set();
             Stop();
             _server.StopAsync().GetAwaiter().GetResult();
             _server.DisposeAsync().AsTask().GetAwaiter().GetResult();
