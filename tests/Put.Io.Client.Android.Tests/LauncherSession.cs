@@ -122,6 +122,13 @@ namespace Put.Io.Client.Android.Tests
             var deadline = DateTime.UtcNow.AddSeconds(seconds);
             while (true)
             {
+                var exited = _launcher.HasExited;
+                if (exited)
+                {
+                    // Waits until the rest of its output has been read too: HasExited can be true before that.
+                    _launcher.WaitForExit();
+                }
+
                 string seen;
                 lock (_output)
                 {
@@ -133,7 +140,7 @@ namespace Put.Io.Client.Android.Tests
                     return seen;
                 }
 
-                if (DateTime.UtcNow > deadline || (_launcher.HasExited && Drained() && !Printed(text)))
+                if (exited || DateTime.UtcNow > deadline)
                 {
                     throw new TimeoutException($"'{text}' did not appear; the launcher printed:\n{seen}");
                 }
@@ -273,21 +280,6 @@ namespace Put.Io.Client.Android.Tests
             var separator = path.Contains('?') ? "&" : "?";
             var request = new HttpRequestMessage(method, $"{Address}/v2/{path}{separator}oauth_token={token}") { Content = content };
             return Http.Send(request).EnsureSuccessStatusCode();
-        }
-
-        /// <summary>Waits until the ended launcher's output has all been read (the timed WaitForExit does not wait for it).</summary>
-        private bool Drained()
-        {
-            _launcher.WaitForExit();
-            return true;
-        }
-
-        private bool Printed(string text)
-        {
-            lock (_output)
-            {
-                return _output.ToString(_read, _output.Length - _read).Contains(text);
-            }
         }
 
         private void Append(string line)
