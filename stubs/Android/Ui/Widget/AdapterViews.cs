@@ -34,9 +34,6 @@ namespace Android.Widget
         /// <summary>Raised when an item is tapped.</summary>
         public event EventHandler<ItemClickEventArgs> ItemClick;
 
-        /// <summary>Raised when another item becomes the selected one.</summary>
-        public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-
         /// <summary>Position of the selected item, or -1.</summary>
         public int SelectedItemPosition { get; protected set; } = InvalidPosition;
 
@@ -79,37 +76,6 @@ namespace Android.Widget
         internal virtual long ItemIdAt(int position)
         {
             return position;
-        }
-
-        /// <summary>Raises ItemSelected for the item at the position.</summary>
-        internal void OnItemSelected(int position, long id)
-        {
-            ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(0), position, id));
-        }
-
-        /// <summary>Data of the ItemSelected event.</summary>
-        public class ItemSelectedEventArgs : EventArgs
-        {
-            /// <summary>Creates the event data.</summary>
-            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id)
-            {
-                Parent = parent;
-                View = view;
-                Position = position;
-                Id = id;
-            }
-
-            /// <summary>The adapter view.</summary>
-            public AdapterView Parent { get; }
-
-            /// <summary>The selected item's view.</summary>
-            public View View { get; }
-
-            /// <summary>The selected item's position.</summary>
-            public int Position { get; }
-
-            /// <summary>The selected item's row id.</summary>
-            public long Id { get; }
         }
 
         /// <summary>Data of the ItemClick event.</summary>
@@ -331,7 +297,7 @@ namespace Android.Widget
             }
         }
 
-        /// <summary>Selects the item at the position; a change shows its view and raises ItemSelected.</summary>
+        /// <summary>Selects the item at the position; a change shows its view.</summary>
         public virtual void SetSelection(int position)
         {
             Select(position);
@@ -376,7 +342,6 @@ namespace Android.Widget
 
             SelectedItemPosition = position;
             Populate();
-            OnItemSelected(position, ItemIdAt(position));
         }
     }
 
