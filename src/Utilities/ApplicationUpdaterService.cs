@@ -67,7 +67,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
             {
                 try
                 {
-                    var currentVersion = ParseVersion(GetInstalledVersionName());
+                    var currentVersion = ParseVersion(Utilities.GetApplicationPackageInformation().VersionName);
                     var latestVersion = GetLatestVersion(packageName);
                     if (currentVersion != null && latestVersion != null && Normalize(latestVersion) > Normalize(currentVersion))
                     {
@@ -83,12 +83,6 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
                     Interlocked.Exchange(ref _isChecking, 0);
                 }
             });
-        }
-
-        private static string GetInstalledVersionName()
-        {
-            var context = global::Android.App.Application.Context;
-            return context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionName;
         }
 
         /// <summary>
