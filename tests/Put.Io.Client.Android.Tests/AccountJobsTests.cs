@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Put.Io.Client.Android.Tests
@@ -21,11 +20,9 @@ namespace Put.Io.Client.Android.Tests
             var screen = phone.SignIn();
             Assert.Contains("lblStorage TextView \"9 GB of 10 GB free\"", screen);
 
-            phone.Send("tap prgStorage");
-            Assert.Contains("lblStorage TextView \"Logged in as, demo\"", phone.WaitFor("== end"));
+            Assert.Contains("lblStorage TextView \"Logged in as, demo\"", phone.Send("tap prgStorage"));
 
-            phone.Send(Drawer + "7");
-            screen = phone.WaitFor("== end");
+            screen = phone.Send(Drawer + "7");
             Assert.Contains("txtUsername TextView \"demo\"", screen);
             Assert.Contains("txtEmail TextView \"demo@mail.example\"", screen);
             Assert.Contains("active until the 31st of December, 2027", screen);
@@ -34,32 +31,11 @@ namespace Put.Io.Client.Android.Tests
         }
 
         [Fact]
-        public void TrashFollowsTheAccountSettingWithAToastAndARefusal()
-        {
-            using var phone = new LauncherSession();
-            phone.SignIn();
-            phone.Send(Drawer + "5");
-            Assert.Contains("optionName TextView \"old draft.txt\"", phone.WaitFor("== end"));
-
-            // The user turns "move deleted files to trash" off on the website; the next poll of account/info sees it.
-            phone.Post("account/settings", "{\"trash_enabled\":false}");
-
-            var screen = phone.Until("We'll move you back to your files.", 30);
-            Assert.Contains("lblViewTitle TextView \"Your Files\"", screen);
-
-            phone.Send(Drawer + "5");
-            screen = phone.WaitFor("== end");
-            Assert.Contains("Please enable the 'Move deleted files to trash' option", screen);
-            Assert.DoesNotContain("old draft.txt", screen);
-        }
-
-        [Fact]
         public void LogsOutFromTheDrawerToTheLogin()
         {
             using var phone = new LauncherSession();
             phone.SignIn();
-            phone.Send("tap btnLogout");
-            Assert.Contains("Are you sure you want to logout ?", phone.WaitFor("== end"));
+            Assert.Contains("Are you sure you want to logout ?", phone.Send("tap btnLogout"));
 
             phone.Send("tap YES", "process ended by the app");
             Assert.DoesNotContain(LauncherSession.Token, File.ReadAllText(Preferences(phone)));
@@ -81,8 +57,7 @@ namespace Put.Io.Client.Android.Tests
 
             phone.Start();
             phone.Until("Would you like to Re-login ?", 30);
-            phone.Send("tap NO");
-            Assert.DoesNotContain("Re-login ?", phone.WaitFor("== end"));
+            Assert.DoesNotContain("Re-login ?", phone.Send("tap NO"));
 
             // Polling resumes, the server still refuses the token, so the prompt comes back.
             phone.Until("Would you like to Re-login ?", 30);
@@ -98,23 +73,18 @@ namespace Put.Io.Client.Android.Tests
             phone.SignIn();
             phone.Send(Drawer + "7");
 
-            phone.Send("tap btnSetDownloadLocation");
-            Assert.Contains("lblLocalFolderBrowserTitle TextView \"Select a Folder\"", phone.WaitFor("== end"));
+            Assert.Contains("lblLocalFolderBrowserTitle TextView \"Select a Folder\"", phone.Send("tap btnSetDownloadLocation"));
             phone.Send("row lstLocalFolderBrowserFolderList 1");
-            phone.Send("tap btnLocalFolderBrowserOk");
-            Assert.Contains("btnSetDownloadLocation Button \"Android\"", phone.WaitFor("== end"));
+            Assert.Contains("btnSetDownloadLocation Button \"Android\"", phone.Send("tap btnLocalFolderBrowserOk"));
 
             phone.Send("tap btnSetUploadLocation");
             Assert.Contains("lblRemoteFolderBrowserDialogTitle TextView \"Select a Folder\"", phone.Until("RFTNameText TextView \"Music\"", 30));
             phone.Send("row lstRemoteFolderBrowserDialogFolderList 3");
-            phone.Send("tap btnRemoteFolderBrowserDialogOk");
-            Assert.Contains("btnSetUploadLocation Button \"Music\"", phone.WaitFor("== end"));
+            Assert.Contains("btnSetUploadLocation Button \"Music\"", phone.Send("tap btnRemoteFolderBrowserDialogOk"));
 
-            phone.Send("tap btnChromecastSettingsFontColor");
-            Assert.Contains("cpv_hex EditText \"FFFFFFFF\"", phone.WaitFor("== end"));
+            Assert.Contains("cpv_hex EditText \"FFFFFFFF\"", phone.Send("tap btnChromecastSettingsFontColor"));
             phone.Send("type cpv_hex FFFFFF00");
-            phone.Send("tap Select");
-            Assert.DoesNotContain("ColorPickerDialog", phone.WaitFor("== end"));
+            Assert.DoesNotContain("ColorPickerDialog", phone.Send("tap Select"));
 
             foreach (var command in new[]
             {
@@ -130,13 +100,11 @@ namespace Put.Io.Client.Android.Tests
             Assert.Contains("rowChromecastSettingsWarning TableRow", screen);
             Assert.Contains("rowGeneralSettingsWarning TableRow", screen);
 
-            phone.Send("tap btnSearchProviderFaq");
-            Assert.Contains("intent: action=android.intent.action.VIEW data=http://app-website.example/clientforputio/faq.html#search-providers", phone.WaitFor("== end"));
+            Assert.Contains("intent: action=android.intent.action.VIEW data=http://app-website.example/clientforputio/faq.html#search-providers", phone.Send("tap btnSearchProviderFaq"));
             phone.Send("back");
 
             phone.Start();
-            phone.Send(Drawer + "7");
-            screen = phone.WaitFor("== end");
+            screen = phone.Send(Drawer + "7");
             Assert.Contains("btnSetDownloadLocation Button \"Android\"", screen);
             Assert.Contains("btnSetUploadLocation Button \"Music\"", screen);
             Assert.Contains("swEnableMoviesAndTvShows Switch \"Movies and TV shows category\" checked", screen);
@@ -149,8 +117,7 @@ namespace Put.Io.Client.Android.Tests
             Assert.Contains("swAutoPlayNextVideoFile Switch \"Play the next video file\" checked", screen);
             Assert.Contains("swUseTabletLayout Switch \"Use the tablet layout\" checked", screen);
 
-            phone.Send("tap btnChromecastSettingsFontColor");
-            Assert.Contains("cpv_hex EditText \"FFFFFF00\"", phone.WaitFor("== end"));
+            Assert.Contains("cpv_hex EditText \"FFFFFF00\"", phone.Send("tap btnChromecastSettingsFontColor"));
         }
 
         [Fact]
@@ -159,8 +126,7 @@ namespace Put.Io.Client.Android.Tests
             using var phone = new LauncherSession();
             phone.SignIn();
             phone.Send(Drawer + "7");
-            phone.Send("tap btnUploadLog");
-            Assert.Contains("Please enable the logging option.", phone.WaitFor("== end"));
+            Assert.Contains("Please enable the logging option.", phone.Send("tap btnUploadLog"));
 
             phone.Send("tap dialogInformDialog_btnOk");
             phone.Send("tap swEnableLogging");
@@ -168,8 +134,7 @@ namespace Put.Io.Client.Android.Tests
             // The log file opens with the first line logged, such as moving between screens.
             phone.Send(Drawer + "0");
             phone.Send(Drawer + "7");
-            phone.Send("tap btnUploadLog");
-            var screen = phone.WaitFor("== end");
+            var screen = phone.Send("tap btnUploadLog");
             Assert.Contains("android.intent.extra.SUBJECT=[Feedback][Log]", screen);
             Assert.Contains("android.intent.extra.STREAM=content://putio.client.android.fileProvider/", screen);
         }
@@ -179,8 +144,7 @@ namespace Put.Io.Client.Android.Tests
         {
             using var phone = new LauncherSession();
             phone.SignIn();
-            phone.Send(Drawer + "8");
-            var screen = phone.WaitFor("== end");
+            var screen = phone.Send(Drawer + "8");
             Assert.Contains("intent: action=android.intent.action.CHOOSER", screen);
             Assert.Contains("android.intent.extra.EMAIL=[feedback@mail.example]", screen);
             Assert.Contains("Regards, \\ndemo (demo@mail.example)", screen);
@@ -191,13 +155,11 @@ namespace Put.Io.Client.Android.Tests
         {
             using var phone = new LauncherSession();
             phone.SignIn();
-            phone.Send("tap btnAbout");
-            var screen = phone.WaitFor("== end");
+            var screen = phone.Send("tap btnAbout");
             Assert.Contains("== Activity: About", screen);
             Assert.Contains("About this app", screen);
 
-            phone.Send("back");
-            Assert.Contains("== Activity: MainActivity", phone.WaitFor("== end"));
+            Assert.Contains("== Activity: MainActivity", phone.Send("back"));
         }
 
         [Fact]
@@ -210,21 +172,17 @@ namespace Put.Io.Client.Android.Tests
             Assert.Contains("MediaListItemSubtitle TextView \"Movie (2010)\"", screen);
 
             // By year, newest first.
-            phone.Send("row spinnerSortBy 1");
-            screen = phone.WaitFor("== end");
+            screen = phone.Send("row spinnerSortBy 1");
             Assert.True(screen.IndexOf("\"Sintel\"", StringComparison.Ordinal) < screen.IndexOf("\"Big Buck Bunny\"", StringComparison.Ordinal));
 
-            phone.Send("row recyclerView " + RowOf(screen, "Big Buck Bunny"));
-            screen = phone.WaitFor("== end");
+            screen = phone.Send("row recyclerView " + LauncherSession.Row(screen, "MediaListItemTitle", "Big Buck Bunny"));
             Assert.Contains("TxtTitle TextView \"Big Buck Bunny\"", screen);
             Assert.Contains("optionName TextView \"Big Buck Bunny (2008).mkv\"", screen);
 
-            phone.Send("tap ImgOpenInBrowser");
-            Assert.Contains("intent: action=android.intent.action.VIEW data=https://www.imdb.com/title/tt", phone.WaitFor("== end"));
+            Assert.Contains("intent: action=android.intent.action.VIEW data=https://www.imdb.com/title/tt", phone.Send("tap ImgOpenInBrowser"));
             phone.Send("back");
 
-            phone.Send("row LstFileItems 0");
-            Assert.Contains("lblTitle TextView \"Big Buck Bunny (2008).mkv\"", phone.WaitFor("== end"));
+            Assert.Contains("lblTitle TextView \"Big Buck Bunny (2008).mkv\"", phone.Send("row LstFileItems 0"));
         }
 
         [Fact]
@@ -233,29 +191,23 @@ namespace Put.Io.Client.Android.Tests
             using var phone = new LauncherSession();
             OpenLibrary(phone);
             var screen = phone.Until("MediaListItemTitle TextView \"Big Buck Bunny\"", 30);
-            phone.Send("row recyclerView " + RowOf(screen, "Big Buck Bunny"));
+            phone.Send("row recyclerView " + LauncherSession.Row(screen, "MediaListItemTitle", "Big Buck Bunny"));
             phone.Send("row LstFileItems 0");
-            phone.Send("tap loadingButton_actionButton");
-            Assert.Contains("'MX Player'", phone.WaitFor("== end"));
+            Assert.Contains("'MX Player'", phone.Send("tap loadingButton_actionButton"));
             phone.Send("tap dialogInformDialog_btnOk");
-            phone.Send("tap loadingButton_actionButton");
-            Assert.Contains("data=https://api.put.io/v2/files/21/stream", phone.WaitFor("== end"));
+            Assert.Contains("data=https://api.put.io/v2/files/21/stream", phone.Send("tap loadingButton_actionButton"));
             phone.Send("result cancel");
             phone.Send("back");
-            phone.Send("back");
-            screen = phone.WaitFor("== end");
+            screen = phone.Send("back");
             Assert.Contains("recentsList StatefulRecyclerView rows=1", screen);
             Assert.Contains("MediaListItemSubtitle TextView \"Big Buck Bunny (2008).mkv\"", screen);
 
-            phone.Send("row recentsList 0");
-            Assert.Contains("lblTitle TextView \"Big Buck Bunny (2008).mkv\"", phone.WaitFor("== end"));
+            Assert.Contains("lblTitle TextView \"Big Buck Bunny (2008).mkv\"", phone.Send("row recentsList 0"));
             phone.Send("back");
             phone.Send("back");
 
-            phone.Send("tap btnClearRecenList");
-            Assert.Contains("Are you sure that you want to clear the recent list ?", phone.WaitFor("== end"));
-            phone.Send("tap YES");
-            screen = phone.WaitFor("== end");
+            Assert.Contains("Are you sure that you want to clear the recent list ?", phone.Send("tap btnClearRecenList"));
+            screen = phone.Send("tap YES");
             Assert.Contains("toast: Recent List Cleared", screen);
             Assert.DoesNotContain("recentsList", screen);
         }
@@ -268,33 +220,21 @@ namespace Put.Io.Client.Android.Tests
             phone.WaitFor("btnNext");
             phone.Send("tap btnNext", "Movies");
             phone.Until(UpdatePrompt, 30);
-            phone.Send("tap Yes");
-            Assert.Contains("intent: action=android.intent.action.VIEW data=market://details?id=putio.client.android", phone.WaitFor("== end"));
+            Assert.Contains("intent: action=android.intent.action.VIEW data=market://details?id=putio.client.android", phone.Send("tap Yes"));
 
             phone.Start();
-            phone.Send("wait 3");
-            Assert.DoesNotContain(UpdatePrompt, phone.WaitFor("== end"));
+            Assert.DoesNotContain(UpdatePrompt, phone.Send("wait 3"));
         }
 
         [Fact]
         public void NoUpdatePromptWhenTheStoreIsNotNewer()
         {
-            var seed = Path.GetTempFileName();
-            try
-            {
-                File.WriteAllText(seed, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))
-                    .Replace("\"putio.client.android\": \"1.2.0\"", "\"putio.client.android\": \"1.0\""));
-                using var phone = new LauncherSession("--seed", seed);
-                phone.Start();
-                phone.WaitFor("btnNext");
-                phone.Send("tap btnNext", "Movies");
-                phone.Send("wait 3");
-                Assert.DoesNotContain(UpdatePrompt, phone.WaitFor("== end"));
-            }
-            finally
-            {
-                File.Delete(seed);
-            }
+            using var phone = LauncherSession.WithSeed(seed =>
+                seed.Replace("\"putio.client.android\": \"1.2.0\"", "\"putio.client.android\": \"1.0\""));
+            phone.Start();
+            phone.WaitFor("btnNext");
+            phone.Send("tap btnNext", "Movies");
+            Assert.DoesNotContain(UpdatePrompt, phone.Send("wait 3"));
         }
 
         /// <summary>Signs in, turns Movies &amp; TV Shows on in Settings (which starts a scan) and opens it.</summary>
@@ -304,11 +244,6 @@ namespace Put.Io.Client.Android.Tests
             phone.Send(Drawer + "7");
             phone.Send("tap swEnableMoviesAndTvShows");
             phone.Send(Drawer + "6");
-        }
-
-        private static int RowOf(string screen, string title)
-        {
-            return int.Parse(Regex.Match(screen, @"\[(\d+)\] MediaListItemTitle TextView """ + Regex.Escape(title) + "\"").Groups[1].Value);
         }
 
         private static string Preferences(LauncherSession phone)

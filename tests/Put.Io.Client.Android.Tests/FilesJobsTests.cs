@@ -26,14 +26,12 @@ namespace Put.Io.Client.Android.Tests
             screen = Tap(phone, "row recyclerViewFiles", "Music");
             Assert.Contains("optionName TextView \"Morning Song.mp3\"", screen);
 
-            phone.Send("back");
-            screen = phone.WaitFor("== end");
+            screen = phone.Send("back");
             Assert.Contains("lblViewTitle TextView \"Your Files\"", screen);
             Assert.DoesNotContain("imgBackButton", screen);
 
             phone.Post("files/create-folder", "parent_id=0&name=From the web");
-            phone.Send("pull recyclerViewFiles");
-            Assert.Contains("optionName TextView \"From the web\"", phone.WaitFor("== end"));
+            Assert.Contains("optionName TextView \"From the web\"", phone.Send("pull recyclerViewFiles"));
         }
 
         [Fact]
@@ -41,23 +39,19 @@ namespace Put.Io.Client.Android.Tests
         {
             using var phone = new LauncherSession();
             phone.SignIn();
-            phone.Send("row spnSortBy 2");
-            Assert.Equal(new[] { "welcome.txt", "Music", "Movies", "Documents" }, Names(phone.WaitFor("== end")));
-            phone.Send("row spnSortBy 2");
-            Assert.Equal(new[] { "Documents", "Movies", "Music", "welcome.txt" }, Names(phone.WaitFor("== end")));
+            Assert.Equal(new[] { "welcome.txt", "Music", "Movies", "Documents" }, LauncherSession.Names(phone.Send("row spnSortBy 2")));
+            Assert.Equal(new[] { "Documents", "Movies", "Music", "welcome.txt" }, LauncherSession.Names(phone.Send("row spnSortBy 2")));
 
             phone.Start();
             var screen = phone.WaitFor("Movies");
             Assert.Contains("OrderOption TextView \"N v\"", screen);
-            Assert.Equal(new[] { "Documents", "Movies", "Music", "welcome.txt" }, Names(screen));
+            Assert.Equal(new[] { "Documents", "Movies", "Music", "welcome.txt" }, LauncherSession.Names(screen));
 
-            phone.Send("longrow recyclerViewFiles 1");
-            screen = phone.WaitFor("== end");
+            screen = phone.Send("longrow recyclerViewFiles 1");
             Assert.Contains("[1] selectFile AppCompatCheckBox \"\" checked", screen);
             Assert.Contains("[0] selectFile AppCompatCheckBox \"\" unchecked", screen);
 
-            phone.Send("tap chkSelectAll");
-            screen = phone.WaitFor("== end");
+            screen = phone.Send("tap chkSelectAll");
             Assert.Equal(4, Regex.Matches(screen, "selectFile AppCompatCheckBox \"\" checked").Count);
         }
 
@@ -69,8 +63,7 @@ namespace Put.Io.Client.Android.Tests
             Tap(phone, "row recyclerViewFiles", "Music");
             phone.Post("files/delete", "file_ids=30");
 
-            phone.Send("pull recyclerViewFiles");
-            Assert.Contains("toast: We couldn't find the file you wanted. Perhaps the file was deleted ?!", phone.WaitFor("== end"));
+            Assert.Contains("toast: We couldn't find the file you wanted. Perhaps the file was deleted ?!", phone.Send("pull recyclerViewFiles"));
         }
 
         [Fact]
@@ -90,8 +83,7 @@ namespace Put.Io.Client.Android.Tests
             Assert.Contains("tblVideoFileDetails TableLayout", screen);
             Assert.Contains("lbl_keyValue TextView \"video/mp4\"", screen);
 
-            phone.Send("back");
-            Assert.Contains("lblViewTitle TextView \"Movies\"", phone.WaitFor("== end"));
+            Assert.Contains("lblViewTitle TextView \"Movies\"", phone.Send("back"));
         }
 
         [Fact]
@@ -100,19 +92,16 @@ namespace Put.Io.Client.Android.Tests
             using var phone = new LauncherSession();
             phone.SignIn();
             phone.Send("row lstDrawerOptions 1");
-            phone.Send("row recyclerViewFiles 0");
-            var screen = phone.WaitFor("== end");
+            var screen = phone.Send("row recyclerViewFiles 0");
             Assert.Contains("== Dialog: ItemInformationDialog", screen);
             Assert.Contains("dialogItemInformation_lblDialogTitle TextView \"Transfer Details\"", screen);
 
-            phone.Send("tap tableItemInformationParameterRow_btnAction");
-            Assert.Contains("toast: The value was copied to the clipboard successfully.", phone.WaitFor("== end"));
+            Assert.Contains("toast: The value was copied to the clipboard successfully.", phone.Send("tap tableItemInformationParameterRow_btnAction"));
 
             phone.Send("tap dialogItemInformation_btnClose");
             phone.Send("row lstDrawerOptions 0");
             Tap(phone, "row recyclerViewFiles", "welcome.txt");
-            phone.Send("longtap lbl_keyValue");
-            Assert.Contains("toast: 40", phone.WaitFor("== end"));
+            Assert.Contains("toast: 40", phone.Send("longtap lbl_keyValue"));
         }
 
         [Fact]
@@ -121,12 +110,10 @@ namespace Put.Io.Client.Android.Tests
             using var phone = new LauncherSession();
             phone.SignIn();
             phone.Send("tap fabMain");
-            phone.Send("tap Create Folder");
-            Assert.Contains("lblMessage TextView \"Enter the folder name\"", phone.WaitFor("== end"));
+            Assert.Contains("lblMessage TextView \"Enter the folder name\"", phone.Send("tap Create Folder"));
             phone.Send("type txtInput Holiday");
-            phone.Send("tap btnOk");
 
-            Assert.Contains("optionName TextView \"Holiday\"", phone.WaitFor("== end"));
+            Assert.Contains("optionName TextView \"Holiday\"", phone.Send("tap btnOk"));
             Assert.Contains("Holiday", ServerNames(phone, 0));
         }
 
@@ -138,8 +125,7 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("tap fabMain");
             phone.Send("tap Create Folder");
             phone.Send("type txtInput    ");
-            phone.Send("tap btnOk");
-            var screen = phone.WaitFor("== end");
+            var screen = phone.Send("tap btnOk");
             Assert.Contains("error: 'btnOk' is disabled", screen);
             phone.Send("tap btnCancel");
 
@@ -148,8 +134,7 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("tap fabMain");
             phone.Send("tap Create Folder");
             phone.Send("type txtInput Live");
-            phone.Send("tap btnOk");
-            Assert.Contains("toast: There was an issue and we were not able to create the directory you want.", phone.WaitFor("== end"));
+            Assert.Contains("toast: There was an issue and we were not able to create the directory you want.", phone.Send("tap btnOk"));
         }
 
         [Fact]
@@ -161,17 +146,14 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("tap fabMain");
             phone.Send("tap Rename File");
             phone.Send("type txtInput hello.txt");
-            phone.Send("tap btnOk");
-            Assert.Contains("optionName TextView \"hello.txt\"", phone.WaitFor("== end"));
+            Assert.Contains("optionName TextView \"hello.txt\"", phone.Send("tap btnOk"));
             Assert.Contains("hello.txt", ServerNames(phone, 0));
 
             Tap(phone, "row recyclerViewFiles", "hello.txt");
             phone.Send("longtap lbl_title");
             phone.Send("type txtInput greeting.txt");
-            phone.Send("tap btnOk");
-            Assert.Contains("lbl_title TextView \"greeting.txt\"", phone.WaitFor("== end"));
-            phone.Send("back");
-            Assert.Contains("optionName TextView \"greeting.txt\"", phone.WaitFor("== end"));
+            Assert.Contains("lbl_title TextView \"greeting.txt\"", phone.Send("tap btnOk"));
+            Assert.Contains("optionName TextView \"greeting.txt\"", phone.Send("back"));
             Assert.Contains("greeting.txt", ServerNames(phone, 0));
         }
 
@@ -184,8 +166,7 @@ namespace Put.Io.Client.Android.Tests
             phone.Post("files/delete", "file_ids=40");
             phone.Send("longtap lbl_title");
             phone.Send("type txtInput hello.txt");
-            phone.Send("tap btnOk");
-            var screen = phone.WaitFor("== end");
+            var screen = phone.Send("tap btnOk");
             Assert.Contains("toast: Oops... Something happened while we were trying to rename the file.", screen);
             Assert.Contains("lbl_title TextView \"welcome.txt\"", screen);
         }
@@ -198,11 +179,9 @@ namespace Put.Io.Client.Android.Tests
             Tap(phone, "longrow recyclerViewFiles", "welcome.txt");
             Tap(phone, "longrow recyclerViewFiles", "Documents");
             phone.Send("tap fabMain");
-            phone.Send("tap Delete Files");
-            Assert.Contains("lblMessage TextView \"You sure, you want to delete these files ? \"", phone.WaitFor("== end"));
-            phone.Send("tap Yes");
+            Assert.Contains("lblMessage TextView \"You sure, you want to delete these files ? \"", phone.Send("tap Delete Files"));
 
-            Assert.Equal(new[] { "Music", "Movies" }, Names(phone.WaitFor("== end")));
+            Assert.Equal(new[] { "Music", "Movies" }, LauncherSession.Names(phone.Send("tap Yes")));
             var trash = phone.GetJson("trash/list")["files"].AsArray().Select(f => (string)f["name"]).ToList();
             Assert.Contains("welcome.txt", trash);
             Assert.Contains("Documents", trash);
@@ -215,13 +194,11 @@ namespace Put.Io.Client.Android.Tests
             phone.SignIn();
             Tap(phone, "longrow recyclerViewFiles", "welcome.txt");
             phone.Send("tap fabMain");
-            phone.Send("tap Move File");
-            var screen = phone.WaitFor("== end");
+            var screen = phone.Send("tap Move File");
             Assert.Contains("== Dialog: RemoteFolderBrowserDialog", screen);
-            phone.Send("row lstRemoteFolderBrowserDialogFolderList " + Row(screen, "RFTNameText", "Music"));
-            phone.Send("tap btnRemoteFolderBrowserDialogOk");
+            phone.Send("row lstRemoteFolderBrowserDialogFolderList " + LauncherSession.Row(screen, "RFTNameText", "Music"));
 
-            Assert.DoesNotContain("welcome.txt", Names(phone.WaitFor("== end")));
+            Assert.DoesNotContain("welcome.txt", LauncherSession.Names(phone.Send("tap btnRemoteFolderBrowserDialogOk")));
             Assert.Contains("welcome.txt", ServerNames(phone, 30));
         }
 
@@ -232,11 +209,9 @@ namespace Put.Io.Client.Android.Tests
             phone.SignIn();
             Tap(phone, "longrow recyclerViewFiles", "Documents");
             phone.Send("tap fabMain");
-            phone.Send("tap Move File");
-            phone.Send("row lstRemoteFolderBrowserDialogFolderList " + Row(phone.WaitFor("== end"), "RFTNameText", "Documents"));
-            phone.Send("tap btnRemoteFolderBrowserDialogOk");
+            phone.Send("row lstRemoteFolderBrowserDialogFolderList " + LauncherSession.Row(phone.Send("tap Move File"), "RFTNameText", "Documents"));
 
-            Assert.Contains("toast: There was an issue and we were not able to move the files you selected.", phone.WaitFor("== end"));
+            Assert.Contains("toast: There was an issue and we were not able to move the files you selected.", phone.Send("tap btnRemoteFolderBrowserDialogOk"));
             Assert.Contains("Documents", ServerNames(phone, 0));
         }
 
@@ -246,16 +221,13 @@ namespace Put.Io.Client.Android.Tests
             using var phone = new LauncherSession();
             phone.SignIn();
             phone.Send("tap imgSearch");
-            phone.Send("type txtSearch song");
-            var screen = phone.WaitFor("== end");
+            var screen = phone.Send("type txtSearch song");
             Assert.Contains("lblViewTitle TextView \"Search Results (2 Items)\"", screen);
-            Assert.Equal(new[] { "Evening Song.mp3", "Morning Song.mp3" }, Names(screen).OrderBy(n => n));
+            Assert.Equal(new[] { "Evening Song.mp3", "Morning Song.mp3" }, LauncherSession.Names(screen).OrderBy(n => n));
 
-            phone.Send("type txtSearch nothing-like-it");
-            Assert.Contains("lblEmptyStatus TextView \"No search result\"", phone.WaitFor("== end"));
+            Assert.Contains("lblEmptyStatus TextView \"No search result\"", phone.Send("type txtSearch nothing-like-it"));
 
-            phone.Send("tap imgSearch");
-            screen = phone.WaitFor("== end");
+            screen = phone.Send("tap imgSearch");
             Assert.Contains("lblViewTitle TextView \"Your Files\"", screen);
             Assert.Contains("optionName TextView \"Movies\"", screen);
         }
@@ -266,13 +238,11 @@ namespace Put.Io.Client.Android.Tests
             using var phone = new LauncherSession();
             phone.SignIn();
             phone.Send("row lstDrawerOptions 7");
-            phone.Send("row spinnerSearchProvider 1");
-            Assert.Contains("\"App's Own Search Functionality\"", phone.WaitFor("== end"));
+            Assert.Contains("\"App's Own Search Functionality\"", phone.Send("row spinnerSearchProvider 1"));
             phone.Send("row lstDrawerOptions 0");
             phone.Send("tap imgSearch");
-            phone.Send("type txtSearch bunny");
 
-            var screen = phone.WaitFor("== end");
+            var screen = phone.Send("type txtSearch bunny");
             Assert.Contains("lblViewTitle TextView \"Search Results (2 Items)\"", screen);
             Assert.Contains("optionName TextView \"Big Buck Bunny (2008).mkv\"", screen);
         }
@@ -280,23 +250,7 @@ namespace Put.Io.Client.Android.Tests
         /// <summary>Taps (with <paramref name="command"/>, e.g. "row recyclerViewFiles") the row named <paramref name="name"/>; the screen after.</summary>
         private static string Tap(LauncherSession phone, string command, string name)
         {
-            phone.Send("screen");
-            phone.Send(command + " " + Row(phone.WaitFor("== end"), "optionName", name));
-            return phone.WaitFor("== end");
-        }
-
-        /// <summary>The row number of the list row whose <paramref name="view"/> shows <paramref name="name"/>.</summary>
-        private static int Row(string screen, string view, string name)
-        {
-            var match = Regex.Match(screen, @"\[(\d+)\] " + view + " TextView \"" + Regex.Escape(name) + "\"");
-            Assert.True(match.Success, $"no row '{name}' in:\n{screen}");
-            return int.Parse(match.Groups[1].Value);
-        }
-
-        /// <summary>The names of the Files list's rows, in order.</summary>
-        private static List<string> Names(string screen)
-        {
-            return Regex.Matches(screen, "\\] optionName TextView \"(.*)\"").Select(m => m.Groups[1].Value).ToList();
+            return phone.Send(command + " " + LauncherSession.Row(phone.Send("screen"), "optionName", name));
         }
 
         /// <summary>The names the server now holds in folder <paramref name="parent"/>.</summary>

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -9,6 +11,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using StandIn.Api;
+using Xunit;
 
 namespace Put.Io.Client.Android.Tests
 {
@@ -62,6 +65,21 @@ namespace Put.Io.Client.Android.Tests
             Device = System.IO.Directory.CreateTempSubdirectory("standin-launcher-").FullName;
         }
 
+        /// <summary>A session whose API replacement starts from the seed as <paramref name="edit"/> changes its text.</summary>
+        public static LauncherSession WithSeed(Func<string, string> edit)
+        {
+            var seed = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(seed, edit(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))));
+                return new LauncherSession("--seed", seed);
+            }
+            finally
+            {
+                File.Delete(seed);
+            }
+        }
+
         /// <summary>While reset, the server holds back the second half of each file's content.</summary>
         public ManualResetEventSlim Network { get; } = new ManualResetEventSlim(true);
 
@@ -78,7 +96,6 @@ namespace Put.Io.Client.Android.Tests
         public void Start(params string[] arguments)
         {
             Stop();
-            string address = _server.Urls.First();
             var repository = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
             var launcher = Path.Combine(repository, "stubs/Launcher/bin", new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net10.0/Launcher.dll");
             var start = new ProcessStartInfo("dotnet")
@@ -91,7 +108,7 @@ namespace Put.Io.Client.Android.Tests
             start.ArgumentList.Add(launcher);
             arguments.ToList().ForEach(start.ArgumentList.Add);
             start.Environment["STANDIN_DEVICE"] = Device;
-            start.Environment["STANDIN_HOSTS"] = string.Join(";", Origins.Select(origin => origin + "=" + address));
+            start.Environment["STANDIN_HOSTS"] = string.Join(";", Origins.Select(origin => origin + "=" + Address));
             _launcher = Process.Start(start);
             _launcher.OutputDataReceived += (sender, e) => Append(e.Data);
             _launcher.ErrorDataReceived += (sender, e) => Append(e.Data == null ? null : "stderr: " + e.Data);
@@ -158,8 +175,7 @@ namespace Put.Io.Client.Android.Tests
             var screen = WaitFor("== end");
             for (var i = 0; i < seconds * 2 && !done(screen); i++)
             {
-                Send("wait 0.5");
-                screen = WaitFor("== end");
+                screen = Send("wait 0.5");
             }
 
             return done(screen) ? screen : throw new TimeoutException("The screen did not come; the last one:\n" + screen);
@@ -194,6 +210,21 @@ namespace Put.Io.Client.Android.Tests
                 && screen.Contains("btnButton1 Button \"No\""), 10);
             Send("tap No");
             return Until(screen => screen.Contains("lblViewTitle TextView \"Your Files\"") && screen.Contains("optionName TextView \"Movies\""), 8);
+        }
+
+        /// <summary>The row number of the list row whose <paramref name="view"/> shows <paramref name="text"/>.</summary>
+        public static int Row(string screen, string view, string text)
+        {
+            var match = Regex.Match(screen, @"\[(\d+)\] " + view + " TextView \"" + Regex.Escape(text) + "\"");
+            Assert.True(match.Success, $"no row '{text}' in:\n{screen}");
+            return int.Parse(match.Groups[1].Value);
+        }
+
+        /// <summary>The names of the Files list's rows on the last screen printed in <paramref name="output"/>, in order.</summary>
+        public static List<string> Names(string output)
+        {
+            var screen = output.Substring(output.LastIndexOf("== Activity:"));
+            return Regex.Matches(screen, "\\] optionName TextView \"(.*)\"").Select(m => m.Groups[1].Value).ToList();
         }
 
         /// <summary>

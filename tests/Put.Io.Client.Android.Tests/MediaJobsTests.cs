@@ -179,12 +179,7 @@ namespace Put.Io.Client.Android.Tests
 
             phone.Send("back");
             phone.WaitFor("text1 TextView \"Big Buck Bunny (2008).mkv\"");
-            var deadline = DateTime.UtcNow.AddSeconds(20);
-            while (System.Text.Json.JsonDocument.Parse(phone.Get("files/21")).RootElement.GetProperty("file").GetProperty("start_from").GetDouble() <= 42)
-            {
-                Assert.True(DateTime.UtcNow < deadline, "the receiver's progress was never stored");
-                phone.Send("wait 1");
-            }
+            phone.Until(_ => (double)phone.GetJson("files/21")["file"]["start_from"] > 42, 20);
 
             phone.Send("back");
             phone.Send("cast end");
@@ -239,13 +234,7 @@ namespace Put.Io.Client.Android.Tests
         /// <summary>Waits until the server's answer for <paramref name="path"/> holds <paramref name="text"/>.</summary>
         private static void WaitForServer(LauncherSession phone, string path, string text)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(20);
-            string answer;
-            while (!(answer = phone.Get(path)).Contains(text))
-            {
-                Assert.True(DateTime.UtcNow < deadline, $"the server never held {text}: {answer}");
-                Thread.Sleep(100);
-            }
+            phone.Until(_ => phone.Get(path).Contains(text));
         }
     }
 }

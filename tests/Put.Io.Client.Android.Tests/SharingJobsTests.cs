@@ -110,9 +110,9 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("row lstDrawerOptions 4");
             phone.Send("tap btnAddFriend");
             phone.Send("type SearchFriendDialogTextFilterField ana");
-            var screen = phone.SendUntil("type SearchFriendDialogTextFilterField", "== end");
+            var screen = phone.Send("type SearchFriendDialogTextFilterField");
             Assert.Contains("SearchFriendDialogSearchButton Button \"Search\" disabled", screen);
-            Assert.Contains("'SearchFriendDialogSearchButton' is disabled", phone.SendUntil("tap SearchFriendDialogSearchButton", "== end"));
+            Assert.Contains("'SearchFriendDialogSearchButton' is disabled", phone.Send("tap SearchFriendDialogSearchButton"));
 
             phone.Send("type SearchFriendDialogTextFilterField ana");
             phone.SendUntil("tap SearchFriendDialogSearchButton", "Button \"INVITE\"");
@@ -140,7 +140,7 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("tap fabMain");
             phone.SendUntil("tap Share File", "== Dialog: ShareFileDialog");
             phone.Send("type CreateFileObjectDialogFileNameTextField Demo");
-            var screen = phone.SendUntil("type CreateFileObjectDialogDirectoryNameTextField Hi", "== end");
+            var screen = phone.Send("type CreateFileObjectDialogDirectoryNameTextField Hi");
             Assert.Contains("CreateFileObjectDialogCreateButton Button \"Share\" disabled", screen);
             phone.Send("type ShareFileDialogReceiverEmailAddressField sam@mail.example");
             phone.SendUntil("tap Share", "toast: We couldn't share the file because you have reached the maximum public share limit.");

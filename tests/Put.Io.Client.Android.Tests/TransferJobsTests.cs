@@ -195,36 +195,27 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void AFinishedTransferIsLookedUpForTheMoviesCategory()
         {
-            var seed = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")));
-            seed["timings"]["transfer_seconds"] = 1;
-            var seedFile = Path.GetTempFileName();
-            File.WriteAllText(seedFile, seed.ToJsonString());
-            try
+            using var phone = LauncherSession.WithSeed(text =>
             {
-                using var phone = new LauncherSession("--seed", seedFile);
-                phone.SignIn();
-                phone.Send("row lstDrawerOptions 7");
-                phone.SendUntil("tap swEnableMoviesAndTvShows", "swEnableMoviesAndTvShows Switch \"Movies and TV shows category\" checked");
-                phone.Send("row lstDrawerOptions 0");
-                phone.Send("tap fabMain");
-                phone.Send("tap Upload Torrent");
-                phone.Send("type txtMagnetUrl magnet:?xt=urn:btih:209c8226b299b308beaf2b9cd3fb49212dbd13ec&dn=Tears+of+Steel+(2012).mkv");
-                phone.SendUntil("tap btnOk", "toast: The transfer was added successfully.");
-                phone.Send("wait 1.5");
+                var seed = JsonNode.Parse(text);
+                seed["timings"]["transfer_seconds"] = 1;
+                return seed.ToJsonString();
+            });
+            phone.SignIn();
+            phone.Send("row lstDrawerOptions 7");
+            phone.SendUntil("tap swEnableMoviesAndTvShows", "swEnableMoviesAndTvShows Switch \"Movies and TV shows category\" checked");
+            phone.Send("row lstDrawerOptions 0");
+            phone.Send("tap fabMain");
+            phone.Send("tap Upload Torrent");
+            phone.Send("type txtMagnetUrl magnet:?xt=urn:btih:209c8226b299b308beaf2b9cd3fb49212dbd13ec&dn=Tears+of+Steel+(2012).mkv");
+            phone.SendUntil("tap btnOk", "toast: The transfer was added successfully.");
+            phone.Send("wait 1.5");
 
-                phone.SendUntil("row lstDrawerOptions 1", "\"Tears of Steel (2012).mkv\"\n    [0] statusMessage TextView \"Completed\"", 10);
-                var database = Path.Combine(phone.Device, "data/data/putio.client.android/files/applicationdb.sqlite");
-                for (var i = 0; i < 20 && MediaRecords(database, "Tears of Steel (2012).mkv") == 0; i++)
-                {
-                    phone.Send("wait 0.5");
-                }
+            phone.SendUntil("row lstDrawerOptions 1", "\"Tears of Steel (2012).mkv\"\n    [0] statusMessage TextView \"Completed\"", 10);
+            var database = Path.Combine(phone.Device, "data/data/putio.client.android/files/applicationdb.sqlite");
+            phone.Until(_ => MediaRecords(database, "Tears of Steel (2012).mkv") != 0, 10);
 
-                Assert.Equal(1, MediaRecords(database, "Tears of Steel (2012).mkv"));
-            }
-            finally
-            {
-                File.Delete(seedFile);
-            }
+            Assert.Equal(1, MediaRecords(database, "Tears of Steel (2012).mkv"));
         }
 
         [Fact]
@@ -238,8 +229,8 @@ namespace Put.Io.Client.Android.Tests
 
             phone.Send("tap fabMain");
             var screen = phone.SendUntil("tap Upload File", "lblLocalFolderBrowserDialogTitle TextView \"Select a File\"");
-            screen = phone.SendUntil($"row lstLocalFolderBrowserDialogFolderList {RowOf(screen, "Download")} expandButton", "\"holiday-notes.txt\"");
-            phone.Send($"row lstLocalFolderBrowserDialogFolderList {RowOf(screen, "holiday-notes.txt")}");
+            screen = phone.SendUntil($"row lstLocalFolderBrowserDialogFolderList {LauncherSession.Row(screen, "fileName", "Download")} expandButton", "\"holiday-notes.txt\"");
+            phone.Send($"row lstLocalFolderBrowserDialogFolderList {LauncherSession.Row(screen, "fileName", "holiday-notes.txt")}");
             screen = phone.SendUntil("tap btnLocalFolderBrowserDialogOk", "toast: We added the file to the upload queue.");
 
             var listing = phone.Get("files/list?parent_id=20");
@@ -267,8 +258,8 @@ namespace Put.Io.Client.Android.Tests
 
             phone.Send("tap fabMain");
             var screen = phone.SendUntil("tap Upload File", "Select a File");
-            screen = phone.SendUntil($"row lstLocalFolderBrowserDialogFolderList {RowOf(screen, "Download")} expandButton", "\"notes.txt\"");
-            phone.Send($"row lstLocalFolderBrowserDialogFolderList {RowOf(screen, "notes.txt")}");
+            screen = phone.SendUntil($"row lstLocalFolderBrowserDialogFolderList {LauncherSession.Row(screen, "fileName", "Download")} expandButton", "\"notes.txt\"");
+            phone.Send($"row lstLocalFolderBrowserDialogFolderList {LauncherSession.Row(screen, "fileName", "notes.txt")}");
             phone.SendUntil("tap btnLocalFolderBrowserDialogOk", "toast: We added the file to the upload queue.");
 
             screen = phone.SendUntil("row lstDrawerOptions 2", "TextViewUploadName TextView \"notes.txt\"");
@@ -289,14 +280,6 @@ namespace Put.Io.Client.Android.Tests
             var path = Path.Combine(folder, name);
             File.WriteAllText(path, content);
             return path;
-        }
-
-        /// <summary>The row of the local file browser that shows <paramref name="name"/>.</summary>
-        private static string RowOf(string screen, string name)
-        {
-            var row = Regex.Match(screen, $"\\[(\\d+)\\] fileName TextView \"{Regex.Escape(name)}\"");
-            Assert.True(row.Success, name + " is not listed:\n" + screen);
-            return row.Groups[1].Value;
         }
 
         private static JsonNode Transfers(LauncherSession phone) => phone.GetJson("transfers/list");

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Put.Io.Client.Android.Tests
@@ -20,16 +19,15 @@ namespace Put.Io.Client.Android.Tests
             Assert.Contains("lblViewTitle TextView \"Trash\"", screen);
 
             // Sorted by name, descending first.
-            phone.Send("row spnSortBy 2");
-            screen = phone.WaitFor("== end");
-            Assert.Equal(new[] { "welcome.txt", "old draft.txt", "notes.txt" }, Rows(screen));
+            screen = phone.Send("row spnSortBy 2");
+            Assert.Equal(new[] { "welcome.txt", "old draft.txt", "notes.txt" }, LauncherSession.Names(screen));
 
             phone.Send("longrow recyclerViewFiles 0");
             phone.Send("tap fabMain");
             phone.Send("tap Restore Files");
             phone.WaitFor("toast: Restore started!");
-            screen = phone.Until(s => Rows(s).Length == 2);
-            Assert.Equal(new[] { "old draft.txt", "notes.txt" }, Rows(screen));
+            screen = phone.Until(s => LauncherSession.Names(s).Count == 2);
+            Assert.Equal(new[] { "old draft.txt", "notes.txt" }, LauncherSession.Names(screen));
             Assert.Contains(phone.GetJson("files/list?parent_id=0")["files"].AsArray(), f => (long)f["id"] == 40);
 
             phone.Send("longrow recyclerViewFiles 1");
@@ -37,7 +35,7 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("tap Delete Files");
             phone.WaitFor("Are you sure you want to remove these files?");
             phone.Send("tap OKAY");
-            Assert.Equal(new[] { "old draft.txt" }, Rows(phone.Until(s => Rows(s).Length == 1)));
+            Assert.Equal(new[] { "old draft.txt" }, LauncherSession.Names(phone.Until(s => LauncherSession.Names(s).Count == 1)));
             Assert.Equal(new long[] { 13 }, TrashIds(phone));
             Assert.DoesNotContain(phone.GetJson("files/list?parent_id=10")["files"].AsArray(), f => (long)f["id"] == 11);
 
@@ -46,7 +44,7 @@ namespace Put.Io.Client.Android.Tests
             phone.WaitFor("Are you sure you want to remove these files?");
             phone.Send("tap OKAY");
             screen = phone.WaitFor("Your Trash Folder is Empty");
-            Assert.Empty(Rows(screen));
+            Assert.Empty(LauncherSession.Names(screen));
             Assert.Empty(TrashIds(phone));
         }
 
@@ -90,7 +88,7 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("tap fabMain");
             phone.Send("tap Restore Files");
             var screen = phone.WaitFor("toast: There was an issue and we were not able to restore the files you selected.");
-            Assert.Equal(new[] { "old draft.txt" }, Rows(screen));
+            Assert.Equal(new[] { "old draft.txt" }, LauncherSession.Names(screen));
 
             phone.Send("longrow recyclerViewFiles 0");
             phone.Send("tap fabMain");
@@ -112,10 +110,10 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("tap OKAY");
 
             // The folder's 10-s refresh lists the unpacked folder; it holds the archive's files.
-            screen = phone.Until(s => Rows(s).Contains("photos-and-notes"));
-            phone.Send($"row recyclerViewFiles {Rows(screen).ToList().IndexOf("photos-and-notes")}");
+            screen = phone.Until(s => LauncherSession.Names(s).Contains("photos-and-notes"));
+            phone.Send($"row recyclerViewFiles {LauncherSession.Row(screen, "optionName", "photos-and-notes")}");
             screen = phone.WaitFor("readme.txt");
-            Assert.Equal(new[] { "readme.txt", "lists" }.OrderBy(n => n), Rows(screen).OrderBy(n => n));
+            Assert.Equal(new[] { "readme.txt", "lists" }.OrderBy(n => n), LauncherSession.Names(screen).OrderBy(n => n));
             Assert.Equal("EXTRACTED", (string)phone.GetJson("files/extract")["extractions"][0]["status"]);
         }
 
@@ -134,18 +132,11 @@ namespace Put.Io.Client.Android.Tests
         private static void OpenDocumentsAndSelectTheZip(LauncherSession phone)
         {
             var screen = phone.SignIn();
-            phone.Send($"row recyclerViewFiles {Rows(screen).ToList().IndexOf("Documents")}");
+            phone.Send($"row recyclerViewFiles {LauncherSession.Row(screen, "optionName", "Documents")}");
             screen = phone.WaitFor("photos-and-notes.zip");
-            phone.Send($"longrow recyclerViewFiles {Rows(screen).ToList().IndexOf("photos-and-notes.zip")}");
+            phone.Send($"longrow recyclerViewFiles {LauncherSession.Row(screen, "optionName", "photos-and-notes.zip")}");
             phone.Send("tap fabMain");
             phone.WaitFor("Extract File");
-        }
-
-        /// <summary>The names in the file list of the last screen printed in <paramref name="output"/>.</summary>
-        private static string[] Rows(string output)
-        {
-            var screen = output.Substring(output.LastIndexOf("== Activity:"));
-            return Regex.Matches(screen, "\\[\\d+\\] optionName TextView \"(.*)\"").Select(m => m.Groups[1].Value).ToArray();
         }
 
         private static long[] TrashIds(LauncherSession phone) =>
