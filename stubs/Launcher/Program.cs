@@ -4,7 +4,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using Android.App;
@@ -373,7 +372,7 @@ namespace Launcher
                     }
 
                     var position = Screen.Rows(adapterView).IndexOf(child);
-                    adapterView.PerformItemClick(child, position, ItemId(adapterView, position));
+                    adapterView.PerformItemClick(child, position, adapterView.ItemIdAt(position));
                     return null;
                 }
 
@@ -384,16 +383,6 @@ namespace Launcher
             }
 
             return null;
-        }
-
-        /// <summary>
-        /// The row id the list's adapter gives the position (the position when it has none).
-        /// </summary>
-        private static long ItemId(AdapterView list, int position)
-        {
-            var adapter = list.GetType().GetProperty("Adapter", BindingFlags.Public | BindingFlags.Instance)?.GetValue(list);
-            var getItemId = adapter?.GetType().GetMethod("GetItemId", new[] { typeof(int) });
-            return getItemId == null ? position : Convert.ToInt64(getItemId.Invoke(adapter, new object[] { position }), CultureInfo.InvariantCulture);
         }
 
         private static string SendIntent(List<string> words)
