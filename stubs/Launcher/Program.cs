@@ -219,14 +219,7 @@ namespace Launcher
 
         private static string Touch(bool longPress, string name)
         {
-            var root = Screen.ActiveRoot();
-            if (root == null)
-            {
-                return "the app is not in front";
-            }
-
-            var view = Screen.Find(root, name) ?? Screen.FindText(root, name);
-            return view == null ? NotShown(name) : Press(view, longPress);
+            return FindShown(name, true, out var view) ?? Press(view, longPress);
         }
 
         /// <summary>
@@ -234,16 +227,10 @@ namespace Launcher
         /// </summary>
         private static string Pull(string name)
         {
-            var root = Screen.ActiveRoot();
-            if (root == null)
+            var error = FindShown(name, false, out var view);
+            if (error != null)
             {
-                return "the app is not in front";
-            }
-
-            var view = Screen.Find(root, name);
-            if (view == null)
-            {
-                return NotShown(name);
+                return error;
             }
 
             if (!view.Enabled)
@@ -264,16 +251,15 @@ namespace Launcher
                 return "usage: type ID TEXT";
             }
 
-            var root = Screen.ActiveRoot();
-            if (root == null)
+            var error = FindShown(name, false, out var view);
+            if (error != null)
             {
-                return "the app is not in front";
+                return error;
             }
 
-            var view = Screen.Find(root, name);
             if (view is not TextView field)
             {
-                return view == null ? NotShown(name) : "'" + name + "' is a " + view.GetType().Name + ", not a text field";
+                return "'" + name + "' is a " + view.GetType().Name + ", not a text field";
             }
 
             if (!field.Enabled)
@@ -287,16 +273,10 @@ namespace Launcher
 
         private static string Row(bool longPress, List<string> words)
         {
-            var root = Screen.ActiveRoot();
-            if (root == null)
+            var error = FindShown(words[0], false, out var list);
+            if (error != null)
             {
-                return "the app is not in front";
-            }
-
-            var list = Screen.Find(root, words[0]);
-            if (list == null)
-            {
-                return NotShown(words[0]);
+                return error;
             }
 
             if (list is AbsSpinner spinner && words.Count == 2 && !longPress)
@@ -325,6 +305,23 @@ namespace Launcher
             }
 
             return Press(row, longPress);
+        }
+
+        /// <summary>
+        /// Finds the shown view named <paramref name="name"/> (with <paramref name="byText"/>, else one showing that text);
+        /// returns the error when the app is not in front or no such view is shown, else null.
+        /// </summary>
+        private static string FindShown(string name, bool byText, out View view)
+        {
+            var root = Screen.ActiveRoot();
+            if (root == null)
+            {
+                view = null;
+                return "the app is not in front";
+            }
+
+            view = Screen.Find(root, name) ?? (byText ? Screen.FindText(root, name) : null);
+            return view == null ? NotShown(name) : null;
         }
 
         /// <summary>
