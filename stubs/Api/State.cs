@@ -172,12 +172,7 @@ namespace StandIn.Api
                     : f["bytes"] != null ? Filler(f["bytes"].GetValue<int>(), node.Id)
                     : Array.Empty<byte>();
                 node.SharedWith.UnionWith(Names(f["shared_with"]));
-                if (TypeOf(node.Name, false) == "VIDEO" && Path.GetExtension(node.Name).Equals(".mp4", StringComparison.OrdinalIgnoreCase))
-                {
-                    node.Mp4Status = "COMPLETED";
-                    node.Mp4Percent = 100;
-                }
-
+                MarkMp4Ready(node, false);
                 state.Nodes.Add(node);
                 state._nextId = Math.Max(state._nextId, node.Id + 1);
             }
@@ -255,13 +250,13 @@ namespace StandIn.Api
 
         public IEnumerable<Node> LiveNodes(User user) => Nodes.Where(n => n.Owner == user.Id && !InTrash(n));
 
-        public IEnumerable<Node> Children(User user, long parentId) => Nodes.Where(n => n.Owner == user.Id && n.ParentId == parentId && n.Deleted == null);
+        public IEnumerable<Node> Children(long owner, long parentId) => Nodes.Where(n => n.Owner == owner && n.ParentId == parentId && n.Deleted == null);
 
         /// <summary>The node and everything below it.</summary>
         public IEnumerable<Node> Subtree(Node node) => new[] { node }.Concat(Nodes.Where(n => n.ParentId == node.Id && n.Owner == node.Owner && node.Id != 0).SelectMany(Subtree));
 
         /// <summary>A file's length, or the sum of what lies in a folder outside the trash.</summary>
-        public long SizeOf(Node node) => node.IsFolder ? Children(Users.First(u => u.Id == node.Owner), node.Id).Sum(SizeOf) : node.Content.Length;
+        public long SizeOf(Node node) => node.IsFolder ? Children(node.Owner, node.Id).Sum(SizeOf) : node.Content.Length;
 
         /// <summary>Bytes the user stores, the trash included.</summary>
         public long DiskUsed(User user) => Nodes.Where(n => n.Owner == user.Id).Sum(n => (long)n.Content.Length);
@@ -278,14 +273,19 @@ namespace StandIn.Api
         {
             var node = new Node { Id = NextId(), Owner = user.Id, ParentId = parentId, Name = name, IsFolder = folder, Content = content ?? Array.Empty<byte>(), Created = Now };
             node.Updated = node.Created;
-            if (TypeOf(name, folder) == "VIDEO" && Path.GetExtension(name).Equals(".mp4", StringComparison.OrdinalIgnoreCase))
+            MarkMp4Ready(node, folder);
+            Nodes.Add(node);
+            return node;
+        }
+
+        /// <summary>A video ending in .mp4 needs no conversion: its mp4 starts COMPLETED at 100 percent.</summary>
+        private static void MarkMp4Ready(Node node, bool folder)
+        {
+            if (TypeOf(node.Name, folder) == "VIDEO" && Path.GetExtension(node.Name).Equals(".mp4", StringComparison.OrdinalIgnoreCase))
             {
                 node.Mp4Status = "COMPLETED";
                 node.Mp4Percent = 100;
             }
-
-            Nodes.Add(node);
-            return node;
         }
 
         /// <summary>Moves time-driven work on: transfers, conversions and extractions finish when their time has come.</summary>
@@ -402,7 +402,7 @@ namespace StandIn.Api
         {
             var path = prefix + node.Name;
             return node.IsFolder
-                ? Nodes.Where(n => n.ParentId == node.Id && n.Owner == node.Owner && n.Deleted == null).SelectMany(n => ZipEntries(n, path + "/"))
+                ? Children(node.Owner, node.Id).SelectMany(n => ZipEntries(n, path + "/"))
                 : new[] { (path, node.Content) };
         }
 
