@@ -137,11 +137,20 @@ namespace StandIn.Api
                 return Page(u, rest.Ids.Select(id => state.Live(u, id)).Where(n => n != null).ToList(), perPage, Base(c), null);
             }
 
-            // The user's files of the ids (comma separated), or null when one is unknown.
-            List<Node> Files(User u, string ids, bool allowRoot = false)
+            // The user's files of the ids (comma separated), or null when one is unknown or the root.
+            List<Node> Files(User u, string ids)
             {
                 var nodes = Ids(ids).Select(id => state.Live(u, id)).ToList();
-                return nodes.Count == 0 || nodes.Any(n => n == null || (n.Id == 0 && !allowRoot)) ? null : nodes;
+                return nodes.Count == 0 || nodes.Any(n => n == null || n.Id == 0) ? null : nodes;
+            }
+
+            // A new transfer of the user's into the folder, queued now; its content tells where it came from.
+            Transfer AddTransfer(User u, string name, string source, string type, long saveParentId)
+            {
+                var transfer = new Transfer { Id = state.NextId(), Owner = u.Id, Name = name, Source = source, Type = type, SaveParentId = saveParentId, Created = State.Now };
+                transfer.Content = Encoding.UTF8.GetBytes($"Fetched by transfer {transfer.Id} from {source}\n");
+                state.Transfers.Add(transfer);
+                return transfer;
             }
 
             IResult Redirect(HttpContext c, User u, Node n, string name, bool mp4 = false)
@@ -153,7 +162,7 @@ namespace StandIn.Api
             List<Node> Subtitles(User u, Node video)
             {
                 var stem = Path.GetFileNameWithoutExtension(video.Name);
-                return state.Children(u, video.ParentId)
+                return state.Children(u.Id, video.ParentId)
                     .Where(n => n.Name.EndsWith(".srt", StringComparison.OrdinalIgnoreCase))
                     .Where(n => Path.GetFileNameWithoutExtension(n.Name) == stem || n.Name.StartsWith(stem + ".", StringComparison.Ordinal))
                     .OrderBy(n => n.Name, StringComparer.OrdinalIgnoreCase).ToList();
@@ -230,7 +239,7 @@ namespace StandIn.Api
                 }
                 else
                 {
-                    files = parent.IsFolder ? state.Children(u, parent.Id) : Enumerable.Empty<Node>();
+                    files = parent.IsFolder ? state.Children(u.Id, parent.Id) : Enumerable.Empty<Node>();
                 }
 
                 var types = q["file_type"].ToString().Split(',', StringSplitOptions.RemoveEmptyEntries);
@@ -351,22 +360,20 @@ namespace StandIn.Api
                         return Ok(("file", FileJson(state.AddNode(u, parent.Id, fileName, bytes), Base(c))));
                     }
 
-                    var transfer = new Transfer
-                    {
-                        Id = state.NextId(), Owner = u.Id, Type = "TORRENT", Source = fileName, SaveParentId = parent.Id, Created = State.Now,
-                        Name = torrentName
-                    };
-                    transfer.Content = Encoding.UTF8.GetBytes($"Fetched by transfer {transfer.Id} from {fileName}\n");
-                    state.Transfers.Add(transfer);
-                    return Ok(("transfer", TransferJson(transfer)));
+                    return Ok(("transfer", TransferJson(AddTransfer(u, torrentName, fileName, "TORRENT", parent.Id))));
                 });
             });
 
-            Get("/v2/files/{id:long}/download", (c, u) => FileOf(c, u) is { IsFolder: false } n ? Redirect(c, u, n, n.Name) : NotFound());
-            Get("/v2/files/{id:long}/stream", (c, u) => FileOf(c, u) is { IsFolder: false } n ? Redirect(c, u, n, n.Name) : NotFound());
+            foreach (var path in new[] { "download", "stream" })
+            {
+                Get("/v2/files/{id:long}/" + path, (c, u) => FileOf(c, u) is { IsFolder: false } n ? Redirect(c, u, n, n.Name) : NotFound());
+            }
+
             Get("/v2/files/{id:long}/stream.mp3", (c, u) => FileOf(c, u) is { } n && State.TypeOf(n.Name, n.IsFolder) == "AUDIO" ? Redirect(c, u, n, n.Name) : NotFound());
-            Get("/v2/files/{id:long}/mp4/stream", (c, u) => FileOf(c, u) is { Mp4Status: "COMPLETED" } n ? Redirect(c, u, n, Path.ChangeExtension(n.Name, ".mp4"), true) : NotFound());
-            Get("/v2/files/{id:long}/mp4/download", (c, u) => FileOf(c, u) is { Mp4Status: "COMPLETED" } n ? Redirect(c, u, n, Path.ChangeExtension(n.Name, ".mp4"), true) : NotFound());
+            foreach (var path in new[] { "mp4/stream", "mp4/download" })
+            {
+                Get("/v2/files/{id:long}/" + path, (c, u) => FileOf(c, u) is { Mp4Status: "COMPLETED" } n ? Redirect(c, u, n, Path.ChangeExtension(n.Name, ".mp4"), true) : NotFound());
+            }
 
             Get("/v2/files/{id:long}/mp4", (c, u) =>
             {
@@ -433,7 +440,7 @@ namespace StandIn.Api
                 }
 
                 var type = c.Request.Query["file_type"].ToString() is { Length: > 0 } t ? t : State.TypeOf(n.Name, false);
-                var next = state.Children(u, n.ParentId).Where(s => State.TypeOf(s.Name, s.IsFolder) == type)
+                var next = state.Children(u.Id, n.ParentId).Where(s => State.TypeOf(s.Name, s.IsFolder) == type)
                     .OrderBy(s => s.Name, StringComparer.OrdinalIgnoreCase)
                     .FirstOrDefault(s => StringComparer.OrdinalIgnoreCase.Compare(s.Name, n.Name) > 0);
                 return next == null ? Ok() : Ok(("next_file", new Dictionary<string, object> { ["id"] = next.Id, ["name"] = next.Name, ["file_type"] = type }));
@@ -626,14 +633,16 @@ namespace StandIn.Api
             });
 
             Get("/v2/files/public/list", (c, u) => Ok(("links", state.Links
-                .Where(l => l.Owner == u.Id && l.Expires > State.Now && state.Live(u, l.FileId) != null)
-                .Select(l => new Dictionary<string, object>
+                .Where(l => l.Owner == u.Id && l.Expires > State.Now)
+                .Select(l => (Link: l, File: state.Live(u, l.FileId)))
+                .Where(x => x.File != null)
+                .Select(x => new Dictionary<string, object>
                 {
-                    ["id"] = l.Id, ["created_at"] = State.Date(l.Created), ["expiration_date"] = State.Date(l.Expires), ["receiver_mail"] = l.Mail,
+                    ["id"] = x.Link.Id, ["created_at"] = State.Date(x.Link.Created), ["expiration_date"] = State.Date(x.Link.Expires), ["receiver_mail"] = x.Link.Mail,
                     ["user_file"] = new Dictionary<string, object>
                     {
-                        ["id"] = l.FileId, ["name"] = state.Live(u, l.FileId).Name,
-                        ["screenshot"] = State.TypeOf(state.Live(u, l.FileId).Name, false) == "VIDEO" ? $"{Base(c)}/screenshots/{l.FileId}.jpg" : null
+                        ["id"] = x.Link.FileId, ["name"] = x.File.Name,
+                        ["screenshot"] = State.TypeOf(x.File.Name, false) == "VIDEO" ? $"{Base(c)}/screenshots/{x.Link.FileId}.jpg" : null
                     }
                 }).ToList())));
 
@@ -713,14 +722,8 @@ namespace StandIn.Api
                     return NotFound();
                 }
 
-                var transfer = new Transfer
-                {
-                    Id = state.NextId(), Owner = u.Id, Name = name, Source = url, SaveParentId = parent.Id, Created = State.Now,
-                    Type = url.StartsWith("magnet:", StringComparison.OrdinalIgnoreCase) ? "TORRENT" : "URL"
-                };
-                transfer.Content = Encoding.UTF8.GetBytes($"Fetched by transfer {transfer.Id} from {url}\n");
-                state.Transfers.Add(transfer);
-                return Ok(("transfer", TransferJson(transfer)));
+                var type = url.StartsWith("magnet:", StringComparison.OrdinalIgnoreCase) ? "TORRENT" : "URL";
+                return Ok(("transfer", TransferJson(AddTransfer(u, name, url, type, parent.Id))));
             });
 
             Post("/v2/transfers/cancel", (c, u, body) =>
