@@ -281,7 +281,7 @@ namespace xdm
                 }
 
                 var intent = new Intent(Intent.ActionView);
-                intent.SetDataAndType(global::Android.Net.Uri.FromFile(new Java.IO.File(filePath)), downloadDetails.MimeType);
+                intent.SetDataAndType(downloadDetails.ContentUri, downloadDetails.MimeType);
                 intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.GrantReadUriPermission);
                 context.StartActivity(intent);
             }
