@@ -4,7 +4,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using Android.App;
@@ -220,14 +219,7 @@ namespace Launcher
 
         private static string Touch(bool longPress, string name)
         {
-            var root = Screen.ActiveRoot();
-            if (root == null)
-            {
-                return "the app is not in front";
-            }
-
-            var view = Screen.Find(root, name) ?? Screen.FindText(root, name);
-            return view == null ? NotShown(name) : Press(view, longPress);
+            return FindShown(name, true, out var view) ?? Press(view, longPress);
         }
 
         /// <summary>
@@ -235,16 +227,10 @@ namespace Launcher
         /// </summary>
         private static string Pull(string name)
         {
-            var root = Screen.ActiveRoot();
-            if (root == null)
+            var error = FindShown(name, false, out var view);
+            if (error != null)
             {
-                return "the app is not in front";
-            }
-
-            var view = Screen.Find(root, name);
-            if (view == null)
-            {
-                return NotShown(name);
+                return error;
             }
 
             if (!view.Enabled)
@@ -265,16 +251,15 @@ namespace Launcher
                 return "usage: type ID TEXT";
             }
 
-            var root = Screen.ActiveRoot();
-            if (root == null)
+            var error = FindShown(name, false, out var view);
+            if (error != null)
             {
-                return "the app is not in front";
+                return error;
             }
 
-            var view = Screen.Find(root, name);
             if (view is not TextView field)
             {
-                return view == null ? NotShown(name) : "'" + name + "' is a " + view.GetType().Name + ", not a text field";
+                return "'" + name + "' is a " + view.GetType().Name + ", not a text field";
             }
 
             if (!field.Enabled)
@@ -288,16 +273,10 @@ namespace Launcher
 
         private static string Row(bool longPress, List<string> words)
         {
-            var root = Screen.ActiveRoot();
-            if (root == null)
+            var error = FindShown(words[0], false, out var list);
+            if (error != null)
             {
-                return "the app is not in front";
-            }
-
-            var list = Screen.Find(root, words[0]);
-            if (list == null)
-            {
-                return NotShown(words[0]);
+                return error;
             }
 
             if (list is AbsSpinner spinner && words.Count == 2 && !longPress)
@@ -326,6 +305,23 @@ namespace Launcher
             }
 
             return Press(row, longPress);
+        }
+
+        /// <summary>
+        /// Finds the shown view named <paramref name="name"/> (with <paramref name="byText"/>, else one showing that text);
+        /// returns the error when the app is not in front or no such view is shown, else null.
+        /// </summary>
+        private static string FindShown(string name, bool byText, out View view)
+        {
+            var root = Screen.ActiveRoot();
+            if (root == null)
+            {
+                view = null;
+                return "the app is not in front";
+            }
+
+            view = Screen.Find(root, name) ?? (byText ? Screen.FindText(root, name) : null);
+            return view == null ? NotShown(name) : null;
         }
 
         /// <summary>
@@ -373,7 +369,7 @@ namespace Launcher
                     }
 
                     var position = Screen.Rows(adapterView).IndexOf(child);
-                    adapterView.PerformItemClick(child, position, ItemId(adapterView, position));
+                    adapterView.PerformItemClick(child, position, adapterView.ItemIdAt(position));
                     return null;
                 }
 
@@ -384,16 +380,6 @@ namespace Launcher
             }
 
             return null;
-        }
-
-        /// <summary>
-        /// The row id the list's adapter gives the position (the position when it has none).
-        /// </summary>
-        private static long ItemId(AdapterView list, int position)
-        {
-            var adapter = list.GetType().GetProperty("Adapter", BindingFlags.Public | BindingFlags.Instance)?.GetValue(list);
-            var getItemId = adapter?.GetType().GetMethod("GetItemId", new[] { typeof(int) });
-            return getItemId == null ? position : Convert.ToInt64(getItemId.Invoke(adapter, new object[] { position }), CultureInfo.InvariantCulture);
         }
 
         private static string SendIntent(List<string> words)
