@@ -1,4 +1,4 @@
-// Stands in for Mono.Android's Org.Json JSONObject and JSONArray (parsing with System.Text.Json).
+// Stands in for Mono.Android's Org.Json JSONObject and JSONArray (written with System.Text.Json).
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -32,23 +32,6 @@ namespace Org.Json
         /// </summary>
         public JSONObject()
         {
-        }
-
-        /// <summary>
-        /// Parses an object from JSON text.
-        /// </summary>
-        public JSONObject(string json)
-        {
-            JsonElement element = JsonValues.Parse(json);
-            if (element.ValueKind != JsonValueKind.Object)
-            {
-                throw new JSONException("Value is not a JSONObject");
-            }
-
-            foreach (JsonProperty property in element.EnumerateObject())
-            {
-                Set(property.Name, JsonValues.FromElement(property.Value));
-            }
         }
 
         /// <summary>
@@ -133,20 +116,6 @@ namespace Org.Json
         }
 
         /// <summary>
-        /// Parses an array from JSON text.
-        /// </summary>
-        public JSONArray(string json)
-        {
-            JsonElement element = JsonValues.Parse(json);
-            if (element.ValueKind != JsonValueKind.Array)
-            {
-                throw new JSONException("Value is not a JSONArray");
-            }
-
-            _values.AddRange(element.EnumerateArray().Select(JsonValues.FromElement));
-        }
-
-        /// <summary>
         /// The number of values.
         /// </summary>
         public int Length()
@@ -219,42 +188,6 @@ namespace Org.Json
     /// </summary>
     internal static class JsonValues
     {
-        public static JsonElement Parse(string json)
-        {
-            try
-            {
-                using (JsonDocument document = JsonDocument.Parse(json ?? string.Empty))
-                {
-                    return document.RootElement.Clone();
-                }
-            }
-            catch (JsonException exception)
-            {
-                throw new JSONException(exception.Message);
-            }
-        }
-
-        public static object FromElement(JsonElement element)
-        {
-            switch (element.ValueKind)
-            {
-                case JsonValueKind.Object:
-                    return new JSONObject(element.GetRawText());
-                case JsonValueKind.Array:
-                    return new JSONArray(element.GetRawText());
-                case JsonValueKind.String:
-                    return element.GetString();
-                case JsonValueKind.Number:
-                    return element.TryGetInt64(out long number) ? number : (object)element.GetDouble();
-                case JsonValueKind.True:
-                    return true;
-                case JsonValueKind.False:
-                    return false;
-                default:
-                    return null;
-            }
-        }
-
         public static object FromJava(Java.Lang.Object value)
         {
             switch (value)
@@ -264,8 +197,6 @@ namespace Org.Json
                 case JSONObject _:
                 case JSONArray _:
                     return value;
-                case Java.Lang.String text:
-                    return text.ToString();
                 case Java.Lang.JavaBox _:
                     return Java.Lang.Object.Unwrap(value);
                 default:
