@@ -283,7 +283,7 @@ namespace Android.App
         /// </summary>
         public void RunOnUiThread(Action action)
         {
-            Looper.RunOnMainThread(action);
+            Host.RunOnMainThread(action);
         }
 
         /// <summary>The host creates the activity.</summary>

@@ -1,58 +1,22 @@
-// Stands in for Mono.Android's Android.OS.Handler and Looper (the main thread).
+// Stands in for Mono.Android's Android.OS.Handler (on the main thread's looper).
 using System;
 
 namespace Android.OS
 {
     /// <summary>
-    /// A thread's message loop; the stand-in has only the main one, whose queue the host runs.
-    /// </summary>
-    public sealed class Looper : Java.Lang.Object
-    {
-        private Looper()
-        {
-        }
-
-        /// <summary>
-        /// The main (UI) thread's looper.
-        /// </summary>
-        public static Looper MainLooper { get; } = new Looper();
-
-        /// <summary>
-        /// Runs the action at once when called on the main thread, else queues it there.
-        /// </summary>
-        internal static void RunOnMainThread(Action action)
-        {
-            Android.App.Host.RunOnMainThread(action);
-        }
-    }
-
-    /// <summary>
-    /// Posts work to a looper's thread.
+    /// Posts work to the main thread.
     /// </summary>
     public class Handler : Java.Lang.Object
     {
         /// <summary>
-        /// A handler for the main looper.
+        /// A handler for the main thread.
         /// </summary>
-        public Handler() : this(Looper.MainLooper)
+        public Handler()
         {
         }
 
         /// <summary>
-        /// A handler for the given looper.
-        /// </summary>
-        public Handler(Looper looper)
-        {
-            Looper = looper;
-        }
-
-        /// <summary>
-        /// The looper the handler posts to.
-        /// </summary>
-        public Looper Looper { get; }
-
-        /// <summary>
-        /// Queues the action on the looper's thread; it runs after what is already queued.
+        /// Queues the action on the main thread; it runs after what is already queued.
         /// </summary>
         public bool Post(Action action)
         {
