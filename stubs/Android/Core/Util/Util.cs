@@ -74,16 +74,5 @@ namespace Android.Util
         {
             return new DisplayMetrics { Density = 3f, WidthPixels = 1080, HeightPixels = 1920 };
         }
-
-        /// <summary>
-        /// Fills these metrics with the stand-in device's screen.
-        /// </summary>
-        internal void SetToDevice()
-        {
-            DisplayMetrics device = ForDevice();
-            Density = device.Density;
-            WidthPixels = device.WidthPixels;
-            HeightPixels = device.HeightPixels;
-        }
     }
 }
