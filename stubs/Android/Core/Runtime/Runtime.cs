@@ -41,15 +41,6 @@ namespace Android.Runtime
     [AttributeUsage(AttributeTargets.All)]
     public sealed class PreserveAttribute : Attribute
     {
-        /// <summary>
-        /// Keep every member of the type.
-        /// </summary>
-        public bool AllMembers { get; set; }
-
-        /// <summary>
-        /// Keep the member only if its type is kept.
-        /// </summary>
-        public bool Conditional { get; set; }
     }
 
     /// <summary>

@@ -24,13 +24,9 @@ namespace Android.Animation
     /// </summary>
     public abstract class Animator : Java.Lang.Object
     {
-        /// <summary>Length of the animation in milliseconds.</summary>
-        public long Duration { get; private set; }
-
         /// <summary>Sets the length in milliseconds and returns this animator.</summary>
         public virtual Animator SetDuration(long duration)
         {
-            Duration = duration;
             return this;
         }
 
@@ -51,7 +47,6 @@ namespace Android.Animation
     public class ValueAnimator : Animator
     {
         private int[] _values = new int[0];
-        private ITypeEvaluator _evaluator;
 
         /// <summary>Raised with each new animated value.</summary>
         public event EventHandler<AnimatorUpdateEventArgs> Update;
@@ -68,7 +63,6 @@ namespace Android.Animation
         /// <summary>Sets the evaluator that computes values in between.</summary>
         public void SetEvaluator(ITypeEvaluator value)
         {
-            _evaluator = value;
         }
 
         /// <summary>Runs to the last value.</summary>

@@ -6,12 +6,9 @@ namespace Android.Graphics
     /// </summary>
     public class Canvas : Java.Lang.Object
     {
-        private readonly Bitmap _bitmap;
-
         /// <summary>Creates a canvas that draws into the bitmap.</summary>
         public Canvas(Bitmap bitmap)
         {
-            _bitmap = bitmap;
         }
 
         /// <summary>Fills the canvas with a colour.</summary>
@@ -35,8 +32,6 @@ namespace Android.Graphics
     /// </summary>
     public class Paint : Java.Lang.Object
     {
-        private Xfermode _xfermode;
-
         /// <summary>Creates a paint with default settings.</summary>
         public Paint()
         {
@@ -51,7 +46,6 @@ namespace Android.Graphics
         /// <summary>Sets the transfer mode and returns it.</summary>
         public Xfermode SetXfermode(Xfermode xfermode)
         {
-            _xfermode = xfermode;
             return xfermode;
         }
     }
@@ -71,13 +65,7 @@ namespace Android.Graphics
         /// <summary>Creates the filter.</summary>
         public PorterDuffColorFilter(Color color, PorterDuff.Mode mode)
         {
-            Color = color;
-            Mode = mode;
         }
-
-        internal Color Color { get; }
-
-        internal PorterDuff.Mode Mode { get; }
     }
 
     /// <summary>
@@ -92,12 +80,9 @@ namespace Android.Graphics
     /// </summary>
     public class PorterDuffXfermode : Xfermode
     {
-        private readonly PorterDuff.Mode _mode;
-
         /// <summary>Creates the transfer mode.</summary>
         public PorterDuffXfermode(PorterDuff.Mode mode)
         {
-            _mode = mode;
         }
     }
 
@@ -130,19 +115,7 @@ namespace Android.Graphics
         /// <summary>Creates the rectangle.</summary>
         public Rect(int left, int top, int right, int bottom)
         {
-            Left = left;
-            Top = top;
-            Right = right;
-            Bottom = bottom;
         }
-
-        internal int Left { get; }
-
-        internal int Top { get; }
-
-        internal int Right { get; }
-
-        internal int Bottom { get; }
     }
 
     /// <summary>
@@ -150,18 +123,9 @@ namespace Android.Graphics
     /// </summary>
     public class RectF : Java.Lang.Object
     {
-        private readonly float _left;
-        private readonly float _top;
-        private readonly float _right;
-        private readonly float _bottom;
-
         /// <summary>Creates a copy of an int rectangle.</summary>
         public RectF(Rect r)
         {
-            _left = r.Left;
-            _top = r.Top;
-            _right = r.Right;
-            _bottom = r.Bottom;
         }
     }
 
@@ -184,12 +148,9 @@ namespace Android.Graphics
     /// </summary>
     public class Typeface : Java.Lang.Object
     {
-        private readonly string _path;
-
         /// <summary>Creates a font with the given style (the stand-in makes it).</summary>
-        internal Typeface(string path, TypefaceStyle style)
+        internal Typeface(TypefaceStyle style)
         {
-            _path = path;
             Style = style;
         }
 
@@ -199,7 +160,7 @@ namespace Android.Graphics
         /// <summary>Loads a font from the app's assets.</summary>
         public static Typeface CreateFromAsset(Android.Content.Res.AssetManager mgr, string path)
         {
-            return new Typeface(path, TypefaceStyle.Normal);
+            return new Typeface(TypefaceStyle.Normal);
         }
     }
 

@@ -51,15 +51,9 @@ namespace Android.Renderscripts
     /// </summary>
     public class Type : BaseObj
     {
-        internal Type(int width, int height)
+        internal Type()
         {
-            Width = width;
-            Height = height;
         }
-
-        internal int Width { get; }
-
-        internal int Height { get; }
     }
 
     /// <summary>
@@ -78,7 +72,7 @@ namespace Android.Renderscripts
         /// <summary>Creates an allocation holding the bitmap.</summary>
         public static Allocation CreateFromBitmap(RenderScript rs, Bitmap b)
         {
-            return new Allocation(new Type(b.Width, b.Height));
+            return new Allocation(new Type());
         }
 
         /// <summary>Creates an empty allocation of the shape.</summary>
@@ -118,9 +112,6 @@ namespace Android.Renderscripts
     /// </summary>
     public sealed class ScriptIntrinsicBlur : ScriptIntrinsic
     {
-        private Allocation _input;
-        private float _radius;
-
         private ScriptIntrinsicBlur()
         {
         }
@@ -134,13 +125,11 @@ namespace Android.Renderscripts
         /// <summary>Sets the blur radius, above 0 and at most 25.</summary>
         public void SetRadius(float radius)
         {
-            _radius = radius;
         }
 
         /// <summary>Sets the input allocation.</summary>
         public void SetInput(Allocation ain)
         {
-            _input = ain;
         }
 
         /// <summary>Runs the blur into the output allocation.</summary>

@@ -6,23 +6,9 @@ using System.Collections.Generic;
 namespace Android.Text
 {
     /// <summary>
-    /// Text that carries markup spans.
-    /// </summary>
-    public interface ISpanned : Java.Lang.ICharSequence
-    {
-    }
-
-    /// <summary>
-    /// Text whose markup spans can be changed.
-    /// </summary>
-    public interface ISpannable : ISpanned
-    {
-    }
-
-    /// <summary>
     /// Text with fixed content and changeable markup.
     /// </summary>
-    public class SpannableString : Java.Lang.Object, ISpannable
+    public class SpannableString : Java.Lang.Object, Java.Lang.ICharSequence
     {
         private readonly string _text;
 

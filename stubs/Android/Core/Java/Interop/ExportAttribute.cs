@@ -4,29 +4,10 @@ using System;
 namespace Java.Interop
 {
     /// <summary>
-    /// Exposes a managed method to Java under a name.
+    /// Exposes a managed method to Java under its own name.
     /// </summary>
     [AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor, AllowMultiple = false)]
     public sealed class ExportAttribute : Attribute
     {
-        /// <summary>
-        /// Exports the method under its own name.
-        /// </summary>
-        public ExportAttribute()
-        {
-        }
-
-        /// <summary>
-        /// Exports the method under the given Java name.
-        /// </summary>
-        public ExportAttribute(string name)
-        {
-            Name = name;
-        }
-
-        /// <summary>
-        /// The Java name.
-        /// </summary>
-        public string Name { get; }
     }
 }

@@ -8,9 +8,6 @@ namespace Android.Graphics.Drawables
     /// </summary>
     public abstract class Drawable : Java.Lang.Object
     {
-        /// <summary>The colour filter applied when drawing, or null.</summary>
-        internal ColorFilter ColorFilter { get; private set; }
-
         /// <summary>Makes this drawable's state its own and returns it.</summary>
         public virtual Drawable Mutate()
         {
@@ -26,7 +23,6 @@ namespace Android.Graphics.Drawables
         /// <summary>Sets the colour filter.</summary>
         public virtual void SetColorFilter(ColorFilter colorFilter)
         {
-            ColorFilter = colorFilter;
         }
     }
 
@@ -38,11 +34,7 @@ namespace Android.Graphics.Drawables
         /// <summary>Creates a drawable of the colour.</summary>
         public ColorDrawable(Color color)
         {
-            Color = color;
         }
-
-        /// <summary>The colour.</summary>
-        internal Color Color { get; }
     }
 
     /// <summary>
@@ -53,11 +45,7 @@ namespace Android.Graphics.Drawables
         /// <summary>Creates a drawable of the bitmap.</summary>
         public BitmapDrawable(Resources res, Bitmap bitmap)
         {
-            Bitmap = bitmap;
         }
-
-        /// <summary>The bitmap.</summary>
-        internal Bitmap Bitmap { get; }
     }
 
     /// <summary>
@@ -68,10 +56,7 @@ namespace Android.Graphics.Drawables
         /// <summary>Creates a stack of the given drawables.</summary>
         public LayerDrawable(Drawable[] layers)
         {
-            Layers = layers ?? new Drawable[0];
         }
-
-        internal Drawable[] Layers { get; }
     }
 
     /// <summary>
@@ -79,8 +64,6 @@ namespace Android.Graphics.Drawables
     /// </summary>
     public class TransitionDrawable : LayerDrawable
     {
-        private bool _atSecondLayer;
-
         /// <summary>Creates a transition between the given layers.</summary>
         public TransitionDrawable(Drawable[] layers) : base(layers)
         {
@@ -89,13 +72,11 @@ namespace Android.Graphics.Drawables
         /// <summary>Fades to the second layer.</summary>
         public void StartTransition(int durationMillis)
         {
-            _atSecondLayer = true;
         }
 
         /// <summary>Fades back to the other layer.</summary>
         public void ReverseTransition(int duration)
         {
-            _atSecondLayer = !_atSecondLayer;
         }
     }
 }
