@@ -120,10 +120,7 @@ namespace Java.Net
         /// </summary>
         public override void Connect()
         {
-            if (StandInHosts.Map(Url.ToString()) == null)
-            {
-                throw new Java.IO.IOException("Unable to resolve host \"" + new Uri(Url.ToString()).Host + "\": No address associated with hostname");
-            }
+            MapOrThrow(Url.ToString());
         }
 
         /// <summary>
@@ -145,6 +142,15 @@ namespace Java.Net
         /// The declared body length, or -1.
         /// </summary>
         protected long FixedContentLength { get; private set; } = -1;
+
+        /// <summary>
+        /// The address the stand-in sends a request for the URL to, or an IOException when its host is unknown.
+        /// </summary>
+        private static string MapOrThrow(string url)
+        {
+            return StandInHosts.Map(url)
+                ?? throw new Java.IO.IOException("Unable to resolve host \"" + new Uri(url).Host + "\": No address associated with hostname");
+        }
 
         private void EnsureResponse()
         {
@@ -195,8 +201,7 @@ namespace Java.Net
                 client.Timeout = ReadTimeout > 0 ? TimeSpan.FromMilliseconds(ConnectTimeout + ReadTimeout) : System.Threading.Timeout.InfiniteTimeSpan;
                 for (int redirects = 0; ; redirects++)
                 {
-                    string target = StandInHosts.Map(url)
-                        ?? throw new Java.IO.IOException("Unable to resolve host \"" + new Uri(url).Host + "\": No address associated with hostname");
+                    string target = MapOrThrow(url);
                     using (HttpRequestMessage request = BuildRequest(method, target, body))
                     {
                         HttpResponseMessage response;
