@@ -18,13 +18,8 @@ namespace Android.Graphics
         }
 
         /// <summary>Creates an opaque colour from red, green and blue (0-255).</summary>
-        public Color(int r, int g, int b) : this(255, r, g, b, true)
+        public Color(int r, int g, int b) : this(Pack(255, r, g, b))
         {
-        }
-
-        private Color(int a, int r, int g, int b, bool unused)
-        {
-            _argb = ((a & 0xFF) << 24) | ((r & 0xFF) << 16) | ((g & 0xFF) << 8) | (b & 0xFF);
         }
 
         public static Color Black => new Color(unchecked((int)0xFF000000));
@@ -48,7 +43,13 @@ namespace Android.Graphics
         /// <summary>Creates a colour from alpha, red, green and blue (0-255).</summary>
         public static Color Argb(int alpha, int red, int green, int blue)
         {
-            return new Color(alpha, red, green, blue, true);
+            return new Color(Pack(alpha, red, green, blue));
+        }
+
+        /// <summary>Packs alpha, red, green and blue (each cut to its low byte) into one ARGB value.</summary>
+        private static int Pack(int a, int r, int g, int b)
+        {
+            return ((a & 0xFF) << 24) | ((r & 0xFF) << 16) | ((g & 0xFF) << 8) | (b & 0xFF);
         }
 
         /// <summary>Parses "#RRGGBB" or "#AARRGGBB".</summary>
