@@ -9,8 +9,6 @@ using System.Runtime.ExceptionServices;
 using System.Xml.Linq;
 using Android.Content;
 using Android.Content.Res;
-using Android.Graphics;
-using Android.Graphics.Drawables;
 using Android.Util;
 using Android.Widget;
 
@@ -58,22 +56,10 @@ namespace Android.Views
         public View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
             var element = Load(resource);
-
-            if (element.Name.LocalName == "merge")
-            {
-                if (root == null || !attachToRoot)
-                {
-                    throw new Java.Lang.RuntimeException("<merge /> can be used only with a valid ViewGroup root and attachToRoot=true");
-                }
-
-                InflateChildren(element, root);
-                return root;
-            }
-
             var fragment = element.Name.LocalName == "fragment";
             var view = fragment ? InflateFragment(element, root) : CreateView(element, root);
 
-            if (root != null && !attachToRoot)
+            if (root != null)
             {
                 view.LayoutParameters = MakeLayoutParams(root, element);
             }
@@ -85,7 +71,6 @@ namespace Android.Views
 
             if (root != null && attachToRoot)
             {
-                view.LayoutParameters = MakeLayoutParams(root, element);
                 root.AddView(view);
                 return root;
             }
@@ -120,76 +105,16 @@ namespace Android.Views
         {
             foreach (var child in element.Elements())
             {
-                switch (child.Name.LocalName)
+                if (parent == null)
                 {
-                    case "requestFocus":
-                    case "tag":
-                        break;
-
-                    case "include":
-                        InflateInclude(child, parent);
-                        break;
-
-                    case "merge":
-                        throw new Java.Lang.RuntimeException("<merge /> must be the root element");
-
-                    case "fragment":
-                        AddChild(parent, InflateFragment(child, parent), child);
-                        break;
-
-                    default:
-                        if (parent == null)
-                        {
-                            throw new Java.Lang.RuntimeException("<" + element.Name.LocalName + "> is not a ViewGroup and cannot hold <" + child.Name.LocalName + ">");
-                        }
-
-                        var view = CreateView(child, parent);
-                        view.LayoutParameters = MakeLayoutParams(parent, child);
-                        InflateChildren(child, view as ViewGroup);
-                        parent.AddView(view);
-                        break;
+                    throw new Java.Lang.RuntimeException("<" + element.Name.LocalName + "> is not a ViewGroup and cannot hold <" + child.Name.LocalName + ">");
                 }
+
+                var view = CreateView(child, parent);
+                view.LayoutParameters = MakeLayoutParams(parent, child);
+                InflateChildren(child, view as ViewGroup);
+                parent.AddView(view);
             }
-        }
-
-        /// <summary>Inflates an &lt;include layout="@layout/x"&gt; into <paramref name="parent"/>; the include's id and size win.</summary>
-        private void InflateInclude(XElement include, ViewGroup parent)
-        {
-            var layout = ResourceTable.Resolve((string)include.Attribute("layout"));
-
-            if (layout == 0 || parent == null)
-            {
-                throw new Java.Lang.RuntimeException("<include> needs a valid layout attribute and a ViewGroup parent");
-            }
-
-            var element = Load(layout);
-
-            if (element.Name.LocalName == "merge")
-            {
-                InflateChildren(element, parent);
-                return;
-            }
-
-            var view = CreateView(element, parent);
-            var sized = LayoutAttributeSet.Get(include, "layout_width") != null && LayoutAttributeSet.Get(include, "layout_height") != null;
-            view.LayoutParameters = MakeLayoutParams(parent, sized ? include : element);
-            InflateChildren(element, view as ViewGroup);
-
-            var id = ResourceTable.Resolve(LayoutAttributeSet.Get(include, "id"));
-
-            if (id != 0)
-            {
-                view.Id = id;
-            }
-
-            var visibility = LayoutAttributeSet.Get(include, "visibility");
-
-            if (visibility != null)
-            {
-                view.Visibility = LayoutAttributeSet.ParseVisibility(visibility);
-            }
-
-            parent.AddView(view);
         }
 
         /// <summary>
@@ -198,7 +123,7 @@ namespace Android.Views
         /// </summary>
         private View InflateFragment(XElement element, ViewGroup parent)
         {
-            var className = (string)element.Attribute("class") ?? LayoutAttributeSet.Get(element, "name");
+            var className = (string)element.Attribute("class");
             var type = FindType(className);
 
             if (type == null || !typeof(Android.Support.V4.App.Fragment).IsAssignableFrom(type))
@@ -231,22 +156,10 @@ namespace Android.Views
             return view;
         }
 
-        /// <summary>Gives <paramref name="view"/> the parent's layout parameters from the element and adds it.</summary>
-        private static void AddChild(ViewGroup parent, View view, XElement element)
-        {
-            if (parent == null)
-            {
-                throw new Java.Lang.RuntimeException("<" + element.Name.LocalName + "> needs a ViewGroup parent");
-            }
-
-            view.LayoutParameters = MakeLayoutParams(parent, element);
-            parent.AddView(view);
-        }
-
         /// <summary>Creates the view of one element, with the element's attributes applied.</summary>
         private View CreateView(XElement element, ViewGroup parent)
         {
-            var name = element.Name.LocalName == "view" ? (string)element.Attribute("class") : element.Name.LocalName;
+            var name = element.Name.LocalName;
             var type = FindType(name);
 
             if (type == null || !typeof(View).IsAssignableFrom(type))
@@ -378,12 +291,8 @@ namespace Android.Views
 
             if (parameters is ViewGroup.MarginLayoutParams margins)
             {
-                var all = LayoutAttributeSet.Get(element, "layout_margin");
-                margins.SetMargins(
-                    LayoutAttributeSet.ParseDimension(LayoutAttributeSet.Get(element, "layout_marginLeft") ?? LayoutAttributeSet.Get(element, "layout_marginStart") ?? all),
-                    LayoutAttributeSet.ParseDimension(LayoutAttributeSet.Get(element, "layout_marginTop") ?? all),
-                    LayoutAttributeSet.ParseDimension(LayoutAttributeSet.Get(element, "layout_marginRight") ?? LayoutAttributeSet.Get(element, "layout_marginEnd") ?? all),
-                    LayoutAttributeSet.ParseDimension(LayoutAttributeSet.Get(element, "layout_marginBottom") ?? all));
+                var all = LayoutAttributeSet.ParseDimension(LayoutAttributeSet.Get(element, "layout_margin"));
+                margins.SetMargins(all, all, all, all);
             }
 
             if (parameters is LinearLayout.LayoutParams linear)
@@ -402,7 +311,7 @@ namespace Android.Views
 
     /// <summary>
     /// The attributes of one element of a layout, as handed to a view's constructor; the View constructor applies the
-    /// ones the stand-in keeps (id, text, visibility, enabled, checked, tag, a ViewStub's layout).
+    /// ones the stand-in keeps (id, text, visibility, enabled, background, a ViewStub's layout).
     /// </summary>
     internal sealed class LayoutAttributeSet : Java.Lang.Object, IAttributeSet
     {
@@ -442,11 +351,6 @@ namespace Android.Views
                 view.Id = id;
             }
 
-            if (this["tag"] != null)
-            {
-                view.Tag = new Java.Lang.String(Resources.ResolveText(this["tag"], "string"));
-            }
-
             if (this["visibility"] != null)
             {
                 view.Visibility = ParseVisibility(this["visibility"]);
@@ -462,18 +366,12 @@ namespace Android.Views
                 var background = this["background"];
                 var drawable = ResourceTable.Resolve(background);
                 var type = ResourceTable.GetTypeName(drawable);
-                view.Background = type == "drawable" || type == "color" || type == "mipmap" ? Resources.Device.GetDrawable(drawable)
-                    : background.StartsWith("#", StringComparison.Ordinal) ? new ColorDrawable(Color.ParseColor(background)) : null;
+                view.Background = type == "drawable" || type == "color" || type == "mipmap" ? Resources.Device.GetDrawable(drawable) : null;
             }
 
             if (view is TextView textView && this["text"] != null)
             {
                 textView.Text = Resources.ResolveText(this["text"], "string");
-            }
-
-            if (view is CompoundButton button && this["checked"] != null)
-            {
-                button.Checked = ParseBool(this["checked"]);
             }
 
             if (view is ViewStub stub && this["layout"] != null)
@@ -505,14 +403,13 @@ namespace Android.Views
                 case "wrap_content":
                     return ViewGroup.LayoutParams.WrapContent;
                 case "match_parent":
-                case "fill_parent":
                     return ViewGroup.LayoutParams.MatchParent;
                 default:
                     return ParseDimension(value);
             }
         }
 
-        /// <summary>Reads a dimension ("16dp", "12sp", "3px", "@dimen/x") in pixels of the stand-in screen; 0 when missing.</summary>
+        /// <summary>Reads a dimension ("16dp", "12sp") in pixels of the stand-in screen; 0 when missing.</summary>
         public static int ParseDimension(string value)
         {
             if (string.IsNullOrEmpty(value))
@@ -520,16 +417,10 @@ namespace Android.Views
                 return 0;
             }
 
-            if (value.StartsWith("@", StringComparison.Ordinal))
-            {
-                value = Resources.ResolveText(value, "dimen");
-            }
-
             var number = new string(value.TakeWhile(c => char.IsDigit(c) || c == '.' || c == '-').ToArray());
-            var unit = value.Substring(number.Length);
             var amount = float.Parse(number, CultureInfo.InvariantCulture);
             var density = DisplayMetrics.ForDevice().Density;
-            return (int)Math.Round(unit == "px" ? amount : amount * density);
+            return (int)Math.Round(amount * density);
         }
 
         private static bool ParseBool(string value)
