@@ -40,6 +40,12 @@ namespace Android.Views
             return index >= 0 && index < _children.Count ? _children[index] : null;
         }
 
+        /// <summary>Returns the index of the child, or -1 when it is not a child of this group.</summary>
+        public int IndexOfChild(View child)
+        {
+            return _children.IndexOf(child);
+        }
+
         /// <summary>Adds a child at the end.</summary>
         public void AddView(View child)
         {
@@ -58,7 +64,13 @@ namespace Android.Views
                 child.LayoutParameters = GenerateDefaultLayoutParams();
             }
 
-            _children.Add(child);
+            AddViewAt(child, _children.Count);
+        }
+
+        /// <summary>Puts a child in the list at the index and tells the group and its listeners.</summary>
+        private void AddViewAt(View child, int index)
+        {
+            _children.Insert(index, child);
             child.Parent = this;
             OnViewAdded(child);
             ChildViewAdded?.Invoke(this, new ChildViewAddedEventArgs(this, child));
@@ -67,7 +79,7 @@ namespace Android.Views
         /// <summary>Removes the given child.</summary>
         public void RemoveView(View view)
         {
-            RemoveViewAt(_children.IndexOf(view));
+            RemoveViewAt(IndexOfChild(view));
         }
 
         /// <summary>Removes the child at the index.</summary>
@@ -130,7 +142,7 @@ namespace Android.Views
         /// <summary>Puts a view in the place of a child.</summary>
         internal void ReplaceChild(View child, View replacement)
         {
-            var index = _children.IndexOf(child);
+            var index = IndexOfChild(child);
 
             if (index < 0)
             {
@@ -138,10 +150,7 @@ namespace Android.Views
             }
 
             RemoveViewAt(index);
-            _children.Insert(index, replacement);
-            replacement.Parent = this;
-            OnViewAdded(replacement);
-            ChildViewAdded?.Invoke(this, new ChildViewAddedEventArgs(this, replacement));
+            AddViewAt(replacement, index);
         }
 
         /// <summary>Moves a child to the end of the list.</summary>

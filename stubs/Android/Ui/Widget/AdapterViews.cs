@@ -58,20 +58,6 @@ namespace Android.Widget
             return position >= 0 ? PerformItemClick(child, position, ItemIdAt(position)) : PerformClick();
         }
 
-        /// <summary>The position of the item shown by a child view (its index among the children).</summary>
-        private int IndexOfChild(View child)
-        {
-            for (var i = 0; i < ChildCount; i++)
-            {
-                if (GetChildAt(i) == child)
-                {
-                    return i;
-                }
-            }
-
-            return InvalidPosition;
-        }
-
         /// <summary>The row id of the item at the position.</summary>
         internal virtual long ItemIdAt(int position)
         {
