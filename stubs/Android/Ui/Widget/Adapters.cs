@@ -1,5 +1,6 @@
 // Stand-in for the list adapters of Android.Widget (Mono.Android): IAdapter, BaseAdapter and ArrayAdapter.
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.Runtime;
 using Android.Views;
@@ -132,21 +133,8 @@ namespace Android.Widget
     {
         /// <summary>Creates the adapter over the items.</summary>
         public ArrayAdapter(Context context, int resource, int textViewResourceId, T[] objects)
-            : base(context, resource, textViewResourceId, ToObjects(objects))
+            : base(context, resource, textViewResourceId, objects?.Cast<object>())
         {
-        }
-
-        private static IEnumerable<object> ToObjects(T[] objects)
-        {
-            if (objects == null)
-            {
-                yield break;
-            }
-
-            foreach (var item in objects)
-            {
-                yield return item;
-            }
         }
     }
 }
