@@ -155,7 +155,6 @@ namespace Android.Support.V7.Widget
                         }
 
                         holder.AdapterPosition = position;
-                        holder.ItemId = _adapter.HasStableIds ? _adapter.GetItemId(position) : NoId;
                         _adapter.OnBindViewHolder(holder, position);
                     }
 
@@ -364,9 +363,6 @@ namespace Android.Support.V7.Widget
 
             /// <summary>The view type the holder was created for.</summary>
             internal int ItemViewType { get; set; }
-
-            /// <summary>The stable id of the bound item, or <see cref="NoId"/>.</summary>
-            internal long ItemId { get; set; } = NoId;
         }
 
         /// <summary>
