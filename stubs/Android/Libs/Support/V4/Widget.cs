@@ -1,6 +1,5 @@
 // Stands in for the Support V4 widgets DrawerLayout and SwipeRefreshLayout.
 using System;
-using System.Collections.Generic;
 using Android.Content;
 using Android.Runtime;
 using Android.Util;
@@ -13,9 +12,6 @@ namespace Android.Support.V4.Widget
     /// </summary>
     public class DrawerLayout : ViewGroup
     {
-        private readonly HashSet<int> _openDrawers = new HashSet<int>();
-        private readonly List<IDrawerListener> _listeners = new List<IDrawerListener>();
-
         /// <summary>Creates the layout.</summary>
         public DrawerLayout(Context context) : base(context)
         {
@@ -36,27 +32,18 @@ namespace Android.Support.V4.Widget
         public event EventHandler<DrawerSlideEventArgs> DrawerSlide;
 
         /// <summary>
-        /// The listeners added with <see cref="AddDrawerListener"/>.
-        /// </summary>
-        internal IReadOnlyList<IDrawerListener> Listeners => _listeners;
-
-        /// <summary>
-        /// Whether the drawer at the edge <paramref name="drawerGravity"/> is open.
+        /// Whether the drawer at the edge <paramref name="drawerGravity"/> is open; the stand-in's drawers never open.
         /// </summary>
         public bool IsDrawerOpen(int drawerGravity)
         {
-            return _openDrawers.Contains(drawerGravity);
+            return false;
         }
 
         /// <summary>
-        /// Adds a listener told about drawer moves.
+        /// Adds a listener told about drawer moves; the stand-in's drawers never move, so it is not kept.
         /// </summary>
         public void AddDrawerListener(IDrawerListener listener)
         {
-            if (listener != null)
-            {
-                _listeners.Add(listener);
-            }
         }
 
         /// <summary>
@@ -64,7 +51,6 @@ namespace Android.Support.V4.Widget
         /// </summary>
         public void CloseDrawers()
         {
-            _openDrawers.Clear();
         }
 
         /// <summary>

@@ -95,41 +95,26 @@ namespace Android.Support.V7.App
     /// </summary>
     public class ActionBarDrawerToggle : Java.Lang.Object, DrawerLayout.IDrawerListener
     {
-        private readonly Activity _activity;
-        private readonly DrawerLayout _drawerLayout;
-        private readonly int _openDrawerContentDescRes;
-        private readonly int _closeDrawerContentDescRes;
-
         /// <summary>
         /// Creates the toggle of <paramref name="drawerLayout"/> in <paramref name="activity"/>.
         /// </summary>
         public ActionBarDrawerToggle(Activity activity, DrawerLayout drawerLayout, int openDrawerContentDescRes, int closeDrawerContentDescRes)
         {
-            _activity = activity;
-            _drawerLayout = drawerLayout;
-            _openDrawerContentDescRes = openDrawerContentDescRes;
-            _closeDrawerContentDescRes = closeDrawerContentDescRes;
         }
-
-        /// <summary>How far open the drawer indicator shows the drawer, from 0 to 1.</summary>
-        internal float Position { get; private set; }
 
         /// <summary>Called when a drawer has opened fully.</summary>
         public virtual void OnDrawerOpened(Android.Views.View drawerView)
         {
-            Position = 1;
         }
 
         /// <summary>Called when a drawer has closed fully.</summary>
         public virtual void OnDrawerClosed(Android.Views.View drawerView)
         {
-            Position = 0;
         }
 
         /// <summary>Called while a drawer moves.</summary>
         public virtual void OnDrawerSlide(Android.Views.View drawerView, float slideOffset)
         {
-            Position = System.Math.Min(1f, System.Math.Max(0f, slideOffset));
         }
 
         /// <summary>Called when the drawers' motion state changes.</summary>
@@ -138,11 +123,10 @@ namespace Android.Support.V7.App
         }
 
         /// <summary>
-        /// Brings the indicator in line with the drawer's state.
+        /// Brings the indicator in line with the drawer's state; the stand-in draws no indicator.
         /// </summary>
         public void SyncState()
         {
-            Position = _drawerLayout != null && _drawerLayout.IsDrawerOpen((int)GravityFlags.Start) ? 1 : 0;
         }
 
         /// <summary>
