@@ -39,8 +39,6 @@ namespace Net.ArcanaStudio.ColorPicker
 
         internal bool ShowAlphaSlider { get; private set; }
 
-        internal IColorPickerDialogListener Listener => _listener;
-
         /// <summary>
         /// Starts building a colour picker dialog.
         /// </summary>

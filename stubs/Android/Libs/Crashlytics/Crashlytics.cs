@@ -101,11 +101,3 @@ namespace Crashlytics
         }
     }
 }
-
-namespace Xamarin.Android.Crashlytics
-{
-    /// <summary>Makes the namespace of the older Crashlytics binding exist; the app imports it and takes nothing from it.</summary>
-    internal static class NamespaceMarker
-    {
-    }
-}

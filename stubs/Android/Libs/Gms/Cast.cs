@@ -75,9 +75,6 @@ namespace Android.Gms.Cast
         /// <summary>A buffered (on-demand) stream.</summary>
         public const int StreamTypeBuffered = 1;
 
-        /// <summary>A live stream.</summary>
-        public const int StreamTypeLive = 2;
-
         private MediaInfo(Builder builder)
         {
             ContentId = builder.ContentId;
@@ -321,9 +318,6 @@ namespace Android.Gms.Cast
     /// </summary>
     public sealed class MediaStatus : Java.Lang.Object
     {
-        /// <summary>Unknown player state.</summary>
-        public const int PlayerStateUnknown = 0;
-
         /// <summary>The player is idle.</summary>
         public const int PlayerStateIdle = 1;
 

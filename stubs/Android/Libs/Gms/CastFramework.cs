@@ -16,12 +16,6 @@ namespace Android.Gms.Cast.Framework
         /// <summary>No cast device is around.</summary>
         public const int NoDevicesAvailable = 1;
 
-        /// <summary>Devices are around; none is connected.</summary>
-        public const int NotConnected = 2;
-
-        /// <summary>A device is being connected.</summary>
-        public const int Connecting = 3;
-
         /// <summary>A device is connected.</summary>
         public const int Connected = 4;
     }

@@ -1,6 +1,5 @@
 // Stands in for Play Services' common classes (Android.Gms.Common, .Apis, .Images).
 using Android.Content;
-using Android.Runtime;
 
 namespace Android.Gms.Common
 {
@@ -11,9 +10,6 @@ namespace Android.Gms.Common
     {
         /// <summary>Play Services are present and usable.</summary>
         public const int Success = 0;
-
-        /// <summary>Play Services are missing.</summary>
-        public const int ServiceMissing = 1;
 
         private ConnectionResult()
         {
@@ -48,14 +44,7 @@ namespace Android.Gms.Common.Apis
     /// <summary>
     /// The result of an asynchronous Play Services call.
     /// </summary>
-    public interface IPendingResult : IJavaObject
-    {
-    }
-
-    /// <summary>
-    /// The result of an asynchronous Play Services call.
-    /// </summary>
-    public abstract class PendingResult : Java.Lang.Object, IPendingResult
+    public abstract class PendingResult : Java.Lang.Object
     {
     }
 }

@@ -15,20 +15,8 @@ namespace Android.Support.Design.Widget
     /// </summary>
     public class BottomSheetBehavior : Java.Lang.Object
     {
-        /// <summary>The sheet is being dragged.</summary>
-        public const int StateDragging = 1;
-
-        /// <summary>The sheet is settling after a drag.</summary>
-        public const int StateSettling = 2;
-
-        /// <summary>The sheet is fully open.</summary>
-        public const int StateExpanded = 3;
-
         /// <summary>The sheet shows only its peek height.</summary>
         public const int StateCollapsed = 4;
-
-        /// <summary>The sheet is hidden.</summary>
-        public const int StateHidden = 5;
 
         private static readonly ConditionalWeakTable<Android.Views.View, BottomSheetBehavior> _behaviors =
             new ConditionalWeakTable<Android.Views.View, BottomSheetBehavior>();

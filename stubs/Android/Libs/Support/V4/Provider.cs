@@ -13,7 +13,7 @@ namespace Android.Support.V4.Provider
         /// </summary>
         public static DocumentFile FromFile(Java.IO.File file)
         {
-            return new RawDocumentFile(file);
+            return new PlainDocumentFile();
         }
 
         /// <summary>
@@ -21,36 +21,14 @@ namespace Android.Support.V4.Provider
         /// </summary>
         public static DocumentFile FromTreeUri(Context context, Android.Net.Uri treeUri)
         {
-            return new TreeDocumentFile(context, treeUri);
+            return new PlainDocumentFile();
         }
 
         /// <summary>
-        /// A document backed by a plain file.
+        /// The document both factories return; nothing reads what it was made from, so it keeps nothing.
         /// </summary>
-        internal sealed class RawDocumentFile : DocumentFile
+        private sealed class PlainDocumentFile : DocumentFile
         {
-            public RawDocumentFile(Java.IO.File file)
-            {
-                File = file;
-            }
-
-            public Java.IO.File File { get; }
-        }
-
-        /// <summary>
-        /// A document backed by a tree URI.
-        /// </summary>
-        internal sealed class TreeDocumentFile : DocumentFile
-        {
-            public TreeDocumentFile(Context context, Android.Net.Uri uri)
-            {
-                Context = context;
-                Uri = uri;
-            }
-
-            public Context Context { get; }
-
-            public Android.Net.Uri Uri { get; }
         }
     }
 }

@@ -12,9 +12,6 @@ namespace Android.Support.V7.Graphics.Drawable
         public DrawerArrowDrawable(Context context)
         {
         }
-
-        /// <summary>How far the icon has turned into an arrow, from 0 to 1.</summary>
-        internal float Progress { get; set; }
     }
 }
 

@@ -96,11 +96,6 @@ namespace Android.Support.V4.App
         internal int State { get; set; }
 
         /// <summary>
-        /// The container view the fragment's view was put into, or null.
-        /// </summary>
-        internal ViewGroup Container { get; set; }
-
-        /// <summary>
         /// The manager is about to create the fragment.
         /// </summary>
         internal virtual void PerformAttach()

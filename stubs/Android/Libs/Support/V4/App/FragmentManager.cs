@@ -406,7 +406,6 @@ namespace Android.Support.V4.App
                         }
 
                         fragment.View = null;
-                        fragment.Container = null;
                         break;
 
                     case Created:
@@ -432,7 +431,6 @@ namespace Android.Support.V4.App
                 }
             }
 
-            fragment.Container = container;
             var view = fragment.OnCreateView(fragment.PerformGetLayoutInflater(null), container, null);
             fragment.View = view;
             if (view == null)
@@ -470,16 +468,6 @@ namespace Android.Support.V4.App
         {
             _manager = manager;
         }
-
-        /// <summary>
-        /// The enter animation resource set for the operations (0 when none).
-        /// </summary>
-        internal int EnterAnimation { get; private set; }
-
-        /// <summary>
-        /// The exit animation resource set for the operations (0 when none).
-        /// </summary>
-        internal int ExitAnimation { get; private set; }
 
         /// <summary>
         /// The recorded operations, in order.
@@ -541,8 +529,6 @@ namespace Android.Support.V4.App
         /// </summary>
         public FragmentTransaction SetCustomAnimations(int enter, int exit)
         {
-            EnterAnimation = enter;
-            ExitAnimation = exit;
             return this;
         }
 
