@@ -65,15 +65,7 @@ namespace Android.Support.V4.App
         /// </summary>
         public Fragment FindFragmentById(int id)
         {
-            for (var i = _added.Count - 1; i >= 0; i--)
-            {
-                if (_added[i].FragmentId == id)
-                {
-                    return _added[i];
-                }
-            }
-
-            return null;
+            return _added.FindLast(fragment => fragment.FragmentId == id);
         }
 
         /// <summary>
@@ -86,15 +78,7 @@ namespace Android.Support.V4.App
                 return null;
             }
 
-            for (var i = _added.Count - 1; i >= 0; i--)
-            {
-                if (_added[i].Tag == tag)
-                {
-                    return _added[i];
-                }
-            }
-
-            return null;
+            return _added.FindLast(fragment => fragment.Tag == tag);
         }
 
         /// <summary>
@@ -103,27 +87,16 @@ namespace Android.Support.V4.App
         /// </summary>
         internal Android.Views.View AddFromLayout(Fragment fragment, int id, string tag, ViewGroup parent)
         {
-            fragment.FromLayout = true;
-            fragment.FragmentId = id;
-            fragment.ContainerId = parent?.Id ?? 0;
-            fragment.Tag = tag;
-            fragment.FragmentManager = this;
-            fragment.IsHidden = false;
-            fragment.IsAdded = true;
-            _added.Add(fragment);
+            Attach(fragment, parent?.Id ?? 0, id, tag, true);
 
             MoveToState(fragment, Created);
-            var view = fragment.OnCreateView(fragment.PerformGetLayoutInflater(null), parent, null);
-            fragment.View = view;
-            if (view != null)
+            var view = InflateView(fragment, parent, created =>
             {
-                if (view.Id == Android.Views.View.NoId)
+                if (created.Id == Android.Views.View.NoId)
                 {
-                    view.Id = id;
+                    created.Id = id;
                 }
-
-                fragment.OnViewCreated(view, null);
-            }
+            });
 
             if (_state > Created)
             {
@@ -297,14 +270,7 @@ namespace Android.Support.V4.App
                             throw new InvalidOperationException("Fragment already added: " + fragment);
                         }
 
-                        fragment.Tag = operation.Tag ?? fragment.Tag;
-                        fragment.ContainerId = operation.ContainerId;
-                        fragment.FragmentId = operation.ContainerId;
-                        fragment.FromLayout = false;
-                        fragment.FragmentManager = this;
-                        fragment.IsHidden = false;
-                        fragment.IsAdded = true;
-                        _added.Add(fragment);
+                        Attach(fragment, operation.ContainerId, operation.ContainerId, operation.Tag ?? fragment.Tag, false);
                         MoveToState(fragment, _state);
                         break;
 
@@ -318,24 +284,14 @@ namespace Android.Support.V4.App
                         break;
 
                     case FragmentTransaction.OperationKind.Hide:
-                        if (!fragment.IsHidden)
-                        {
-                            fragment.IsHidden = true;
-                            if (fragment.View != null)
-                            {
-                                fragment.View.Visibility = ViewStates.Gone;
-                            }
-                        }
-
-                        break;
-
                     case FragmentTransaction.OperationKind.Show:
-                        if (fragment.IsHidden)
+                        var hide = operation.Kind == FragmentTransaction.OperationKind.Hide;
+                        if (fragment.IsHidden != hide)
                         {
-                            fragment.IsHidden = false;
+                            fragment.IsHidden = hide;
                             if (fragment.View != null)
                             {
-                                fragment.View.Visibility = ViewStates.Visible;
+                                fragment.View.Visibility = hide ? ViewStates.Gone : ViewStates.Visible;
                             }
                         }
 
@@ -431,24 +387,50 @@ namespace Android.Support.V4.App
                 }
             }
 
+            InflateView(fragment, container, view =>
+            {
+                if (container != null)
+                {
+                    container.AddView(view);
+                }
+
+                if (fragment.IsHidden)
+                {
+                    view.Visibility = ViewStates.Gone;
+                }
+            });
+        }
+
+        /// <summary>
+        /// Marks <paramref name="fragment"/> added to this manager, shown, with the given ids and tag.
+        /// </summary>
+        private void Attach(Fragment fragment, int containerId, int fragmentId, string tag, bool fromLayout)
+        {
+            fragment.FromLayout = fromLayout;
+            fragment.FragmentId = fragmentId;
+            fragment.ContainerId = containerId;
+            fragment.Tag = tag;
+            fragment.FragmentManager = this;
+            fragment.IsHidden = false;
+            fragment.IsAdded = true;
+            _added.Add(fragment);
+        }
+
+        /// <summary>
+        /// Has the fragment make its view (under <paramref name="container"/>) and keeps it; a view made is
+        /// handed to <paramref name="place"/>, then to OnViewCreated. Returns the view, or null.
+        /// </summary>
+        private Android.Views.View InflateView(Fragment fragment, ViewGroup container, Action<Android.Views.View> place)
+        {
             var view = fragment.OnCreateView(fragment.PerformGetLayoutInflater(null), container, null);
             fragment.View = view;
-            if (view == null)
+            if (view != null)
             {
-                return;
+                place(view);
+                fragment.OnViewCreated(view, null);
             }
 
-            if (container != null)
-            {
-                container.AddView(view);
-            }
-
-            if (fragment.IsHidden)
-            {
-                view.Visibility = ViewStates.Gone;
-            }
-
-            fragment.OnViewCreated(view, null);
+            return view;
         }
     }
 
