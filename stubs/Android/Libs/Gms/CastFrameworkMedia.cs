@@ -632,6 +632,15 @@ namespace Android.Gms.Cast.Framework.Media.Widget
         }
 
         /// <summary>
+        /// The view goes: the controller leaves <see cref="CastReceiver.MiniControllers"/>.
+        /// </summary>
+        internal override void PerformDestroyView()
+        {
+            CastReceiver.MiniControllers.Remove(this);
+            base.PerformDestroyView();
+        }
+
+        /// <summary>
         /// Shows the controller with the title and subtitle of the media the receiver plays.
         /// </summary>
         internal void ShowMedia(MediaInfo media)
