@@ -65,11 +65,6 @@ namespace Android.App
         internal bool IsFinishRequested { get; private set; }
 
         /// <summary>
-        /// The result set for the caller.
-        /// </summary>
-        internal Result ResultCode { get; private set; } = Result.Canceled;
-
-        /// <summary>
         /// The view set as the activity's content, or null.
         /// </summary>
         internal View ContentView => _contentView;

@@ -74,7 +74,7 @@ namespace Android.App
                 {
                     if (receiver.Filters.Any(f => f.Actions.Contains(intent.Action)))
                     {
-                        Guard(() => ((BroadcastReceiver)Activator.CreateInstance(receiver.Type)).OnReceive(Application.Context, intent));
+                        RunGuarded(() => ((BroadcastReceiver)Activator.CreateInstance(receiver.Type)).OnReceive(Application.Context, intent));
                     }
                 }
             });
@@ -100,8 +100,11 @@ namespace Android.App
 
             if (outside != null)
             {
-                var target = _manifest.Resolve(outside) ?? throw new ActivityNotFoundException("No activity of the app takes " + Describe(outside));
-                Post(() => Launch(target, outside, null, -1));
+                if (!StartFromOutside(outside))
+                {
+                    throw new ActivityNotFoundException("No activity of the app takes " + Describe(outside));
+                }
+
                 RunPending();
                 return;
             }
@@ -190,7 +193,7 @@ namespace Android.App
         {
             if (_openDialogs.Count > 0)
             {
-                Guard(() => _openDialogs[_openDialogs.Count - 1].DispatchBackKey());
+                RunGuarded(() => _openDialogs[_openDialogs.Count - 1].DispatchBackKey());
                 return;
             }
 
@@ -202,11 +205,11 @@ namespace Android.App
 
             if (top.Activity == null)
             {
-                Guard(() => CloseOutside(top, Result.Canceled, null));
+                RunGuarded(() => Close(top, Result.Canceled, null));
                 return;
             }
 
-            Guard(() => top.Activity.OnBackPressed());
+            RunGuarded(() => top.Activity.OnBackPressed());
         }
 
         /// <summary>Delivers an intent as another app would, to the app's activity whose intent filter takes it; false when none does.</summary>
@@ -231,7 +234,7 @@ namespace Android.App
                 return false;
             }
 
-            Guard(() => CloseOutside(top, code, data));
+            RunGuarded(() => Close(top, code, data));
             return true;
         }
 
@@ -244,7 +247,7 @@ namespace Android.App
             {
                 if (current is Android.Support.V4.Widget.SwipeRefreshLayout layout)
                 {
-                    Guard(layout.Pull);
+                    RunGuarded(layout.Pull);
                     return true;
                 }
             }
@@ -426,11 +429,6 @@ namespace Android.App
             }
         }
 
-        private static void Guard(Action action)
-        {
-            RunGuarded(action);
-        }
-
         private static Screen Find(Activity activity)
         {
             return _stack.FirstOrDefault(s => s.Activity == activity);
@@ -491,13 +489,14 @@ namespace Android.App
             }
         }
 
-        private static void CloseOutside(Screen outside, Result code, Intent data)
+        /// <summary>Takes the screen on top off the stack, queues its result for the activity that started it, and resumes the new top.</summary>
+        private static void Close(Screen screen, Result code, Intent data)
         {
-            _stack.Remove(outside);
-            var caller = Find(outside.Caller);
-            if (caller != null && outside.RequestCode >= 0)
+            _stack.Remove(screen);
+            var caller = Find(screen.Caller);
+            if (caller != null && screen.RequestCode >= 0)
             {
-                caller.Results.Add((outside.RequestCode, code, data));
+                caller.Results.Add((screen.RequestCode, code, data));
             }
 
             var top = Top;
@@ -518,18 +517,7 @@ namespace Android.App
             if (screen == Top)
             {
                 Pause(screen);
-                _stack.Remove(screen);
-                var caller = Find(screen.Caller);
-                if (caller != null && screen.RequestCode >= 0)
-                {
-                    caller.Results.Add((screen.RequestCode, activity.ResultCode, null));
-                }
-
-                var next = Top;
-                if (next != null && next.Activity != null)
-                {
-                    Resume(next);
-                }
+                Close(screen, Result.Canceled, null);
             }
             else
             {
@@ -616,10 +604,7 @@ namespace Android.App
             Stop(screen);
             screen.State = LifeState.Destroyed;
             screen.Activity.PerformDestroy();
-            foreach (var dialog in _openDialogs.Where(d => d.Context == screen.Activity).ToList())
-            {
-                _openDialogs.Remove(dialog);
-            }
+            _openDialogs.RemoveAll(d => d.Context == screen.Activity);
         }
 
         private static void CreateOptionsMenu(Screen screen)

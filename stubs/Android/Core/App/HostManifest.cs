@@ -38,7 +38,8 @@ namespace Android.App
         {
             var root = XDocument.Load(path).Root;
             var package = (string)root.Attribute("package");
-            var types = app.GetTypes().Where(t => typeof(Activity).IsAssignableFrom(t) && !t.IsAbstract).ToList();
+            var appTypes = app.GetTypes();
+            var types = appTypes.Where(t => typeof(Activity).IsAssignableFrom(t) && !t.IsAbstract).ToList();
             var activities = new List<ActivityInfo>();
 
             foreach (var element in root.Descendants("activity"))
@@ -62,7 +63,7 @@ namespace Android.App
                 activities.Add(new ActivityInfo(name, type, (string)element.Attribute(AndroidNs + "noHistory") == "true", filters));
             }
 
-            var receiverTypes = app.GetTypes().Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) && !t.IsAbstract).ToList();
+            var receiverTypes = appTypes.Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) && !t.IsAbstract).ToList();
             var receivers = new List<(Type, List<IntentFilterInfo>)>();
             foreach (var element in root.Descendants("receiver"))
             {
