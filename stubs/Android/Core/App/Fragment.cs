@@ -24,21 +24,6 @@ namespace Android.App
         public Activity Activity { get; internal set; }
 
         /// <summary>
-        /// The fragment's arguments.
-        /// </summary>
-        public Bundle Arguments { get; set; }
-
-        /// <summary>
-        /// The tag the fragment was added with.
-        /// </summary>
-        public string Tag { get; internal set; }
-
-        /// <summary>
-        /// Whether the fragment is added to an activity.
-        /// </summary>
-        public bool IsAdded => Activity != null;
-
-        /// <summary>
         /// The fragment is being created.
         /// </summary>
         public virtual void OnCreate(Bundle savedInstanceState)
@@ -64,13 +49,6 @@ namespace Android.App
         /// The fragment comes to the foreground.
         /// </summary>
         public virtual void OnResume()
-        {
-        }
-
-        /// <summary>
-        /// Saves state before the fragment may be destroyed.
-        /// </summary>
-        public virtual void OnSaveInstanceState(Bundle outState)
         {
         }
 
@@ -111,11 +89,6 @@ namespace Android.App
         public Dialog Dialog { get; internal set; }
 
         /// <summary>
-        /// Whether back cancels the dialog.
-        /// </summary>
-        public bool Cancelable { get; set; } = true;
-
-        /// <summary>
         /// Creates the dialog.
         /// </summary>
         public virtual Dialog OnCreateDialog(Bundle savedInstanceState)
@@ -144,7 +117,7 @@ namespace Android.App
 
             _dismissed = true;
             Dialog?.Dismiss();
-            Manager?.BeginTransaction().Remove(this).Commit();
+            Activity?.FragmentManager.BeginTransaction().Remove(this).Commit();
         }
 
         /// <summary>
@@ -166,11 +139,6 @@ namespace Android.App
         }
 
         /// <summary>
-        /// The manager the fragment was added to.
-        /// </summary>
-        internal FragmentManager Manager { get; set; }
-
-        /// <summary>
         /// Makes the dialog, puts the fragment's view in it and shows it.
         /// </summary>
         internal override void PerformCreateView()
@@ -183,7 +151,7 @@ namespace Android.App
                 Dialog.SetContentView(view);
             }
 
-            Dialog.SetCancelable(Cancelable);
+            Dialog.SetCancelable(true);
             Dialog.CancelListener = this;
             Dialog.DismissListener = this;
             _viewDestroyed = false;
@@ -222,11 +190,6 @@ namespace Android.App
         internal Activity Activity { get; }
 
         /// <summary>
-        /// The added fragments.
-        /// </summary>
-        internal IList<Fragment> Fragments => _fragments;
-
-        /// <summary>
         /// Starts a set of changes.
         /// </summary>
         public FragmentTransaction BeginTransaction()
@@ -235,20 +198,9 @@ namespace Android.App
         }
 
         /// <summary>
-        /// The added fragment with the tag, or null.
-        /// </summary>
-        public Fragment FindFragmentByTag(string tag)
-        {
-            lock (_fragments)
-            {
-                return _fragments.Find(i => i.Tag == tag);
-            }
-        }
-
-        /// <summary>
         /// Adds the fragment and takes it through creation, its view, start and resume.
         /// </summary>
-        internal void Add(Fragment fragment, string tag)
+        internal void Add(Fragment fragment)
         {
             lock (_fragments)
             {
@@ -257,14 +209,8 @@ namespace Android.App
                     return;
                 }
 
-                fragment.Tag = tag;
                 fragment.Activity = Activity;
                 _fragments.Add(fragment);
-            }
-
-            if (fragment is DialogFragment dialogFragment)
-            {
-                dialogFragment.Manager = this;
             }
 
             fragment.OnCreate(null);
@@ -309,7 +255,7 @@ namespace Android.App
         /// </summary>
         public FragmentTransaction Add(Fragment fragment, string tag)
         {
-            _changes.Add(() => _manager.Add(fragment, tag));
+            _changes.Add(() => _manager.Add(fragment));
             return this;
         }
 
