@@ -1,5 +1,6 @@
 // Stands in for Mono.Android's Android.Content.Res: Resources, AssetManager, ColorStateList and TypedArray.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
@@ -19,6 +20,11 @@ namespace Android.Content.Res
         /// The resources of the stand-in app.
         /// </summary>
         internal static readonly Resources Device = new Resources();
+
+        private static readonly XNamespace AndroidNs = "http://schemas.android.com/apk/res/android";
+
+        /// <summary>The item ids of each drawable id's &lt;transition&gt; file, or null for a drawable that is not one.</summary>
+        private static readonly Dictionary<int, int[]> _transitionItems = new Dictionary<int, int[]>();
 
         private Resources()
         {
@@ -76,18 +82,12 @@ namespace Android.Content.Res
                 throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
             }
 
-            var file = ResourceTable.FindFile(id);
+            // A <transition> drawable cross-fades between its items.
+            var items = TransitionItems(id);
 
-            if (file != null && file.EndsWith(".xml", StringComparison.OrdinalIgnoreCase))
+            if (items != null)
             {
-                // A <transition> drawable cross-fades between its items.
-                var root = XDocument.Load(file).Root;
-                XNamespace android = "http://schemas.android.com/apk/res/android";
-
-                if (root?.Name.LocalName == "transition")
-                {
-                    return new TransitionDrawable(root.Elements("item").Select(item => GetDrawable(ResourceTable.Resolve((string)item.Attribute(android + "drawable")))).ToArray());
-                }
+                return new TransitionDrawable(items.Select(GetDrawable).ToArray());
             }
 
             return new ResourceDrawable(id);
@@ -143,6 +143,38 @@ namespace Android.Content.Res
             }
 
             return Unescape(value);
+        }
+
+        /// <summary>The item ids of the drawable's &lt;transition&gt; file, or null when it is not one; each file is read once.</summary>
+        private static int[] TransitionItems(int id)
+        {
+            lock (_transitionItems)
+            {
+                if (_transitionItems.TryGetValue(id, out var known))
+                {
+                    return known;
+                }
+            }
+
+            int[] items = null;
+            var file = ResourceTable.FindFile(id);
+
+            if (file != null && file.EndsWith(".xml", StringComparison.OrdinalIgnoreCase))
+            {
+                var root = XDocument.Load(file).Root;
+
+                if (root?.Name.LocalName == "transition")
+                {
+                    items = root.Elements("item").Select(item => ResourceTable.Resolve((string)item.Attribute(AndroidNs + "drawable"))).ToArray();
+                }
+            }
+
+            lock (_transitionItems)
+            {
+                _transitionItems[id] = items;
+            }
+
+            return items;
         }
 
         /// <summary>The text of the value resource <paramref name="id"/>, which must be of type <paramref name="type"/>.</summary>
