@@ -22,7 +22,6 @@ namespace Android.App
     /// </summary>
     public class Activity : ContextThemeWrapper
     {
-        private View _contentView;
         private FragmentManager _fragmentManager;
         private Window _window;
         private MenuInflater _menuInflater;
@@ -63,11 +62,6 @@ namespace Android.App
         /// Whether Finish has been called.
         /// </summary>
         internal bool IsFinishRequested { get; private set; }
-
-        /// <summary>
-        /// The view set as the activity's content, or null.
-        /// </summary>
-        internal View ContentView => _contentView;
 
         /// <summary>
         /// The frame of the window that holds the content (android.R.id.content).
@@ -188,7 +182,6 @@ namespace Android.App
             var parent = ContentParent;
             parent.RemoveAllViews();
             LayoutInflater.From(this).Inflate(layoutResID, parent, true);
-            _contentView = parent.GetChildAt(0);
         }
 
         /// <summary>
@@ -203,8 +196,6 @@ namespace Android.App
                 view.LayoutParameters ??= new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
                 parent.AddView(view);
             }
-
-            _contentView = view;
         }
 
         /// <summary>

@@ -10,7 +10,6 @@ namespace Android.App
     /// </summary>
     public class Dialog : Java.Lang.Object, IDialogInterface
     {
-        private View _contentView;
         private Window _window;
         private bool _hidden;
         private bool _canceled;
@@ -28,7 +27,6 @@ namespace Android.App
         public Dialog(Context context, int themeResId)
         {
             Context = context;
-            ThemeResId = themeResId;
         }
 
         /// <summary>
@@ -57,24 +55,9 @@ namespace Android.App
         public bool IsShowing { get; private set; }
 
         /// <summary>
-        /// The theme resource.
-        /// </summary>
-        internal int ThemeResId { get; }
-
-        /// <summary>
         /// Whether back cancels the dialog.
         /// </summary>
         internal bool Cancelable { get; private set; } = true;
-
-        /// <summary>
-        /// Whether a touch outside cancels the dialog.
-        /// </summary>
-        internal bool CanceledOnTouchOutside { get; private set; } = true;
-
-        /// <summary>
-        /// The content view, or null.
-        /// </summary>
-        internal View ContentView => _contentView;
 
         /// <summary>
         /// The dialog fragment that shows this dialog, or null.
@@ -112,7 +95,6 @@ namespace Android.App
         /// </summary>
         public void SetCanceledOnTouchOutside(bool cancel)
         {
-            CanceledOnTouchOutside = cancel;
         }
 
         /// <summary>
@@ -131,8 +113,6 @@ namespace Android.App
             {
                 decor.AddView(view);
             }
-
-            _contentView = view;
         }
 
         /// <summary>

@@ -32,9 +32,6 @@ namespace Android.App
         /// <summary>The app's activity nearest the top of the back stack (under any outside app), or null.</summary>
         public static Activity CurrentActivity => _stack.LastOrDefault(s => s.Activity != null)?.Activity;
 
-        /// <summary>The app's activities on the back stack, the bottom one first.</summary>
-        public static IReadOnlyList<Activity> BackStack => _stack.Where(s => s.Activity != null).Select(s => s.Activity).ToList();
-
         /// <summary>The intent of the other app that covers the app's activities, or null when the app is in front.</summary>
         public static Intent OutsideApp => _stack.Count > 0 && _stack[_stack.Count - 1].Activity == null ? _stack[_stack.Count - 1].Intent : null;
 

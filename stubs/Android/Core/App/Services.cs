@@ -99,35 +99,14 @@ namespace Android.App
         /// </summary>
         public NotificationChannel(string id, string name, NotificationImportance importance)
         {
-            Id = id;
-            Name = name;
-            Importance = importance;
         }
-
-        /// <summary>
-        /// The channel id.
-        /// </summary>
-        internal string Id { get; }
-
-        /// <summary>
-        /// The name shown to the user.
-        /// </summary>
-        internal string Name { get; }
-
-        /// <summary>
-        /// The importance.
-        /// </summary>
-        internal NotificationImportance Importance { get; }
     }
 
     /// <summary>
-    /// The notification service: keeps the posted notifications and the channels.
+    /// The notification service: each notification posted goes to the host's list.
     /// </summary>
     public class NotificationManager : Java.Lang.Object
     {
-        private readonly Dictionary<int, Notification> _posted = new Dictionary<int, Notification>();
-        private readonly Dictionary<string, NotificationChannel> _channels = new Dictionary<string, NotificationChannel>();
-
         internal NotificationManager()
         {
         }
@@ -137,11 +116,6 @@ namespace Android.App
         /// </summary>
         public void Notify(int id, Notification notification)
         {
-            lock (_posted)
-            {
-                _posted[id] = notification;
-            }
-
             Host.AddNotification(notification.Title + ": " + notification.Text);
         }
 
@@ -150,10 +124,6 @@ namespace Android.App
         /// </summary>
         public void Cancel(int id)
         {
-            lock (_posted)
-            {
-                _posted.Remove(id);
-            }
         }
 
         /// <summary>
@@ -161,24 +131,6 @@ namespace Android.App
         /// </summary>
         public void CreateNotificationChannel(NotificationChannel channel)
         {
-            lock (_channels)
-            {
-                _channels[channel.Id] = channel;
-            }
-        }
-
-        /// <summary>
-        /// The posted notifications by id.
-        /// </summary>
-        internal IReadOnlyDictionary<int, Notification> Posted
-        {
-            get
-            {
-                lock (_posted)
-                {
-                    return new Dictionary<int, Notification>(_posted);
-                }
-            }
         }
     }
 
@@ -187,32 +139,24 @@ namespace Android.App
     /// </summary>
     public sealed class PendingIntent : Java.Lang.Object
     {
-        private PendingIntent(Intent intent)
+        private PendingIntent()
         {
-            Intent = intent;
         }
-
-        /// <summary>
-        /// The intent to start.
-        /// </summary>
-        internal Intent Intent { get; }
 
         /// <summary>
         /// A pending intent that starts an activity.
         /// </summary>
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
         {
-            return new PendingIntent(intent);
+            return new PendingIntent();
         }
     }
 
     /// <summary>
-    /// The alarm service: keeps the alarms set (the stand-in does not fire them).
+    /// The alarm service (the stand-in neither keeps nor fires the alarms set).
     /// </summary>
     public class AlarmManager : Java.Lang.Object
     {
-        private readonly List<PendingIntent> _alarms = new List<PendingIntent>();
-
         internal AlarmManager()
         {
         }
@@ -222,10 +166,6 @@ namespace Android.App
         /// </summary>
         public void Set(AlarmType type, long triggerAtMillis, PendingIntent operation)
         {
-            lock (_alarms)
-            {
-                _alarms.Add(operation);
-            }
         }
     }
 

@@ -6,20 +6,14 @@ using Android.Views;
 namespace Android.Content
 {
     /// <summary>
-    /// Clipped data: a label and a text.
+    /// Clipped data: its text (the label is not kept).
     /// </summary>
     public class ClipData : Java.Lang.Object
     {
-        private ClipData(string label, string text)
+        private ClipData(string text)
         {
-            Label = label;
             Text = text;
         }
-
-        /// <summary>
-        /// The label shown to the user.
-        /// </summary>
-        internal string Label { get; }
 
         /// <summary>
         /// The clipped text.
@@ -31,7 +25,7 @@ namespace Android.Content
         /// </summary>
         public static ClipData NewPlainText(string label, string text)
         {
-            return new ClipData(label, text);
+            return new ClipData(text);
         }
 
         /// <summary>

@@ -52,9 +52,6 @@ namespace Android.Content.Res
         /// <summary>The app's resource folder (layout/, values/, drawable/, …) beside the program.</summary>
         public static string ResourcesDirectory => Path.Combine(AppContext.BaseDirectory, "Resources");
 
-        /// <summary>The app's assets folder beside the program.</summary>
-        public static string AssetsDirectory => Path.Combine(AppContext.BaseDirectory, "Assets");
-
         /// <summary>The app's manifest beside the program.</summary>
         public static string ManifestPath => Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml");
 
@@ -105,15 +102,6 @@ namespace Android.Content.Res
                         }
                     }
                 }
-            }
-        }
-
-        /// <summary>Adds a resource the app's class does not have (e.g. a view id of the stand-in's own windows).</summary>
-        public static void Add(int id, string name, string type)
-        {
-            lock (_lock)
-            {
-                AddEntry(id, name, type);
             }
         }
 

@@ -316,22 +316,12 @@ namespace Android.Content.Res
         {
         }
 
-        internal ColorStateList(Color color)
-        {
-            DefaultColor = color;
-        }
-
-        /// <summary>
-        /// The colour for the default state.
-        /// </summary>
-        internal Color DefaultColor { get; }
-
         /// <summary>
         /// A list with one colour for every state.
         /// </summary>
         public static ColorStateList ValueOf(Color color)
         {
-            return new ColorStateList(color);
+            return new ColorStateList();
         }
     }
 
