@@ -5,7 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Android.App;
+using Android.Content;
 using Android.Content.Res;
+using Android.Graphics.Drawables;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Webkit;
@@ -19,8 +21,10 @@ namespace Launcher
     /// </summary>
     internal static class Screen
     {
+        private static ClipData _printedClip;
+
         /// <summary>
-        /// Prints the screen and what happened since the last print (toasts, outside intents, crashes).
+        /// Prints the screen and what happened since the last print (toasts, a new clip, outside intents, crashes).
         /// </summary>
         public static void Print(TextWriter output)
         {
@@ -63,6 +67,13 @@ namespace Launcher
             foreach (var toast in toasts)
             {
                 output.WriteLine("toast: " + OneLine(toast));
+            }
+
+            var clip = ClipboardManager.Device.PrimaryClip;
+            if (clip != _printedClip)
+            {
+                _printedClip = clip;
+                output.WriteLine("clipboard: " + OneLine(clip?.ToString()));
             }
 
             lock (Host.Notifications)
@@ -277,6 +288,10 @@ namespace Launcher
             if (view.BackgroundResource != 0)
             {
                 line.Append(" background=").Append(ResourceTable.GetName(view.BackgroundResource));
+            }
+            else if (view.Background is BitmapDrawable)
+            {
+                line.Append(" background=bitmap");
             }
 
             if (view is ProgressBar { ProgressDrawable: ResourceDrawable drawable })

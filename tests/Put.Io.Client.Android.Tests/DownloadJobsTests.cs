@@ -73,6 +73,7 @@ namespace Put.Io.Client.Android.Tests
 
             screen = phone.Send("tap btnCopyAllDownloadLinksToClipboard");
             Assert.Contains("toast: The download links were copied to the clipboard successfully !", screen);
+            Assert.Contains("clipboard: " + link + "\n", screen);
         }
 
         [Fact]

@@ -42,7 +42,12 @@ namespace Android.Content
     /// </summary>
     public class ClipboardManager : Java.Lang.Object
     {
-        internal ClipboardManager()
+        /// <summary>
+        /// The device's one clipboard.
+        /// </summary>
+        internal static readonly ClipboardManager Device = new ClipboardManager();
+
+        private ClipboardManager()
         {
         }
 

@@ -21,6 +21,7 @@ namespace Android.Views
         private ViewGroup.LayoutParams _layoutParameters;
         private Animations.Animation _animation;
         private int _backgroundResource;
+        private Drawable _background;
         private int[] _padding = new int[4];
         private float _x;
         private float _y;
@@ -100,8 +101,20 @@ namespace Android.Views
             }
         }
 
-        /// <summary>The background drawable, or null.</summary>
-        public Drawable Background { get; set; }
+        /// <summary>The background drawable, or null; setting it replaces a background resource.</summary>
+        public Drawable Background
+        {
+            get
+            {
+                return _background;
+            }
+
+            set
+            {
+                _background = value;
+                _backgroundResource = 0;
+            }
+        }
 
         /// <summary>Width after the last layout, in pixels.</summary>
         public int Width { get; protected set; }
