@@ -72,7 +72,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
                     // Sends only this file's id. A null Id is written as an empty value.
                     string postData = string.Format("{{\"user_file_ids\":\"{0}\",\"exclude_ids\":\"\",\"cursor\":null}}", Id);
 
-                    var results = Utilities.Utilities.DoPost(url, postData, PostType.Json);
+                    var results = Utilities.Utilities.DoPost(url, postData, PostType.Json, false, true);
                     if ((int)results.ConnectionObject.ResponseCode == 200 && results.ActionStatus)
                     {
                         var root = JObject.Parse(results.DataRead);

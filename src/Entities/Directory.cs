@@ -548,7 +548,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
         }
 
         /// <summary>
-        /// The folder name goes into the form body unchanged. On success the new folder is added to
+        /// The folder name goes into the form body form-encoded. On success the new folder is added to
         /// this folder's list and size.
         /// </summary>
         public void CreateDirectory(IRequestIdContainer requestIdContainer, string name)
@@ -565,10 +565,10 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
             {
                 Utilities.Utilities.LogEntityAttemptedNetworkOperation(GetType());
 
-                var postData = $"parent_id={Id}&name={name}";
+                var postData = $"parent_id={Id}&name={WebUtility.UrlEncode(name)}";
                 var url = "https://api.put.io/v2/files/create-folder?oauth_token=" + Utilities.Utilities.GetUserToken(null);
 
-                var apiResult = url.DoPost(postData, PostType.FormUrlEncoded, true, false);
+                var apiResult = url.DoPost(postData, PostType.FormUrlEncoded, false, false);
 
                 if (!apiResult.ActionStatus)
                 {

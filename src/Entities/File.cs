@@ -410,7 +410,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
         var httpActionResult = Utilities.Utilities.DoPost (url,
           data,
           PostType.FormUrlEncoded,
-          true,
+          false,
           false);
 
         if (!httpActionResult.ActionStatus)

@@ -282,8 +282,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
                 {
                     string sUrl = "https://api.put.io/v2/friends/" + Name + "/unfriend?oauth_token=" + Utilities.GetUserToken();
 
-                    // Unfriending is sent with the OPTIONS method rather than POST.
-                    HttpActionResult result = Utilities.DoOptions(sUrl, null);
+                    HttpActionResult result = Utilities.DoPost(sUrl, null, PostType.FormUrlEncoded);
 
                     if (!result.ActionStatus)
                     {

@@ -382,11 +382,10 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
             {
                 try
                 {
-                    // magnetUrl is placed into the form body as given. directory must not be null,
-                    // otherwise the catch reports Failed.
-                    var postStr = $"url={magnetUrl}&save_parent_id={directory.Id}";
+                    // directory must not be null, otherwise the catch reports Failed.
+                    var postStr = $"url={Uri.EscapeDataString(magnetUrl)}&save_parent_id={directory.Id}";
                     var completeUri = $@"https://api.put.io/v2/transfers/add?oauth_token=" + Utilities.Utilities.GetUserToken();
-                    var httpActionResult = Utilities.Utilities.DoPost(completeUri, postStr, PostType.FormUrlEncoded);
+                    var httpActionResult = Utilities.Utilities.DoPost(completeUri, postStr, PostType.FormUrlEncoded, false, false);
                     if (!httpActionResult.ActionStatus)
                     {
                         OnTransferAddedEventHandler?.Invoke(null, directory, Utilities.Utilities.GetActionStatus(httpActionResult.ConnectionObject), (long)rId);

@@ -268,9 +268,9 @@ namespace StandIn.Api
 
             Post("/v2/files/create-folder", (c, u, body) =>
             {
-                var text = Uri.UnescapeDataString(body);
-                var name = Tail(text, "name");
-                var parent = long.TryParse(Form(text, false).GetValueOrDefault("parent_id"), out var pid) ? state.Live(u, pid) : null;
+                var form = Form(body);
+                var name = form.GetValueOrDefault("name");
+                var parent = long.TryParse(form.GetValueOrDefault("parent_id"), out var pid) ? state.Live(u, pid) : null;
                 if (parent?.IsFolder != true)
                 {
                     return NotFound();
@@ -281,7 +281,7 @@ namespace StandIn.Api
 
             Post("/v2/files/rename", (c, u, body) =>
             {
-                var form = Form(body, true);
+                var form = Form(body);
                 var n = long.TryParse(form.GetValueOrDefault("file_id"), out var id) && id != 0 ? state.Live(u, id) : null;
                 var name = form.GetValueOrDefault("name");
                 if (n == null)
@@ -301,7 +301,7 @@ namespace StandIn.Api
 
             Post("/v2/files/delete", (c, u, body) =>
             {
-                var nodes = Files(u, Form(body, true).GetValueOrDefault("file_ids"));
+                var nodes = Files(u, Form(body).GetValueOrDefault("file_ids"));
                 if (nodes == null)
                 {
                     return NotFound();
@@ -321,7 +321,7 @@ namespace StandIn.Api
 
             Post("/v2/files/move", (c, u, body) =>
             {
-                var form = Form(body, true);
+                var form = Form(body);
                 var target = long.TryParse(form.GetValueOrDefault("parent_id"), out var pid) ? state.Live(u, pid) : null;
                 var nodes = Files(u, form.GetValueOrDefault("file_ids"));
                 if (target?.IsFolder != true || nodes == null)
@@ -454,7 +454,7 @@ namespace StandIn.Api
                     return NotFound();
                 }
 
-                if (!double.TryParse(Form(body, true).GetValueOrDefault("time"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var time) || time < 0)
+                if (!double.TryParse(Form(body).GetValueOrDefault("time"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var time) || time < 0)
                 {
                     return Error(400, "BadRequest", "time must be a number of seconds.");
                 }
@@ -465,7 +465,7 @@ namespace StandIn.Api
 
             Post("/v2/files/watch-status", (c, u, body) =>
             {
-                var form = Form(body, true);
+                var form = Form(body);
                 var nodes = Files(u, form.GetValueOrDefault("file_ids"));
                 if (nodes == null)
                 {
@@ -477,36 +477,30 @@ namespace StandIn.Api
                 return Ok();
             });
 
-            // The app sends this one without a token: the archive's owner is the user.
-            app.MapPost("/v2/files/extract", async (HttpContext c) =>
+            Post("/v2/files/extract", (c, u, body) =>
             {
-                var body = await new StreamReader(c.Request.Body, Encoding.UTF8).ReadToEndAsync();
                 JsonObject request;
                 try
                 {
-                    request = JsonNode.Parse(Uri.UnescapeDataString(body)).AsObject();
+                    request = JsonNode.Parse(body).AsObject();
                 }
                 catch (System.Text.Json.JsonException)
                 {
                     return Error(400, "BadRequest", "The body is not JSON.");
                 }
 
-                lock (state)
+                var archives = Ids(request["user_file_ids"]?.ToString()).Select(id => state.Live(u, id)).ToList();
+                if (archives.Count == 0 || archives.Any(n => n == null || State.TypeOf(n.Name, n.IsFolder) != "ARCHIVE"))
                 {
-                    state.Advance();
-                    var archives = Ids(request["user_file_ids"]?.ToString()).Select(id => state.Nodes.FirstOrDefault(n => n.Id == id)).ToList();
-                    if (archives.Count == 0 || archives.Any(n => n == null || state.InTrash(n) || State.TypeOf(n.Name, n.IsFolder) != "ARCHIVE"))
-                    {
-                        return NotFound();
-                    }
-
-                    foreach (var archive in archives)
-                    {
-                        state.Extractions.Add(new Extraction { Id = state.NextId(), Owner = archive.Owner, FileId = archive.Id, Name = archive.Name, Due = State.Now.AddSeconds(state.ExtractSeconds) });
-                    }
-
-                    return Ok(("extractions", state.Extractions.Where(e => e.Owner == archives[0].Owner).Select(ExtractionJson).ToList()));
+                    return NotFound();
                 }
+
+                foreach (var archive in archives)
+                {
+                    state.Extractions.Add(new Extraction { Id = state.NextId(), Owner = u.Id, FileId = archive.Id, Name = archive.Name, Due = State.Now.AddSeconds(state.ExtractSeconds) });
+                }
+
+                return Ok(("extractions", state.Extractions.Where(e => e.Owner == u.Id).Select(ExtractionJson).ToList()));
             });
 
             Get("/v2/files/extract", (c, u) => Ok(("extractions", state.Extractions.Where(e => e.Owner == u.Id).Select(ExtractionJson).ToList())));
@@ -526,7 +520,7 @@ namespace StandIn.Api
 
             Post("/v2/zips/create", (c, u, body) =>
             {
-                var nodes = Files(u, Form(body, true).GetValueOrDefault("file_ids"));
+                var nodes = Files(u, Form(body).GetValueOrDefault("file_ids"));
                 if (nodes == null)
                 {
                     return NotFound();
@@ -567,7 +561,7 @@ namespace StandIn.Api
 
             Post("/v2/files/share", (c, u, body) =>
             {
-                var form = Form(body, false);
+                var form = Form(body);
                 var nodes = Files(u, form.GetValueOrDefault("file_ids"));
                 var friends = (form.GetValueOrDefault("friends") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                 friends = friends.Contains("everyone") ? u.Friends.ToArray() : friends;
@@ -596,7 +590,7 @@ namespace StandIn.Api
                     return NotFound();
                 }
 
-                var shares = (Form(body, true).GetValueOrDefault("shares") ?? "everyone").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+                var shares = (Form(body).GetValueOrDefault("shares") ?? "everyone").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                 if (shares.Contains("everyone"))
                 {
                     n.SharedWith.Clear();
@@ -612,7 +606,7 @@ namespace StandIn.Api
             Post("/v2/files/{id:long}/share_public", (c, u, body) =>
             {
                 var n = FileOf(c, u);
-                var mail = Form(body, false).GetValueOrDefault("receiver_mail") ?? "";
+                var mail = Form(body).GetValueOrDefault("receiver_mail") ?? "";
                 if (n == null || n.IsFolder)
                 {
                     return NotFound();
@@ -661,7 +655,7 @@ namespace StandIn.Api
 
             Post("/v2/trash/restore", (c, u, body) =>
             {
-                var nodes = Trashed(state, u, Form(body, true).GetValueOrDefault("file_ids"));
+                var nodes = Trashed(state, u, Form(body).GetValueOrDefault("file_ids"));
                 if (nodes == null)
                 {
                     return NotFound();
@@ -678,7 +672,7 @@ namespace StandIn.Api
 
             Post("/v2/trash/delete", (c, u, body) =>
             {
-                var nodes = Trashed(state, u, Form(body, true).GetValueOrDefault("file_ids"));
+                var nodes = Trashed(state, u, Form(body).GetValueOrDefault("file_ids"));
                 if (nodes == null)
                 {
                     return NotFound();
@@ -705,12 +699,9 @@ namespace StandIn.Api
 
             Post("/v2/transfers/add", (c, u, body) =>
             {
-                // The body is escaped as a whole, so '&' inside a magnet link arrives as it is: the URL runs up to the
-                // last "&save_parent_id=".
-                var text = Uri.UnescapeDataString(body);
-                var cut = text.LastIndexOf("&save_parent_id=", StringComparison.Ordinal);
-                var url = text.StartsWith("url=", StringComparison.Ordinal) ? text.Substring(4, (cut < 0 ? text.Length : cut) - 4) : null;
-                var parent = cut < 0 ? state.Live(u, 0) : long.TryParse(text.Substring(cut + 16), out var pid) ? state.Live(u, pid) : null;
+                var form = Form(body);
+                var url = form.GetValueOrDefault("url");
+                var parent = long.TryParse(form.GetValueOrDefault("save_parent_id") ?? "0", out var pid) ? state.Live(u, pid) : null;
                 var name = url == null ? null : TransferName(url);
                 if (name == null)
                 {
@@ -728,7 +719,7 @@ namespace StandIn.Api
 
             Post("/v2/transfers/cancel", (c, u, body) =>
             {
-                var ids = Ids(Form(body, true).GetValueOrDefault("transfer_ids"));
+                var ids = Ids(Form(body).GetValueOrDefault("transfer_ids"));
                 state.Transfers.RemoveAll(t => t.Owner == u.Id && ids.Contains(t.Id));
                 return Ok();
             });
@@ -741,7 +732,7 @@ namespace StandIn.Api
 
             Post("/v2/transfers/retry", (c, u, body) =>
             {
-                var ids = Ids(Form(body, true).GetValueOrDefault("transfer_ids"));
+                var ids = Ids(Form(body).GetValueOrDefault("transfer_ids"));
                 var transfers = state.Transfers.Where(t => t.Owner == u.Id && ids.Contains(t.Id)).ToList();
                 if (transfers.Count == 0)
                 {
@@ -765,7 +756,7 @@ namespace StandIn.Api
 
             Post("/v2/friends/user-search", (c, u, body) =>
             {
-                var name = Tail(Uri.UnescapeDataString(body), "name")?.Trim() ?? "";
+                var name = Form(body).GetValueOrDefault("name")?.Trim() ?? "";
                 return Ok(("users", state.Users
                     .Where(o => o != u && !u.Friends.Contains(o.Name) && name.Length > 0 && o.Name.Contains(name, StringComparison.OrdinalIgnoreCase))
                     .Select(o => { var json = UserJson(o, Base(c)); json["invited"] = u.Outgoing.Contains(o.Name); return json; }).ToList()));
@@ -814,8 +805,7 @@ namespace StandIn.Api
                 return Ok();
             }));
 
-            // The app sends unfriend as GET (its OPTIONS helper switches to GET); POST and OPTIONS are taken too.
-            app.MapMethods("/v2/friends/{name}/unfriend", new[] { "GET", "POST", "OPTIONS" }, (HttpContext c) => Api(c, u => Friendship(c, u, (me, other) =>
+            Post("/v2/friends/{name}/unfriend", (c, u, body) => Friendship(c, u, (me, other) =>
             {
                 if (!me.Friends.Remove(other.Name))
                 {
@@ -829,7 +819,7 @@ namespace StandIn.Api
                 }
 
                 return Ok();
-            })));
+            }));
 
             // ---- the other hosts: media details, the app store's page, images
 
@@ -896,30 +886,17 @@ namespace StandIn.Api
             return nodes.Count == 0 || nodes.Contains(null) ? null : nodes;
         }
 
-        /// <summary>A form body's fields; <paramref name="escaped"/> undoes the app's escaping of the whole body first.</summary>
-        private static Dictionary<string, string> Form(string body, bool escaped)
+        /// <summary>A form body's fields (application/x-www-form-urlencoded): each name and value decoded once.</summary>
+        private static Dictionary<string, string> Form(string body)
         {
             var fields = new Dictionary<string, string>(StringComparer.Ordinal);
-            foreach (var pair in (escaped ? Uri.UnescapeDataString(body ?? "") : body ?? "").Split('&', StringSplitOptions.RemoveEmptyEntries))
+            foreach (var pair in (body ?? "").Split('&', StringSplitOptions.RemoveEmptyEntries))
             {
                 var at = pair.IndexOf('=');
                 fields[WebUtility.UrlDecode(at < 0 ? pair : pair[..at])] = at < 0 ? "" : WebUtility.UrlDecode(pair[(at + 1)..]);
             }
 
             return fields;
-        }
-
-        /// <summary>Everything after <c>key=</c> (the last field of a body whose value may hold '&amp;' or '='), or null.</summary>
-        private static string Tail(string text, string key)
-        {
-            var prefix = key + "=";
-            if (text.StartsWith(prefix, StringComparison.Ordinal))
-            {
-                return text[prefix.Length..];
-            }
-
-            var at = text.IndexOf("&" + prefix, StringComparison.Ordinal);
-            return at < 0 ? null : text[(at + prefix.Length + 1)..];
         }
 
         private static IEnumerable<Node> Sort(IEnumerable<Node> nodes, string sort, State state) => sort switch

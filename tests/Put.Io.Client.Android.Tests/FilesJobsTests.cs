@@ -30,7 +30,7 @@ namespace Put.Io.Client.Android.Tests
             Assert.Contains("lblViewTitle TextView \"Your Files\"", screen);
             Assert.DoesNotContain("imgBackButton", screen);
 
-            phone.Post("files/create-folder", "parent_id=0&name=From the web");
+            phone.Post("files/create-folder", "parent_id=0&name=From+the+web");
             Assert.Contains("optionName TextView \"From the web\"", phone.Send("pull recyclerViewFiles"));
         }
 
@@ -111,10 +111,10 @@ namespace Put.Io.Client.Android.Tests
             phone.SignIn();
             phone.Send("tap fabMain");
             Assert.Contains("lblMessage TextView \"Enter the folder name\"", phone.Send("tap Create Folder"));
-            phone.Send("type txtInput Holiday");
+            phone.Send("type txtInput R&D + C++");
 
-            Assert.Contains("optionName TextView \"Holiday\"", phone.Send("tap btnOk"));
-            Assert.Contains("Holiday", ServerNames(phone, 0));
+            Assert.Contains("optionName TextView \"R&D + C++\"", phone.Send("tap btnOk"));
+            Assert.Contains("R&D + C++", ServerNames(phone, 0));
         }
 
         [Fact]
@@ -151,10 +151,10 @@ namespace Put.Io.Client.Android.Tests
 
             Tap(phone, "row recyclerViewFiles", "hello.txt");
             phone.Send("longtap lbl_title");
-            phone.Send("type txtInput greeting.txt");
-            Assert.Contains("lbl_title TextView \"greeting.txt\"", phone.Send("tap btnOk"));
-            Assert.Contains("optionName TextView \"greeting.txt\"", phone.Send("back"));
-            Assert.Contains("greeting.txt", ServerNames(phone, 0));
+            phone.Send("type txtInput Papers & Forms");
+            Assert.Contains("lbl_title TextView \"Papers & Forms\"", phone.Send("tap btnOk"));
+            Assert.Contains("optionName TextView \"Papers & Forms\"", phone.Send("back"));
+            Assert.Contains("Papers & Forms", ServerNames(phone, 0));
         }
 
         [Fact]

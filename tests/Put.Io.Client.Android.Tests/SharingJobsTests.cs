@@ -128,7 +128,7 @@ namespace Put.Io.Client.Android.Tests
         public void SharingWithoutFriendsOrPastThePublicShareLimitIsRefused()
         {
             using var phone = new LauncherSession();
-            phone.Get("friends/demo/unfriend", token: "tomas-token-51c0d2");
+            phone.Post("friends/demo/unfriend", token: "tomas-token-51c0d2");
             for (var i = 0; i < 9; i++)
             {
                 phone.Post("files/21/share_public", $"sender_name=a&sender_message=b&receiver_mail=p{i}@mail.example");

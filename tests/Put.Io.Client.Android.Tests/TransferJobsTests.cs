@@ -14,7 +14,7 @@ namespace Put.Io.Client.Android.Tests
     /// </summary>
     public class TransferJobsTests
     {
-        private const string Magnet = "magnet:?xt=urn:btih:c9e15763f722f23e98a29decdfae341b98d53056&dn=Cosmos+Laundromat";
+        private const string Magnet = "magnet:?xt=urn:btih:c9e15763f722f23e98a29decdfae341b98d53056&dn=Cosmos+Laundromat&tr=udp%3A%2F%2Ftracker.example%3A6969";
         private const string Torrent = "d8:announce23:udp://tracker.example:804:infod6:lengthi4096e4:name20:Elephants Dream.webm12:piece lengthi16384eee";
 
         [Fact]
@@ -38,6 +38,7 @@ namespace Put.Io.Client.Android.Tests
 
             var transfer = Transfers(phone)["transfers"].AsArray()[1];
             Assert.Equal("Cosmos Laundromat", (string)transfer["name"]);
+            Assert.Equal(Magnet, (string)transfer["source"]);
             Assert.Equal(20, (int)transfer["save_parent_id"]);
         }
 
