@@ -362,7 +362,7 @@ namespace StandIn.Api
 
                     return Ok(("transfer", TransferJson(AddTransfer(u, torrentName, fileName, "TORRENT", parent.Id))));
                 });
-            });
+            }).WithMetadata(new Microsoft.AspNetCore.Mvc.DisableRequestSizeLimitAttribute());
 
             foreach (var path in new[] { "download", "stream" })
             {

@@ -12,6 +12,7 @@ namespace Put.Io.Client.Android.Tests
     {
         private const string Drawer = "row lstDrawerOptions ";
         private const string UpdatePrompt = "visit the PlayStore";
+        private const string TrashOff = "Please enable the 'Move deleted files to trash' option";
 
         [Fact]
         public void StorageBarTogglesToTheUserAndSettingsShowTheAccount()
@@ -166,6 +167,7 @@ namespace Put.Io.Client.Android.Tests
         public void MoviesAndTvShowsScansTheVideosIntoTitlesThatOpenTheirVideos()
         {
             using var phone = new LauncherSession();
+            phone.Post("account/settings", "{\"trash_enabled\":false}");
             OpenLibrary(phone);
             var screen = phone.Until("MediaListItemTitle TextView \"Sintel\"", 30);
             Assert.Contains("MediaListItemSubtitle TextView \"Movie (2008)\"", screen);
@@ -175,14 +177,24 @@ namespace Put.Io.Client.Android.Tests
             screen = phone.Send("row spinnerSortBy 1");
             Assert.True(screen.IndexOf("\"Sintel\"", StringComparison.Ordinal) < screen.IndexOf("\"Big Buck Bunny\"", StringComparison.Ordinal));
 
+            // Trash is off: the drawer's Trash is refused on these screens, and Sharing opens.
+            Assert.Contains(TrashOff, phone.Send(Drawer + "5"));
+            Assert.Contains("MediaListItemTitle", phone.Send("tap OKAY"));
+
             screen = phone.Send("row recyclerView " + LauncherSession.Row(screen, "MediaListItemTitle", "Big Buck Bunny"));
             Assert.Contains("TxtTitle TextView \"Big Buck Bunny\"", screen);
             Assert.Contains("optionName TextView \"Big Buck Bunny (2008).mkv\"", screen);
+            Assert.Contains(TrashOff, phone.Send(Drawer + "5"));
+            Assert.Contains("TxtTitle TextView \"Big Buck Bunny\"", phone.Send("tap OKAY"));
 
             Assert.Contains("intent: action=android.intent.action.VIEW data=https://www.imdb.com/title/tt", phone.Send("tap ImgOpenInBrowser"));
             phone.Send("back");
 
             Assert.Contains("lblTitle TextView \"Big Buck Bunny (2008).mkv\"", phone.Send("row LstFileItems 0"));
+            phone.Send("back");
+            screen = phone.Send(Drawer + "4");
+            Assert.Contains("\"Your Friends\"", screen);
+            Assert.DoesNotContain(TrashOff, screen);
         }
 
         [Fact]

@@ -42,13 +42,19 @@ namespace Put.Io.Client.Android.Tests
             _server = ApiServer.Build(new[] { "--urls", "http://127.0.0.1:0" }.Concat(serverArguments).ToArray());
             _server.Use(async (context, next) =>
             {
-                if (Network.IsSet || !context.Request.Path.StartsWithSegments("/content"))
+                if (context.Request.Path == Failing)
+                {
+                    context.Response.StatusCode = 503;
+                    return;
+                }
+
+                if (Network.IsSet || !(context.Request.Path.StartsWithSegments("/content") || context.Request.Path.StartsWithSegments("/v2/files/upload")))
                 {
                     await next();
                     return;
                 }
 
-                // A slow network: the first half of the file arrives, the rest once the network is set again.
+                // A slow network: the first half of the file (or of the upload's answer) arrives, the rest once the network is set again.
                 var body = context.Response.Body;
                 using var whole = new MemoryStream();
                 context.Response.Body = whole;
@@ -80,8 +86,11 @@ namespace Put.Io.Client.Android.Tests
             }
         }
 
-        /// <summary>While reset, the server holds back the second half of each file's content.</summary>
+        /// <summary>While reset, the server holds back the second half of each file's content and of each upload's answer.</summary>
         public ManualResetEventSlim Network { get; } = new ManualResetEventSlim(true);
+
+        /// <summary>A path (e.g. "/v2/trash/empty") that the server fails with 503 Service Unavailable while it is set.</summary>
+        public string Failing { get; set; }
 
         /// <summary>The device folder, kept across starts of the launcher.</summary>
         public string Device { get; }

@@ -226,23 +226,39 @@ namespace Put.Io.Client.Android.Tests
             Store(phone, "holiday-notes.txt", content);
             phone.SignIn();
             phone.SendUntil("row recyclerViewFiles 1", "lblViewTitle TextView \"Movies\"");
-
-            phone.Send("tap fabMain");
-            var screen = phone.SendUntil("tap Upload File", "lblLocalFolderBrowserDialogTitle TextView \"Select a File\"");
-            screen = phone.SendUntil($"row lstLocalFolderBrowserDialogFolderList {LauncherSession.Row(screen, "fileName", "Download")} expandButton", "\"holiday-notes.txt\"");
-            phone.Send($"row lstLocalFolderBrowserDialogFolderList {LauncherSession.Row(screen, "fileName", "holiday-notes.txt")}");
-            screen = phone.SendUntil("tap btnLocalFolderBrowserDialogOk", "toast: We added the file to the upload queue.");
+            Upload(phone, "holiday-notes.txt");
 
             var listing = phone.Get("files/list?parent_id=20");
             var id = Regex.Match(listing, "\"id\":(\\d+),\"name\":\"holiday-notes.txt\"").Groups[1].Value;
             Assert.NotEmpty(id);
             Assert.Contains($"\"size\":{content.Length}", listing);
 
-            screen = phone.SendUntil("row lstDrawerOptions 2", "TextViewUploadName TextView \"holiday-notes.txt\"");
+            var screen = phone.SendUntil("row lstDrawerOptions 2", "TextViewUploadName TextView \"holiday-notes.txt\"");
             Assert.Contains("| Successfully Uploaded\"", screen);
             Assert.Contains("ProgressBarUploadProgress ProgressBar progress=100", screen);
             screen = phone.SendUntil("row recyclerViewFiles 0 ButtonGoToFile", "lbl_title TextView \"holiday-notes.txt\"");
             Assert.Contains($"lbl_keyValue TextView \"{id}\"", screen);
+
+            // Cancelled while the server's answer is on its way: the file is already stored, and Yes removes it.
+            Store(phone, "late-notes.txt", content);
+            phone.Network.Reset();
+            phone.Send("back");
+            Upload(phone, "late-notes.txt");
+            Assert.Contains("the uploaded file from Put.io", CancelAfterItWasSent(phone, "late-notes.txt"));
+            phone.Send("tap Yes");
+            phone.Until(s => !s.Contains("Deleting Files"));
+            Assert.DoesNotContain("late-notes.txt", phone.Get("files/list?parent_id=20"));
+
+            // A .torrent becomes a transfer: Yes cancels it.
+            Store(phone, "late.torrent", Torrent);
+            phone.Network.Reset();
+            phone.Send("row lstDrawerOptions 0");
+            Upload(phone, "late.torrent");
+            Assert.Contains("the uploaded transfer from Put.io", CancelAfterItWasSent(phone, "late.torrent"));
+            Assert.Equal(2, Transfers(phone)["transfers"].AsArray().Count);
+            phone.Send("tap Yes");
+            phone.Until(s => !s.Contains("Deleting Files"));
+            Assert.Single(Transfers(phone)["transfers"].AsArray());
         }
 
         [Fact]
@@ -256,13 +272,9 @@ namespace Put.Io.Client.Android.Tests
             // The folder goes away elsewhere (the website) while the phone still shows it.
             phone.Post("files/delete", "file_ids=30");
 
-            phone.Send("tap fabMain");
-            var screen = phone.SendUntil("tap Upload File", "Select a File");
-            screen = phone.SendUntil($"row lstLocalFolderBrowserDialogFolderList {LauncherSession.Row(screen, "fileName", "Download")} expandButton", "\"notes.txt\"");
-            phone.Send($"row lstLocalFolderBrowserDialogFolderList {LauncherSession.Row(screen, "fileName", "notes.txt")}");
-            phone.SendUntil("tap btnLocalFolderBrowserDialogOk", "toast: We added the file to the upload queue.");
+            Upload(phone, "notes.txt");
 
-            screen = phone.SendUntil("row lstDrawerOptions 2", "TextViewUploadName TextView \"notes.txt\"");
+            var screen = phone.SendUntil("row lstDrawerOptions 2", "TextViewUploadName TextView \"notes.txt\"");
             Assert.Contains("| Upload Failed\"", screen);
             Assert.DoesNotContain("ButtonGoToFile", screen);
 
@@ -270,6 +282,32 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("tap fabMain");
             phone.SendUntil("tap Clean All Uploads", "You sure, you want to clean all the uploads ?");
             phone.SendUntil("tap Yes", "lblEmptyStatus TextView \"No uploads whatsoever!\"");
+        }
+
+        /// <summary>Uploads the Download folder's file <paramref name="name"/> into the open folder.</summary>
+        private static void Upload(LauncherSession phone, string name)
+        {
+            phone.Send("tap fabMain");
+            var screen = phone.SendUntil("tap Upload File", "lblLocalFolderBrowserDialogTitle TextView \"Select a File\"");
+            screen = phone.SendUntil($"row lstLocalFolderBrowserDialogFolderList {LauncherSession.Row(screen, "fileName", "Download")} expandButton", $"\"{name}\"");
+            phone.Send($"row lstLocalFolderBrowserDialogFolderList {LauncherSession.Row(screen, "fileName", name)}");
+            phone.SendUntil("tap btnLocalFolderBrowserDialogOk", "toast: We added the file to the upload queue.");
+        }
+
+        /// <summary>
+        /// Cancels the upload <paramref name="name"/> in the Uploads list while the network holds its answer back, then
+        /// lets the answer through; returns the screen that asks whether to remove what was already uploaded.
+        /// </summary>
+        private static string CancelAfterItWasSent(LauncherSession phone, string name)
+        {
+            var screen = phone.SendUntil("row lstDrawerOptions 2", $"TextViewUploadName TextView \"{name}\"");
+            phone.Send($"longrow recyclerViewFiles {LauncherSession.Row(screen, "TextViewUploadName", name)}");
+            phone.Send("tap fabMain");
+            phone.Send("tap Remove Upload");
+            phone.SendUntil("tap Yes", "The uploads you requested are queued for cancellation.");
+            phone.Send("tap OKAY");
+            phone.Network.Set();
+            return phone.Until("Would you like us to remove this file ?");
         }
 
         /// <summary>Puts a file into the phone's Download folder; returns its path.</summary>

@@ -94,7 +94,13 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("tap fabMain");
             phone.Send("tap Delete Files");
             phone.Send("tap OKAY");
-            phone.WaitFor("toast: There was an issue and we were not able to restore the files you selected.");
+            phone.WaitFor("toast: There was an issue and we were not able to delete the files you selected.");
+
+            phone.Failing = "/v2/trash/empty";
+            phone.Send("tap fabMain");
+            phone.Send("tap Empty Trash");
+            phone.Send("tap OKAY");
+            phone.WaitFor("toast: There was an issue and we were not able to empty the trash.");
         }
 
         [Fact]

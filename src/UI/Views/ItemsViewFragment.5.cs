@@ -440,13 +440,13 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         {
             Activity?.RunOnUiThread(() =>
             {
-                if (_currentViewType != PutIoViewType.Transfers)
-                    return;
-
                 // The dialog is only dismissed for removals this fragment requested. The id is
                 // consumed here and then reused for the refresh request.
                 if (_requestIdTransfers.RemoveIfExists(requestId))
                     HideLoadingDialog();
+
+                if (_currentViewType != PutIoViewType.Transfers)
+                    return;
 
                 if (actionStatus == RemoteActionStatus.Success)
                 {
@@ -630,6 +630,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                     _confirmDialog.SetButton1Text("No");
                     _confirmDialog.SetButton2Text("Yes");
 
+                    _removeCancelledUpload = () => sender.DeleteFiles(_requestIdFiles, new[] { uploadedFileOnRemote });
                     _confirmDialog.Show(Activity.SupportFragmentManager, "RemoveCancelledFile");
                 }
             });
@@ -657,6 +658,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 					_confirmDialog.SetButton1Text("No");
                     _confirmDialog.SetButton2Text("Yes");
 
+                    _removeCancelledUpload = () => Transfer.Remove(_requestIdTransfers, new[] { uploadedFileOnRemote }, sender);
                     _confirmDialog.Show(Activity.SupportFragmentManager, "RemoveCancelledFile");
                 }
             });

@@ -149,7 +149,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                 else
                 {
                     Utilities.Utilities.ShowToast(Context,
-                        "There was an issue and we were not able to restore the files you selected.", ToastLength.Long);
+                        "There was an issue and we were not able to delete the files you selected.", ToastLength.Long);
                 }
             });
         }
@@ -169,7 +169,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                 else
                 {
                     Utilities.Utilities.ShowToast(Context,
-                        "There was an issue and we were not able to restore the files you selected.", ToastLength.Long);
+                        "There was an issue and we were not able to empty the trash.", ToastLength.Long);
                 }
             });
         }

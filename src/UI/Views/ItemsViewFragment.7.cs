@@ -183,6 +183,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             else if (dialog.Tag == "RemoveCancelledFile")
             {
                 ShowLoadingDialog("Deleting Files", "Please wait while we delete the file...");
+                _removeCancelledUpload?.Invoke();
             }
             else if (dialog.Tag == "ConfirmRemoveSelectedTrash")
             {

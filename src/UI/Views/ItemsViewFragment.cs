@@ -69,6 +69,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         private LoadingDialog _loadingDialog;
         private InputDialog _fileNameInputDialog;
         private ConfirmDialog _confirmDialog;
+        private Action _removeCancelledUpload;
         private InformDialog _informDialog;
         private MultiOptionDialog _multiOptionDialog;
         private ItemInformationDialog _itemInformationDialog;

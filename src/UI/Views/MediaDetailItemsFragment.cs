@@ -1069,12 +1069,12 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
 
         /// <summary>
-        /// Option 4 is blocked unless the account has trash enabled; an unknown account setting
+        /// The Trash option is blocked unless the account has trash enabled; an unknown account setting
         /// counts as disabled. Returning true marks the selection as handled.
         /// </summary>
         public override bool OnDrawerItemSelected(ListView lstDrawer, int optionSelected)
         {
-            if (optionSelected == 4)
+            if (optionSelected == (int)PutIoViewType.Trash)
             {
                 var trashSetting = (bool?) Entities.Account.AccountDetails?.AccountSettingDetails?.TrashEnabled;
                 if (trashSetting != true)

@@ -287,7 +287,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
         public override bool OnDrawerItemSelected(ListView lstDrawer, int optionSelected)
         {
-            if (optionSelected == 4)
+            if (optionSelected == (int)PutIoViewType.Trash)
             {
                 bool? trashEnabled = Entities.Account.AccountDetails?.AccountSettingDetails?.TrashEnabled;
                 if (!trashEnabled.GetValueOrDefault())

@@ -96,7 +96,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         /// <summary>
         /// Drawer option index checked in OnDrawerItemSelected.
         /// </summary>
-        private const int DeletedFilesOption = 4;
+        private const int DeletedFilesOption = (int)PutIoViewType.Trash;
 
         private TabLayout _tabLayout;
 
