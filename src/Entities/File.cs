@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Web;
 using Android.Graphics;
 using Android.Media;
@@ -269,6 +270,9 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
     public static event FileSharedPubliclyEventHandler OnFileSharedPublicly;
     public static event FileSharedEventHandler OnFileShared;
 
+    // The last position post, which a details reload waits for so that its reply is not older.
+    private static Task _positionUpdate = Task.CompletedTask;
+
     /// <summary>
     /// The numeric values do not follow declaration order; Date comes first at 0. Code that casts
     /// these to int relies on the listed numbers.
@@ -522,6 +526,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
         try
         {
           string content = null;
+          _positionUpdate.Wait ();
           urlConnection.Connect ();
           using (var streamReader = new System.IO.StreamReader (urlConnection.InputStream)) content = streamReader.ReadToEnd ();
           urlConnection.Disconnect ();
@@ -884,8 +889,8 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
     {
       Utilities.Utilities.LogEntityUpdateOperation (GetType ());
 
-      // This call raises no event and ignores the POST result. The state value 0 is unused.
-      ThreadPool.QueueUserWorkItem (rId =>
+      // This call raises no event and ignores the POST result.
+      _positionUpdate = Task.Run (() =>
       {
         Utilities.Utilities.LogEntityAttemptedNetworkOperation (GetType ());
         // The position is sent as an int, and the fractional part is dropped: 125.9 is sent as
@@ -895,7 +900,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
                                  Id) + Utilities.Utilities.GetUserToken ();
 
         Utilities.Utilities.DoPost (url, data, PostType.FormUrlEncoded, true, false);
-      }, 0);
+      });
     }
 
     /// <summary>

@@ -139,9 +139,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
         {
             bool result = false;
             // Reflection copies every public read-write property; MediaFiles and PosterImage are
-            // fields, snapshotted and reassigned afterwards so they keep the values from before
-            // the copy.
-            var mediaFilesList = MediaFiles.ToArray();
+            // fields it does not touch, so videos a scan thread adds meanwhile stay.
             var previousPoster = PosterImage;
 
             foreach (var propertyInfo in GetType().GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)
@@ -156,7 +154,6 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
                 }
             }
 
-            MediaFiles = new List<Video>(mediaFilesList);
             PosterImage = previousPoster;
 
             return result;

@@ -95,12 +95,16 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
                 {
                     while (_logMessageQueue.TryDequeue(out var request))
                     {
-                        // Only message requests are handled here; start and stop requests are
-                        // taken off the queue and do nothing.
                         switch (request)
                         {
                             case MessageRequest messageRequest:
                                 OnLogMessageReceived(messageRequest.Message);
+                                break;
+                            case LogStartRequest _:
+                                OnLogStartRequested();
+                                break;
+                            case LogStopRequest _:
+                                OnLogStopRequested();
                                 break;
                         }
                     }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Put.Io.Client.Android.Tests
@@ -130,10 +131,6 @@ namespace Put.Io.Client.Android.Tests
 
             phone.Send("tap dialogInformDialog_btnOk");
             phone.Send("tap swEnableLogging");
-
-            // The log file opens with the first line logged, such as moving between screens.
-            phone.Send(Drawer + "0");
-            phone.Send(Drawer + "7");
             var screen = phone.Send("tap btnUploadLog");
             Assert.Contains("android.intent.extra.SUBJECT=[Feedback][Log]", screen);
             Assert.Contains("android.intent.extra.STREAM=content://putio.client.android.fileProvider/", screen);
@@ -165,6 +162,17 @@ namespace Put.Io.Client.Android.Tests
         [Fact]
         public void MoviesAndTvShowsScansTheVideosIntoTitlesThatOpenTheirVideos()
         {
+            // The first scan of a new phone lists every episode of a series, though its threads record the series'
+            // details at the same time (three phones, as that race is not won every time).
+            var episodes = string.Concat(Enumerable.Range(1, 8).Select(n => $"{{ \"id\": {50 + n}, \"parent\": 20, \"name\": \"Harbour Lights S01E0{n}.mkv\", \"bytes\": 2048 }},"));
+            for (var run = 0; run < 3; run++)
+            {
+                using var series = LauncherSession.WithSeed(seed => seed.Replace("{ \"id\": 23,", episodes + "{ \"id\": 23,"));
+                OpenLibrary(series);
+                var list = series.Until("MediaListItemTitle TextView \"Harbour Lights\"", 30);
+                Assert.Contains("LstFileItems StatefulRecyclerView rows=8", series.Send("row recyclerView " + LauncherSession.Row(list, "MediaListItemTitle", "Harbour Lights")));
+            }
+
             using var phone = new LauncherSession();
             OpenLibrary(phone);
             var screen = phone.Until("MediaListItemTitle TextView \"Sintel\"", 30);
@@ -201,6 +209,10 @@ namespace Put.Io.Client.Android.Tests
             screen = phone.Send("back");
             Assert.Contains("recentsList StatefulRecyclerView rows=1", screen);
             Assert.Contains("MediaListItemSubtitle TextView \"Big Buck Bunny (2008).mkv\"", screen);
+
+            // Still there after the app starts again.
+            phone.Start();
+            Assert.Contains("recentsList StatefulRecyclerView rows=1", phone.Send(Drawer + "6"));
 
             Assert.Contains("lblTitle TextView \"Big Buck Bunny (2008).mkv\"", phone.Send("row recentsList 0"));
             phone.Send("back");

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -42,6 +43,12 @@ namespace Put.Io.Client.Android.Tests
             _server = ApiServer.Build(new[] { "--urls", "http://127.0.0.1:0" }.Concat(serverArguments).ToArray());
             _server.Use(async (context, next) =>
             {
+                Requests.Enqueue(context.Request.Method + " " + context.Request.Path);
+                if (Slow != null && context.Request.Path.Value.EndsWith(Slow, StringComparison.Ordinal))
+                {
+                    await Task.Delay(500);
+                }
+
                 if (Network.IsSet || !context.Request.Path.StartsWithSegments("/content"))
                 {
                     await next();
@@ -82,6 +89,12 @@ namespace Put.Io.Client.Android.Tests
 
         /// <summary>While reset, the server holds back the second half of each file's content.</summary>
         public ManualResetEventSlim Network { get; } = new ManualResetEventSlim(true);
+
+        /// <summary>The end of a path whose requests the server answers half a second late (a slow network for them).</summary>
+        public string Slow { get; set; }
+
+        /// <summary>The requests the server has had, in order, as "METHOD /path".</summary>
+        public ConcurrentQueue<string> Requests { get; } = new ConcurrentQueue<string>();
 
         /// <summary>The device folder, kept across starts of the launcher.</summary>
         public string Device { get; }

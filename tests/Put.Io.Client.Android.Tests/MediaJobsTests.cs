@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using Xunit;
@@ -27,11 +28,14 @@ namespace Put.Io.Client.Android.Tests
             Assert.Contains($"subs=[https://api.put.io/v2/files/21/subtitles/22?oauth_token={LauncherSession.Token}]", screen);
             Assert.Contains("subs.name=[Big Buck Bunny (2008).srt]", screen);
 
+            // Played again at once, while the place is still on its way to the server.
+            phone.Slow = "/start-from/set";
             phone.Send($"result ok https://api.put.io/v2/files/21/stream?oauth_token={LauncherSession.Token} position=95000 duration=600000");
+            phone.Send("tap loadingButton_actionButton");
+            Assert.Contains("position=95000", phone.WaitFor("intent: "));
             WaitForServer(phone, "files/21", "\"start_from\":95,");
 
-            // The next start of the app reads the place from the server (in this run the screen's own refresh on
-            // resume may race the store and bring back the old one).
+            // The next start of the app reads the place from the server.
             phone.Start();
             phone.Send("player com.mxtech.videoplayer.ad");
             OpenVideo(phone, "Big Buck Bunny (2008).mkv");
@@ -127,6 +131,12 @@ namespace Put.Io.Client.Android.Tests
             phone.WaitFor("toast: Please wait a while. Your file is still been converted to Mp4.");
             phone.Until("progress=100 drawable=round_view_success", 30);
             Assert.Contains("\"status\":\"COMPLETED\"", phone.Get("files/21/mp4"));
+
+            // Once converted, the status is not asked again.
+            phone.Send("wait 1");
+            var polls = phone.Requests.Count(r => r == "GET /v2/files/21/mp4");
+            phone.Send("wait 11");
+            Assert.Equal(polls, phone.Requests.Count(r => r == "GET /v2/files/21/mp4"));
 
             phone.Send("tap loadingButton_actionButton");
             phone.Send("tap OKAY");

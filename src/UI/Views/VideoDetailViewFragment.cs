@@ -1053,7 +1053,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                         _prgMp4ConversionProgress.ProgressDrawable = VersionIndependantUtils.GetDrawable(Context, Resource.Drawable.round_view_warning);
                     }
 
-                    if (conversionStatus.ProgressStatus != VideoConversion.Status.NotAvailable && conversionStatus.ProgressStatus == VideoConversion.Status.Completed)
+                    if (conversionStatus.ProgressStatus != VideoConversion.Status.NotAvailable && conversionStatus.ProgressStatus != VideoConversion.Status.Completed)
                     {
                         _timer.Start();
                     }

@@ -231,9 +231,8 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches
 
                 if (filesInMediaDetailsVersion != packageInfo.VersionName)
                 {
-                    // Counted before the drop; if the table does not exist yet, this throws and
-                    // the whole method is skipped.
-                    dropped = connection.ExecuteScalar<int>("SELECT COUNT(*) FROM MediaFilesWithinMediaDetailsRecord") > 0;
+                    // Counted before the drop; a table that does not exist yet counts as empty.
+                    dropped = connection.GetTableInfo("MediaFilesWithinMediaDetailsRecord").Count > 0 && connection.ExecuteScalar<int>("SELECT COUNT(*) FROM MediaFilesWithinMediaDetailsRecord") > 0;
                     connection.DropTable<MediaFilesWithinMediaDetailsRecord>();
                 }
 

@@ -177,7 +177,8 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches {
 				// happens on a change.
 				OnMediaDetailUpdated?.Invoke(this, item);
 			} else {
-				item = _mediaDetailsCache.AddOrUpdate(itemId, item, (key, oldValue) => item);
+				// One recorded meanwhile by another scan thread is kept, with the videos added to it.
+				item = _mediaDetailsCache.GetOrAdd(itemId, item);
 				RecordNewMediaTypeEntry(item.Type);
 				OnMediaDetailAdded?.Invoke(this, item);
 			}
