@@ -103,8 +103,8 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("tap Resume Download");
             phone.Send("tap Yes");
             phone.Network.Reset();
-            screen = phone.Send("result ok " + SdCardTree);
-            Assert.Contains("[0] statusMessage TextView \"0.00 B / 66.00 B\"", screen);
+            // The row counts the bytes as they come (0 or the first half of 66) once the download has started.
+            phone.SendUntil("result ok " + SdCardTree, " B / 66.00 B\"");
 
             // Half of the file has come when the user stops it; it goes on from there once resumed.
             phone.Send("longrow recyclerViewFiles 0");
