@@ -69,7 +69,7 @@ namespace Launcher
                 output.WriteLine("toast: " + OneLine(toast));
             }
 
-            var clip = ClipboardManager.Device.PrimaryClip;
+            var clip = (Application.Context?.GetSystemService(Context.ClipboardService) as ClipboardManager)?.PrimaryClip;
             if (clip != _printedClip)
             {
                 _printedClip = clip;

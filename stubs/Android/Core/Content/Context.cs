@@ -183,7 +183,7 @@ namespace Android.Content
                 case AlarmService:
                     return new Android.App.AlarmManager();
                 case ClipboardService:
-                    return ClipboardManager.Device;
+                    return new ClipboardManager();
                 case ConnectivityService:
                     return new Android.Net.ConnectivityManager();
                 case DownloadService:

@@ -42,12 +42,7 @@ namespace Android.Content
     /// </summary>
     public class ClipboardManager : Java.Lang.Object
     {
-        /// <summary>
-        /// The device's one clipboard.
-        /// </summary>
-        internal static readonly ClipboardManager Device = new ClipboardManager();
-
-        private ClipboardManager()
+        internal ClipboardManager()
         {
         }
 
