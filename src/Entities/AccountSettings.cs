@@ -218,9 +218,9 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 			System.Threading.ThreadPool.QueueUserWorkItem(rId =>
 			{
 				Utilities.Utilities.LogEntityAttemptedNetworkOperation(GetType());
-				// The body is built from this instance's current field values at the time the work
-				// item runs.
-				var postBody = Serialize("sort_by");
+				// The body is built from a temporary instance carrying the requested sort order, so
+				// this instance keeps its current value until the server answers.
+				var postBody = new AccountSettings { SortFilesBy = sortType }.Serialize("sort_by");
 				var url = "https://api.put.io/v2/account/settings?oauth_token=" + Utilities.Utilities.GetUserToken(null);
 				var actionResult = Utilities.Utilities.DoPost(url, postBody, PostType.Json, true, false);
 
@@ -236,8 +236,20 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 					return;
 				}
 
-				var jsonObj = JObject.Parse(actionResult.DataRead);
-				var status = jsonObj.Value<string>("status").Trim().ToLower() == "ok";
+				bool status;
+				try
+				{
+					var jsonObj = JObject.Parse(actionResult.DataRead);
+					status = jsonObj.Value<string>("status").Trim().ToLower() == "ok";
+				}
+				catch (Exception e)
+				{
+					Utilities.Utilities.LogEntityFailedNetworkOperation(GetType(), e);
+					OnAccountSettingsSaved?.Invoke(this,
+						RemoteActionStatus.Failed,
+						(long) rId);
+					return;
+				}
 
 				if (status)
 				{
@@ -273,7 +285,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 			System.Threading.ThreadPool.QueueUserWorkItem(rId =>
 			{
 				Utilities.Utilities.LogEntityAttemptedNetworkOperation(GetType());
-				var postBody = Serialize("transfer_sort_by");
+				var postBody = new AccountSettings { SortTransfersBy = sortType }.Serialize("transfer_sort_by");
 				var url = "https://api.put.io/v2/account/settings?oauth_token=" + Utilities.Utilities.GetUserToken(null);
 				var actionResult = Utilities.Utilities.DoPost(url, postBody, PostType.Json, true, false);
 
@@ -287,8 +299,20 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 					return;
 				}
 
-				var jsonObj = JObject.Parse(actionResult.DataRead);
-				var status = jsonObj.Value<string>("status").Trim().ToLower() == "ok";
+				bool status;
+				try
+				{
+					var jsonObj = JObject.Parse(actionResult.DataRead);
+					status = jsonObj.Value<string>("status").Trim().ToLower() == "ok";
+				}
+				catch (Exception e)
+				{
+					Utilities.Utilities.LogEntityFailedNetworkOperation(GetType(), e);
+					OnAccountSettingsSaved?.Invoke(this,
+						RemoteActionStatus.Failed,
+						(long) rId);
+					return;
+				}
 
 				if (status)
 				{
