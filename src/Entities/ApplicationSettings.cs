@@ -141,11 +141,20 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
         public static ApplicationSettings GetInstance()
         {
             string hashValue = Put.Io.Client.Android.Code.Classes.Utilities.Utilities.GetUserTokenHash(null);
-            // A null result from the database, whether the row is missing or the load failed,
-            // falls through to building fresh defaults.
-            if ((_instance ?? (_instance = GetSettingsFromDatabase(hashValue))) != null)
+            // A null result from the database, meaning the row is missing, falls through to
+            // building fresh defaults. When the row can't be read, the defaults are used this
+            // once and neither kept nor saved over it.
+            var loadFailed = false;
+            try
             {
-                return _instance;
+                if ((_instance ?? (_instance = GetSettingsFromDatabase(hashValue))) != null)
+                {
+                    return _instance;
+                }
+            }
+            catch (Exception)
+            {
+                loadFailed = true;
             }
 
             // These defaults must stay in step with the per-field fallbacks in
@@ -174,6 +183,13 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
                 ChromecastSkipDuration = (int)SkipDuration.Second10
             };
 
+            if (loadFailed)
+            {
+                var defaults = _instance;
+                _instance = null;
+                return defaults;
+            }
+
             // Writes the new defaults straight away so the next launch finds a row and does not
             // rebuild it.
             _instance.Update();
@@ -184,7 +200,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
         /// <summary>
         /// Loads one user's row and fills in defaults for columns that are NULL, meaning they were
         /// added by a later schema after the row was written. The changed row is saved once at the
-        /// end. Returns null when there is no row or when any step throws.
+        /// end. Returns null when there is no row; errors are passed on to the caller.
         /// </summary>
         private static ApplicationSettings GetSettingsFromDatabase(string username)
         {
@@ -335,11 +351,12 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
             }
             catch (Exception ex)
             {
+                connectionWrapper?.Release();
+                throw;
             }
 
-            // The wrapper is released here without a null check, so a failure inside GetConnection
-            // leads to an exception at this point.
-            connectionWrapper.Release();
+            // Releases the wrapper after a successful load.
+            connectionWrapper?.Release();
             return preference;
         }
 
