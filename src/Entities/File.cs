@@ -391,6 +391,18 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
       return hasStateChanged;
     }
 
+    private static bool IsStatusOk (string body)
+    {
+      try
+      {
+        return JObject.Parse (body).GetValue ("status").Value<string> ().Trim ().ToLower () == "ok";
+      }
+      catch (Exception)
+      {
+        return false;
+      }
+    }
+
     public void Rename (IRequestIdContainer requestIdContainer, string name)
     {
       if (requestIdContainer == null) return;
@@ -430,10 +442,8 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
           return;
         }
 
-        var response = JObject.Parse (httpActionResult.DataRead);
-        // Throws when the body has no status field. Nothing here catches that exception inside the
-        // work item.
-        var status = response.GetValue ("status").Value<string> ().Trim ().ToLower () == "ok";
+        // A body that is not JSON or has no status field counts as a failed rename.
+        var status = IsStatusOk (httpActionResult.DataRead);
 
         if (status)
         {
@@ -484,7 +494,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
         // is parsed only when the POST succeeded, because && stops early.
         var actionStatus =
           result.ActionStatus &&
-          (JObject.Parse (result.DataRead).GetValue ("status").Value<string> ().Trim ().ToLower () == "ok");
+          IsStatusOk (result.DataRead);
 
         // The cache entry is removed whatever the server answered. When Id is null, the key
         // long.MaxValue is used.
