@@ -60,8 +60,8 @@ namespace Put.Io.Client.Android.Code.Classes.Entities.Helpers
                 ? GetFieldsInformation(_entityType).Select(i => i.Value).ToList() :
                 fieldNames.Select(i => GetFieldInformation(_entityType, i)).Where(i => i != null).ToList();
 
-            // The JSON is built by string concatenation, so string values are written as they
-            // stand, without escaping quotes or backslashes.
+            // The JSON is built by string concatenation; string values are escaped with
+            // JsonConvert.ToString.
             var jsonObj = "";
 
             // Assigns the open-bracket.
@@ -120,7 +120,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities.Helpers
                             var oValue = ConvertValueToString(o, type, attributes);
 
                             // Checks if this is a number and produces a value based on whether the value is a number or not.
-                            invocationString += string.Format(isNumber ? "{0}" : "\"{0}\"", oValue) +
+                            invocationString += (isNumber ? oValue : JsonConvert.ToString(oValue)) +
                                 // Appends a comma to separate the values assigned.
                                 (index < arrInvocation.Length - 1 ? ", " : "");
                         }
@@ -163,7 +163,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities.Helpers
                         // Assigns a string version of the invocation with support for date time conversion.
                         var invocationObj = ConvertValueToString(invocation, type, attributes);
 
-                        invocationString += string.Format(isNumber ? "{0}" : "\"{0}\"", invocationObj);
+                        invocationString += isNumber ? invocationObj : JsonConvert.ToString(invocationObj);
                     }
                     else
                     {
