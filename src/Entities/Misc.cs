@@ -270,16 +270,27 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 
 				                             }
 
-				                             var jsonObject =
-					                             JObject.Parse(httpActionResult.DataRead);
-
+				                             JObject jsonObject;
+				                             bool status;
 				                             // The status check ignores case and surrounding
-				                             // whitespace. A missing "status" field throws here,
-				                             // inside the thread-pool work item.
-				                             bool status =
-					                             (jsonObject.GetValue("status").Value<string>()
-						                             .Trim()
-						                             .ToLower() == "ok");
+				                             // whitespace. A body without a readable "status"
+				                             // field is reported through the callback.
+				                             try
+				                             {
+					                             jsonObject =
+						                             JObject.Parse(httpActionResult.DataRead);
+					                             status =
+						                             (jsonObject.GetValue("status").Value<string>()
+							                             .Trim()
+							                             .ToLower() == "ok");
+				                             }
+				                             catch (Exception)
+				                             {
+					                             OnSharedFileUnshared?.Invoke(this,
+						                             Utilities.Utilities.GetActionStatus(
+							                             httpActionResult.ConnectionObject), (long)rId);
+					                             return;
+				                             }
 
 				                             if (status)
 				                             {
