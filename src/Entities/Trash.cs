@@ -61,8 +61,9 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 
             // Create the empty trash list to protect to get called again and again.
             // Because of the thread creation problem here.
+            List<DeletedFile> placeholder = null;
             if (_listOfTrashFiles == null)
-                _listOfTrashFiles = new List<DeletedFile>();
+                _listOfTrashFiles = placeholder = new List<DeletedFile>();
 
             // The request id is passed as state so the reply carries the id handed out above.
             ThreadPool.QueueUserWorkItem(rId =>
@@ -73,26 +74,37 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 
 				if (!result.ActionStatus)
 				{
+					Interlocked.CompareExchange(ref _listOfTrashFiles, null, placeholder);
 					OnTrashListReceived?.Invoke(null, Utilities.Utilities.GetActionStatus(result.ConnectionObject, false), (long) rId);
 					return;
 				}
 
-				var jsonObject = JObject.Parse(result.DataRead);
-				// Only a "status" of "ok", ignoring case and spaces, counts as success; a missing
-				// status field throws.
-				var jsonStatus = jsonObject.GetValue("status").Value<string>().Trim().ToLower() == "ok";
-
-				if (jsonStatus)
+				try
 				{
-					JToken[] fileObjects = jsonObject.GetValue("files").ToArray();
-					var fileList = fileObjects.Select(i => new DeletedFile(i.Value<JObject>())).ToList();
-					// Replaces the cache with the new list, so earlier references keep the old
-					// contents.
-					_listOfTrashFiles = fileList;
-					OnTrashListReceived?.Invoke(fileList, RemoteActionStatus.Success, (long) rId);
+					var jsonObject = JObject.Parse(result.DataRead);
+					// Only a "status" of "ok", ignoring case and spaces, counts as success; a missing
+					// status field throws.
+					var jsonStatus = jsonObject.GetValue("status").Value<string>().Trim().ToLower() == "ok";
+
+					if (jsonStatus)
+					{
+						JToken[] fileObjects = jsonObject.GetValue("files").ToArray();
+						var fileList = fileObjects.Select(i => new DeletedFile(i.Value<JObject>())).ToList();
+						// Replaces the cache with the new list, so earlier references keep the old
+						// contents.
+						_listOfTrashFiles = fileList;
+						OnTrashListReceived?.Invoke(fileList, RemoteActionStatus.Success, (long) rId);
+						return;
+					}
+				}
+				catch (Exception)
+				{
+					Interlocked.CompareExchange(ref _listOfTrashFiles, null, placeholder);
+					OnTrashListReceived?.Invoke(null, RemoteActionStatus.Failed, (long) rId);
 					return;
 				}
 
+				Interlocked.CompareExchange(ref _listOfTrashFiles, null, placeholder);
 				OnTrashListReceived?.Invoke(null, Utilities.Utilities.GetActionStatus(result.ConnectionObject, false), (long) rId);
 
 			}, requestId);

@@ -79,6 +79,12 @@ namespace Put.Io.Client.Android.Tests
         {
             using var phone = new LauncherSession();
             phone.SignIn();
+            // The first load fails; opening the Trash again loads the list, not an empty trash.
+            phone.Failing = "/v2/trash/list";
+            phone.Send("row lstDrawerOptions 5");
+            phone.WaitFor("toast: Something happened while we were trying to fetch your trash files.");
+            phone.Failing = null;
+            phone.Send("row lstDrawerOptions 0");
             phone.Send("row lstDrawerOptions 5");
             phone.WaitFor("old draft.txt");
 
