@@ -315,7 +315,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
             var requestId = Utilities.Utilities.GetNextRequestId();
             requestIdContainer.SetRequestId(requestId);
 
-            var shouldLoadSubtitles = _listOfSubtitles == null || !_listOfSubtitles.Any() || !forceReload;
+            var shouldLoadSubtitles = _listOfSubtitles == null || !_listOfSubtitles.Any() || forceReload;
 
             if (!shouldLoadSubtitles)
             {
@@ -327,7 +327,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
             {
                 var actionStatus = RemoteActionStatus.Success;
 
-                if ((_listOfSubtitles == null || !_listOfSubtitles.Any()))
+                if (forceReload || (_listOfSubtitles == null || !_listOfSubtitles.Any()))
                     actionStatus = GetSubtitlesSync().ActionStatus;
 
                 OnSubtitleDetailsReceived?.Invoke(this, _listOfSubtitles, _defaultSubtitle, actionStatus, (long) rId);
