@@ -616,8 +616,8 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Activities
             _txtMagnetUrl.Visibility = ViewStates.Visible;
             
             _txtMagnetUrl.Text = data.Trim();
-            // The untrimmed text is parsed, while the text box shows the trimmed text.
-            _urlData = global::Android.Net.Uri.Parse(data);
+            // The trimmed text is parsed, the same text the text box shows.
+            _urlData = global::Android.Net.Uri.Parse(data.Trim());
         }
         
         // Dismiss can throw when the dialog is not attached or the state has already been saved.
