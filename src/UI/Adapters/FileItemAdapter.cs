@@ -74,7 +74,32 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 
 			_usesTabletLayout = Utilities.Utilities.ShouldUseTabletLayout();
 
-			ImageCache.GetInstance().OnImageDownloaded += FileItemAdapter_OnImageDownloaded;
+			_recyclerView.ViewAttachedToWindow += (sender, args) =>
+			{
+				if (_recyclerView.GetAdapter() == this)
+					SubscribeToImageCache();
+			};
+			_recyclerView.ViewDetachedFromWindow += (sender, args) =>
+				ImageCache.GetInstance().OnImageDownloaded -= FileItemAdapter_OnImageDownloaded;
+		}
+
+		public override void OnAttachedToRecyclerView(RecyclerView recyclerView)
+		{
+			base.OnAttachedToRecyclerView(recyclerView);
+			SubscribeToImageCache();
+		}
+
+		public override void OnDetachedFromRecyclerView(RecyclerView recyclerView)
+		{
+			ImageCache.GetInstance().OnImageDownloaded -= FileItemAdapter_OnImageDownloaded;
+			base.OnDetachedFromRecyclerView(recyclerView);
+		}
+
+		private void SubscribeToImageCache()
+		{
+			var cache = ImageCache.GetInstance();
+			cache.OnImageDownloaded -= FileItemAdapter_OnImageDownloaded;
+			cache.OnImageDownloaded += FileItemAdapter_OnImageDownloaded;
 		}
 
 		private void FileItemAdapter_OnImageDownloaded(string imageLocation, Bitmap imageObj, object context)

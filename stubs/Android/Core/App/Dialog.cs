@@ -137,6 +137,7 @@ namespace Android.App
                 _hidden = false;
                 _canceled = false;
                 Host.AddDialog(this);
+                Window.DecorView.DispatchWindowAttachment(true);
                 Host.Post(() => ShowEvent?.Invoke(this, EventArgs.Empty));
             });
         }
@@ -156,6 +157,7 @@ namespace Android.App
                 IsShowing = false;
                 _hidden = false;
                 Host.RemoveDialog(this);
+                Window.DecorView.DispatchWindowAttachment(false);
                 var listener = DismissListener;
                 if (listener != null)
                 {

@@ -589,6 +589,10 @@ namespace Android.App
             screen.State = LifeState.Resumed;
             screen.Activity.PerformResume();
             screen.Activity.PerformPostResume();
+            if (!screen.Activity.Window.DecorView.IsAttachedToWindow)
+            {
+                screen.Activity.Window.DecorView.DispatchWindowAttachment(true);
+            }
         }
 
         private static void Destroy(Screen screen)
@@ -601,6 +605,7 @@ namespace Android.App
             Stop(screen);
             screen.State = LifeState.Destroyed;
             screen.Activity.PerformDestroy();
+            screen.Activity.Window.DecorView.DispatchWindowAttachment(false);
             _openDialogs.RemoveAll(d => d.Context == screen.Activity);
         }
 

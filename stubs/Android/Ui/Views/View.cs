@@ -56,6 +56,12 @@ namespace Android.Views
         /// <summary>Raised when the view is attached to a window.</summary>
         public event EventHandler ViewAttachedToWindow;
 
+        /// <summary>Raised when the view is detached from its window.</summary>
+        public event EventHandler ViewDetachedFromWindow;
+
+        /// <summary>Whether the view is in a shown window (an activity's after its first resume, or a shown dialog's).</summary>
+        public bool IsAttachedToWindow { get; private set; }
+
         /// <summary>The context the view runs in.</summary>
         public Context Context { get; }
 
@@ -82,6 +88,32 @@ namespace Android.Views
 
         /// <summary>Vertical scale factor.</summary>
         public float ScaleY { get; set; } = 1f;
+
+        /// <summary>The view has been attached to a window.</summary>
+        protected virtual void OnAttachedToWindow()
+        {
+        }
+
+        /// <summary>The view has been detached from its window.</summary>
+        protected virtual void OnDetachedFromWindow()
+        {
+        }
+
+        /// <summary>Attaches the view to its window or detaches it, telling it and its listeners.</summary>
+        internal virtual void DispatchWindowAttachment(bool attached)
+        {
+            IsAttachedToWindow = attached;
+            if (attached)
+            {
+                OnAttachedToWindow();
+                ViewAttachedToWindow?.Invoke(this, EventArgs.Empty);
+            }
+            else
+            {
+                OnDetachedFromWindow();
+                ViewDetachedFromWindow?.Invoke(this, EventArgs.Empty);
+            }
+        }
 
         /// <summary>The parent that holds this view, or null.</summary>
         public IViewParent Parent { get; internal set; }

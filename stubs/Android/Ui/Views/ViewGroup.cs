@@ -72,6 +72,11 @@ namespace Android.Views
         {
             _children.Insert(index, child);
             child.Parent = this;
+            if (IsAttachedToWindow)
+            {
+                child.DispatchWindowAttachment(true);
+            }
+
             OnViewAdded(child);
             ChildViewAdded?.Invoke(this, new ChildViewAddedEventArgs(this, child));
         }
@@ -92,8 +97,32 @@ namespace Android.Views
 
             var child = _children[index];
             _children.RemoveAt(index);
+            if (child.IsAttachedToWindow)
+            {
+                child.DispatchWindowAttachment(false);
+            }
+
             child.Parent = null;
             OnViewRemoved(child);
+        }
+
+        /// <summary>Attaches or detaches the group, then its children (detaching, the children go first).</summary>
+        internal override void DispatchWindowAttachment(bool attached)
+        {
+            if (attached)
+            {
+                base.DispatchWindowAttachment(true);
+            }
+
+            foreach (var child in new List<View>(_children))
+            {
+                child.DispatchWindowAttachment(attached);
+            }
+
+            if (!attached)
+            {
+                base.DispatchWindowAttachment(false);
+            }
         }
 
         /// <summary>Removes every child.</summary>

@@ -73,9 +73,11 @@ namespace Android.Support.V7.Widget
             }
 
             _adapter?.Detach(this);
+            _adapter?.OnDetachedFromRecyclerView(this);
             RecycleFrom(0);
             _adapter = adapter;
             _adapter?.Attach(this);
+            _adapter?.OnAttachedToRecyclerView(this);
             BindAll();
         }
 
@@ -291,6 +293,16 @@ namespace Android.Support.V7.Widget
             public virtual int GetItemViewType(int position)
             {
                 return 0;
+            }
+
+            /// <summary>Called when a list starts using the adapter.</summary>
+            public virtual void OnAttachedToRecyclerView(RecyclerView recyclerView)
+            {
+            }
+
+            /// <summary>Called when a list stops using the adapter.</summary>
+            public virtual void OnDetachedFromRecyclerView(RecyclerView recyclerView)
+            {
             }
 
             /// <summary>Called when a holder is put aside for reuse.</summary>
