@@ -101,8 +101,8 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 					ContextCompat.GetDrawable(ViewMain.Context, Resource.Drawable.dot) : null
 			);
 
-			// A null type is treated as Unknown, which matches no case, so the icon, thumbnail and
-			// animation keep whatever state the recycled row last had.
+			// A null type is treated as Unknown, which matches no named case; the default clears the
+			// icon, thumbnail and animation that the recycled row last had.
 			switch (fileDetail.TypeOfFile ?? FileType.Unknown)
 			{
 				case FileType.Archive:
@@ -155,6 +155,13 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 
 					FileTypeIcon.Visibility = ViewStates.Gone;
 					Thumbnail.Visibility = ViewStates.Visible;
+					break;
+				default:
+					Thumbnail.ClearAnimation();
+					Thumbnail.SetImageBitmap(null);
+					Thumbnail.Visibility = ViewStates.Gone;
+					FileTypeIcon.Text = string.Empty;
+					FileTypeIcon.Visibility = ViewStates.Gone;
 					break;
 			}
 
