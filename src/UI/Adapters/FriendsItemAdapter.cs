@@ -149,6 +149,10 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 
         public void UnbindExternalEvent()
         {
+            ImageCache.GetInstance().OnImageDownloaded -= FileItemAdapter_OnImageDownloaded;
+            Friend.OnFriendInvited -= Friend_OnFriendInvited;
+            Friend.OnFriendUnfriended -= Friend_OnFriendUnfriended;
+            Friend.OnRepliedToFriendInvitation -= Friend_OnRepliedToFriendInvitation;
             _confirmDialog.OnOptionSelected -= ConfirmDialog_OnOptionSelected;
         }
 
@@ -256,8 +260,11 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
                     }
                 }
 
-                // Reached on success or for a request this adapter did not start, so an invitation
-                // sent elsewhere still marks the friend as invited here.
+                if (actionStatus != RemoteActionStatus.Success)
+                    return;
+
+                // Reached only on success, so a successful invitation sent elsewhere still marks
+                // the friend as invited here.
                 friend.IsInvited = true;
                 NotifyDataSetChanged();
             });
