@@ -89,10 +89,11 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 
         public virtual void SetItems(List<TEntityType> items)
         {
+            var newItems = items.ToList();
             Items.Clear();
-            // If items is the same list as Items, the Clear call above empties it first, and
-            // nothing is added back.
-            Items.AddRange(items);
+            // items is copied before the Clear call, so passing the same list as Items keeps
+            // its contents.
+            Items.AddRange(newItems);
 
             Filter(LastFilter);
         }
