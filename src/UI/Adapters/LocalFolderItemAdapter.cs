@@ -262,12 +262,21 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         private void ItemHolder_OnSelected(object sender, LocalFolderItemNode LocalFolderItemNode)
         {
             if (!LocalFolderItemNode.FileDetail.IsDirectory) return;
-            foreach (var itemNode in ItemList)
-                itemNode.IsSelected = itemNode.FileDetail.AbsolutePath == LocalFolderItemNode.FileDetail.AbsolutePath;
+            foreach (var itemNode in ItemTree)
+                SetSelectedInTree(itemNode, LocalFolderItemNode.FileDetail.AbsolutePath);
 
             NotifyDataSetChanged();
 
             OnItemSelected?.Invoke(this, LocalFolderItemNode);
+        }
+
+        private static void SetSelectedInTree(LocalFolderItemNode node, string absolutePath)
+        {
+            node.IsSelected = node.FileDetail.AbsolutePath == absolutePath;
+
+            if (node.InnerFileDetails == null) return;
+            foreach (var innerNode in node.InnerFileDetails)
+                SetSelectedInTree(innerNode, absolutePath);
         }
 
         /// <summary>
