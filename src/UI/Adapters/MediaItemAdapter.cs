@@ -136,6 +136,19 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             ImageCache.GetInstance().OnImageDownloaded += FileItemAdapter_OnImageDownloaded;
         }
 
+        public override void OnAttachedToRecyclerView(RecyclerView recyclerView)
+        {
+            base.OnAttachedToRecyclerView(recyclerView);
+            ImageCache.GetInstance().OnImageDownloaded -= FileItemAdapter_OnImageDownloaded;
+            ImageCache.GetInstance().OnImageDownloaded += FileItemAdapter_OnImageDownloaded;
+        }
+
+        public override void OnDetachedFromRecyclerView(RecyclerView recyclerView)
+        {
+            ImageCache.GetInstance().OnImageDownloaded -= FileItemAdapter_OnImageDownloaded;
+            base.OnDetachedFromRecyclerView(recyclerView);
+        }
+
         /// <summary>
         /// Only the first filtered item with this poster location receives the bitmap. Storing the
         /// bitmap on the item keeps it across rebinds.
