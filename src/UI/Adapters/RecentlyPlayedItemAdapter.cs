@@ -128,7 +128,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
                 for (var i = 0; i < FilteredItems.Count; ++i)
                 {
                     var item = FilteredItems[i];
-                    if (item.MediaDetails.PosterLocation != imageLocation) continue;
+                    if (item.MediaDetails?.PosterLocation != imageLocation) continue;
 
                     NotifyItemChanged(i);
                 }
@@ -173,7 +173,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         /// </summary>
         protected override List<RecentlyPlayedMedia> OnFilterTextChanged(string text)
         {
-            return string.IsNullOrWhiteSpace(text) ? Items : Items.Where(i => i.MediaDetails.Title.ToLower().Contains(text)).ToList();
+            return string.IsNullOrWhiteSpace(text) ? Items : Items.Where(i => i.MediaDetails?.Title?.ToLower().Contains(text) ?? false).ToList();
         }
     }
 }
