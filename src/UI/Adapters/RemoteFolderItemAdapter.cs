@@ -29,18 +29,13 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         /// <summary>
         /// Tags listing requests so replies to older or other requests can be told apart.
         /// </summary>
-        private RequestIdContainer _requestIdContainer;
+        private RequestIdListContainer _requestIdContainer;
         Activity _context;
         RecyclerView _listView;
 
         public event EventHandler<RemoteFolderItemNode> OnItemSelected;
         public event EventHandler<Directory> OnItemExpanding;
         public event EventHandler<Directory> OnItemExpanded;
-
-        /// <summary>
-        /// Starts at -1 so the first successful reply is accepted.
-        /// </summary>
-        private long _lastRequestIdReceived;
 
         public RemoteFolderItemAdapter(Activity context, RecyclerView listView, params Directory[] rootFolders)
         {
@@ -55,8 +50,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
                 .Where(i => i.Depth == 0)
                 .ToList();
 
-            _requestIdContainer = new RequestIdContainer();
-            _lastRequestIdReceived = -1;
+            _requestIdContainer = new RequestIdListContainer();
 
             // Subscribes to a static event, so this adapter receives replies for every Directory
             // listing, not only its own.
@@ -84,10 +78,9 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         private void Directory_OnFileListReceived(File sender, List<File> filesLoaded, RemoteActionStatus actionStatus, long requestId
             )
         {
-            // Ignores failed replies and any whose id matches neither the current request nor an
-            // id not newer than the last one accepted.
-            if (!(actionStatus == RemoteActionStatus.Success && (_requestIdContainer.GetRequestId() == requestId || _lastRequestIdReceived >= requestId))) return;
-            _lastRequestIdReceived = requestId;
+            // Ignores failed replies and any to a listing this adapter did not ask for; each
+            // expansion's reply is taken once, whichever comes back first.
+            if (!(actionStatus == RemoteActionStatus.Success && _requestIdContainer.RemoveIfExists(requestId))) return;
 
             OnItemExpanded?.Invoke(this, sender as Directory);
             // Sorted by name here so subfolders always appear alphabetically, whatever order the
