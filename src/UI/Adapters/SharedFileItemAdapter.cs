@@ -41,8 +41,8 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             _recyclerView        = recyclerView;
             _requestIdFileRelated= new RequestIdListContainer();
             HasStableIds         = true;
-            // Both subscriptions are made here and are never removed in this class, so the cache
-            // and SharedFile hold a reference to this adapter for as long as they live.
+            // Both subscriptions are made here and are removed in UnbindExternalEvents, until which
+            // the cache and SharedFile hold a reference to this adapter.
             ImageCache.GetInstance().OnImageDownloaded += FileItemAdapter_OnImageDownloaded;
             SharedFile.OnSharedFileUnshared += SharedFile_OnSharedFileUnshared;
         }
@@ -141,6 +141,8 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 
         public void UnbindExternalEvents()
         {
+            ImageCache.GetInstance().OnImageDownloaded -= FileItemAdapter_OnImageDownloaded;
+            SharedFile.OnSharedFileUnshared -= SharedFile_OnSharedFileUnshared;
             // This throws if SetConfirmDialog was never called.
             _confirmDialog.OnOptionSelected -= ConfirmDialog_OnOptionSelected;
         }
