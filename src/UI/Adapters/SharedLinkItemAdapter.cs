@@ -140,10 +140,17 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             // again.
             _confirmDialog.OnOptionSelected -= ConfirmDialog_OnOptionSelected;
             _confirmDialog.OnOptionSelected += ConfirmDialog_OnOptionSelected;
+
+            ImageCache.GetInstance().OnImageDownloaded -= FileItemAdapter_OnImageDownloaded;
+            ImageCache.GetInstance().OnImageDownloaded += FileItemAdapter_OnImageDownloaded;
+            SharedLink.OnSharedFileLinkUnshared -= SharedLink_OnSharedFileLinkUnshared;
+            SharedLink.OnSharedFileLinkUnshared += SharedLink_OnSharedFileLinkUnshared;
         }
 
         public void UnbindExternalEvents()
         {
+            ImageCache.GetInstance().OnImageDownloaded -= FileItemAdapter_OnImageDownloaded;
+            SharedLink.OnSharedFileLinkUnshared -= SharedLink_OnSharedFileLinkUnshared;
             _confirmDialog.OnOptionSelected -= ConfirmDialog_OnOptionSelected;
         }
 
