@@ -165,6 +165,24 @@ namespace Put.Io.Client.Android.Tests
         }
 
         [Fact]
+        public void AnEstimateOfMoreThanADayShowsItsDays()
+        {
+            using var phone = LauncherSession.WithSeed(text =>
+            {
+                var seed = JsonNode.Parse(text);
+                seed["timings"]["transfer_seconds"] = 2 * 86400 + 3 * 3600;
+                return seed.ToJsonString();
+            });
+            phone.SignIn();
+            phone.Send("row lstDrawerOptions 1");
+            phone.Send("tap fabMain");
+            phone.Send("tap Upload Torrent");
+            phone.Send("type txtMagnetUrl " + Magnet);
+            var screen = phone.SendUntil("tap btnOk", "transferName TextView \"Cosmos Laundromat\"");
+            Assert.Matches("estimatedTime TextView \"02:0[23]:\\d\\d:\\d\\d\"", screen);
+        }
+
+        [Fact]
         public void RemovingAndClearingTransfersAskFirstAndTouchOnlyWhatTheySay()
         {
             using var phone = new LauncherSession();

@@ -161,6 +161,11 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 				}
 			}
 
+			if (workingNumber > 0)
+			{
+				output = workingNumber.Value.ToString("00") + ":" + output;
+			}
+
 			if (output.Length > 0)
 			{
 				// Each segment was written with a trailing colon. Drop the last one.
