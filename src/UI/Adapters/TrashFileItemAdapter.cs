@@ -50,9 +50,22 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             _layoutManager = (LinearLayoutManager)recyclerView.GetLayoutManager();
             _usesTabletLayout = Utilities.Utilities.ShouldUseTabletLayout();
 
-            // The adapter subscribes to the shared image cache and never unsubscribes, so the
-            // cache keeps a reference to it.
+            // The adapter subscribes to the shared image cache while attached to a RecyclerView,
+            // and unsubscribes when detached.
             ImageCache.GetInstance().OnImageDownloaded += TrashFileItemAdapter_OnImageDownloaded;
+        }
+
+        public override void OnAttachedToRecyclerView(RecyclerView recyclerView)
+        {
+            base.OnAttachedToRecyclerView(recyclerView);
+            ImageCache.GetInstance().OnImageDownloaded -= TrashFileItemAdapter_OnImageDownloaded;
+            ImageCache.GetInstance().OnImageDownloaded += TrashFileItemAdapter_OnImageDownloaded;
+        }
+
+        public override void OnDetachedFromRecyclerView(RecyclerView recyclerView)
+        {
+            ImageCache.GetInstance().OnImageDownloaded -= TrashFileItemAdapter_OnImageDownloaded;
+            base.OnDetachedFromRecyclerView(recyclerView);
         }
 
         private void TrashFileItemAdapter_OnImageDownloaded(string imageLocation, Bitmap imageObj, object context)
