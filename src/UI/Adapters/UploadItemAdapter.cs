@@ -92,10 +92,11 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
                 }
             }
 
+            var newUploads = uploads.ToList();
             _uploads.Clear();
-            // Clearing first matters when uploads is the same list as _uploads: Clear would then
+            // Copying first matters when uploads is the same list as _uploads: Clear would then
             // also empty the source before AddRange.
-            _uploads.AddRange(uploads);
+            _uploads.AddRange(newUploads);
 
             Filter(_lastFilter);
             UpdateSelectMode();
