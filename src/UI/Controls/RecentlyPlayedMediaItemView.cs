@@ -37,10 +37,31 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Controls
             _recentlyPlayedMedia = null;
 
             Utilities.Utilities.SetDefaultFormalTypeface(_viewMain);
-            // This subscribes to a cache-wide event and is never removed, so the cache keeps every
-            // instance alive.
+            // This subscribes to a cache-wide event. It is removed when the view leaves the window
+            // and added again when it returns.
             ImageCache.GetInstance().OnImageDownloaded += ImageCache_OnImageDownloaded;
             _viewMain.Click += ViewMain_OnClick;
+        }
+
+        protected override void OnAttachedToWindow()
+        {
+            base.OnAttachedToWindow();
+            ImageCache.GetInstance().OnImageDownloaded -= ImageCache_OnImageDownloaded;
+            ImageCache.GetInstance().OnImageDownloaded += ImageCache_OnImageDownloaded;
+
+            Bitmap cachedPoster = _recentlyPlayedMedia == null ? null
+                : ImageCache.GetInstance().Find(_recentlyPlayedMedia.MediaDetails?.PosterLocation);
+            if (cachedPoster != null)
+            {
+                _imgMediaPoster.ClearAnimation();
+                _imgMediaPoster.SetImageBitmap(Utilities.Utilities.GetRoundedCornerBitmap(cachedPoster, 4));
+            }
+        }
+
+        protected override void OnDetachedFromWindow()
+        {
+            ImageCache.GetInstance().OnImageDownloaded -= ImageCache_OnImageDownloaded;
+            base.OnDetachedFromWindow();
         }
 
         private void UpdateLoadingUi()
@@ -110,8 +131,8 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Controls
         private void ImageCache_OnImageDownloaded(string imageLocation, Bitmap imageObj, object context)
         {
             // Every view receives every download, so only the poster for the current item is
-            // applied. This throws if the event fires before SetCurrentItem has run.
-            if (imageLocation != _recentlyPlayedMedia.MediaDetails?.PosterLocation)
+            // applied. Downloads that arrive before SetCurrentItem has run are ignored.
+            if (_recentlyPlayedMedia == null || imageLocation != _recentlyPlayedMedia.MediaDetails?.PosterLocation)
                 return;
 
             _imgMediaPoster.ClearAnimation();
