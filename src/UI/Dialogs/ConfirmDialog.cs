@@ -146,9 +146,9 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
         {
             var dialog = base.OnCreateDialog(savedInstanceState);
 
-            // Reports BackButton on the Back key; the key is still passed on, so the dialog may
-            // also cancel and report again through OnCancel.
-            dialog.KeyPress += (sender, args) => { if (args.KeyCode == Keycode.Back) { OnOptionSelected?.Invoke(this, DialogResult.BackButton); } };
+            // Reports BackButton on release of the Back key only when the dialog cannot cancel;
+            // the key is still passed on, so a cancelable dialog reports through OnCancel.
+            dialog.KeyPress += (sender, args) => { args.Handled = false; if (args.KeyCode == Keycode.Back && args.Event.Action == KeyEventActions.Up && !Cancelable) { OnOptionSelected?.Invoke(this, DialogResult.BackButton); } };
 
             return dialog;
         }

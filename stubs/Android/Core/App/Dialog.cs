@@ -194,21 +194,19 @@ namespace Android.App
         }
 
         /// <summary>
-        /// The back key: the KeyPress handlers get it first (down, then up while still showing); unhandled, it cancels a cancelable dialog.
+        /// The back key: the KeyPress handlers get it going down, then, while the dialog still shows, going up; when they
+        /// handled neither, it cancels a cancelable dialog.
         /// </summary>
         internal void DispatchBackKey()
         {
-            if (RaiseKeyPress(Keycode.Back))
+            var handled = RaiseKeyPress(Keycode.Back, KeyEventActions.Down);
+            if (!IsShowing || _hidden)
             {
-                if (IsShowing && !_hidden)
-                {
-                    RaiseKeyPress(Keycode.Back);
-                }
-
                 return;
             }
 
-            if (Cancelable)
+            handled |= RaiseKeyPress(Keycode.Back, KeyEventActions.Up);
+            if (!handled && Cancelable)
             {
                 Cancel();
             }
@@ -217,7 +215,7 @@ namespace Android.App
         /// <summary>
         /// Hands a key event to the KeyPress handlers; true when they handled it (as in Xamarin, handled unless a handler says otherwise).
         /// </summary>
-        internal bool RaiseKeyPress(Keycode keyCode)
+        internal bool RaiseKeyPress(Keycode keyCode, KeyEventActions action)
         {
             var handler = KeyPress;
             if (handler == null)
@@ -225,7 +223,7 @@ namespace Android.App
                 return false;
             }
 
-            var args = new DialogKeyEventArgs(true, keyCode);
+            var args = new DialogKeyEventArgs(true, keyCode, new KeyEvent(action, keyCode));
             handler(this, args);
             return args.Handled;
         }

@@ -98,10 +98,11 @@ namespace Android.Content
         /// <summary>
         /// A key event for <paramref name="keyCode"/>.
         /// </summary>
-        public DialogKeyEventArgs(bool handled, Keycode keyCode)
+        public DialogKeyEventArgs(bool handled, Keycode keyCode, KeyEvent e)
         {
             Handled = handled;
             KeyCode = keyCode;
+            Event = e;
         }
 
         /// <summary>
@@ -113,6 +114,11 @@ namespace Android.Content
         /// The key.
         /// </summary>
         public Keycode KeyCode { get; }
+
+        /// <summary>
+        /// The key event: down or up.
+        /// </summary>
+        public KeyEvent Event { get; }
     }
 
     /// <summary>

@@ -33,6 +33,30 @@ namespace Android.Views
         Back = 4,
     }
 
+    /// <summary>Whether a key went down or up.</summary>
+    public enum KeyEventActions
+    {
+        Down = 0,
+        Up = 1,
+    }
+
+    /// <summary>A key going down or up.</summary>
+    public class KeyEvent : Java.Lang.Object
+    {
+        /// <summary>Creates the event of <paramref name="code"/> going down or up.</summary>
+        public KeyEvent(KeyEventActions action, Keycode code)
+        {
+            Action = action;
+            KeyCode = code;
+        }
+
+        /// <summary>Whether the key went down or up.</summary>
+        public KeyEventActions Action { get; }
+
+        /// <summary>The key.</summary>
+        public Keycode KeyCode { get; }
+    }
+
     /// <summary>How a view is rendered.</summary>
     public enum LayerType
     {
