@@ -325,6 +325,9 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
                     requestPair.Value.DownloadLink = zip.Url;
 
                     PopulateTable();
+
+                    if (_downloadDetailsPerRequestId.Any((i) => i.Value.ZipId != null && i.Value.DownloadLink == null))
+                        StartTimer();
                 }
                 else
                 {
@@ -546,6 +549,13 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
             // saved flag, which stays untouched here.
             _timer?.Stop();
             base.OnStop();
+        }
+
+        public override void OnDestroyView()
+        {
+            Entities.Zip.OnZipCreated -= Zip_OnZipCreated;
+            Entities.Zip.OnZipDetailsReceived -= Zip_OnZipDetailsReceived;
+            base.OnDestroyView();
         }
 
         public void SetSize(int width, int height)

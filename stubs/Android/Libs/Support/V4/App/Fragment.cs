@@ -125,6 +125,20 @@ namespace Android.Support.V4.App
         }
 
         /// <summary>
+        /// Called when the fragment's view has been taken down.
+        /// </summary>
+        public virtual void OnDestroyView()
+        {
+        }
+
+        /// <summary>
+        /// Called when the fragment is destroyed.
+        /// </summary>
+        public virtual void OnDestroy()
+        {
+        }
+
+        /// <summary>
         /// Called when the fragment is created.
         /// </summary>
         public virtual void OnCreate(Bundle savedInstanceState)

@@ -356,6 +356,7 @@ namespace Android.Support.V4.App
                     case ActivityCreated:
                         fragment.State = Created;
                         fragment.PerformDestroyView();
+                        fragment.OnDestroyView();
                         if (fragment.View?.Parent is ViewGroup parent)
                         {
                             parent.RemoveView(fragment.View);
@@ -366,6 +367,7 @@ namespace Android.Support.V4.App
 
                     case Created:
                         fragment.State = Initializing;
+                        fragment.OnDestroy();
                         fragment.PerformDetach();
                         fragment.Activity = null;
                         fragment.FragmentManager = null;
