@@ -96,10 +96,11 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
         }
 
         /// <summary>
-        /// base.OnDismiss is not called; callers get only the OnDismissed event.
+        /// base.OnDismiss is called; callers also get the OnDismissed event.
         /// </summary>
         public override void OnDismiss(IDialogInterface dialog)
         {
+            base.OnDismiss(dialog);
             OnDismissed?.Invoke(this, EventArgs.Empty);
         }
 
