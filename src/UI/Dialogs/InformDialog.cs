@@ -108,14 +108,13 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
 
 			dlg.KeyPress += (sender, args) =>
 			{
-				if (args.KeyCode == Keycode.Back)
+				if (args.KeyCode == Keycode.Back && args.Event.Action == KeyEventActions.Up)
 				{
 					this.Dismiss();
-				}
 
-				// Runs for every key event, not only Back, so the event can fire more than once
-				// and without the dialog being dismissed.
-				this.OnOkButtonPressed?.Invoke(this, args);
+					// Fires once, when the back key is released and the dialog is dismissed.
+					this.OnOkButtonPressed?.Invoke(this, args);
+				}
 			};
 
 			return dlg;
