@@ -152,7 +152,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
             _layoutLoadingDialog.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
 
             // attach event-handlers
-            _txtInput.TextChanged += delegate { _btnOk.Enabled = _txtInput.Text.Trim().Length > 0; };
+            _txtInput.TextChanged += delegate { _btnOk.Enabled = _txtInput.Text.Trim().Length > 0; _strInput = _txtInput.Text; };
             // Clears the stored input after reporting, so a reshown instance starts empty in
             // OnResume.
             _btnCancel.Click += delegate { OnOptionSelected?.Invoke(this, DialogResult.Cancel, null, _context);
@@ -181,8 +181,11 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
                 // reaches the text box.
                 if (args.KeyCode == Keycode.Back)
                 {
-                    OnOptionSelected?.Invoke(this, DialogResult.Cancel, null, _context);
-                    _strInput = "";
+                    if (args.Event.Action == KeyEventActions.Up)
+                    {
+                        OnOptionSelected?.Invoke(this, DialogResult.Cancel, null, _context);
+                        _strInput = "";
+                    }
                 }
                 else
                 {
