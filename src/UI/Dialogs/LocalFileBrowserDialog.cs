@@ -244,9 +244,11 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
                 //if user clicks back our such, throw cancel event
                 if (args.KeyCode == Keycode.Back)
                 {
-                    // Back key reports Cancel here, and the system cancel also calls OnCancel, so
-                    // listeners may get Cancel more than once.
-                    OnOptionSelected?.Invoke(this, DialogResult.Cancel, null, _context);
+                    // Back key is consumed here so the system cancel does not also call OnCancel;
+                    // Cancel is reported once, on key-up.
+                    args.Handled = true;
+                    if (args.Event.Action == KeyEventActions.Up)
+                        OnOptionSelected?.Invoke(this, DialogResult.Cancel, null, _context);
                 }
 
             };
