@@ -216,9 +216,9 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
 
             dialog.KeyPress += (sender, args) =>
             {
-                // Every key event is passed on; only Back also reports Cancel.
-                if (args.KeyCode == Keycode.Back)
-                    OnOptionSelected?.Invoke(this, DialogResult.Cancel, -1, _context);
+                // Every key event is passed on, so Back cancels the dialog and OnCancel reports
+                // Cancel once.
+                args.Handled = false;
             };
 
             return dialog;
