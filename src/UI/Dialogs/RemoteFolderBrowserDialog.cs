@@ -236,7 +236,9 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
                 //if user clicks back our such, throw cancel event
                 if (args.KeyCode == Keycode.Back)
                 {
-                    OnOptionSelected?.Invoke(this, DialogResult.Cancel, null, _context);
+                    args.Handled = true;
+                    if (args.Event.Action == KeyEventActions.Up)
+                        OnOptionSelected?.Invoke(this, DialogResult.Cancel, null, _context);
                 }
 
             };
