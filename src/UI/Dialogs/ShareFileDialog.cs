@@ -168,15 +168,14 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
         {
             base.OnResume();
 
-            // Overwrites the fields with the pending values; after any exit path they hold empty
-            // strings, so typed text is replaced on resume.
-            if (_txtUserName != null)
+            // Fills only empty fields with the pending values, so typed text is kept on resume.
+            if (_txtUserName != null && string.IsNullOrEmpty(_txtUserName.Text))
                 _txtUserName.Text = string.IsNullOrWhiteSpace(_strUserName) ? Utilities.Utilities.GetPreferredName() : _strUserName;
 
-            if(_txtMessage != null)
+            if(_txtMessage != null && string.IsNullOrEmpty(_txtMessage.Text))
                 _txtMessage.Text = _strMessage;
 
-            if(_txtReceiverEmailAddress != null)
+            if(_txtReceiverEmailAddress != null && string.IsNullOrEmpty(_txtReceiverEmailAddress.Text))
                 _txtReceiverEmailAddress.Text = _strReceiverEmailAddress;
         }
 
