@@ -202,11 +202,11 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
 
             dialog.KeyPress += (sender, args) =>
             {
-                // Back reports Cancel but leaves Handled unchanged, so the default back handling
-                // can still dismiss the dialog.
+                // Back is left to the default handling, which cancels the dialog; OnCancel then
+                // reports Cancel once.
                 if (args.KeyCode == Keycode.Back)
                 {
-                    OnOptionSelected?.Invoke(this, DialogResult.Cancel, null, null, _context);
+                    args.Handled = false;
                 }
                 else
                 {
