@@ -667,7 +667,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 						videoIntent.PutExtra("from_start", false);
 						// StartFrom is in seconds and the extra is in milliseconds. For example,
 						// 95 seconds becomes 95000. A missing StartFrom gives 0.
-						videoIntent.PutExtra("position", audioFile.StartFrom.GetValueOrDefault() * 1000d);
+						videoIntent.PutExtra("position", (int)(audioFile.StartFrom.GetValueOrDefault() * 1000d));
 						videoIntent.PutExtra("return_result", true);
 					}
 					else
