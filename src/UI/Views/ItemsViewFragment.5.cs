@@ -488,14 +488,14 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                 return;
 
             // FileId is used as a directory id, and its listing comes back through the
-            // completed-transfer request set. The loop returns, rather than skipping, at the first
-            // transfer whose file is already cached, so later transfers in the array are not
+            // completed-transfer request set. A transfer whose file is already cached is skipped,
+            // and later transfers in the array are still
             // requested.
             foreach (var completedTransfer in completedTransfers)
             {
                 var existingFile = FileCache.GetInstance().Find(completedTransfer.FileId.GetValueOrDefault());
                 if (existingFile != null)
-                    return;
+                    continue;
 
                 var directory = new Directory(completedTransfer.FileId.GetValueOrDefault());
                 directory.GetFileList(_requestIdTorrentCompleteFileDetails);
