@@ -266,7 +266,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         private void LayoutSwipeRefresh_OnRefresh(object sender, EventArgs e)
         {
             // Every branch below starts its own reload. Uploads and Downloads start none, so for
-            // those views the loading indicator shown here is left up.
+            // those views the loading indicator shown here is hidden again straight away.
             ShowLoading();
 
             if (_currentViewType == PutIoViewType.File)
@@ -285,6 +285,8 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                 Entities.Transfer.GetAllDetails(_requestIdTransfers, true);
             else if(_currentViewType == PutIoViewType.Trash)
                 Entities.Trash.GetFileList(_requestIdTrashList, true);
+            else
+                HideLoading();
         }
 
         private void ChkSelectAll_OnClick(object sender, EventArgs e)
