@@ -467,10 +467,9 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
                     default:
 
-                        // This check is never true, because Unknown is already handled by its own
-                        // case above. A view type of File, or any value not listed, falls through
-                        // here without reloading.
-                        if (_currentViewType == PutIoViewType.Unknown)
+                        // This check is true for a view type of File. Any other value not listed
+                        // falls through here without reloading.
+                        if (_currentViewType == PutIoViewType.File)
                         {
                             //This will force it to request the data from the web server.
                             _currentViewType = PutIoViewType.File;
