@@ -138,8 +138,8 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             _currentAvailableMediaTypeTags = _currentAvailableMediaTypeTags ?? new List<string>();
 
             // Removing before adding keeps exactly one subscription per handler if OnCreate runs
-            // again. These are static events, so they keep this fragment reachable and are never
-            // removed here.
+            // again. These are static events, so they keep this fragment reachable until OnDestroy
+            // removes them.
             MediaDetailsCache.OnMediaDetailAdded -= MediaDetailsCache_OnMediaDetailAdded;
             MediaDetailsCache.OnMediaDetailRemoved -= MediaDetailsCache_OnMediaDetailRemoved;
             MediaDetails.OnVideosRemoved -= MediaDetails_OnVideosRemoved;
@@ -788,6 +788,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         public override void OnStart()
         {
             base.OnStart();
+            ApplyMediaScanFrequency(false);
             StartInitialMediaScan();
         }
 
@@ -795,6 +796,14 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         {
             base.OnStop();
             _timer?.Stop();
+        }
+
+        public override void OnDestroy()
+        {
+            base.OnDestroy();
+            MediaDetailsCache.OnMediaDetailAdded -= MediaDetailsCache_OnMediaDetailAdded;
+            MediaDetailsCache.OnMediaDetailRemoved -= MediaDetailsCache_OnMediaDetailRemoved;
+            MediaDetails.OnVideosRemoved -= MediaDetails_OnVideosRemoved;
         }
 
         public override void OnResume()
