@@ -140,7 +140,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             }
 
             // These subscriptions are to shared objects and are added on every view creation;
-            // nothing in this class removes them.
+            // OnDestroyView removes them.
             ImageCache.GetInstance().OnImageDownloaded += OnImageDownloaded;
             Account.OnAccountDetailsReceived += Account_OnAccountDetailsReceived;
 
@@ -746,6 +746,14 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             base.OnResume();
 
             UpdateDetails();
+        }
+
+        public override void OnDestroyView()
+        {
+            ImageCache.GetInstance().OnImageDownloaded -= OnImageDownloaded;
+            Account.OnAccountDetailsReceived -= Account_OnAccountDetailsReceived;
+
+            base.OnDestroyView();
         }
 
         public override void OnMovedIntoFragment()
