@@ -278,8 +278,10 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches
             // Call the friend request list updated event.
             if ((numberOfFailedFilters & 0b00000010) != 0)
             {
-                // Unlike AddFriend and RecordAvailableFriendRequests, this path raises no count
-                // event, so count listeners are not told about a new request here.
+                // As in AddFriend, the count event is raised before the list event, so count
+                // listeners are told about a new request here.
+                OnFriendRequestCountModified?.Invoke(this, _availableFriendRequests.Count);
+
                 OnFriendRequestListUpdated?.Invoke(this, _availableFriendRequests.Select(i => i.Value).ToList());
             }
         }
