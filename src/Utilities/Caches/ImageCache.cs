@@ -89,7 +89,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches
                     // URL goes straight to the web instead of decoding nothing.
                     if (image.ImageData != null && image.ImageData.Length > 0)
                     {
-                        _imagesAvailableInCache.Add(image.Url);
+                        lock (_imagesAvailableInCache) _imagesAvailableInCache.Add(image.Url);
                     }
                 }
 
@@ -194,7 +194,9 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches
                 {
                     // The database is only queried for URLs Restore or an earlier download
                     // recorded as stored; other URLs go straight to the web.
-                    if (_imagesAvailableInCache.Contains(imageLocation))
+                    bool isStored;
+                    lock (_imagesAvailableInCache) isStored = _imagesAvailableInCache.Contains(imageLocation);
+                    if (isStored)
                     {
                         Bitmap obj = null;
 
@@ -236,7 +238,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches
 
                     // A failed database read drops the URL from the stored list so later calls
                     // skip the database and fetch from the web.
-                    _imagesAvailableInCache.Remove(imageLocation);
+                    lock (_imagesAvailableInCache) _imagesAvailableInCache.Remove(imageLocation);
                 }
 
                 #endregion Load From DB
@@ -265,6 +267,11 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches
                     // bitmap, so Restore and the database path decode the same data.
                     var bitmap = BitmapFactory.DecodeByteArray(dataBytes, 0, dataBytes.Length);
 
+                    if (bitmap == null)
+                    {
+                        throw new IOException("Downloaded data is not a decodable image");
+                    }
+
                     connectionWrapper = DatabaseConnectionManager.GetConnection();
 
                     var conn = connectionWrapper.Connection;
@@ -281,7 +288,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches
 
                     // The URL is added to the stored list on every successful download with no
                     // duplicate check.
-                    _imagesAvailableInCache.Add(imageLocation);
+                    lock (_imagesAvailableInCache) _imagesAvailableInCache.Add(imageLocation);
 
                     connectionWrapper.Release();
 
