@@ -96,7 +96,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches {
 				// A null MediaDetails gives a count of 0, so the "N/A" type key is removed in that
 				// case.
 				if ((video.MediaDetails?.MediaFiles?.Count ?? 0) == 0)
-					_mediaDetailTypeCounts.TryRemove(video.MediaDetails?.Type ?? "N/A", out int _);
+					RemoveMediaTypeEntry(video.MediaDetails?.Type ?? "N/A");
 			}
 		}
 
@@ -213,7 +213,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches {
 			_mediaDetailsCache.Remove(itemId ?? "Unknown", out MediaDetails mediaDetails);
 
 			if (mediaDetails != null)
-				_mediaDetailTypeCounts.TryRemove(mediaDetails?.Type, out int _);
+				RemoveMediaTypeEntry(mediaDetails?.Type);
 
 			Utilities.DeleteDatabaseEntry(mediaDetails);
 			OnMediaDetailRemoved?.Invoke(this, mediaDetails);
@@ -232,6 +232,15 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches {
 			if (_mediaDetailTypeCounts.ContainsKey(type))
 				_mediaDetailTypeCounts[type]++;
 			else _mediaDetailTypeCounts.AddOrUpdate(type, 0, (s, i) => 0);
+		}
+
+		private void RemoveMediaTypeEntry(string type) {
+			// A count of 0 means one entry remains, so the type is dropped; otherwise it is decremented.
+			if (_mediaDetailTypeCounts.TryGetValue(type, out int count)) {
+				if (count > 0)
+					_mediaDetailTypeCounts[type] = count - 1;
+				else _mediaDetailTypeCounts.TryRemove(type, out int _);
+			}
 		}
 
 		public static MediaDetailsCache GetInstance() {
