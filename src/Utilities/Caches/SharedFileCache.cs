@@ -52,10 +52,10 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches {
 			IEnumerable<KeyValuePair<long, SharedFile>> availableItemsToRemove = _sharedFiles.Where(i => sharedFiles.Any(ii => ii.Id == i.Key) == false);
 			// These three queries are lazy and run only in the loops below, so each sees the
 			// dictionary as the loops before it left it.
-			IEnumerable<SharedFile> itemsToUpdate = sharedFiles.Where(i => _sharedFiles.ContainsKey(i.Id ?? long.MaxValue));
+			IEnumerable<SharedFile> itemsToUpdate = sharedFiles.Where(i => _sharedFiles.TryGetValue(i.Id ?? long.MaxValue, out SharedFile cached) && !ReferenceEquals(cached, i));
 
-			// Items added here are also present when itemsToUpdate runs, so each new item is
-			// passed to Update with itself and then disposed while it stays cached.
+			// Items added here are also present when itemsToUpdate runs, so it skips items whose
+			// cached instance is the item itself.
 			foreach (SharedFile file in noLongerAvailableItemsToAdd)
 				_sharedFiles.AddOrUpdate(file.Id ?? long.MaxValue, file, (l, sharedFile) => file);
 
@@ -80,7 +80,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches {
 		public void RecordSharedLinks(List<SharedLink> sharedLinks) {
 			IEnumerable<SharedLink> noLongerAvailableItemsToAdd = sharedLinks.Where(i => !_sharedLinks.ContainsKey(i.Id ?? long.MaxValue));
 			IEnumerable<KeyValuePair<long, SharedLink>> availableItemsToRemove = _sharedLinks.Where(i => sharedLinks.Any(ii => ii.Id == i.Key) == false);
-			IEnumerable<SharedLink> itemsToUpdate = sharedLinks.Where(i => _sharedLinks.ContainsKey(i.Id ?? long.MaxValue));
+			IEnumerable<SharedLink> itemsToUpdate = sharedLinks.Where(i => _sharedLinks.TryGetValue(i.Id ?? long.MaxValue, out SharedLink cached) && !ReferenceEquals(cached, i));
 
 			foreach (SharedLink link in noLongerAvailableItemsToAdd)
 				_sharedLinks.AddOrUpdate(link.Id ?? long.MaxValue, link, (l, sharedLink) => link);
