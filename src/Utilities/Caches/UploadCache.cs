@@ -240,9 +240,9 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches
             }
 
             uploadItem.AverageSpeed = averageSpeed;
-            // Integer percent: 300 of 1200 bytes gives 30000 / 1200 = 25. A totalSize of 0 throws
-            // DivideByZeroException.
-            uploadItem.Progress = (int)((uploadedSize * 100) / totalSize);
+            // Integer percent: 300 of 1200 bytes gives 30000 / 1200 = 25. A totalSize of 0 gives
+            // 0.
+            uploadItem.Progress = totalSize > 0 ? (int)((uploadedSize * 100) / totalSize) : 0;
             uploadItem.FileOnRemote = default(long?);
             uploadItem.UploadedSize = uploadedSize;
             UpdateUploadItemOnDatabase(uploadItem);
