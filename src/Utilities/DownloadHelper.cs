@@ -346,14 +346,13 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
 
                 if (string.IsNullOrWhiteSpace(basePath))
                 {
-                    // DirectoryDownloads is only the relative name of the folder, not an absolute
-                    // path, so the folder is resolved relative to the process's working directory.
-                    basePath = global::Android.OS.Environment.DirectoryDownloads;
+                    // Falls back to the absolute path of the public downloads folder.
+                    basePath = global::Android.OS.Environment.GetExternalStoragePublicDirectory(global::Android.OS.Environment.DirectoryDownloads).AbsolutePath;
                 }
                 else if (!HasAccessToDirectory(basePath))
                 {
                     Utilities.ShowToast(context, "The download directory you have chosen either doesn't exist or the app doesn't have access to it. Using the default download directory.", ToastLength.Long);
-                    basePath = global::Android.OS.Environment.DirectoryDownloads;
+                    basePath = global::Android.OS.Environment.GetExternalStoragePublicDirectory(global::Android.OS.Environment.DirectoryDownloads).AbsolutePath;
                 }
 
                 var downloadDir = new Java.IO.File(basePath, "Client for Put.io");
