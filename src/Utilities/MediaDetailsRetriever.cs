@@ -226,6 +226,14 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
                 }
                 catch (Exception)
                 {
+                    MarkScanStatus(false);
+                    try
+                    {
+                        OnScanCompleted?.Invoke(this, EventArgs.Empty);
+                    }
+                    catch
+                    {
+                    }
                 }
                 // Reached on every path, because all exceptions are caught above.
                 connectionWrapper?.Release();
