@@ -75,7 +75,17 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
                 {
                     // A stale cache is refreshed in the background while this search uses the
                     // current list.
-                    ThreadPool.QueueUserWorkItem(state => UpdateCache());
+                    ThreadPool.QueueUserWorkItem(state =>
+                    {
+                        try
+                        {
+                            UpdateCache();
+                        }
+                        catch (Exception)
+                        {
+                            // The current list stays in use; a later search tries the refresh again.
+                        }
+                    });
                 }
             }
 
@@ -146,18 +156,23 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
 
             this.UpdateCacheUpdateStatus(true);
 
-            // A blocking fetch of every file; it runs on the caller's thread.
-            var allFiles = Put.Io.Client.Android.Code.Classes.Entities.Directory.GetAllFilesSync();
-
-            lock (this._lockListOfFiles)
+            try
             {
-                // The whole list is swapped rather than changed in place, so readers holding the
-                // old list keep a consistent copy.
-                this._listOfFiles = allFiles;
-                this._lastUpdateTime = DateTime.Now;
-            }
+                // A blocking fetch of every file; it runs on the caller's thread.
+                var allFiles = Put.Io.Client.Android.Code.Classes.Entities.Directory.GetAllFilesSync();
 
-            this.UpdateCacheUpdateStatus(false);
+                lock (this._lockListOfFiles)
+                {
+                    // The whole list is swapped rather than changed in place, so readers holding the
+                    // old list keep a consistent copy.
+                    this._listOfFiles = allFiles;
+                    this._lastUpdateTime = DateTime.Now;
+                }
+            }
+            finally
+            {
+                this.UpdateCacheUpdateStatus(false);
+            }
         }
 
         private System.Collections.Generic.List<Put.Io.Client.Android.Code.Classes.Entities.File> GetListOfFiles()
