@@ -29,14 +29,17 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
         }
 
         /// <summary>
-        /// This checks whether a location contains the lower-cased path, not whether the path
-        /// starts with a location.
+        /// This checks whether the lower-cased path starts with a lower-cased location; a null
+        /// path gives false.
         /// </summary>
         public static bool IsInAnyStorageDevices(string path)
         {
+            if (path == null)
+                return false;
+
             var storageLocations = Utilities.GetAllStorageLocations(Utilities.GetContext());
 
-            return storageLocations.Any(i => i.Contains(path.ToLower()));
+            return storageLocations.Any(i => path.ToLower().StartsWith(i.ToLower()));
         }
     }
 }
