@@ -362,8 +362,8 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
 
         public static string GetUserTokenHash(Context context = null)
         {
-            // The hash is cached on first success and is not cleared by SetUserToken or
-            // RemoveUserToken, so it keeps describing the first token seen.
+            // The hash is cached on first success and is cleared by SetUserToken and
+            // RemoveUserToken, so it follows the current token.
             if (_oauthTokenHash != null)
                 return _oauthTokenHash;
 
@@ -393,6 +393,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
             // The in-memory token is set before the write, so it holds even when the preference
             // commit throws and is swallowed.
             _oauthToken = oauthToken;
+            _oauthTokenHash = null;
 
             try
             {
@@ -411,6 +412,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
                 // Clears the cache first, so later reads see no token even if the preference
                 // removal fails.
                 _oauthToken = null;
+                _oauthTokenHash = null;
                 var prefs = global::Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(context);
                 prefs.Edit()
                      .Remove("Client.for.Put.Io.OAuth.Token")
@@ -832,7 +834,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
             HttpActionResult resultInformation = null;
             try
             {
-                connection.RequestMethod = "GET";
+                connection.RequestMethod = "OPTIONS";
                 string responseResult;
                 if (dataToSend != null)
                 {
@@ -1626,7 +1628,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
 
             int color = unchecked((int)0xFF424242);
             var paint = new Paint();
-            var rect = new Rect(0, 0, bitmap.Height, bitmap.Height);
+            var rect = new Rect(0, 0, bitmap.Width, bitmap.Height);
             var rectF = new RectF(rect);
 
             paint.AntiAlias = true;
