@@ -118,9 +118,11 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
         public static void SetButtonTint(View button, ColorStateList tint)
         {
             if (button == null || tint == null) return;
-            // The tint goes on the wrapped background drawable, which is not set back onto the
+            // The tint goes on the wrapped background drawable, which is then set back onto the
             // view.
-            DrawableCompat.SetTintList(DrawableCompat.Wrap(button.Background), tint);
+            var wrapped = DrawableCompat.Wrap(button.Background);
+            DrawableCompat.SetTintList(wrapped, tint);
+            button.Background = wrapped;
         }
     }
 }
