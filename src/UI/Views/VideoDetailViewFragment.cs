@@ -754,7 +754,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                         // The resume position is stored in seconds and sent in milliseconds, so a
                         // StartFrom of 754 becomes a "position" extra of 754000; a missing
                         // StartFrom sends 0.
-                        intent.PutExtra("position", _currentVideo.StartFrom.GetValueOrDefault() * 1000d);
+                        intent.PutExtra("position", (int)(_currentVideo.StartFrom.GetValueOrDefault() * 1000d));
                         intent.PutExtra("return_result", true);
                     }
                     else
