@@ -169,7 +169,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
                         // Only magnet mode reparses the text here; file mode sends the Uri already
                         // stored by the picker callbacks. Any exception, from parsing or from a
                         // subscriber, is turned into a toast and the dialog stays open.
-                        _selectedTorrent = Uri.Parse(_txtMagnetUrl.Text);
+                        _selectedTorrent = Uri.Parse(_txtMagnetUrl.Text.Trim());
                     }
 
                     OnOptionSelected?.Invoke(this, DialogResult.Ok, _selectedTorrent, _selectedDirectory, _context);
