@@ -24,7 +24,8 @@ namespace Put.Io.Client.Android.Tests
             screen = phone.SendUntil("row recyclerView 1 FriendActionButton1", "[1] FriendActionButton2 Button \"DELETE\"");
             Assert.Contains("[4] OptionCount TextView \"1\"", screen);
             Assert.Contains("\"demo\"", phone.Get("friends/list", token: "mira-token-c82e14"));
-            phone.SendUntil("row recyclerView 2 FriendActionButton2", "recyclerView StatefulRecyclerView rows=2");
+            screen = phone.SendUntil("row recyclerView 2 FriendActionButton2", "recyclerView StatefulRecyclerView rows=2");
+            Assert.DoesNotContain("[4] OptionCount", screen);
             Assert.DoesNotContain("\"ana\"", phone.Get("friends/waiting-requests"));
 
             phone.Send("tap btnAddFriend");

@@ -312,7 +312,8 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches
             {
                 _availableFriendRequests.TryRemove(friend.Id ?? long.MaxValue, out Friend _);
 
-                // No count event is raised here either, even though the request count drops.
+                // As in AddFriendRequest, the count event is raised before the list event.
+                OnFriendRequestCountModified?.Invoke(this, _availableFriendRequests.Count);
                 OnFriendRequestListUpdated?.Invoke(this, _availableFriendRequests.Select(i => i.Value).ToList());
             }
         }
