@@ -216,7 +216,8 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches
                             {
                                 // The decoded bitmap is put in memory before the event fires, so
                                 // handlers calling Find get a hit.
-                                obj = _protectedImageCache[imageLocation] = BitmapFactory.DecodeByteArray(res.ImageData, 0, res.ImageData.Length);
+                                obj = BitmapFactory.DecodeByteArray(res.ImageData, 0, res.ImageData.Length);
+                                if (obj != null) _protectedImageCache[imageLocation] = obj;
                             }
                         }
 
