@@ -146,9 +146,11 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             }
 
 
+            // Newest entries first, ordered by AddedTime; sorted before the Clear call, so passing
+            // the same list as Items keeps its contents.
+            var newItems = items.OrderByDescending(i => i.Details.AddedTime).ToList();
             Items.Clear();
-            // Newest entries first, ordered by AddedTime.
-            Items.AddRange(items.OrderByDescending(i => i.Details.AddedTime));
+            Items.AddRange(newItems);
             // Reapplying the last filter keeps the shown list in step with the replaced Items.
             Filter(LastFilter);
 
