@@ -63,8 +63,8 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 
         private void UpdateSharedFileIcon()
         {
-            // Types not matched below, including Unknown, leave the icon views as they were, so a
-            // recycled row may still show the previous file's icon.
+            // Types not matched below, including Unknown, clear the icon views, so a recycled row
+            // does not show the previous file's icon.
             var fileType = SharedFileDetail.TypeOfFile ?? FileType.Unknown;
             if (fileType == FileType.Archive || fileType == FileType.Pdf)
             {
@@ -109,6 +109,11 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
                 }
                 IconText.Visibility = ViewStates.Gone;
                 IconImage.Visibility = ViewStates.Visible;
+            }
+            else
+            {
+                IconText.Visibility = ViewStates.Gone;
+                IconImage.Visibility = ViewStates.Gone;
             }
         }
     }

@@ -75,7 +75,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             FileDetail = fileDetail;
             OptionName.Text = fileDetail.FileName;
             AdditionalDetails.Text = $"({fileDetail.HumanReadableFileSize})";
-            // A null type is shown as Unknown. Any FileType not listed keeps whatever the recycled
+            // A null type is shown as Unknown. Any FileType not listed clears what the recycled
             // view showed before.
             var typeOfFile = fileDetail.TypeOfFile ?? FileType.Unknown;
             switch (typeOfFile)
@@ -127,6 +127,10 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
                         Thumbnail.Visibility = ViewStates.Visible;
                         break;
                     }
+                default:
+                    FileTypeIcon.Visibility = ViewStates.Gone;
+                    Thumbnail.Visibility = ViewStates.Gone;
+                    break;
             }
 
             // Detaching the handler stops binding from raising a false selection event and from
