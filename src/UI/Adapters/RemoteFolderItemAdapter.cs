@@ -109,16 +109,25 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         }
 
         /// <summary>
-        /// Any folder can be picked; selection is matched by Id so exactly one loaded row is
-        /// highlighted.
+        /// Any folder can be picked; selection is matched by Id across the whole tree, collapsed
+        /// nodes included, so exactly one row is highlighted.
         /// </summary>
         private void ItemHolder_OnSelected(object sender, RemoteFolderItemNode remoteFolderItemNode)
         {
-            foreach (var item in ItemList)
-                item.IsSelected = (item.DirDetail.Id == remoteFolderItemNode.DirDetail.Id);
+            foreach (var item in ItemTree)
+                SetSelectedInTree(item, remoteFolderItemNode.DirDetail.Id);
             NotifyDataSetChanged();
 
             OnItemSelected?.Invoke(this, remoteFolderItemNode);
+        }
+
+        private static void SetSelectedInTree(RemoteFolderItemNode node, long? id)
+        {
+            node.IsSelected = node.DirDetail.Id == id;
+
+            if (node.InnerFileDetails == null) return;
+            foreach (var innerNode in node.InnerFileDetails)
+                SetSelectedInTree(innerNode, id);
         }
 
         private void ItemHolder_OnExpanded(object sender, RemoteFolderItemNode remoteFolderItemNode)
