@@ -490,13 +490,23 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 
 				                             }
 
-				                             var jsonObject =
-					                             JObject.Parse(httpActionResult.DataRead);
-
-				                             bool status =
-					                             (jsonObject.GetValue("status").Value<string>()
-						                             .Trim()
-						                             .ToLower() == "ok");
+				                             bool status;
+				                             try
+				                             {
+					                             var jsonObject =
+						                             JObject.Parse(httpActionResult.DataRead);
+					                             status =
+						                             (jsonObject.GetValue("status").Value<string>()
+							                             .Trim()
+							                             .ToLower() == "ok");
+				                             }
+				                             catch (Exception)
+				                             {
+					                             OnSharedFileLinkUnshared?.Invoke(this,
+						                             Utilities.Utilities.GetActionStatus(
+							                             httpActionResult.ConnectionObject), (long)rId);
+					                             return;
+				                             }
 
 				                             if (status)
 				                             {
