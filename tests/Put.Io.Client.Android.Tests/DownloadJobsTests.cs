@@ -10,8 +10,8 @@ using Xunit;
 namespace Put.Io.Client.Android.Tests
 {
     /// <summary>
-    /// The download jobs as a user runs them: a file (J10), a zip (J11), the download links (J12) and the Downloads
-    /// list (J17), then the failures and refusals they rest on.
+    /// The download jobs as a user runs them: a file, a zip, the download links and the Downloads
+    /// list, then the failures and refusals they rest on.
     /// </summary>
     public class DownloadJobsTests
     {

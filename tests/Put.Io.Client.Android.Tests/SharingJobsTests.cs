@@ -3,7 +3,7 @@ using Xunit;
 namespace Put.Io.Client.Android.Tests
 {
     /// <summary>
-    /// Friends and sharing as a user drives them from the launcher (J20–J24), and the refusals those jobs rest on.
+    /// Friends and sharing as a user drives them from the launcher, and the refusals those jobs rest on.
     /// </summary>
     public class SharingJobsTests
     {

@@ -9,8 +9,8 @@ using Xunit;
 namespace Put.Io.Client.Android.Tests
 {
     /// <summary>
-    /// Transfers and uploads as a user does them at the launcher: adding a transfer (J14), uploading a .torrent (J15),
-    /// the Transfers list (J16) and uploading a local file with the Uploads list (J13).
+    /// Transfers and uploads as a user does them at the launcher: adding a transfer, uploading a .torrent,
+    /// the Transfers list and uploading a local file with the Uploads list.
     /// </summary>
     public class TransferJobsTests
     {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Put.Io.Client.Android.Tests
 {
-    /// <summary>The trash (J18) and archive extraction (J19), driven from the launcher as a user would.</summary>
+    /// <summary>The trash and archive extraction, driven from the launcher as a user would.</summary>
     public class TrashJobsTests
     {
         [Fact]
