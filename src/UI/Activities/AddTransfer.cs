@@ -192,9 +192,9 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Activities
         {
             base.OnActivityResult(requestCode, resultCode, data);
 
-            // Only the ActionOpenDocument request (1500) is handled. Results from the alternative
-            // picker (1501) are ignored.
-            if (resultCode == Result.Ok && requestCode == 1500 && data.Data != null)
+            // Only the ActionOpenDocument request (REQUEST_CODE_OpenTorrentDocument) is handled. Results from the alternative
+            // picker (REQUEST_CODE_OpenTorrentDocumentCustom) are ignored.
+            if (resultCode == Result.Ok && requestCode == Constants.REQUEST_CODE_OpenTorrentDocument && data.Data != null)
             {
                 // The picked URI is stored in _urlData and also resolved to a readable path for
                 // the button label.
@@ -475,7 +475,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Activities
                 intentToFilePicker.SetType("application/x-bittorrent");
                 intentToFilePicker.SetAction(Intent.ActionOpenDocument);
                 intentToFilePicker.AddCategory(Intent.CategoryOpenable);
-                StartActivityForResult(intentToFilePicker, 1500);
+                StartActivityForResult(intentToFilePicker, Constants.REQUEST_CODE_OpenTorrentDocument);
             }
             catch (ActivityNotFoundException)
             {
@@ -484,7 +484,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Activities
                     Intent intentSamsungAppIntegration = new Intent("com.sec.android.app.myfiles.PICK_DATA");
                     intentSamsungAppIntegration.PutExtra("CONTENT_TYPE", "application/x-bittorrent");
                     intentSamsungAppIntegration.AddCategory(Intent.CategoryDefault);
-                    StartActivityForResult(intentSamsungAppIntegration, 1501);
+                    StartActivityForResult(intentSamsungAppIntegration, Constants.REQUEST_CODE_OpenTorrentDocumentCustom);
                 }
                 catch (ActivityNotFoundException)
                 {
@@ -502,9 +502,9 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Activities
             }
             else
             {
-                // 45601 marks this permission request, and OnRequestPermissionsResult checks for
+                // CODE_GrantStoragePermissionsRequestCode marks this permission request, and OnRequestPermissionsResult checks for
                 // it before opening the browser.
-                ActivityCompat.RequestPermissions(this, new[] { global::Android.Manifest.Permission.WriteExternalStorage }, 45601);
+                ActivityCompat.RequestPermissions(this, new[] { global::Android.Manifest.Permission.WriteExternalStorage }, Constants.CODE_GrantStoragePermissionsRequestCode);
             }
         }
 
@@ -512,7 +512,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Activities
         {
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
 
-            if (requestCode != 45601)
+            if (requestCode != Constants.CODE_GrantStoragePermissionsRequestCode)
             {
                 return;
             }

@@ -221,9 +221,9 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
         {
             if (resultCode == (int) Result.Ok)
             {
-                // 1500 is the document picker and 1501 the fallback file-manager picker; both
+                // REQUEST_CODE_OpenTorrentDocument is the document picker and REQUEST_CODE_OpenTorrentDocumentCustom the fallback file-manager picker; both
                 // return the chosen file in data.Data.
-                if (requestCode == 1500 || requestCode == 1501) // request Files App SAF
+                if (requestCode == Constants.REQUEST_CODE_OpenTorrentDocument || requestCode == Constants.REQUEST_CODE_OpenTorrentDocumentCustom) // request Files App SAF
                 {
                     if (data.Data != null)
                     {
@@ -299,14 +299,14 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
         {
             try
             {
-                // Tries the system document picker first (request 1500), then a vendor
-                // file-manager pick action (1501). If neither can be found, it falls back to the
+                // Tries the system document picker first (request REQUEST_CODE_OpenTorrentDocument), then a vendor
+                // file-manager pick action (REQUEST_CODE_OpenTorrentDocumentCustom). If neither can be found, it falls back to the
                 // built-in local browser.
                 var pickITorrent = new Intent();
                 pickITorrent.SetType("application/x-bittorrent");
                 pickITorrent.SetAction(Intent.ActionOpenDocument);
                 pickITorrent.AddCategory(Intent.CategoryOpenable);
-                this.StartActivityForResult(pickITorrent, 1500);
+                this.StartActivityForResult(pickITorrent, Constants.REQUEST_CODE_OpenTorrentDocument);
             }
             catch (ActivityNotFoundException)
             {
@@ -315,7 +315,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
                     Intent filesApp = new Intent("com.sec.android.app.myfiles.PICK_DATA");
                     filesApp.PutExtra("CONTENT_TYPE", "application/x-bittorrent");
                     filesApp.AddCategory(Intent.CategoryDefault);
-                    StartActivityForResult(filesApp, 1501);
+                    StartActivityForResult(filesApp, Constants.REQUEST_CODE_OpenTorrentDocumentCustom);
                 }
                 catch (ActivityNotFoundException)
                 {
@@ -328,7 +328,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
         {
             // The built-in browser reads external storage directly, so it needs the storage
             // permission first. Otherwise the grant result comes back through
-            // OnRequestPermissionsResult under code 45601.
+            // OnRequestPermissionsResult under code CODE_GrantStoragePermissionsRequestCode.
             if (Utilities.Utilities.CheckAndGrantPermission(Context, global::Android.Manifest.Permission.WriteExternalStorage))
             {
                 _localFileBrowserDialog.SetTitle("Select a Torrent");
@@ -336,7 +336,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
             }
             else
             {
-                RequestPermissions(new[] {global::Android.Manifest.Permission.WriteExternalStorage}, 45601);
+                RequestPermissions(new[] {global::Android.Manifest.Permission.WriteExternalStorage}, Constants.CODE_GrantStoragePermissionsRequestCode);
             }
         }
 
@@ -344,7 +344,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
         {
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
 
-            if (requestCode != 45601)
+            if (requestCode != Constants.CODE_GrantStoragePermissionsRequestCode)
                 return;
 
             // Looks up the permission by name rather than by position. It opens the browser only

@@ -706,9 +706,9 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
 					if (needResultBackFromPlayer)
 					{
-						// The request is started on the activity, so the result with code 45602 is
+						// The request is started on the activity, so the result with code CODE_PlayUsingVideoPlayer is
 						// delivered to the activity rather than to this fragment.
-						this.Activity.StartActivityForResult(videoIntent, 45602);
+						this.Activity.StartActivityForResult(videoIntent, Constants.CODE_PlayUsingVideoPlayer);
 					}
 					else
 					{

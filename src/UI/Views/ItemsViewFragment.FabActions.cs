@@ -311,10 +311,10 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             }
             else
             {
-                // 45601 is the request code the permission result comes back with, so the result
+                // CODE_GrantStoragePermissionsRequestCode is the request code the permission result comes back with, so the result
                 // handler has to check for the same number.
                 RequestPermissions(
-                    new[] {global::Android.Manifest.Permission.WriteExternalStorage}, 45601);
+                    new[] {global::Android.Manifest.Permission.WriteExternalStorage}, Constants.CODE_GrantStoragePermissionsRequestCode);
             }
         }
 

@@ -361,7 +361,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
             // This request code belongs to the upload file picker. All other codes are forwarded
             // to DownloadHelper.
-            if (requestCode == 45601)
+            if (requestCode == Constants.CODE_GrantStoragePermissionsRequestCode)
             {
                 var writeExternalStoragePosition = Array.IndexOf(permissions, global::Android.Manifest.Permission.WriteExternalStorage);
                 if (writeExternalStoragePosition != -1)

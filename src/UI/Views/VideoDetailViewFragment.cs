@@ -817,11 +817,11 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
                     // Playback is started for a result only when resume is on and a supported
                     // player is set, because only then does the player return a position; the
-                    // request code 45602 is what the activity matches when that result comes back.
+                    // request code CODE_PlayUsingVideoPlayer is what the activity matches when that result comes back.
                     bool startActivityForResult = ApplicationSettings.GetInstance().RememberCurrentPlace && supportedVideoPlayerStatus == Utilities.Utilities.SupportedPlayerStatus.SupportedPlayerSet;
                     if (startActivityForResult)
                     {
-                        Activity.StartActivityForResult(intent, 45602);
+                        Activity.StartActivityForResult(intent, Constants.CODE_PlayUsingVideoPlayer);
                     }
                     else
                     {

@@ -1096,7 +1096,7 @@ namespace Put.Io.Client.Android
 
             try
             {
-                if (requestCode == 45602)
+                if (requestCode == Constants.CODE_PlayUsingVideoPlayer)
                 {
                     if (resultCode != Result.Ok)
                         return;
