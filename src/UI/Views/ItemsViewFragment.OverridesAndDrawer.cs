@@ -518,23 +518,23 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
         public override bool OnDrawerItemSelected(ListView lstDrawer, int optionSelected)
         {
-            // Option 4 has no case here, and like any unknown index it returns true. The handlers
+            // Shares has no case here, and like any unknown index it returns true. The handlers
             // return true only when the trash page is refused.
             switch (optionSelected)
             {
-                case 0:
+                case (int)PutIoViewType.File:
                     return LstDrawerOptions_OnFilesItemSelected(true);
 
-                case 1:
+                case (int)PutIoViewType.Transfers:
                     return LstDrawerOptions_OnTransfersItemSelected(true);
 
-                case 2:
+                case (int)PutIoViewType.Uploads:
                     return LstDrawerOptions_OnUploadsItemSelected(true);
 
-                case 3:
+                case (int)PutIoViewType.Downloads:
                     return LstDrawerOptions_OnDownloadsItemSelected(true);
 
-                case 5:
+                case (int)PutIoViewType.Trash:
                     return LstDrawerOptions_OnTrashItemSelected(true);
             }
             return true;

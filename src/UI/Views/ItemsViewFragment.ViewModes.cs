@@ -480,7 +480,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
             // The drawer index must match the menu position of this view. The same applies to the
             // indices in the other Prepare methods.
-            _mainActivity.SetSelectedDrawerOption(0);
+            _mainActivity.SetSelectedDrawerOption((int)PutIoViewType.File);
             _mainActivity.SetCurrentViewType(PutIoViewType.File);
 
             ShowLoading();
@@ -517,7 +517,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             _layoutLoadingVisualContainer.Visibility =
                 _transferItemAdapter.ItemCount == 0 ? ViewStates.Visible : ViewStates.Gone;
 
-            _mainActivity.SetSelectedDrawerOption(1);
+            _mainActivity.SetSelectedDrawerOption((int)PutIoViewType.Transfers);
             _mainActivity.SetCurrentViewType(PutIoViewType.Transfers);
 
             ShowLoading();
@@ -547,7 +547,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
             _layoutLoadingVisualContainer.Visibility = ViewStates.Gone;
 
-            _mainActivity.SetSelectedDrawerOption(2);
+            _mainActivity.SetSelectedDrawerOption((int)PutIoViewType.Uploads);
             _mainActivity.SetCurrentViewType(PutIoViewType.Uploads);
 
             UpdateMainLayoutManager();
@@ -576,7 +576,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
             _layoutLoadingVisualContainer.Visibility = ViewStates.Gone;
 
-            _mainActivity.SetSelectedDrawerOption(3);
+            _mainActivity.SetSelectedDrawerOption((int)PutIoViewType.Downloads);
             _mainActivity.SetCurrentViewType(PutIoViewType.Downloads);
 
             UpdateMainLayoutManager();
@@ -608,7 +608,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             _layoutLoadingVisualContainer.Visibility =
                 _trashFileItemAdapter.ItemCount == 0 ? ViewStates.Visible : ViewStates.Gone;
 
-            _mainActivity.SetSelectedDrawerOption(5);
+            _mainActivity.SetSelectedDrawerOption((int)PutIoViewType.Trash);
             _mainActivity.SetCurrentViewType(PutIoViewType.Trash);
 
             ShowLoading();

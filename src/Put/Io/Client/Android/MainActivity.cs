@@ -206,7 +206,7 @@ namespace Put.Io.Client.Android
             _lstDrawerOptions.Adapter = _optionsAdapter;
             _isShowingStorageDetails = true;
             // The drawer starts on Files at index 0, matching the view type and the checked row.
-            _currentDrawerOption = 0;
+            _currentDrawerOption = (int)PutIoViewType.File;
 
             // The bar eases toward the new percentage over 300 ms rather than jumping.
             _prgressBarAnimator.SetDuration(300);
@@ -570,7 +570,7 @@ namespace Put.Io.Client.Android
         {
             // Index 7 is Settings in the drawer list. It is never marked here, so leaving a detail
             // view keeps the last content option checked.
-            if (optionIndex == 7) return;
+            if (optionIndex == (int)PutIoViewType.Settings) return;
 
             _lstDrawerOptions.SetItemChecked(optionIndex, true);
             _optionsAdapter.SetSelectedOption(optionIndex);
