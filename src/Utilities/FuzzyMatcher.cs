@@ -51,19 +51,19 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
             int sLength = stringToSearch.Length;
 
             // Scoring params
-            bool firstPatst = false;
-            bool patstOnBoundary = true;
-            bool previousPatstWasLower = false;
+            bool prevMatched = false;
+            bool prevSeparator = true;
+            bool prevLower = false;
 
             // Loop variables
-            char? c_currMatsItm = null;
+            char? bestLetter = null;
 
             // Best match params
-            char? c_maxMatsItm = null;
-            int? ni_maxMatsItm = null;
+            char? bestLower = null;
+            int? bestLetterIdx = null;
 
-            int maxScore = 0;
-            List<int> idxMatches = new List<int>();
+            int bestLetterScore = 0;
+            List<int> matchedIndices = new List<int>();
 
             // Loop
             for (; stringIdx != sLength; ++stringIdx)
@@ -76,31 +76,31 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
                 char sHigh = char.ToUpper(s);
 
                 // Handle matched chars
-                bool foundPatMatchsChMatch = pLow == sLow;
-                bool patstMatchsChMatch = c_currMatsItm != null && c_maxMatsItm == sLow;
-                bool foundPatAndPatstMatchScItm = foundPatMatchsChMatch && c_currMatsItm != null;
-                bool foundPatMatch = c_currMatsItm != null && p != null && c_maxMatsItm == pLow;
+                bool nextMatch = pLow == sLow;
+                bool rematch = bestLetter != null && bestLower == sLow;
+                bool advanced = nextMatch && bestLetter != null;
+                bool patternRepeat = bestLetter != null && p != null && bestLower == pLow;
 
                 // This commits the held candidate, adding its score and index, once the pattern
-                // moves past it. Both conditions need a held candidate, so ni_maxMatsItm is set
+                // moves past it. Both conditions need a held candidate, so bestLetterIdx is set
                 // and the cast cannot fail.
-                if (foundPatAndPatstMatchScItm || foundPatMatch)
+                if (advanced || patternRepeat)
                 {
                     // Apply best score so far
-                    totalOutScore += maxScore;
+                    totalOutScore += bestLetterScore;
 
                     // Reset temp variables
-                    idxMatches.Add((int)ni_maxMatsItm);
-                    c_currMatsItm = c_maxMatsItm = null;
-                    ni_maxMatsItm = null;
-                    maxScore = 0;
+                    matchedIndices.Add((int)bestLetterIdx);
+                    bestLetter = bestLower = null;
+                    bestLetterIdx = null;
+                    bestLetterScore = 0;
                 }
 
 
                 // Update temp variables
-                if (foundPatMatchsChMatch || patstMatchsChMatch)
+                if (nextMatch || rematch)
                 {
-                    int startBonus = 0;
+                    int newScore = 0;
                     // The leading penalty is -3 per skipped character, capped at -9. A first match
                     // at index 2 costs -6, and one at index 5 costs -9.
                     if (patternIdx == 0)
@@ -110,64 +110,64 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
                     }
 
                     // Score consecutive matches, or first pat match
-                    if (firstPatst)
+                    if (prevMatched)
                     {
-                        startBonus += 5;
+                        newScore += 5;
                     }
 
                     // Score boundary matches
-                    if (patstOnBoundary)
+                    if (prevSeparator)
                     {
-                        startBonus += 10;
+                        newScore += 10;
                     }
 
                     // Score Camel Case matches
-                    if (previousPatstWasLower && s == sHigh && sLow != sHigh)
+                    if (prevLower && s == sHigh && sLow != sHigh)
                     {
-                        startBonus += 10;
+                        newScore += 10;
                     }
 
-                    if (foundPatMatchsChMatch)
+                    if (nextMatch)
                     {
                         ++patternIdx;
                     }
 
                     // With >=, a later candidate that scores the same replaces the held one.
                     // Replacing a held candidate costs -1.
-                    if (startBonus >= maxScore)
+                    if (newScore >= bestLetterScore)
                     {
-                        if (c_currMatsItm != null)
+                        if (bestLetter != null)
                         {
                             totalOutScore += -1;
                         }
 
-                        c_currMatsItm = s;
-                        c_maxMatsItm = char.ToLower((char)c_currMatsItm);
-                        ni_maxMatsItm = stringIdx;
-                        maxScore = startBonus;
+                        bestLetter = s;
+                        bestLower = char.ToLower((char)bestLetter);
+                        bestLetterIdx = stringIdx;
+                        bestLetterScore = newScore;
                     }
 
-                    firstPatst = true;
+                    prevMatched = true;
                 }
                 else
                 {
                     // Each character that matches nothing costs -1 and breaks the consecutive run.
                     totalOutScore += -1;
-                    firstPatst = false;
+                    prevMatched = false;
                 }
 
                 // Bonus updates
-                previousPatstWasLower = s == sLow && !(sLow == sHigh);
+                prevLower = s == sLow && !(sLow == sHigh);
                 // Only '_' or a space starts a boundary. The start of the string also counts,
                 // because this flag begins as true.
-                patstOnBoundary = s == '_' || s == ' ';
+                prevSeparator = s == '_' || s == ' ';
             }
 
             // Apply best score
-            if (c_currMatsItm != null)
+            if (bestLetter != null)
             {
-                totalOutScore += maxScore;
-                idxMatches.Add((int)ni_maxMatsItm);
+                totalOutScore += bestLetterScore;
+                matchedIndices.Add((int)bestLetterIdx);
             }
 
             outScore = totalOutScore;

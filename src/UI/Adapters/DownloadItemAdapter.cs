@@ -84,11 +84,11 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
             base.OnBindViewHolder(holder, position);
-            if (holder is DownloadItemViewHolder uploadItemView)
+            if (holder is DownloadItemViewHolder downloadItemView)
             {
                 // Checkboxes appear on every row as soon as any item, filtered or not, is
                 // selected.
-                uploadItemView.ChangeCheckboxVisibility(IsAnyItemSelected);
+                downloadItemView.ChangeCheckboxVisibility(IsAnyItemSelected);
             }
         }
 

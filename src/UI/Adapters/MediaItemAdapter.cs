@@ -234,13 +234,13 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
     /// </summary>
     public class MediaItemDifferenceCallback : DiffUtil.Callback
     {
-        private readonly List<MediaDetails> _oldEmployeeList;
-        private readonly List<MediaDetails> _newEmployeeList;
+        private readonly List<MediaDetails> _oldItems;
+        private readonly List<MediaDetails> _newItems;
 
-        public MediaItemDifferenceCallback(List<MediaDetails> oldEmployeeList, List<MediaDetails> newEmployeeList)
+        public MediaItemDifferenceCallback(List<MediaDetails> oldItems, List<MediaDetails> newItems)
         {
-            _oldEmployeeList = oldEmployeeList;
-            _newEmployeeList = newEmployeeList;
+            _oldItems = oldItems;
+            _newItems = newItems;
         }
 
         /// <summary>
@@ -249,15 +249,15 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         /// </summary>
         public override bool AreContentsTheSame(int oldItemPosition, int newItemPosition)
         {
-            return _oldEmployeeList[oldItemPosition]?.ImdbId == _newEmployeeList[newItemPosition]?.ImdbId;
+            return _oldItems[oldItemPosition]?.ImdbId == _newItems[newItemPosition]?.ImdbId;
         }
 
         public override bool AreItemsTheSame(int oldItemPosition, int newItemPosition)
         {
-            return _oldEmployeeList[oldItemPosition]?.ImdbId == _newEmployeeList[newItemPosition]?.ImdbId;
+            return _oldItems[oldItemPosition]?.ImdbId == _newItems[newItemPosition]?.ImdbId;
         }
 
-        public override int NewListSize => _newEmployeeList.Count;
-        public override int OldListSize => _oldEmployeeList.Count;
+        public override int NewListSize => _newItems.Count;
+        public override int OldListSize => _oldItems.Count;
     }
 }
