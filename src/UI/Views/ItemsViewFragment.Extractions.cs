@@ -20,7 +20,6 @@ using Android.Widget;
 using Humanizer;
 using Java.Util.Logging;
 using Newtonsoft.Json.Linq;
-using Center = Android.Widget.Toolbar.LayoutParams;
 using Put.Io.Client.Android.Code.Classes.UI.Adapters;
 using Put.Io.Client.Android.Code.Classes.UI.Dialogs;
 using Put.Io.Client.Android.Code.Classes.Utilities;
@@ -67,9 +66,9 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                 var failedNames = failedExtractions.Select(i => i.FileName).Aggregate((a, b) => a + "," + b);
                 // Only the succeeded part can be plural in the mixed message; "the file" becomes
                 // "the files" when two or more succeeded.
-                var verb = succeededExtractions.Count == 1 ? "" : "s";
+                var pluralSuffix = succeededExtractions.Count == 1 ? "" : "s";
                 message =
-                    $"Looks like Put.io managed to extract the file{verb}, '{succeededNames}', but failed with '{failedNames}'.";
+                    $"Looks like Put.io managed to extract the file{pluralSuffix}, '{succeededNames}', but failed with '{failedNames}'.";
             }
             else if (failedExtractions.Any())
             {

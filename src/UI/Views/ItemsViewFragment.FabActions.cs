@@ -365,14 +365,14 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             // "uploads", "RemoveUploads" and "terminate/delete", which produces "You sure, you
             // want to terminate/delete these uploads ? " with tag "RemoveUploads".
             string[] validItems = GetDeleteDialogOptionValues(_currentViewType);
-            string text1 = validItems[0], text2 = validItems[1], text3 = validItems[2];
+            string itemsNoun = validItems[0], dialogTag = validItems[1], verb = validItems[2];
 
             _confirmDialog.SetMessage(
-                "You sure, you want to " + text3 + " these " + text1 + " ? ");
+                "You sure, you want to " + verb + " these " + itemsNoun + " ? ");
             _confirmDialog.SetButton1Text("No");
             _confirmDialog.SetButton2Text("Yes");
             // The tag is what RemoveOrMoveFileConfirmDialog_OnOptionSelected switches on.
-            _confirmDialog.Show(Activity.SupportFragmentManager, text2);
+            _confirmDialog.Show(Activity.SupportFragmentManager, dialogTag);
         }
 
         /// <summary>
@@ -382,36 +382,36 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         /// </summary>
         private string[] GetDeleteDialogOptionValues(PutIoViewType viewType)
         {
-            string msg1 = "", msg2 = "", msg3 = "";
+            string noun = "", tag = "", verb = "";
 
             // Every view except Files and Downloads, including Transfers and Uploads, gets the
             // verb "terminate/delete".
             if (viewType == PutIoViewType.File)
-                msg3 = "delete";
+                verb = "delete";
             else if (viewType == PutIoViewType.Downloads)
-                msg3 = "remove";
+                verb = "remove";
             else
-                msg3 = "terminate/delete";
+                verb = "terminate/delete";
 
             if (viewType == PutIoViewType.File)
-                msg1 = "files";
+                noun = "files";
             else if (viewType == PutIoViewType.Transfers)
-                msg1 = "transfers";
+                noun = "transfers";
             else if (viewType == PutIoViewType.Uploads)
-                msg1 = "uploads";
+                noun = "uploads";
             else
-                msg1 = "downloads";
+                noun = "downloads";
 
             if (viewType == PutIoViewType.File)
-                msg2 = "RemoveFiles";
+                tag = "RemoveFiles";
             else if (viewType == PutIoViewType.Transfers)
-                msg2 = "RemoveTransfers";
+                tag = "RemoveTransfers";
             else if (viewType == PutIoViewType.Uploads)
-                msg2 = "RemoveUploads";
+                tag = "RemoveUploads";
             else
-                msg2 = "RemoveDownloads";
+                tag = "RemoveDownloads";
 
-            return new[] { msg1, msg2, msg3 };
+            return new[] { noun, tag, verb };
         }
 
         private void FabMoveSelectedFiles_OnClick(object sender, EventArgs eventArgs)

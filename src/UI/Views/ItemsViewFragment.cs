@@ -170,11 +170,11 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                     // one part.
                     try
                     {
-                        var accountd = state.GetString("ItemsViewFragment.AccountDetails");
+                        var accountJson = state.GetString("ItemsViewFragment.AccountDetails");
                         var accountStorage = state.GetString("ItemsViewFragment.AccountDetails.Storage");
                         var accountSettings = state.GetString("ItemsViewFragment.AccountDetails.Settings");
 
-                        var account = string.IsNullOrWhiteSpace(accountd) ? null : new Account(JObject.Parse(accountd));
+                        var account = string.IsNullOrWhiteSpace(accountJson) ? null : new Account(JObject.Parse(accountJson));
                         var storage = string.IsNullOrWhiteSpace(accountStorage) ? null : new Storage(JObject.Parse(accountStorage));
                         var settings = string.IsNullOrWhiteSpace(accountSettings) ? null : new AccountSettings(JObject.Parse(accountSettings));
 

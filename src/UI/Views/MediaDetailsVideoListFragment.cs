@@ -242,8 +242,8 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             {
                 return;
             }
-            List<Video> list2 = ((filesDeleted != null) ? filesDeleted.OfType<Video>().ToList<Video>() : null);
-            List<Video> list = list2 ?? new List<Video>();
+            List<Video> deletedVideos = ((filesDeleted != null) ? filesDeleted.OfType<Video>().ToList<Video>() : null);
+            List<Video> list = deletedVideos ?? new List<Video>();
             foreach (Video video in list)
             {
                 MediaDetails mediaDetails = video?.MediaDetails;
