@@ -82,7 +82,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             // such friends would share one id.
             HasStableIds = true;
 
-            ImageCache.GetInstance().OnImageDownloaded += new ImageCache.ImageDownloadedEventHandler(FileItemAdapter_OnImageDownloaded);
+            ImageCache.GetInstance().OnImageDownloaded += new ImageCache.ImageDownloadedEventHandler(ImageCache_OnImageDownloaded);
             Friend.OnFriendInvited += new Friend.FriendInvitedEventHandler(Friend_OnFriendInvited);
             Friend.OnFriendUnfriended += new Friend.FriendUnfriendedEventHandler(Friend_OnFriendUnfriended);
             Friend.OnRepliedToFriendInvitation += new Friend.RepliedToFriendInvitation(Friend_OnRepliedToFriendInvitation);
@@ -149,7 +149,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 
         public void UnbindExternalEvent()
         {
-            ImageCache.GetInstance().OnImageDownloaded -= FileItemAdapter_OnImageDownloaded;
+            ImageCache.GetInstance().OnImageDownloaded -= ImageCache_OnImageDownloaded;
             Friend.OnFriendInvited -= Friend_OnFriendInvited;
             Friend.OnFriendUnfriended -= Friend_OnFriendUnfriended;
             Friend.OnRepliedToFriendInvitation -= Friend_OnRepliedToFriendInvitation;
@@ -223,7 +223,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 
         #region Event Method
 
-        void FileItemAdapter_OnImageDownloaded(string imageLocation, global::Android.Graphics.Bitmap imageObj, object context)
+        void ImageCache_OnImageDownloaded(string imageLocation, global::Android.Graphics.Bitmap imageObj, object context)
         {
             if (imageObj == null) return;
 

@@ -133,19 +133,19 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         {
             _tags = new string[0];
 
-            ImageCache.GetInstance().OnImageDownloaded += FileItemAdapter_OnImageDownloaded;
+            ImageCache.GetInstance().OnImageDownloaded += ImageCache_OnImageDownloaded;
         }
 
         public override void OnAttachedToRecyclerView(RecyclerView recyclerView)
         {
             base.OnAttachedToRecyclerView(recyclerView);
-            ImageCache.GetInstance().OnImageDownloaded -= FileItemAdapter_OnImageDownloaded;
-            ImageCache.GetInstance().OnImageDownloaded += FileItemAdapter_OnImageDownloaded;
+            ImageCache.GetInstance().OnImageDownloaded -= ImageCache_OnImageDownloaded;
+            ImageCache.GetInstance().OnImageDownloaded += ImageCache_OnImageDownloaded;
         }
 
         public override void OnDetachedFromRecyclerView(RecyclerView recyclerView)
         {
-            ImageCache.GetInstance().OnImageDownloaded -= FileItemAdapter_OnImageDownloaded;
+            ImageCache.GetInstance().OnImageDownloaded -= ImageCache_OnImageDownloaded;
             base.OnDetachedFromRecyclerView(recyclerView);
         }
 
@@ -153,7 +153,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         /// Only the first filtered item with this poster location receives the bitmap. Storing the
         /// bitmap on the item keeps it across rebinds.
         /// </summary>
-        private void FileItemAdapter_OnImageDownloaded(string imageLocation, Bitmap imageObj, object context)
+        private void ImageCache_OnImageDownloaded(string imageLocation, Bitmap imageObj, object context)
         {
             if (imageObj == null) return;
 

@@ -112,14 +112,14 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         {
             // The adapter subscribes to a shared cache and never unsubscribes, so the cache keeps
             // the adapter alive.
-            ImageCache.GetInstance().OnImageDownloaded += FileItemAdapter_OnImageDownloaded;
+            ImageCache.GetInstance().OnImageDownloaded += ImageCache_OnImageDownloaded;
         }
 
         /// <summary>
         /// Downloads can finish on any thread. Refreshes run on the UI thread, and every row using
         /// the same poster is refreshed.
         /// </summary>
-        private void FileItemAdapter_OnImageDownloaded(string imageLocation, Bitmap imageObj, object context)
+        private void ImageCache_OnImageDownloaded(string imageLocation, Bitmap imageObj, object context)
         {
             if (imageObj == null) return;
 

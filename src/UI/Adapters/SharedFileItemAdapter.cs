@@ -43,7 +43,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             HasStableIds         = true;
             // Both subscriptions are made here and are removed in UnbindExternalEvents, until which
             // the cache and SharedFile hold a reference to this adapter.
-            ImageCache.GetInstance().OnImageDownloaded += FileItemAdapter_OnImageDownloaded;
+            ImageCache.GetInstance().OnImageDownloaded += ImageCache_OnImageDownloaded;
             SharedFile.OnSharedFileUnshared += SharedFile_OnSharedFileUnshared;
         }
 
@@ -141,7 +141,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 
         public void UnbindExternalEvents()
         {
-            ImageCache.GetInstance().OnImageDownloaded -= FileItemAdapter_OnImageDownloaded;
+            ImageCache.GetInstance().OnImageDownloaded -= ImageCache_OnImageDownloaded;
             SharedFile.OnSharedFileUnshared -= SharedFile_OnSharedFileUnshared;
             // This throws if SetConfirmDialog was never called.
             _confirmDialog.OnOptionSelected -= ConfirmDialog_OnOptionSelected;
@@ -227,7 +227,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             _itemToBeRemoved?.Unshare(_requestIdFileRelated);
         }
 
-        private void FileItemAdapter_OnImageDownloaded(string imageLocation, global::Android.Graphics.Bitmap imageObj, object context)
+        private void ImageCache_OnImageDownloaded(string imageLocation, global::Android.Graphics.Bitmap imageObj, object context)
         {
             if (imageObj == null)
             {

@@ -31,12 +31,12 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 
         private SharedLink _itemToBeRemoved;
 
-        private readonly List<SharedLink> _sharedFiles;
+        private readonly List<SharedLink> _sharedLinks;
         /// <summary>
-        /// Either the same list object as _sharedFiles when no filter is set, or a separate
+        /// Either the same list object as _sharedLinks when no filter is set, or a separate
         /// filtered copy.
         /// </summary>
-        private List<SharedLink> _filteredSharedFile;
+        private List<SharedLink> _filteredSharedLinks;
         private string _lastFilter;
 
         private readonly AppCompatActivity _context;
@@ -44,20 +44,20 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 
         private readonly RequestIdListContainer _requestIdSharedLinkRelated;
 
-        public override int ItemCount => _filteredSharedFile.Count;
+        public override int ItemCount => _filteredSharedLinks.Count;
 
         public SharedLinkItemAdapter(AppCompatActivity context, RecyclerView recyclerView, List<SharedLink> sharedFiles)
         {
             _context = context;
             // The caller's list is kept and changed directly; no copy is made.
-            _filteredSharedFile = _sharedFiles = sharedFiles;
+            _filteredSharedLinks = _sharedLinks = sharedFiles;
             _lastFilter = "";
             _recyclerView = recyclerView;
             _requestIdSharedLinkRelated = new RequestIdListContainer();
             // Stable ids come from the link Id, and links without an Id all map to 0.
             HasStableIds = true;
 
-            ImageCache.GetInstance().OnImageDownloaded += FileItemAdapter_OnImageDownloaded;
+            ImageCache.GetInstance().OnImageDownloaded += ImageCache_OnImageDownloaded;
             SharedLink.OnSharedFileLinkUnshared += SharedLink_OnSharedFileLinkUnshared;
         }
 
@@ -141,15 +141,15 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             _confirmDialog.OnOptionSelected -= ConfirmDialog_OnOptionSelected;
             _confirmDialog.OnOptionSelected += ConfirmDialog_OnOptionSelected;
 
-            ImageCache.GetInstance().OnImageDownloaded -= FileItemAdapter_OnImageDownloaded;
-            ImageCache.GetInstance().OnImageDownloaded += FileItemAdapter_OnImageDownloaded;
+            ImageCache.GetInstance().OnImageDownloaded -= ImageCache_OnImageDownloaded;
+            ImageCache.GetInstance().OnImageDownloaded += ImageCache_OnImageDownloaded;
             SharedLink.OnSharedFileLinkUnshared -= SharedLink_OnSharedFileLinkUnshared;
             SharedLink.OnSharedFileLinkUnshared += SharedLink_OnSharedFileLinkUnshared;
         }
 
         public void UnbindExternalEvents()
         {
-            ImageCache.GetInstance().OnImageDownloaded -= FileItemAdapter_OnImageDownloaded;
+            ImageCache.GetInstance().OnImageDownloaded -= ImageCache_OnImageDownloaded;
             SharedLink.OnSharedFileLinkUnshared -= SharedLink_OnSharedFileLinkUnshared;
             _confirmDialog.OnOptionSelected -= ConfirmDialog_OnOptionSelected;
         }
@@ -209,7 +209,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         /// Rows whose screenshot path matches the downloaded image are redrawn; a null bitmap
         /// triggers nothing.
         /// </summary>
-        private void FileItemAdapter_OnImageDownloaded(string imageLocation, global::Android.Graphics.Bitmap imageObj, object context)
+        private void ImageCache_OnImageDownloaded(string imageLocation, global::Android.Graphics.Bitmap imageObj, object context)
         {
             if (imageObj == null)
             {
@@ -218,9 +218,9 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 
             _context?.RunOnUiThread(() =>
             {
-                for(int i = 0; i < _filteredSharedFile.Count; i++)
+                for(int i = 0; i < _filteredSharedLinks.Count; i++)
                 {
-                    SharedLink sharedFile = _filteredSharedFile[i];
+                    SharedLink sharedFile = _filteredSharedLinks[i];
 
                     if(sharedFile.UserFileInfo.ScreenshotLocation == imageLocation)
                     {
@@ -232,12 +232,12 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 
         public override long GetItemId(int position)
         {
-            return _filteredSharedFile[position].Id ?? 0;
+            return _filteredSharedLinks[position].Id ?? 0;
         }
 
         public List<SharedLink> GetSharedLinks()
         {
-            return _sharedFiles;
+            return _sharedLinks;
         }
 
         /// <summary>
@@ -246,7 +246,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         /// </summary>
         public void AddItem(SharedLink sharedLink)
         {
-            SharedLink[] duplicates = _sharedFiles.Where(i => i.Id == sharedLink.Id).ToArray();
+            SharedLink[] duplicates = _sharedLinks.Where(i => i.Id == sharedLink.Id).ToArray();
 
             if (duplicates.Any())
             {
@@ -254,7 +254,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             }
             else
             {
-                _sharedFiles.Add(sharedLink);
+                _sharedLinks.Add(sharedLink);
             }
 
             Filter(_lastFilter);
@@ -262,7 +262,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 
         public void RemoveItem(SharedLink sharedLink)
         {
-            _sharedFiles.Remove(sharedLink);
+            _sharedLinks.Remove(sharedLink);
 
             Filter(_lastFilter);
         }
@@ -273,16 +273,16 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         /// </summary>
         public void SetSharedLinks(List<SharedLink> sharedFiles)
         {
-            _sharedFiles.Clear();
-            _sharedFiles.AddRange(sharedFiles);
+            _sharedLinks.Clear();
+            _sharedLinks.AddRange(sharedFiles);
 
             Filter(_lastFilter);
         }
 
         public void ClearSharedLinks()
         {
-            _sharedFiles.Clear();
-            _filteredSharedFile.Clear();
+            _sharedLinks.Clear();
+            _filteredSharedLinks.Clear();
             NotifyDataSetChanged();
         }
 
@@ -295,7 +295,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             text = text ?? "";
             text = (_lastFilter = text.Trim().ToLower());
 
-            _filteredSharedFile = string.IsNullOrWhiteSpace(text) ? _sharedFiles : _sharedFiles.Where(i => i.UserFileInfo.Name.ToLower().Contains(text)).ToList();
+            _filteredSharedLinks = string.IsNullOrWhiteSpace(text) ? _sharedLinks : _sharedLinks.Where(i => i.UserFileInfo.Name.ToLower().Contains(text)).ToList();
 
             if(update)
             {
@@ -307,7 +307,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         {
             SharedLinkViewItem viewHolder = holder as SharedLinkViewItem;
 
-            SharedLink sharedLink = _filteredSharedFile[position];
+            SharedLink sharedLink = _filteredSharedLinks[position];
             viewHolder?.SetShardLinkDetail(sharedLink);
         }
 

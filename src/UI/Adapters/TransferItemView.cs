@@ -63,7 +63,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 			TransferState.SetTypeface(Utilities.Utilities.GetIconFontTypeface1(), TypefaceStyle.Normal);
 			EstimatedTime.SetTypeface(Utilities.Utilities.GetDefaultTypeface(), TypefaceStyle.Normal);
 
-			SelectTransfer.CheckedChange += SelectTrasnsfer_CheckedChange;
+			SelectTransfer.CheckedChange += SelectTransfer_CheckedChange;
 			TransferItemContainer.Click += TransferItem_Click;
 			TransferItemContainer.LongClick += TransferItem_LongClick;
 			GoToFile.Click += GoToFileOnClick;
@@ -74,7 +74,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 			OnGoToFileClicked?.Invoke(this, AdapterPosition);
 		}
 
-		private void SelectTrasnsfer_CheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e)
+		private void SelectTransfer_CheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e)
 		{
 			TransferDetail.IsSelected = e.IsChecked;
 			OnItemSelected?.Invoke(this, AdapterPosition);
@@ -95,7 +95,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 			// Unhook the checkbox handler while binding. Otherwise setting Checked on a recycled
 			// holder would fire it, which would copy the old state onto the new transfer and raise
 			// OnItemSelected.
-			SelectTransfer.CheckedChange -= SelectTrasnsfer_CheckedChange;
+			SelectTransfer.CheckedChange -= SelectTransfer_CheckedChange;
 
 			TransferDetail = transferDetail;
 			TransferName.Text = transferDetail.Name;
@@ -123,7 +123,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 			EstimatedTime.Visibility = (transferDetail.EstimatedTime == null || transferDetail.EstimatedTime == 0) || displayCogIcon ? ViewStates.Gone : ViewStates.Visible;
 
 			// Re-attach only after Checked has been set, so user taps are reported again.
-			SelectTransfer.CheckedChange += SelectTrasnsfer_CheckedChange;
+			SelectTransfer.CheckedChange += SelectTransfer_CheckedChange;
 		}
 
 		/// <summary>

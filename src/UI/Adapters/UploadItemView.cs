@@ -50,7 +50,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             UploadState.SetTypeface(Utilities.Utilities.GetIconFontTypeface1(), TypefaceStyle.Normal);
 
 
-            SelectUpload.CheckedChange += SelectTrasnsfer_CheckedChange;
+            SelectUpload.CheckedChange += SelectUpload_CheckedChange;
             UploadItemContainer.Click += UploadItem_Click;
             UploadItemContainer.LongClick += UploadItem_LongClick;
             GoToFile.Click += GoToFile_OnClick;
@@ -74,7 +74,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             OnGoToFileClicked?.Invoke(this, AdapterPosition);
         }
 
-        private void SelectTrasnsfer_CheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e)
+        private void SelectUpload_CheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e)
         {
             // Setting Checked in SetUpload also fires this handler, writing the same flag back and
             // raising OnItemSelected during binding.
