@@ -103,7 +103,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             // process is recreated; if the cache no longer holds it the fragment starts with no
             // video.
             if (_currentVideo != null)
-                outState.PutLong("VideoDetailViewFragment.CurrentFile", (long)(_currentVideo?.Id ?? long.MaxValue));
+                outState.PutLong("VideoDetailViewFragment.CurrentFile", _currentVideo?.Id ?? long.MaxValue);
             _fileRequestIdContainer?.SaveToBundle(outState, "VideoDetailViewFragment.FileRequestIdContainer");
             _videoStreamRequestIdContainer?.SaveToBundle(outState, "VideoDetailViewFragment.VideoStreamRequestIdContainer");
             _nextVideoRequestIdContainer?.SaveToBundle(outState, "VideoDetailViewFragment.NextVideoRequestIdContainer");
@@ -382,12 +382,12 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         {
             // The button's visibility is checked too, so a tap during the fade-in or after the
             // next file was found missing is ignored.
-            if (((Video)_currentVideo).NextFile == null || _btnNextVideo.Visibility != ViewStates.Visible)
+            if (_currentVideo.NextFile == null || _btnNextVideo.Visibility != ViewStates.Visible)
                 return;
 
             // A cached next file opens at once; otherwise its details are fetched and the reply
             // arrives in File_OnFileDetailsReceived through the next-video container.
-            Entities.File nextFile = FileCache.GetInstance().Find(((Video)_currentVideo).NextFile.Id ?? long.MaxValue);
+            Entities.File nextFile = FileCache.GetInstance().Find(_currentVideo.NextFile.Id ?? long.MaxValue);
             if (nextFile != null)
             {
                 OnSpecialFileSelected?.Invoke(this, nextFile);
@@ -396,16 +396,16 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             
             Utilities.Utilities.ShowLoadingDialog(Activity as AppCompatActivity, _loadingDialog, "Getting Video Details", "Please wait while we get the next video details...", "VideoDetailViewFragment.ShowLoadingDialog");
             // A placeholder built from the id only, used to request the full file details.
-            Video dummyVideo = new Video(((Video)_currentVideo).NextFile.Id ?? long.MaxValue);
+            Video dummyVideo = new Video(_currentVideo.NextFile.Id ?? long.MaxValue);
             dummyVideo.GetFileDetails(_nextVideoRequestIdContainer);
         }
 
         private void BtnPreviousVideo_OnClick(object sender, EventArgs eventArgs)
         {
-            if (((Video)_currentVideo).PreviousFile == null || _btnPreviousVideo.Visibility != ViewStates.Visible)
+            if (_currentVideo.PreviousFile == null || _btnPreviousVideo.Visibility != ViewStates.Visible)
                 return;
 
-            OnSpecialFileSelected?.Invoke(this, (File)((Video)_currentVideo).PreviousFile);
+            OnSpecialFileSelected?.Invoke(this, _currentVideo.PreviousFile);
         }
 
         private void SelectFriendsDialog_OnOptionSelected(SelectFriendsDialog sender, List<Friend> selectedFriends, SelectFriendsDialog.DialogResult result)
@@ -870,7 +870,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                     if (prevVisibility == ViewStates.Invisible)
                         ViewCompat.Animate(_btnNextVideo).Alpha(1).ScaleX(1).ScaleY(1).WithLayer().SetDuration(500).SetInterpolator(new BounceInterpolator()).Start();
 
-                    FileDetailViewFragment.PopulateTable((File) _currentVideo, _tblVideoFileDetails, Context);
+                    FileDetailViewFragment.PopulateTable(_currentVideo, _tblVideoFileDetails, Context);
                 }
             });
         }
@@ -1174,14 +1174,14 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             }
 
             _multiOptionDialog.SetMessage("What file should we stream ?");
-            _multiOptionDialog.SetOptions(new[] { "Original File ( " + Utilities.Utilities.ToHumanReadableSize(((Video)_currentVideo).FileSize.GetValueOrDefault(), true) + " )", "Converted Mp4 File ( " + Utilities.Utilities.ToHumanReadableSize((conversionStatus?.VideoFileSize).GetValueOrDefault(), true) + " )" });
+            _multiOptionDialog.SetOptions(new[] { "Original File ( " + Utilities.Utilities.ToHumanReadableSize(_currentVideo.FileSize.GetValueOrDefault(), true) + " )", "Converted Mp4 File ( " + Utilities.Utilities.ToHumanReadableSize((conversionStatus?.VideoFileSize).GetValueOrDefault(), true) + " )" });
 
             // While casting, the converted MP4 is preselected; otherwise the smaller of the two
             // files is preselected, with a tie going to the original.
             if (_mainActivity.IsInCastSession)
                 _multiOptionDialog.SetSelectedOption(1);
             else
-                _multiOptionDialog.SetSelectedOption(((Video)_currentVideo).FileSize <= conversionStatus.VideoFileSize ? 0 : 1);
+                _multiOptionDialog.SetSelectedOption(_currentVideo.FileSize <= conversionStatus.VideoFileSize ? 0 : 1);
 
             _multiOptionDialog.Show(Activity.SupportFragmentManager, "StreamBetweenOriginalOrMp4");
         }
@@ -1202,11 +1202,11 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             }
 
             _multiOptionDialog.SetMessage("What file should we download ?");
-            _multiOptionDialog.SetOptions(new[] { "Original File ( " + Utilities.Utilities.ToHumanReadableSize(((Video)_currentVideo).FileSize.GetValueOrDefault(), true) + " )", "Converted Mp4 File ( " + Utilities.Utilities.ToHumanReadableSize((conversionStatus?.VideoFileSize).GetValueOrDefault(), true) + " )" });
+            _multiOptionDialog.SetOptions(new[] { "Original File ( " + Utilities.Utilities.ToHumanReadableSize(_currentVideo.FileSize.GetValueOrDefault(), true) + " )", "Converted Mp4 File ( " + Utilities.Utilities.ToHumanReadableSize((conversionStatus?.VideoFileSize).GetValueOrDefault(), true) + " )" });
 
             // The smaller file is preselected, the original winning a tie; a null size on either
             // side makes the comparison false and selects the MP4.
-            _multiOptionDialog.SetSelectedOption(((Video)_currentVideo).FileSize <= conversionStatus.VideoFileSize ? 0 : 1);
+            _multiOptionDialog.SetSelectedOption(_currentVideo.FileSize <= conversionStatus.VideoFileSize ? 0 : 1);
             _multiOptionDialog.Show(Activity.SupportFragmentManager, "DownloadBetweenOriginalOrMp4");
         }
 
