@@ -110,9 +110,22 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         public RecentlyPlayedItemAdapter(AppCompatActivity context, RecyclerView recyclerView, int itemLayoutResourceId,
            List<RecentlyPlayedMedia> items) : base(context, recyclerView, itemLayoutResourceId, items)
         {
-            // The adapter subscribes to a shared cache and never unsubscribes, so the cache keeps
-            // the adapter alive.
+            // The adapter subscribes to a shared cache while attached to a RecyclerView, and
+            // unsubscribes when detached.
             ImageCache.GetInstance().OnImageDownloaded += ImageCache_OnImageDownloaded;
+        }
+
+        public override void OnAttachedToRecyclerView(RecyclerView recyclerView)
+        {
+            base.OnAttachedToRecyclerView(recyclerView);
+            ImageCache.GetInstance().OnImageDownloaded -= ImageCache_OnImageDownloaded;
+            ImageCache.GetInstance().OnImageDownloaded += ImageCache_OnImageDownloaded;
+        }
+
+        public override void OnDetachedFromRecyclerView(RecyclerView recyclerView)
+        {
+            ImageCache.GetInstance().OnImageDownloaded -= ImageCache_OnImageDownloaded;
+            base.OnDetachedFromRecyclerView(recyclerView);
         }
 
         /// <summary>
