@@ -197,6 +197,12 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 			return rootView;
 		}
 
+		public override void OnDestroy()
+		{
+			base.OnDestroy();
+			ImageCache.GetInstance().OnImageDownloaded -= OnImageDownloaded;
+		}
+
 		public override void OnStart()
 		{
 			base.OnStart();

@@ -108,6 +108,16 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             return view;
         }
 
+        public override void OnDestroy()
+        {
+            base.OnDestroy();
+            Entities.MediaDetails.OnVideosAdded -= new EventHandler<List<Entities.Video>>(this.MediaDetails_OnVideosAdded);
+            Entities.MediaDetails.OnVideosRemoved -= new EventHandler<List<Entities.Video>>(this.MediaDetails_OnVideosRemoved);
+            Entities.File.OnFileDeleted -= new Entities.File.FileDeletedEventHandler(this.File_OnFileDeleted);
+            Entities.Directory.OnFilesDeleted -= new Entities.Directory.FilesDeletedEventHandler(this.Directory_OnFilesDeleted);
+            ImageCache.GetInstance().OnImageDownloaded -= new ImageCache.ImageDownloadedEventHandler(this.ImageCache_OnImageDownloaded);
+        }
+
         public override void OnStart()
         {
             base.OnStart();

@@ -194,6 +194,12 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             return view;
         }
 
+        public override void OnDestroy()
+        {
+            base.OnDestroy();
+            ImageCache.GetInstance().OnImageDownloaded -= OnImageDownloaded;
+        }
+
         public override void OnStart()
         {
             base.OnStart();
