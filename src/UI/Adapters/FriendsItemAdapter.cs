@@ -153,7 +153,8 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             Friend.OnFriendInvited -= Friend_OnFriendInvited;
             Friend.OnFriendUnfriended -= Friend_OnFriendUnfriended;
             Friend.OnRepliedToFriendInvitation -= Friend_OnRepliedToFriendInvitation;
-            _confirmDialog.OnOptionSelected -= ConfirmDialog_OnOptionSelected;
+            if (_confirmDialog != null)
+                _confirmDialog.OnOptionSelected -= ConfirmDialog_OnOptionSelected;
         }
 
         private void ShowLoadingDialog(string title, string content)

@@ -163,6 +163,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
             // or they would fire more than once.
             Friend.OnFriendListReceived -= Friend_OnFriendListReceived;
             _adapter.OnItemSelected -= Adapter_OnItemSelected;
+            _adapter.UnbindExternalEvent();
         }
 
         private void Adapter_OnItemSelected(object sender, int selectedItemCount)
