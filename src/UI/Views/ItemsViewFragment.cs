@@ -465,6 +465,12 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                         LstDrawerOptions_OnTrashItemSelected(false);
                         break;
 
+                    case PutIoViewType.Downloads:
+
+                        _currentViewType = PutIoViewType.Unknown;
+                        LstDrawerOptions_OnDownloadsItemSelected(false);
+                        break;
+
                     default:
 
                         // This check is true for a view type of File. Any other value not listed
