@@ -137,8 +137,17 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 					return;
 				}
 
-				var jsonObject = JObject.Parse(result.DataRead);
-				var jsonStatus = jsonObject.GetValue("status").Value<string>().Trim().ToLower() == "ok";
+				bool jsonStatus;
+				try
+				{
+					var jsonObject = JObject.Parse(result.DataRead);
+					jsonStatus = jsonObject.GetValue("status").Value<string>().Trim().ToLower() == "ok";
+				}
+				catch (Exception)
+				{
+					OnTrashListCleared?.Invoke(RemoteActionStatus.Failed, (long) rId);
+					return;
+				}
 
 				if (jsonStatus)
 				{

@@ -341,10 +341,19 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 
             if (!actionResult.ActionStatus) return new RemoteActionResult(null, RemoteActionStatus.Failed);
 
-            var parsedObject = JObject.Parse(actionResult.DataRead);
-            var connection = actionResult.ConnectionObject;
+            JObject parsedObject;
+            bool didParse;
+            try
+            {
+                parsedObject = JObject.Parse(actionResult.DataRead);
+                didParse = parsedObject.GetValue("status").Value<string>().Trim().ToLower() == "ok";
+            }
+            catch (Exception)
+            {
+                return new RemoteActionResult(null, RemoteActionStatus.Failed);
+            }
 
-            var didParse = parsedObject.GetValue("status").Value<string>().Trim().ToLower() == "ok";
+            var connection = actionResult.ConnectionObject;
 
             if (!didParse) return new RemoteActionResult(null, Utilities.Utilities.GetActionStatus(connection));
 
