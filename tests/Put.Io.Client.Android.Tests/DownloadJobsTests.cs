@@ -135,6 +135,29 @@ namespace Put.Io.Client.Android.Tests
         }
 
         [Fact]
+        public void ADownloadFolderOnARemovedCardFallsBackToThePublicDownloadsFolder()
+        {
+            using var phone = new LauncherSession();
+            Directory.CreateDirectory(Path.Combine(phone.Device, "storage/1A2B-3C4D/Music"));
+            phone.SignIn();
+            phone.Send("row lstDrawerOptions 7");
+            phone.Send("tap btnSetDownloadLocation");
+            phone.SendUntil("row lstLocalFolderBrowserFolderList 1 ExpandButtonContainer", "[3] FileName TextView \"Music\"");
+            phone.Send("row lstLocalFolderBrowserFolderList 3");
+            phone.SendUntil("tap OKAY", "btnSetDownloadLocation Button \"Music\"");
+
+            Directory.Delete(Path.Combine(phone.Device, "storage/1A2B-3C4D"), true);
+            phone.Send("row lstDrawerOptions 0");
+            phone.Send("longrow recyclerViewFiles 3");
+            phone.Send("tap fabMain");
+            var screen = phone.Send("tap Download File");
+            Assert.Contains("toast: The download directory you have chosen either doesn't exist or the app doesn't have access to it.", screen);
+            phone.Until("notification: welcome.txt: Download complete.");
+            var file = Path.Combine(phone.Device, "storage/emulated/0/Download/Client for Put.io/welcome.txt");
+            Assert.Equal(phone.GetBytes("files/40/download"), File.ReadAllBytes(file));
+        }
+
+        [Fact]
         public void FilesGoneFromTheServerAndAnEmptyDownloadsListGetTheCodesMessages()
         {
             using var phone = new LauncherSession();
