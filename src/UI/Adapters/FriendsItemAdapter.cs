@@ -234,11 +234,11 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             {
                 for (int i = 0; i < _filteredFriends.Count; i++)
                 {
-                    var transfer = _filteredFriends[i];
+                    var friend = _filteredFriends[i];
 
                     // Several rows can share an avatar URL, so every match is refreshed rather
                     // than only the first.
-                    if (transfer.AvatarUrl == imageLocation)
+                    if (friend.AvatarUrl == imageLocation)
                         NotifyItemChanged(i);
                 }
             });
@@ -343,10 +343,10 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 
         public void UpdateSelectMode(bool shouldUpdateUi = true)
         {
-            var anyTransferSelected = IsAnyFriendSelected;
+            var anyFriendSelected = IsAnyFriendSelected;
             // Select mode stays on while at least one friend in the full list is selected, even
             // when that friend is hidden by the filter.
-            _selectAllModeEnabled = anyTransferSelected;
+            _selectAllModeEnabled = anyFriendSelected;
 
             if (shouldUpdateUi)
                 NotifyDataSetChanged();
@@ -362,15 +362,15 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
                     friend.IsSelected = false;
             }
 
-            var selectedTransfers = friends.Where(i => i.IsSelected)
+            var selectedFriendIds = friends.Where(i => i.IsSelected)
                                            .Select(i => i.Id)
                                            .ToArray();
 
-            if (selectedTransfers.Any())
+            if (selectedFriendIds.Any())
             {
-                var cachedTransfers = friends.Where(i => selectedTransfers.Contains(i.Id));
-                foreach (var transfer in cachedTransfers)
-                    transfer.IsSelected = _selectAllModeEnabled;
+                var selectedFriends = friends.Where(i => selectedFriendIds.Contains(i.Id));
+                foreach (var friend in selectedFriends)
+                    friend.IsSelected = _selectAllModeEnabled;
             }
 
             // The list instance is kept and refilled rather than replaced, because
@@ -394,11 +394,11 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             // Only the visible, filtered rows are selected, and select mode is not updated here.
             for (int i = 0; i < _filteredFriends.Count; i++)
             {
-                var transfer = _filteredFriends[i];
+                var friend = _filteredFriends[i];
 
-                if (transfer.IsSelected == false)
+                if (friend.IsSelected == false)
                 {
-                    transfer.IsSelected = true;
+                    friend.IsSelected = true;
                     NotifyItemChanged(i);
                 }
             }
@@ -408,11 +408,11 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         {
             for (int i = 0; i < _filteredFriends.Count; i++)
             {
-                var transfer = _filteredFriends[i];
+                var friend = _filteredFriends[i];
 
-                if (transfer.IsSelected)
+                if (friend.IsSelected)
                 {
-                    transfer.IsSelected = false;
+                    friend.IsSelected = false;
                     NotifyItemChanged(i);
                 }
             }
@@ -422,16 +422,16 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 
         public void DeselectFriend(Transfer friendToDeselect)
         {
-            foreach (var transfer in _friends)
+            foreach (var friend in _friends)
             {
-                if (transfer.Id == friendToDeselect.Id)
+                if (friend.Id == friendToDeselect.Id)
                 {
                     // Returns early when the friend is already deselected, so no row is refreshed
                     // for nothing.
-                    if (transfer.IsSelected == false)
+                    if (friend.IsSelected == false)
                         return;
 
-                    transfer.IsSelected = false;
+                    friend.IsSelected = false;
 
                     // The flag is changed in the full list, but the row position has to be found
                     // in the filtered list, since that is what the RecyclerView shows.
@@ -451,22 +451,22 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             }
         }
 
-        public void SelectFriend(Transfer transferToSelect)
+        public void SelectFriend(Transfer friendToSelect)
         {
-            foreach (var transfer in _friends)
+            foreach (var friend in _friends)
             {
-                if (transfer.Id == transferToSelect.Id)
+                if (friend.Id == friendToSelect.Id)
                 {
-                    if (transfer.IsSelected == true)
+                    if (friend.IsSelected == true)
                         return;
 
-                    transfer.IsSelected = true;
+                    friend.IsSelected = true;
 
                     for (int i = 0; i < _filteredFriends.Count; i++)
                     {
-                        var filteredTransfer = _filteredFriends[i];
+                        var filteredFriend = _filteredFriends[i];
 
-                        if (filteredTransfer.Id == transferToSelect.Id)
+                        if (filteredFriend.Id == friendToSelect.Id)
                         {
                             NotifyItemChanged(i);
                             break;
@@ -485,12 +485,12 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         {
             try
             {
-                var transfer = _filteredFriends[index];
+                var friend = _filteredFriends[index];
 
-                if (transfer.IsSelected == false)
+                if (friend.IsSelected == false)
                     return;
 
-                transfer.IsSelected = false;
+                friend.IsSelected = false;
                 NotifyItemChanged(index);
             }
             catch
@@ -503,12 +503,12 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         {
             try
             {
-                var transfer = _filteredFriends[index];
+                var friend = _filteredFriends[index];
 
-                if (transfer.IsSelected == true)
+                if (friend.IsSelected == true)
                     return;
 
-                transfer.IsSelected = true;
+                friend.IsSelected = true;
                 NotifyItemChanged(index);
             }
             catch
@@ -537,12 +537,12 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             var friendHolder = holder as FriendViewItem;
             // The item is read before the holder type check, so a position outside the filtered
             // list throws even for a holder of another type.
-            var transfer = _filteredFriends[position];
+            var friend = _filteredFriends[position];
 
             if (friendHolder == null)
                 return;
 
-            friendHolder.SetFriend(transfer);
+            friendHolder.SetFriend(friend);
         }
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
@@ -552,13 +552,13 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 
             // Every holder raises its row actions through these handlers, so each new holder
             // subscribes to them once.
-            var transferItem = new FriendViewItem(itemHolder, _recyclerViewType);
-            transferItem.OnFriendInvited += FriendItem_OnFriendInvited;
-            transferItem.OnInvitationAccepted += FriendItem_OnInvitationAccepted;
-            transferItem.OnInvitationRejected += FriendItem_OnInvitationRejected;
-            transferItem.OnItemSelected += TransferItem_OnItemSelected;
-            transferItem.OnFriendDeleted += FriendItem_OnFriendDeleted;
-            return transferItem;
+            var friendItem = new FriendViewItem(itemHolder, _recyclerViewType);
+            friendItem.OnFriendInvited += FriendItem_OnFriendInvited;
+            friendItem.OnInvitationAccepted += FriendItem_OnInvitationAccepted;
+            friendItem.OnInvitationRejected += FriendItem_OnInvitationRejected;
+            friendItem.OnItemSelected += FriendItem_OnItemSelected;
+            friendItem.OnFriendDeleted += FriendItem_OnFriendDeleted;
+            return friendItem;
         }
 
         #region Friends
@@ -592,7 +592,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             item?.FriendDetail.DenyInvitation(_requestIdFriendRelated);
         }
 
-        private void TransferItem_OnItemSelected(object sender, int index)
+        private void FriendItem_OnItemSelected(object sender, int index)
         {
             NotifyItemChanged(index);
             // Listeners get the count of selected friends in the full list, not only the visible
