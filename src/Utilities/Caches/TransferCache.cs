@@ -57,20 +57,20 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches
             var transferId = transfer.Id ?? 0;
             // Completion is read before Update so the event fires only on the change from
             // unfinished to finished, not on every refresh.
-            var currentlyFinised = transfer.HasTransferCompleted();
+            var isNowFinished = transfer.HasTransferCompleted();
 
             if (_transferCache.ContainsKey(transferId))
             {
-                var tmpTransfer = _transferCache[transferId];
-                var tmpFinished = tmpTransfer.HasTransferCompleted();
+                var cachedTransfer = _transferCache[transferId];
+                var wasFinished = cachedTransfer.HasTransferCompleted();
 
                 // The cached object is updated in place, so references already handed out see the
                 // new values; the passed transfer is not stored.
-                tmpTransfer.Update(transfer);
+                cachedTransfer.Update(transfer);
 
-                if(currentlyFinised && !tmpFinished)
+                if(isNowFinished && !wasFinished)
                 {
-                    OnTransfersCompletedEventHandler?.Invoke(this, new[] { tmpTransfer });
+                    OnTransfersCompletedEventHandler?.Invoke(this, new[] { cachedTransfer });
                 }
             }
             else
@@ -78,7 +78,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches
                 _transferCache.AddOrUpdate(transferId, transfer, (key, oldValue) => transfer);
                
                 // A transfer first seen already finished raises the event at once.
-                if(currentlyFinised)
+                if(isNowFinished)
                 {
                     OnTransfersCompletedEventHandler?.Invoke(this, new[] { transfer });
                 }
@@ -121,18 +121,18 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches
             foreach (var transfer in transfers)
             {
                 // Find returns null on a miss because the KeyNotFoundException is caught.
-                var tmpTransfer = Find(transfer.Id ?? 0);
+                var cachedTransfer = Find(transfer.Id ?? 0);
                 var transferCompleted = transfer.HasTransferCompleted();
 
-                if (tmpTransfer != null)
+                if (cachedTransfer != null)
                 {
-                    var tmpCompleted = tmpTransfer.HasTransferCompleted();
+                    var wasCompleted = cachedTransfer.HasTransferCompleted();
 
-                    tmpTransfer.Update(transfer);
+                    cachedTransfer.Update(transfer);
 
-                    if(transferCompleted && !tmpCompleted)
+                    if(transferCompleted && !wasCompleted)
                     {
-                        completedTransfers.Add(tmpTransfer);
+                        completedTransfers.Add(cachedTransfer);
                     }
                 }
                 else
