@@ -512,7 +512,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 				                             {
 					                             // The cache entry is removed before
 					                             // OnSharedFileLinkUnshared fires.
-					                             SharedFileCache.GetInstance().RemovedSharedLink(this);
+					                             SharedFileCache.GetInstance().RemoveSharedLink(this);
 					                             OnSharedFileLinkUnshared?.Invoke(this,
 						                             RemoteActionStatus.Success, (long)rId);
 					                             return;

@@ -308,7 +308,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             SharedLinkViewItem viewHolder = holder as SharedLinkViewItem;
 
             SharedLink sharedLink = _filteredSharedLinks[position];
-            viewHolder?.SetShardLinkDetail(sharedLink);
+            viewHolder?.SetSharedLinkDetail(sharedLink);
         }
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
@@ -327,7 +327,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         /// </summary>
         private void SharedFileItem_OnUnshared(object sender, int i)
         {
-            _itemToBeRemoved = (sender as SharedLinkViewItem)?.SharedFileDetail;
+            _itemToBeRemoved = (sender as SharedLinkViewItem)?.SharedLinkDetail;
 
             ShowConfirmDialog("Are you sure to unshare this file ?");
         }

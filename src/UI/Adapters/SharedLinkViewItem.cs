@@ -22,7 +22,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
         public TextView FileName;
         public TextView FileDetails;
         public Button Action;
-        public SharedLink SharedFileDetail;
+        public SharedLink SharedLinkDetail;
 
         public SharedLinkViewItem(View itemView) : base(itemView)
         {
@@ -45,11 +45,11 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             OnUnshared?.Invoke(this, AdapterPosition);
         }
 
-        public void SetShardLinkDetail(SharedLink sharedFile)
+        public void SetSharedLinkDetail(SharedLink sharedLink)
         {
-            SharedFileDetail = sharedFile;
+            SharedLinkDetail = sharedLink;
 
-            Bitmap bitmapImage = SharedFileDetail.UserFileInfo.ScreenshotImage;
+            Bitmap bitmapImage = SharedLinkDetail.UserFileInfo.ScreenshotImage;
             if (bitmapImage == null)
             {
                 IconImage.SetImageResource(Resource.Drawable.profile_image);
@@ -64,10 +64,10 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
             IconText.Visibility = ViewStates.Gone;
             IconImage.Visibility = ViewStates.Visible;
 
-            FileName.Text = sharedFile.UserFileInfo.Name;
+            FileName.Text = sharedLink.UserFileInfo.Name;
             // Hours left are truncated toward zero, so 5.9 hours shows as 5; with no expiration
             // time it shows 0.
-            FileDetails.Text = $"Shared with {SharedFileDetail.ReceiverMail} and will expire in {(int)((SharedFileDetail.ExpirationDateTime ?? DateTime.Now) - DateTime.Now).TotalHours} hrs.";
+            FileDetails.Text = $"Shared with {SharedLinkDetail.ReceiverMail} and will expire in {(int)((SharedLinkDetail.ExpirationDateTime ?? DateTime.Now) - DateTime.Now).TotalHours} hrs.";
 
             Action.Text = "REVOKE";
         }

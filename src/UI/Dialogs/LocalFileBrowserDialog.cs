@@ -103,7 +103,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
         {
            // The assignment inside the call also stores the name, so the filter can be rebuilt
            // after rotation.
-           this._filter = filterName == null ? null : LocalFileFilterCache.GetInstance().GetFilterFilterMethod(_strFileFilterMethodName = filterName);
+           this._filter = filterName == null ? null : LocalFileFilterCache.GetInstance().GetFilterMethod(_strFileFilterMethodName = filterName);
            _rootDirectories = rootDirectories;
            _selectedFile = null;
         }
@@ -215,7 +215,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
             base.OnResume();   
             // Rebuilt on every resume because only the name survives rotation; a null name is
             // passed as-is to the cache.
-            _filter = LocalFileFilterCache.GetInstance().GetFilterFilterMethod(_strFileFilterMethodName);
+            _filter = LocalFileFilterCache.GetInstance().GetFilterMethod(_strFileFilterMethodName);
             // A new adapter is created each resume, so the selection from before a pause is not
             // restored and OK is disabled again below.
             _adapter = new LocalFileItemAdapter(Activity, _lstFolderList, _filter, _rootDirectories);

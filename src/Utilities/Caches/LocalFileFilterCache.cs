@@ -40,7 +40,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches
             }
         }
 
-        public LocalFileFilterMethod GetFilterFilterMethod(string methodName)
+        public LocalFileFilterMethod GetFilterMethod(string methodName)
         {
             try
             {

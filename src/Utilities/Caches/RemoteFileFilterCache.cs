@@ -34,7 +34,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches
             }
         }
 
-        public RemoteFileFilterMethod GetFilterFilterMethod(string methodName)
+        public RemoteFileFilterMethod GetFilterMethod(string methodName)
         {
             try
             {

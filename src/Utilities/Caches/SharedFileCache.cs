@@ -126,7 +126,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches {
 			_sharedFiles.TryRemove(file.Id ?? long.MaxValue, out SharedFile _);
 		}
 
-		public void RemovedSharedLink(SharedLink link) {
+		public void RemoveSharedLink(SharedLink link) {
 			_sharedLinks.TryRemove(link.Id ?? long.MaxValue, out SharedLink _);
 		}
 
