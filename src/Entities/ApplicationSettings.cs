@@ -117,12 +117,12 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
         {
             switch (skipDurationIndex)
             {
-                case 0: return 250;
-                case 1: return 500;
-                case 2: return 1000;
-                case 3: return 5000;
-                case 4: return 10000;
-                case 5: return 30000;
+                case (int)SkipDuration.Millisecond250: return 250;
+                case (int)SkipDuration.Millisecond500: return 500;
+                case (int)SkipDuration.Second1: return 1000;
+                case (int)SkipDuration.Second5: return 5000;
+                case (int)SkipDuration.Second10: return 10000;
+                case (int)SkipDuration.Second30: return 30000;
                 default: return 10000;
             }
         }

@@ -33,13 +33,13 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
                     var searchProviderType = ApplicationSettings.GetInstance().SearchProviderType;
                     // Provider 0 uses the online search, 1 the local cache; any other value gives
                     // an empty list.
-                    if (searchProviderType == 0)
+                    if (searchProviderType == (int)ApplicationSettings.SearchEngineType.PutioSearchFunctionality)
                     {
                         files = string.IsNullOrWhiteSpace(query?.Trim() ?? "")
                             ? new System.Collections.Generic.List<Entities.File>()
                             : GetSearchResultsSync(query);
                     }
-                    else if (searchProviderType == 1)
+                    else if (searchProviderType == (int)ApplicationSettings.SearchEngineType.InAppSearchFunctionality)
                     {
                         // A query that is empty or only whitespace skips the search and returns an
                         // empty list.

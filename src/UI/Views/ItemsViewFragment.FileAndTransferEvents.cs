@@ -484,7 +484,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                 return;
 
             // When the setting equals 5, no scanning is done for completed transfers.
-            if (ApplicationSettings.GetInstance().MediaScanFrequencyValue == 5)
+            if (ApplicationSettings.GetInstance().MediaScanFrequencyValue == (int)ApplicationSettings.MediaScanFrequency.CompletelyManual)
                 return;
 
             // FileId is used as a directory id, and its listing comes back through the

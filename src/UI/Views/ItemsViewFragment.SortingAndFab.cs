@@ -382,7 +382,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
                                         // Nothing happens unless the Movies and TV Shows category
                                         // is enabled, and also not when MediaScanFrequencyValue is
                                         // 5.
-                                        if (!ApplicationSettings.GetInstance().EnableMoviesAndTvShowsCategory || ApplicationSettings.GetInstance().MediaScanFrequencyValue == 5)
+                                        if (!ApplicationSettings.GetInstance().EnableMoviesAndTvShowsCategory || ApplicationSettings.GetInstance().MediaScanFrequencyValue == (int)ApplicationSettings.MediaScanFrequency.CompletelyManual)
                                             return;
 
                                         // A directory starts a media scan, while a single video
