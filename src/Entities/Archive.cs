@@ -73,7 +73,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
                     string postData = string.Format("{{\"user_file_ids\":\"{0}\",\"exclude_ids\":\"\",\"cursor\":null}}", Id);
 
                     var results = Utilities.Utilities.DoPost(url, postData, PostType.Json, false, true);
-                    if ((int)results.ConnectionObject.ResponseCode == 200 && results.ActionStatus)
+                    if (results.ConnectionObject.ResponseCode == Java.Net.HttpStatus.Ok && results.ActionStatus)
                     {
                         var root = JObject.Parse(results.DataRead);
                         var status = root.GetValue("status").Value<string>().Trim().ToLower() == "ok";
@@ -153,7 +153,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
                     string url = "https://api.put.io/v2/files/extract?oauth_token=" + Utilities.Utilities.GetUserToken();
 
                     var results = Utilities.Utilities.DoGet(url);
-                    if ((int)results.ConnectionObject.ResponseCode == 200 && results.ActionStatus)
+                    if (results.ConnectionObject.ResponseCode == Java.Net.HttpStatus.Ok && results.ActionStatus)
                     {
                         var root = JObject.Parse(results.DataRead);
                         var status = root.GetValue("status").Value<string>().Trim().ToLower() == "ok";

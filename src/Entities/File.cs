@@ -689,7 +689,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 
           // The download endpoint answers with a 302 redirect, and its Location header carries the
           // actual link. Any other code is reported as a failure.
-          if ((int)responseCode == 302)
+          if (responseCode == HttpStatus.MovedTemp)
           {
             // Headers are read after Disconnect; the response code and headers were already
             // fetched above.

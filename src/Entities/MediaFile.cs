@@ -104,7 +104,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
                     var result = Utilities.Utilities.DoGet(url);
                     // Both an HTTP 200 and a successful action status are required before the body
                     // is parsed.
-                    if ((int)result.ConnectionObject.ResponseCode == 200 && result.ActionStatus)
+                    if (result.ConnectionObject.ResponseCode == Java.Net.HttpStatus.Ok && result.ActionStatus)
                     {
                         var jsonData = JObject.Parse(result.DataRead);
                         var string_result = (string)jsonData.GetValue("status");
@@ -178,7 +178,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
                 var url = string.Format("https://api.put.io/v2/files/{0}/next-file?file_type={1}&oauth_token=",
                                                 Id, _mediaType) + Utilities.Utilities.GetUserToken();
                 var result = Utilities.Utilities.DoGet(url);
-                if ((int)result.ConnectionObject.ResponseCode == 200 && result.ActionStatus)
+                if (result.ConnectionObject.ResponseCode == Java.Net.HttpStatus.Ok && result.ActionStatus)
                 {
                     var jsonData = JObject.Parse(result.DataRead);
                     var string_result = (string)jsonData.GetValue("status");

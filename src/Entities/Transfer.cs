@@ -287,7 +287,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
                         // A missing status_code stays null, so only an explicit 404 evicts the
                         // entry from the cache.
                         int? statusCode = obj["status_code"] == null ? default(int?) : obj.Value<int>("status_code");
-                        if (statusCode != null && statusCode == 404)
+                        if (statusCode != null && statusCode == (int)Java.Net.HttpStatus.NotFound)
                             TransferCache.GetInstance().Remove(Id ?? long.MaxValue);
                     }
 
