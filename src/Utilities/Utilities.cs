@@ -1260,7 +1260,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
 
                 // Below API 23 permissions are granted at install, so this always returns true
                 // there.
-                if ((int)Build.VERSION.SdkInt < 23)
+                if (Build.VERSION.SdkInt < BuildVersionCodes.M)
                 {
                     return true;
                 }
@@ -1517,7 +1517,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
                 return file.ParentFile?.ParentFile?.ParentFile?.ParentFile?.AbsolutePath;
             }).Where(i => i != null).ToList();
 
-            if ((int)Build.VERSION.SdkInt < 24) // 24 == Android Nougat...
+            if (Build.VERSION.SdkInt < BuildVersionCodes.N)
             {
                 // Before API 24 only the first location, the primary storage, is returned.
                 return fileLocations.Take(1).ToList();
@@ -1774,7 +1774,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
         {
             // From API 24 the user is always asked for volume access and false is returned. The
             // answer comes back to the activity under requestCode.
-            if ((int)Build.VERSION.SdkInt >= 24)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
             {
                 Java.IO.File removableStorage = new Java.IO.File(removableStoragePath);
                 StorageManager storageManager = (StorageManager)activity.GetSystemService(Context.StorageService);

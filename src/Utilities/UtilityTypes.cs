@@ -64,7 +64,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
         public static ColorStateList GetColorStateList(Context context, int resourceId)
         {
             // Below API 21 Context has no GetColorStateList, so the Resources call is used.
-            if ((int)Build.VERSION.SdkInt < 21)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Lollipop)
             {
                 return context?.Resources.GetColorStateList(resourceId);
             }
@@ -84,7 +84,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
 
         public static Drawable GetDrawable(Context context, int resourceId)
         {
-            if ((int)Build.VERSION.SdkInt < 21)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Lollipop)
             {
                 return context?.Resources.GetDrawable(resourceId);
             }
@@ -104,7 +104,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
         public static Color GetColor(Context context, int resourceId)
         {
             // The overload that takes a theme exists only from API 23.
-            if ((int)Build.VERSION.SdkInt < 23)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
                 // A null context gives black.
                 return context?.Resources.GetColor(resourceId) ?? Color.Black;

@@ -70,7 +70,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches {
 		/// <returns>May return null when the SDK is below API 26</returns>
 		public string GetNotificationChannel(NotificationChannelDetails channelDetails) {
 			// Channels were introduced in later API levels.
-			if ((int) Build.VERSION.SdkInt < 26)
+			if (Build.VERSION.SdkInt < BuildVersionCodes.O)
 				return null;
 
 			// Check if it already exists.
