@@ -246,7 +246,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Activities
             _loadingDialog.Show(SupportFragmentManager, "WaitForLogoutCleanup");
             // The size is set after Show, so the dialog is 6/7 of the screen width wide, for
             // example 1080 px becomes 925 px, and its height wraps the content (-2).
-            _loadingDialog.SetSize((6 * displayMetrics.WidthPixels) / 7, -2);
+            _loadingDialog.SetSize((6 * displayMetrics.WidthPixels) / 7, ViewGroup.LayoutParams.WrapContent);
             
             System.Threading.ThreadPool.QueueUserWorkItem(state =>
             {
@@ -403,7 +403,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Activities
                 {
                     DisplayMetrics displayMetrics = Resources.DisplayMetrics;
                     _loadingDialog.Show(SupportFragmentManager, "UploadingTorrentAsTransfer");
-                    _loadingDialog.SetSize((6 * displayMetrics.WidthPixels) / 7, -2);
+                    _loadingDialog.SetSize((6 * displayMetrics.WidthPixels) / 7, ViewGroup.LayoutParams.WrapContent);
 
                     // The URL is taken from the text box, not from _urlData, so any edits the user
                     // made are the ones sent.
@@ -425,7 +425,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Activities
 
                     DisplayMetrics displayMetrics = Resources.DisplayMetrics;
                     _loadingDialog.Show(SupportFragmentManager, "UploadingTorrentAsTransfer");
-                    _loadingDialog.SetSize((6 * displayMetrics.WidthPixels) / 7, -2);
+                    _loadingDialog.SetSize((6 * displayMetrics.WidthPixels) / 7, ViewGroup.LayoutParams.WrapContent);
 
                     _selectedDirectory.UploadFile(_requestIdListContainer, localFile);
                 }

@@ -99,7 +99,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
             Utilities.Utilities.SetDefaultFont(_layoutDialogContentContainer);
             // Width is a fixed 400 pixels and -2 is WrapContent, so the height follows the
             // content.
-            _layoutDialogContentContainer.LayoutParameters = new LinearLayout.LayoutParams(400, -2);
+            _layoutDialogContentContainer.LayoutParameters = new LinearLayout.LayoutParams(400, ViewGroup.LayoutParams.WrapContent);
 
             _btnCancel.Click += (sender, args) => OnOptionSelected?.Invoke(this, null, DialogResult.Cancel);
             _btnSelect.Click += BtnSelectOnClick;

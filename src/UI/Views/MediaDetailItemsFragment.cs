@@ -271,7 +271,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
             // 115 dp is passed to the custom grid manager together with the context; how it uses
             // it is defined in that class.
-            _layoutManager = new CustomGridLayoutManager(Context, Utilities.Utilities.ConvertDpToPixels(115), 1, false);
+            _layoutManager = new CustomGridLayoutManager(Context, Utilities.Utilities.ConvertDpToPixels(115), GridLayoutManager.Vertical, false);
             _layoutManagerRecentList = new LinearLayoutManager(Context, global::Android.Support.V7.Widget.LinearLayoutManager.Horizontal, false);
             _recyclerView.SetLayoutManager(_layoutManager);
             _recyclerViewRecentList.SetLayoutManager(_layoutManagerRecentList);

@@ -98,7 +98,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
             this._txtMediaVoteCount = view.FindViewById<TextView>(Resource.Id.TxtVoteCount);
             this._imgOpenInBrowser = view.FindViewById<ImageView>(Resource.Id.ImgOpenInBrowser);
             this._informDialog = (InformDialog)this.GetPreviouslyCreatedDialog<InformDialog>();
-            this._layoutManager = new LinearLayoutManager(this.Activity, 1, false);
+            this._layoutManager = new LinearLayoutManager(this.Activity, LinearLayoutManager.Vertical, false);
             this._recyclerView.SetLayoutManager(this._layoutManager);
             this._imgOpenInBrowser.Click -= new EventHandler(this.ImgOpenInBrowser_OnClick);
             this._imgOpenInBrowser.Click += new EventHandler(this.ImgOpenInBrowser_OnClick);
