@@ -45,8 +45,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
             Archive entity = new Archive();
             entity.Deserialize(jsonObject);
 
-            bool isNewEntity = Update(entity);
-            return isNewEntity;
+            return Update(entity);
         }
 
         /// <summary>

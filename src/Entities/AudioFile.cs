@@ -27,8 +27,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
             AudioFile entity = new AudioFile();
             entity.Deserialize(jsonObject);
 
-            bool isNewEntity = Update(entity);
-            return isNewEntity;
+            return Update(entity);
         }
 
         /// <summary>

@@ -133,8 +133,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 			DeletedFile fileDetails = new DeletedFile();
 			fileDetails.Deserialize(jsonObject);
 
-			bool returnValue = Update(fileDetails);
-			return returnValue;
+			return Update(fileDetails);
 		}
 
 		/// <summary>

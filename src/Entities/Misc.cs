@@ -165,8 +165,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 		{
 			var entityFile = new SharedFile();
 			entityFile.Deserialize(jsonObject);
-			var result = Update(entityFile);
-			return result;
+			return Update(entityFile);
 		}
 
 

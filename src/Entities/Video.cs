@@ -88,9 +88,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
             var newVideo = new Video();
             newVideo.Deserialize(jsonObject);
 
-            var didUpdate = Update(newVideo);
-
-            return didUpdate;
+            return Update(newVideo);
         }
 
         public override bool Update(File fileDetails)

@@ -1164,7 +1164,7 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
             float density = GetContext().Resources.DisplayMetrics.Density;
             // Adds 0.5 before the int cast so the pixel count rounds to nearest. Example: 10 dp at
             // density 2.625 gives 26.25 + 0.5, cast to 26.
-            return (int)((int)valueInDp * density + 0.5f);
+            return (int)(valueInDp * density + 0.5f);
         }
 
         public static void SetChangeLayoutParameter(View view, int value, LayoutParameterType layoutParameterType)

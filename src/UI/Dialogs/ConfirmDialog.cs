@@ -138,7 +138,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
 
                 // Width is six sevenths of the screen, e.g. 1080 px wide gives 925 px; height
                 // follows the content.
-                SetSize((int)(6 * dsMetrics.WidthPixels / 7), ViewGroup.LayoutParams.WrapContent);
+                SetSize(6 * dsMetrics.WidthPixels / 7, ViewGroup.LayoutParams.WrapContent);
             }
         }
 

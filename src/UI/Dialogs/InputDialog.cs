@@ -213,7 +213,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
             if (_btnOk != null) _btnOk.Text = _strButtonOkText ?? "OKAY";
             // The trimmed stored input replaces the box content, e.g. "  a.txt " becomes "a.txt";
             // null becomes an empty string.
-            if (_txtInput != null) _txtInput.Text = (string)_strInput?.Trim().Clone() ?? "";
+            if (_txtInput != null) _txtInput.Text = _strInput?.Trim() ?? "";
         }
 
         /// <summary>
@@ -297,8 +297,8 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
             }
 
             // update the information
-            _strInput = (string) inputText?.Clone();
-            _txtInput.Text = (string)inputText?.Clone();
+            _strInput = inputText;
+            _txtInput.Text = inputText;
 
             if (_txtInput?.Text?.Length > 0)
             {

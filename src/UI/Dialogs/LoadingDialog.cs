@@ -109,7 +109,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
                 DisplayMetrics dsMetrics = Activity.Resources.DisplayMetrics;
 
                 // Width is six sevenths of the screen, e.g. 1400 px gives 1200 px.
-                SetSize((int)(6 * dsMetrics.WidthPixels / 7), ViewGroup.LayoutParams.WrapContent);
+                SetSize(6 * dsMetrics.WidthPixels / 7, ViewGroup.LayoutParams.WrapContent);
             }
         }
 

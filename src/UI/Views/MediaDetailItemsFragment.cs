@@ -1085,7 +1085,7 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
         {
             if (optionSelected == (int)PutIoViewType.Trash)
             {
-                var trashSetting = (bool?) Entities.Account.AccountDetails?.AccountSettingDetails?.TrashEnabled;
+                var trashSetting = Entities.Account.AccountDetails?.AccountSettingDetails?.TrashEnabled;
                 if (trashSetting != true)
                 {
                     _informDialog.SetMessage($"Please enable the 'Move deleted files to trash' option (Put.io Website > Settings) to access this page.");

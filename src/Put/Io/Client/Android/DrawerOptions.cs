@@ -47,7 +47,7 @@ namespace Put.Io.Client.Android
         {
             // Inflating with a null root means the view gets no layout params here; ApplyState
             // assigns them after adding the view.
-            var itemBaseView = (View)LayoutInflater.From(context).Inflate(Resource.Layout.card_top_layout, null,
+            var itemBaseView = LayoutInflater.From(context).Inflate(Resource.Layout.card_top_layout, null,
                 false); //main container
 
             var iconImage = itemBaseView.FindViewById<ImageView>(Resource.Id.card_top_layout_icon);

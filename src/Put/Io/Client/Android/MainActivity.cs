@@ -1013,7 +1013,7 @@ namespace Put.Io.Client.Android
                     bool isViewingFiles = _currentFragment == _videoItemViewFragment || _currentFragment == _fileItemViewFragment;
                     // When the video view is not current, the file view's file is used even for
                     // settings. It matters only when isViewingFiles is true.
-                    var file = _currentFragment == _videoItemViewFragment ? (File)_videoItemViewFragment.GetVideoFile() :
+                    var file = _currentFragment == _videoItemViewFragment ? _videoItemViewFragment.GetVideoFile() :
                         _fileItemViewFragment.GetFile();
 
                     int selectedViewTypeInt = (int)_currentViewType;
