@@ -605,7 +605,10 @@ namespace Android.App
             Stop(screen);
             screen.State = LifeState.Destroyed;
             screen.Activity.PerformDestroy();
-            screen.Activity.Window.DecorView.DispatchWindowAttachment(false);
+            if (screen.Activity.Window.DecorView.IsAttachedToWindow)
+            {
+                screen.Activity.Window.DecorView.DispatchWindowAttachment(false);
+            }
             _openDialogs.RemoveAll(d => d.Context == screen.Activity);
         }
 
