@@ -391,18 +391,6 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
       return hasStateChanged;
     }
 
-    private static bool IsStatusOk (string body)
-    {
-      try
-      {
-        return JObject.Parse (body).GetValue ("status").Value<string> ().Trim ().ToLower () == "ok";
-      }
-      catch (Exception)
-      {
-        return false;
-      }
-    }
-
     public void Rename (IRequestIdContainer requestIdContainer, string name)
     {
       if (requestIdContainer == null) return;
@@ -443,7 +431,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
         }
 
         // A body that is not JSON or has no status field counts as a failed rename.
-        var status = IsStatusOk (httpActionResult.DataRead);
+        var status = Utilities.Utilities.IsStatusOk (httpActionResult.DataRead);
 
         if (status)
         {
@@ -494,7 +482,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
         // is parsed only when the POST succeeded, because && stops early.
         var actionStatus =
           result.ActionStatus &&
-          IsStatusOk (result.DataRead);
+          Utilities.Utilities.IsStatusOk (result.DataRead);
 
         // The cache entry is removed whatever the server answered. When Id is null, the key
         // long.MaxValue is used.

@@ -269,27 +269,9 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 
 				                             }
 
-				                             JObject jsonObject;
-				                             bool status;
-				                             // The status check ignores case and surrounding
-				                             // whitespace. A body without a readable "status"
-				                             // field is reported through the callback.
-				                             try
-				                             {
-					                             jsonObject =
-						                             JObject.Parse(httpActionResult.DataRead);
-					                             status =
-						                             (jsonObject.GetValue("status").Value<string>()
-							                             .Trim()
-							                             .ToLower() == "ok");
-				                             }
-				                             catch (Exception)
-				                             {
-					                             OnSharedFileUnshared?.Invoke(this,
-						                             Utilities.Utilities.GetActionStatus(
-							                             httpActionResult.ConnectionObject), (long)rId);
-					                             return;
-				                             }
+				                             // A body without a readable "status" field is
+				                             // reported through the callback.
+				                             bool status = Utilities.Utilities.IsStatusOk(httpActionResult.DataRead);
 
 				                             if (status)
 				                             {
@@ -489,23 +471,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 
 				                             }
 
-				                             bool status;
-				                             try
-				                             {
-					                             var jsonObject =
-						                             JObject.Parse(httpActionResult.DataRead);
-					                             status =
-						                             (jsonObject.GetValue("status").Value<string>()
-							                             .Trim()
-							                             .ToLower() == "ok");
-				                             }
-				                             catch (Exception)
-				                             {
-					                             OnSharedFileLinkUnshared?.Invoke(this,
-						                             Utilities.Utilities.GetActionStatus(
-							                             httpActionResult.ConnectionObject), (long)rId);
-					                             return;
-				                             }
+				                             bool status = Utilities.Utilities.IsStatusOk(httpActionResult.DataRead);
 
 				                             if (status)
 				                             {

@@ -137,17 +137,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 					return;
 				}
 
-				bool jsonStatus;
-				try
-				{
-					var jsonObject = JObject.Parse(result.DataRead);
-					jsonStatus = jsonObject.GetValue("status").Value<string>().Trim().ToLower() == "ok";
-				}
-				catch (Exception)
-				{
-					OnTrashListCleared?.Invoke(RemoteActionStatus.Failed, (long) rId);
-					return;
-				}
+				var jsonStatus = Utilities.Utilities.IsStatusOk(result.DataRead);
 
 				if (jsonStatus)
 				{

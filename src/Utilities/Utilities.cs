@@ -276,6 +276,22 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities
             }
         }
 
+        /// <summary>
+        /// Whether a reply's "status" is "ok", ignoring case and surrounding whitespace; a body that
+        /// is not JSON or has no status field gives false.
+        /// </summary>
+        public static bool IsStatusOk(string body)
+        {
+            try
+            {
+                return JObject.Parse(body).GetValue("status").Value<string>().Trim().ToLower() == "ok";
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
         public static RemoteActionStatus GetActionStatus(this HttpURLConnection connection, bool status = false)
         {
             try
