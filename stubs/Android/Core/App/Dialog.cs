@@ -223,7 +223,7 @@ namespace Android.App
                 return false;
             }
 
-            var args = new DialogKeyEventArgs(true, keyCode, new KeyEvent(action, keyCode));
+            var args = new DialogKeyEventArgs(true, keyCode, new KeyEvent(action));
             handler(this, args);
             return args.Handled;
         }

@@ -589,10 +589,7 @@ namespace Android.App
             screen.State = LifeState.Resumed;
             screen.Activity.PerformResume();
             screen.Activity.PerformPostResume();
-            if (!screen.Activity.Window.DecorView.IsAttachedToWindow)
-            {
-                screen.Activity.Window.DecorView.DispatchWindowAttachment(true);
-            }
+            screen.Activity.Window.DecorView.DispatchWindowAttachment(true);
         }
 
         private static void Destroy(Screen screen)
@@ -605,10 +602,7 @@ namespace Android.App
             Stop(screen);
             screen.State = LifeState.Destroyed;
             screen.Activity.PerformDestroy();
-            if (screen.Activity.Window.DecorView.IsAttachedToWindow)
-            {
-                screen.Activity.Window.DecorView.DispatchWindowAttachment(false);
-            }
+            screen.Activity.Window.DecorView.DispatchWindowAttachment(false);
             _openDialogs.RemoveAll(d => d.Context == screen.Activity);
         }
 

@@ -43,18 +43,14 @@ namespace Android.Views
     /// <summary>A key going down or up.</summary>
     public class KeyEvent : Java.Lang.Object
     {
-        /// <summary>Creates the event of <paramref name="code"/> going down or up.</summary>
-        public KeyEvent(KeyEventActions action, Keycode code)
+        /// <summary>Creates the event of a key going down or up.</summary>
+        public KeyEvent(KeyEventActions action)
         {
             Action = action;
-            KeyCode = code;
         }
 
         /// <summary>Whether the key went down or up.</summary>
         public KeyEventActions Action { get; }
-
-        /// <summary>The key.</summary>
-        public Keycode KeyCode { get; }
     }
 
     /// <summary>How a view is rendered.</summary>

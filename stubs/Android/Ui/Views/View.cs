@@ -99,9 +99,14 @@ namespace Android.Views
         {
         }
 
-        /// <summary>Attaches the view to its window or detaches it, telling it and its listeners.</summary>
+        /// <summary>Attaches the view to its window or detaches it, telling it and its listeners; a view already so is left.</summary>
         internal virtual void DispatchWindowAttachment(bool attached)
         {
+            if (IsAttachedToWindow == attached)
+            {
+                return;
+            }
+
             IsAttachedToWindow = attached;
             if (attached)
             {

@@ -97,11 +97,7 @@ namespace Android.Views
 
             var child = _children[index];
             _children.RemoveAt(index);
-            if (child.IsAttachedToWindow)
-            {
-                child.DispatchWindowAttachment(false);
-            }
-
+            child.DispatchWindowAttachment(false);
             child.Parent = null;
             OnViewRemoved(child);
         }
@@ -109,6 +105,11 @@ namespace Android.Views
         /// <summary>Attaches or detaches the group, then its children (detaching, the children go first).</summary>
         internal override void DispatchWindowAttachment(bool attached)
         {
+            if (IsAttachedToWindow == attached)
+            {
+                return;
+            }
+
             if (attached)
             {
                 base.DispatchWindowAttachment(true);

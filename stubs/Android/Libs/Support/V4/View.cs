@@ -176,12 +176,6 @@ namespace Android.Support.V4.View
         {
             return new ViewPropertyAnimatorCompat(view);
         }
-
-        /// <summary>Returns whether the view is attached to a window.</summary>
-        public static bool IsAttachedToWindow(Android.Views.View view)
-        {
-            return view.IsAttachedToWindow;
-        }
     }
 
     /// <summary>
