@@ -440,7 +440,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 
                         // Further pages come from a POST to the continue endpoint with the last
                         // cursor. The loop ends when there is no cursor, the status is not "ok",
-                        // or a request fails.
+                        // a request fails or a page does not parse.
                         if (jObject.TryGetValue("cursor", out var cursorToken) && cursorToken != null)
                         {
                             var cursorValue = cursorToken.Value<string>();
@@ -451,7 +451,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
                         else
                             break;
                     }
-                    catch { }
+                    catch { break; }
                 }
             }
             catch { }
@@ -502,7 +502,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
                         else
                             break;
                     }
-                    catch { }
+                    catch { break; }
                 }
             }
             catch { }
@@ -578,30 +578,40 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
                     return;
                 }
 
-                var jObject = JObject.Parse(apiResult.DataRead);
-                var success = jObject.GetValue("status").Value<string>().Trim().ToLower() == "ok";
-
-                if (success)
+                try
                 {
-                    var newFolderObject = (Directory)RemoteEntityFactory.ParseFileEntity(jObject.GetValue("file").Value<JObject>(), false, false, null);
-                    AddFile(newFolderObject);
+                    var jObject = JObject.Parse(apiResult.DataRead);
+                    var success = jObject.GetValue("status").Value<string>().Trim().ToLower() == "ok";
 
-                    Utilities.Utilities.LogEntitySuccessfulNetworkOperation(GetType());
+                    if (success)
+                    {
+                        var newFolderObject = (Directory)RemoteEntityFactory.ParseFileEntity(jObject.GetValue("file").Value<JObject>(), false, false, null);
+                        AddFile(newFolderObject);
 
-                    OnDirectoryCreated?.Invoke(this, newFolderObject, RemoteActionStatus.Success, (long)rId);
+                        Utilities.Utilities.LogEntitySuccessfulNetworkOperation(GetType());
+
+                        OnDirectoryCreated?.Invoke(this, newFolderObject, RemoteActionStatus.Success, (long)rId);
+                    }
+                    else
+                    {
+                        Utilities.Utilities.LogEntityFailedNetworkOperation(GetType());
+
+                        OnDirectoryCreated?.Invoke(this, null, apiResult.ConnectionObject.GetActionStatus(false), (long)rId);
+                    }
                 }
-                else
+                catch (Exception e)
                 {
-                    Utilities.Utilities.LogEntityFailedNetworkOperation(GetType());
+                    // A reply that is not JSON, or whose entry is not a folder, is a failure.
+                    Utilities.Utilities.LogEntityFailedNetworkOperation(GetType(), e);
 
-                    OnDirectoryCreated?.Invoke(this, null, apiResult.ConnectionObject.GetActionStatus(false), (long)rId);
+                    OnDirectoryCreated?.Invoke(this, null, RemoteActionStatus.Failed, (long)rId);
                 }
             }, requestId);
         }
 
         /// <summary>
-        /// Moves files into this folder. Events report the server status, and the local lists and
-        /// caches below are updated afterwards.
+        /// Moves files into this folder. Events report the server status, and on success the local
+        /// lists and caches below are updated afterwards.
         /// </summary>
         public void MoveInFiles(IRequestIdContainer requestIdContainer, File[] filesToMove)
         {
@@ -628,7 +638,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 
                 var apiResult = url.DoPost(postData, PostType.FormUrlEncoded, true, false);
 
-                var success = apiResult.ActionStatus && JObject.Parse(apiResult.DataRead).GetValue("status").Value<string>().Trim().ToLower() == "ok";
+                var success = apiResult.ActionStatus && Utilities.Utilities.IsStatusOk(apiResult.DataRead);
                 ConnectionWrapper connection = null;
 
                 try
@@ -660,7 +670,8 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
                 connection?.Release();
 
                 var addedFiles = filesToMove.ToList();
-                AddFiles(addedFiles);
+                if (success)
+                    AddFiles(addedFiles);
 
                 foreach (var item in changedDictionary)
                 {
@@ -670,7 +681,8 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
                     if (formerParent != null)
                     {
                         var removedFiles = item.Value;
-                        formerParent.RemoveFiles(removedFiles);
+                        if (success)
+                            formerParent.RemoveFiles(removedFiles);
 
                         OnFilesMovedOut?.Invoke(formerParent, removedFiles, success ? RemoteActionStatus.Success : apiResult.ConnectionObject.GetActionStatus(false), givenId);
                     }
@@ -687,8 +699,8 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
         }
 
         /// <summary>
-        /// Deletes on the server, then drops the files from this folder's list, size and cache, and
-        /// reports the server status in the event.
+        /// Deletes on the server, then on success drops the files from this folder's list, size and
+        /// cache, and reports the server status in the event.
         /// </summary>
         public void DeleteFiles(IRequestIdContainer requestIdContainer, File[] filesToDelete)
         {
@@ -712,13 +724,16 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
 
                 var apiResult = url.DoPost(postData, PostType.FormUrlEncoded, true, false);
 
-                var success = apiResult.ActionStatus && JObject.Parse(apiResult.DataRead).GetValue("status").Value<string>().Trim().ToLower() == "ok";
+                var success = apiResult.ActionStatus && Utilities.Utilities.IsStatusOk(apiResult.DataRead);
 
                 var removedFiles = filesToDelete.ToList();
-                RemoveFiles(removedFiles);
+                if (success)
+                {
+                    RemoveFiles(removedFiles);
 
-                foreach (var fm in removedFiles)
-                    FileCache.GetInstance().Remove(fm.Id ?? long.MaxValue);
+                    foreach (var fm in removedFiles)
+                        FileCache.GetInstance().Remove(fm.Id ?? long.MaxValue);
+                }
 
                 Utilities.Utilities.LogEntitySuccessfulNetworkOperation(GetType());
 
@@ -911,7 +926,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
                                     OnFileListReceived?.Invoke(this, _listOfFiles, RemoteActionStatus.Success, givenId);
                                 }
                                 else
-                                    jObject = null;
+                                    fileToken = null;
                             }
                             else if (jObject.TryGetValue("transfer", out fileToken))
                             {
@@ -919,8 +934,9 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
                                 OnTransferUploaded?.Invoke(this, file, uploadedTransfer, startedTime, Upload.UploadStatus.Success, givenId);
                             }
 
-                            // Return only when a file or transfer entry was found. Otherwise
-                            // execution reaches the Failed event at the end.
+                            // Return only when a file or transfer entry was reported. Otherwise,
+                            // also when the new file's details could not be fetched, execution
+                            // reaches the Failed event at the end.
                             if (fileToken != null)
                                 return;
                         }

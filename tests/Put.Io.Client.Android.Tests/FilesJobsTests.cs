@@ -129,6 +129,14 @@ namespace Put.Io.Client.Android.Tests
             Assert.Contains("error: 'btnOk' is disabled", screen);
             phone.Send("tap btnCancel");
 
+            // A network's sign-in page comes back instead of the server's answer.
+            phone.Garbled = "/v2/files/create-folder";
+            phone.Send("tap fabMain");
+            phone.Send("tap Create Folder");
+            phone.Send("type txtInput Live");
+            Assert.Contains("toast: There was an issue and we were not able to create the directory you want.", phone.Send("tap btnOk"));
+            phone.Garbled = null;
+
             Tap(phone, "row recyclerViewFiles", "Music");
             phone.Post("files/delete", "file_ids=30");
             phone.Send("tap fabMain");
@@ -242,7 +250,13 @@ namespace Put.Io.Client.Android.Tests
             phone.Send("row lstDrawerOptions 0");
             phone.Send("tap imgSearch");
 
-            var screen = phone.Send("type txtSearch bunny");
+            // The full listing comes back as a network's sign-in page: nothing is found, and the next search asks again.
+            phone.Garbled = "/v2/files/list";
+            phone.Send("type txtSearch bunny");
+            phone.Until("lblEmptyStatus TextView \"No search result\"");
+            phone.Garbled = null;
+
+            var screen = phone.SendUntil("type txtSearch bunny ", "Search Results (2 Items)");
             Assert.Contains("lblViewTitle TextView \"Search Results (2 Items)\"", screen);
             Assert.Contains("optionName TextView \"Big Buck Bunny (2008).mkv\"", screen);
         }

@@ -11,6 +11,7 @@ using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using StandIn.Api;
 using Xunit;
 
@@ -52,6 +53,12 @@ namespace Put.Io.Client.Android.Tests
                 if (context.Request.Path == Failing)
                 {
                     context.Response.StatusCode = 503;
+                    return;
+                }
+
+                if (context.Request.Path == Garbled)
+                {
+                    await context.Response.WriteAsync("<html><body>Sign in to the hotel network</body></html>");
                     return;
                 }
 
@@ -98,6 +105,9 @@ namespace Put.Io.Client.Android.Tests
 
         /// <summary>A path (e.g. "/v2/trash/empty") that the server fails with 503 Service Unavailable while it is set.</summary>
         public string Failing { get; set; }
+
+        /// <summary>A path that the server answers with 200 OK and a page that is not JSON (a network's sign-in page) while it is set.</summary>
+        public string Garbled { get; set; }
 
         /// <summary>The end of a path whose requests the server answers half a second late (a slow network for them).</summary>
         public string Slow { get; set; }

@@ -222,7 +222,14 @@ namespace Put.Io.Client.Android.Tests
             });
             phone.SignIn();
             phone.Send("row lstDrawerOptions 7");
+            phone.Garbled = "/v2/files/list";
             phone.SendUntil("tap swEnableMoviesAndTvShows", "swEnableMoviesAndTvShows Switch \"Movies and TV shows category\" checked");
+
+            // The first scan gets a network's sign-in page for the listing and ends; a scan started later finds the videos.
+            phone.Send("row lstDrawerOptions 6");
+            phone.Until("imgStartMediaScan LinearLayout");
+            phone.Garbled = null;
+            phone.SendUntil("tap imgStartMediaScan", "MediaListItemTitle TextView \"Big Buck Bunny\"");
             phone.Send("row lstDrawerOptions 0");
             phone.Send("tap fabMain");
             phone.Send("tap Upload Torrent");
@@ -287,6 +294,14 @@ namespace Put.Io.Client.Android.Tests
             Store(phone, "notes.txt", "just some notes\n");
             phone.SignIn();
             phone.SendUntil("row recyclerViewFiles 0", "lblViewTitle TextView \"Music\"");
+
+            // Stored, but the new file's details (the next id the server gives) cannot be fetched.
+            Store(phone, "draft.txt", "a draft\n");
+            phone.Failing = "/v2/files/702";
+            Upload(phone, "draft.txt");
+            Assert.Contains("| Upload Failed\"", phone.SendUntil("row lstDrawerOptions 2", "TextViewUploadName TextView \"draft.txt\""));
+            phone.Failing = null;
+            phone.SendUntil("row lstDrawerOptions 0", "lblViewTitle TextView \"Music\"");
 
             // The folder goes away elsewhere (the website) while the phone still shows it.
             phone.Post("files/delete", "file_ids=30");
