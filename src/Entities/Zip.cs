@@ -140,6 +140,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
                         var zipIdBaseValue = ZipId;
                         var zipNameBaseValue = ZipName;
                         var shouldDownloadBaseValue = ShouldDownload;
+                        var downloadedBaseValue = Downloaded;
 
                         // Update copies every public readable and writable property from a freshly
                         // deserialized Zip, so fields absent from the JSON come back as defaults
@@ -150,6 +151,7 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
                         ZipId = zipIdBaseValue;
                         ZipName = zipNameBaseValue;
                         ShouldDownload = shouldDownloadBaseValue;
+                        Downloaded = downloadedBaseValue;
 
                         Utilities.Caches.ZipCache.GetInstance().Record(this);
                         Utilities.Utilities.LogEntitySuccessfulNetworkOperation(typeof(Archive));
@@ -200,45 +202,58 @@ namespace Put.Io.Client.Android.Code.Classes.Entities
             ThreadPool.QueueUserWorkItem(
                 rId =>
                 {
-                    Utilities.Utilities.LogEntityAttemptedNetworkOperation(typeof(Archive));
-                    // Files with no Id are sent as 0, e.g. ids 12 and 34 give "file_ids=12,34".
-                    string filesToArchiveString = string.Join(",", filesToArchive.Select(i => i.Id.GetValueOrDefault().ToString()));
-                    // Builds the display name from the file names with the last extension dropped:
-                    // folders and names without a dot stay whole, so "a.b.mkv" and folder "x" give
-                    // "a.b, x".
-                    string zipName = string.Join(", ", filesToArchive.Select(i => (i.TypeOfFile == FileType.Folder || !i.FileName.Contains(".")) ?
-                            i.FileName : $"{i.FileName.Substring(0, i.FileName.LastIndexOf("."))}"));
-                    string parameters = "file_ids=" + filesToArchiveString;
+                    HttpActionResult result = null;
 
-                    string url = "https://api.put.io/v2/zips/create?oauth_token=" + Utilities.Utilities.GetUserToken();
-                    HttpActionResult result =
-                        Utilities.Utilities.DoPost(url, parameters, PostType.FormUrlEncoded, true, false);
-                    JObject jsonObject = result.ActionStatus ? JObject.Parse(result.DataRead) : null;
-                    bool t = result.ActionStatus && jsonObject.GetValue("status").Value<string>().Trim().ToLower() == "ok";
-
-                    if (t)
+                    try
                     {
-                        // The new zip takes its id from the reply; the locally built name gets
-                        // ".zip" and the caller's download choice, neither of which is sent to the
-                        // server.
-                        Zip zip = new Zip(jsonObject.GetValue("zip_id").Value<long>())
+                        Utilities.Utilities.LogEntityAttemptedNetworkOperation(typeof(Archive));
+                        // Files with no Id are sent as 0, e.g. ids 12 and 34 give "file_ids=12,34".
+                        string filesToArchiveString = string.Join(",", filesToArchive.Select(i => i.Id.GetValueOrDefault().ToString()));
+                        // Builds the display name from the file names with the last extension dropped:
+                        // folders and names without a dot stay whole, so "a.b.mkv" and folder "x" give
+                        // "a.b, x".
+                        string zipName = string.Join(", ", filesToArchive.Select(i => (i.TypeOfFile == FileType.Folder || !i.FileName.Contains(".")) ?
+                                i.FileName : $"{i.FileName.Substring(0, i.FileName.LastIndexOf("."))}"));
+                        string parameters = "file_ids=" + filesToArchiveString;
+
+                        string url = "https://api.put.io/v2/zips/create?oauth_token=" + Utilities.Utilities.GetUserToken();
+                        result =
+                            Utilities.Utilities.DoPost(url, parameters, PostType.FormUrlEncoded, true, false);
+                        JObject jsonObject = result.ActionStatus ? JObject.Parse(result.DataRead) : null;
+                        bool t = result.ActionStatus && jsonObject.GetValue("status").Value<string>().Trim().ToLower() == "ok";
+
+                        if (t)
                         {
-                            ZipName = $"{zipName}.zip",
-                            ShouldDownload = markDownloadable
-                        };
-                        Utilities.Caches.ZipCache.GetInstance().Record(zip);
-                        Utilities.Utilities.LogEntitySuccessfulNetworkOperation(typeof(Archive));
-                        // rId is the boxed requestId passed to QueueUserWorkItem, so listeners see
-                        // the same value stored in the container.
-                        OnZipCreated?.Invoke(zip, filesToArchive, RemoteActionStatus.Success, (long) rId);
+                            // The new zip takes its id from the reply; the locally built name gets
+                            // ".zip" and the caller's download choice, neither of which is sent to the
+                            // server.
+                            Zip zip = new Zip(jsonObject.GetValue("zip_id").Value<long>())
+                            {
+                                ZipName = $"{zipName}.zip",
+                                ShouldDownload = markDownloadable
+                            };
+                            Utilities.Caches.ZipCache.GetInstance().Record(zip);
+                            Utilities.Utilities.LogEntitySuccessfulNetworkOperation(typeof(Archive));
+                            // rId is the boxed requestId passed to QueueUserWorkItem, so listeners see
+                            // the same value stored in the container.
+                            OnZipCreated?.Invoke(zip, filesToArchive, RemoteActionStatus.Success, (long) rId);
+                        }
+                        else
+                        {
+                            Utilities.Utilities.LogEntityFailedNetworkOperation(typeof(Archive));
+                            // On failure listeners get a null zip, so handlers must check the status
+                            // before using it.
+                            OnZipCreated?.Invoke(null, filesToArchive,
+                                Utilities.Utilities.GetActionStatus(result.ConnectionObject, false), (long) rId);
+                        }
                     }
-                    else
+                    catch (Exception ex)
                     {
-                        Utilities.Utilities.LogEntityFailedNetworkOperation(typeof(Archive));
-                        // On failure listeners get a null zip, so handlers must check the status
-                        // before using it.
+                        // A reply that is not JSON or has no zip_id, or a file without a name, is
+                        // reported as a failure with a null zip.
+                        Utilities.Utilities.LogEntityFailedNetworkOperation(typeof(Archive), ex);
                         OnZipCreated?.Invoke(null, filesToArchive,
-                            Utilities.Utilities.GetActionStatus(result.ConnectionObject, false), (long) rId);
+                            Utilities.Utilities.GetActionStatus(result?.ConnectionObject, false), (long) rId);
                     }
                 }, requestId);
         }

@@ -48,6 +48,11 @@ namespace Put.Io.Client.Android.Tests
 
             using var zip = ZipFile.OpenRead(Path.Combine(phone.Device, "storage/emulated/0/Download/Client for Put.io/Documents.zip"));
             Assert.Equal(new[] { "Documents/notes.txt", "Documents/photos-and-notes.zip" }, zip.Entries.Select(e => e.FullName).OrderBy(n => n));
+
+            // Once more, with the folder still selected: a network's sign-in page comes back instead of the new archive's id.
+            phone.Garbled = "/v2/zips/create";
+            phone.Send("tap fabMain");
+            Assert.Contains("toast: Oops... something happened while we were trying to create an archive.", phone.Send("tap Download File"));
         }
 
         [Fact]
