@@ -22,10 +22,6 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
                     return;
                 }
 
-                // The flag is set before the remaining checks, so an early return below still
-                // blocks later calls until OnDismiss clears it.
-                _isShowing.Set(true);
-
                 if (manager == null || IsAdded || IsVisible) return;
 
                 var fragments = manager.Fragments;
@@ -45,6 +41,10 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
                 // Allowing state loss lets Show be called after the activity has saved its state
                 // without throwing.
                 ft?.CommitAllowingStateLoss();
+
+                // Set once the dialog is committed, so a Show that returned early or failed does
+                // not block later calls; OnDismiss clears it.
+                _isShowing.Set(true);
             }
             catch
             {

@@ -56,10 +56,10 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Dialogs
         /// </summary>
         public override void OnSaveInstanceState(Bundle outState)
         {
-            if (_strTitle != null)
+            if (_strContent != null)
                 outState.PutString("LoadingDialog.MessageText", _strContent);
 
-            if (_strContent != null)
+            if (_strTitle != null)
                 outState.PutString("LoadingDialog.TitleText", _strTitle);
 
             base.OnSaveInstanceState(outState);
