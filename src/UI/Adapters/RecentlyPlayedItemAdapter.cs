@@ -177,7 +177,11 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Adapters
 
         protected override void UpdateItem(RecentlyPlayedMedia existingItem, RecentlyPlayedMedia newItem)
         {
-            existingItem = newItem;
+            existingItem.File = newItem.File;
+            existingItem.MediaDetails = newItem.MediaDetails;
+            existingItem.FileId = newItem.FileId;
+            existingItem.MediaDetailId = newItem.MediaDetailId;
+            existingItem.PlayedAt = newItem.PlayedAt;
         }
 
         /// <summary>

@@ -1036,6 +1036,10 @@ namespace Put.Io.Client.Android.Code.Classes.UI.Views
 
             Activity?.RunOnUiThread(() =>
             {
+                // A late reply for a video shown before is not applied to the current one.
+                if (sender.Id != _currentVideo?.Id)
+                    return;
+
                 _prgMp4ConversionProgress.Progress = conversionStatus.ProgressPercent ?? 0;
                 _prgMp4ConversionProgress.Tag = conversionStatus;
 

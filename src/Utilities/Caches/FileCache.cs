@@ -413,7 +413,8 @@ namespace Put.Io.Client.Android.Code.Classes.Utilities.Caches
 
             foreach (var missingEntryInParentDirectory in filesMissing)
             {
-                parentDir.GetFilesUnderDirectory().Add(missingEntryInParentDirectory);
+                // The listing's slot holds the cached instance where there was one.
+                parentDir.GetFilesUnderDirectory().Add(filesAvailable.First(i => i.Id == missingEntryInParentDirectory.Id));
             }
 
             // Forces a collection after the merge, presumably to free the disposed listing
